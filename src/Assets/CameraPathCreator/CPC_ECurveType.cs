@@ -1,0 +1,6 @@
+public enum CPC_ECurveType
+{
+    EaseInAndOut,
+    Linear,
+    Custom
+}

@@ -1,0 +1,12 @@
+namespace Assets.Scripts.AutoTest
+{
+    public enum TestStatus
+    {
+        NotStarted,
+        SettingUp,
+        Running,
+        Done,
+        TearingDown,
+        Exited
+    }
+}

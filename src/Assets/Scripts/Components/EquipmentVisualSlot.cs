@@ -1,0 +1,14 @@
+namespace Assets.Scripts.Components
+{
+    public enum EquipmentVisualSlot
+    {
+        None,
+        LeftHand,
+        RightHand,
+        Head,
+        Neck,
+        Body,
+        Tail,
+        Back
+    }
+}

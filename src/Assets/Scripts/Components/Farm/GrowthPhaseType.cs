@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Components.Farm
+{
+    public enum GrowthPhaseType
+    {
+        NONE = -1,
+        GROWING = 0,
+        HARVESTABLE = 1,
+        WITHERED = 2
+    }
+}

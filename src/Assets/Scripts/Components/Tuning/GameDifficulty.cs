@@ -1,0 +1,12 @@
+using System;
+
+namespace Assets.Scripts.Components.Tuning
+{
+    [Flags]
+    public enum GameDifficulty
+    {
+        Easy = 1 << 0,
+        Normal = 1 << 1,
+        Hard = 1 << 2
+    }
+}

@@ -1,0 +1,11 @@
+using Assets.Scripts.GameStates;
+using UnityEngine;
+
+namespace Assets.Scripts.HelperClasses
+{
+    public class PrefabReplacer : MonoBehaviour
+    {
+        public GameObject Replacement;
+        public string ChildNameStartsWith = "";
+    }
+}

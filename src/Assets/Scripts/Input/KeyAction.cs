@@ -1,0 +1,10 @@
+public enum KeyAction
+{
+    none,
+    up,
+    down,
+    left,
+    right,
+    forward,
+    backward
+}

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using UnityEngine;
+using System.Collections;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Postures;
+using Assets.Scripts.Interactions;
+using Assets.Scripts.Service;
+
+namespace Assets.Scripts.Interactions.AssetDefinitions
+{
+	/// <summary>
+	/// Interaction which puts down carried object
+	/// </summary>
+    public class PutDownCarriedObjectHere : InteractionAssetDefinition
+    {
+        private class PutDownCarriedObjectHereInteraction : Interaction
+        {
+            public override IEnumerator Run()
+            {
+                Vector3 closestRoutablePosition;
+                if(!TerrainService.GetClosestRoutablePosition(Data.ClickedPoint, 
+                    10f,
+                    out closestRoutablePosition))
+                {
+                    AddExitReason(ExitReason.ROUTE_FAILED);
+                    yield break;
+                }
+                yield return RouteToLocation(closestRoutablePosition);
+                if(HasAnyExitReason)
+                {
+                    yield break;
+                }
+                CarryPosture.PutDown(Actor);
+            }
+        }
+
+        protected override Interaction CreateInteractionInstance()
+        {
+            return new PutDownCarriedObjectHereInteraction();
+        }
+
+        public override bool Test(GameObject actor, GameObject target, bool isAutonomous)
+        {
+            return CarryPosture.IsCarryingAnything(actor);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Interactions
+{
+    public enum AutonomousAllowance
+    {
+        Never,
+        Always,
+        OnlyIfNotInAnyFog,
+        OnlyIfNotInCompleteFog,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Interactions
+{
+    public interface IRunAutonomyPing
+    {
+        bool ShouldRunAutonomyPing();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Interactions
+{
+    public interface IdleInteraction
+    {
+        bool PersistAsLastInteraction { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.MapGenerator.Abstract
+{
+    internal interface IMap
+	{
+		float[,] Generate();
+	}
+}

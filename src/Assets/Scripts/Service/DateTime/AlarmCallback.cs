@@ -1,0 +1,4 @@
+namespace Assets.Scripts.Service.DateTime
+{
+    public delegate void AlarmCallback();
+}

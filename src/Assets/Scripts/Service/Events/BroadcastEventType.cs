@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Service.Events
+{
+    public enum BroadcastEventType
+    {
+        Unknown,
+        GotInCombat,
+        HadMisfortune,
+        GotKnockedOut
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Service.Objectives
+{
+    public enum ComparisonType
+    {
+        LessThanOrEqual, 
+        GreaterThanOrEqual
+    }
+}

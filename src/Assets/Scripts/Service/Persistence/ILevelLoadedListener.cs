@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Service.Persistence
+{
+    public interface ILevelLoadedListener
+    {
+        void OnLevelLoaded();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Service.Persistence
+{
+    public interface ISaveListener
+    {
+        void OnBeforeSave();
+    }
+}

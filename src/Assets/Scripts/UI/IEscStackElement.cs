@@ -1,0 +1,7 @@
+namespace Assets.Scripts.UI
+{
+    public interface IEscStackElement
+    {
+        bool OnEsc();
+    }
+}

@@ -1,0 +1,9 @@
+namespace FoW
+{
+	public enum FogOfWarPhysics
+	{
+		None,
+		Physics2D,
+		Physics3D
+	}
+}

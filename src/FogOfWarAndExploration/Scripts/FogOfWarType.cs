@@ -1,0 +1,9 @@
+namespace FoW
+{
+	public enum FogOfWarBlurType
+	{
+		Gaussian3,
+		Gaussian5,
+		Antialias
+	};
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Components.Routing
+{
+  public class LockableComponent : MonoBehaviour
+  {
+    public bool IsLocked = true;
+
+    public Behaviour[] DisabledWhenLocked;
+    public Behaviour[] EnabledWhenLocked;
+    public GameObject[] HiddenWhenUnlocked;
+
+    public void SetLock( bool isLocked )
+    {
+      foreach (Behaviour behaviour in DisabledWhenLocked)
+      {
+        behaviour.enabled = !isLocked;
+      }
+
+      foreach (Behaviour behaviour in EnabledWhenLocked)
+      {
+        behaviour.enabled = isLocked;
+      }
+    }
+
+    public void IsLockedTo( RoutingComponent router )
+    {
+      // only relevant to certain things
+
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Service
+{
+    public interface IService
+	{
+	    void ServiceInit();
+
+	    void ServiceStart();
+    }
+}

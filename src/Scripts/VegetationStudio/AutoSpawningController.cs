@@ -1,0 +1,10 @@
+namespace Gaia
+{
+    public enum AutoSpawnerStatus
+    {
+        Initial,
+        Queued,
+        Spawning,
+        Done
+    }
+}

@@ -1,0 +1,8 @@
+namespace Gaia
+{
+    public enum BakeLighting
+    {
+        NeutralLighting,
+        CurrentSceneLighting
+    }
+}

@@ -1,0 +1,10 @@
+namespace Gaia
+{
+    public enum BakedMaskType
+    {
+        RadiusTree,
+        RadiusTag,
+        LayerGameObject,
+        LayerTree
+    }
+}

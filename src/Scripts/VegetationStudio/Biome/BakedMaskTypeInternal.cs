@@ -1,0 +1,11 @@
+namespace Gaia
+{
+    public enum BakedMaskTypeInternal
+    {
+        RadiusTree,
+        RadiusTag,
+        WorldBiomeMask,
+        LayerGameObject,
+        LayerTree
+    }
+}

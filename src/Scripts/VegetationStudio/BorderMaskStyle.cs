@@ -1,0 +1,9 @@
+namespace Gaia
+{
+    public enum BorderMaskStyle
+    {
+        ImageMask,
+        DistanceMask,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace Gaia
+{
+    [System.Serializable]
+    public enum ClearSpawnFrom
+    {
+        AnySource,
+        OnlyThisSpawner
+    }
+}

@@ -1,0 +1,9 @@
+namespace Gaia
+{
+    public enum ConversionAction
+    {
+        MeshTerrain,
+        ColliderOnly,
+        OBJFileExport
+    }
+}

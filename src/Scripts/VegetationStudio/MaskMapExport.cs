@@ -1,0 +1,5 @@
+public enum MaskMapExportMultiTerrainOption
+{
+    SeparateTextures,
+    OneCombinedTexture
+}

@@ -1,0 +1,7 @@
+public enum NoiseTypeName
+{
+    Billow,
+    Perlin,
+    Ridge,
+    Value
+}
