@@ -1,0 +1,86 @@
+// Stand-in for Unity Cloud User Reporting's client and plugin: reports are made and accepted, nothing is captured or sent anywhere.
+using System;
+using System.Collections;
+using Unity.Cloud.UserReporting.Plugin;
+using UnityEngine;
+
+namespace Unity.Cloud.UserReporting
+{
+    public class UserReportingClient
+    {
+        private readonly string mProjectIdentifier;
+
+        internal UserReportingClient(string projectIdentifier)
+        {
+            mProjectIdentifier = projectIdentifier ?? "";
+        }
+
+        public bool IsSelfReporting { get; set; }
+
+        public bool SendEventsToAnalytics { get; set; }
+
+        public void CreateUserReport(Action<UserReport> callback)
+        {
+            UserReport report = new UserReport();
+            report.ProjectIdentifier = mProjectIdentifier;
+            report.DeviceMetadata.Add(new UserReportNamedValue("Platform", Application.platform.ToString()));
+            report.DeviceMetadata.Add(new UserReportNamedValue("Version", Application.version));
+            callback?.Invoke(report);
+        }
+
+        // Nothing leaves the machine: the result reports "not sent".
+        public void SendUserReport(UserReport userReport, Action<float, float> progressCallback, Action<bool, UserReport> callback)
+        {
+            callback?.Invoke(false, userReport);
+        }
+
+        public void TakeScreenshot(int maximumWidth, int maximumHeight, Action<UserReportScreenshot> callback)
+        {
+            callback?.Invoke(new UserReportScreenshot());
+        }
+
+        public void Update()
+        {
+        }
+    }
+}
+
+namespace Unity.Cloud.UserReporting.Plugin
+{
+    public static class UnityUserReporting
+    {
+        public static UserReportingClient CurrentClient { get; private set; }
+
+        public static void Configure()
+        {
+            CurrentClient = new UserReportingClient("");
+        }
+    }
+
+    // A coroutine body that ticks the client once per run.
+    public class UnityUserReportingUpdater : IEnumerator
+    {
+        private int mStep;
+
+        public object Current
+        {
+            get { return null; }
+        }
+
+        public bool MoveNext()
+        {
+            if (mStep == 0)
+            {
+                UnityUserReporting.CurrentClient?.Update();
+                mStep = 1;
+                return true;
+            }
+            return false;
+        }
+
+        public void Reset()
+        {
+            mStep = 0;
+        }
+    }
+}

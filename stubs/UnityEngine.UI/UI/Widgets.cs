@@ -1,0 +1,364 @@
+// Stand-in for UnityEngine.UI Slider, Scrollbar, Dropdown and InputField: values clamp and fire their events as in Unity; nothing draws.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField]
+        private float m_MinValue;
+        [SerializeField]
+        private float m_MaxValue = 1f;
+        [SerializeField]
+        protected float m_Value;
+        [SerializeField]
+        private SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public float minValue
+        {
+            get { return m_MinValue; }
+            set
+            {
+                if (m_MinValue != value)
+                {
+                    m_MinValue = value;
+                    Set(m_Value, true);
+                }
+            }
+        }
+
+        public float maxValue
+        {
+            get { return m_MaxValue; }
+            set
+            {
+                if (m_MaxValue != value)
+                {
+                    m_MaxValue = value;
+                    Set(m_Value, true);
+                }
+            }
+        }
+
+        public virtual float value
+        {
+            get { return m_Value; }
+            set { Set(value, true); }
+        }
+
+        public SliderEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        public virtual void SetValueWithoutNotify(float input)
+        {
+            Set(input, false);
+        }
+
+        protected virtual void Set(float input, bool sendCallback)
+        {
+            float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_Value == newValue)
+            {
+                return;
+            }
+            m_Value = newValue;
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(newValue);
+            }
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField]
+        private float m_Value;
+        [SerializeField]
+        private ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+        public float value
+        {
+            get { return m_Value; }
+            set { Set(value, true); }
+        }
+
+        public ScrollEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        public virtual void SetValueWithoutNotify(float input)
+        {
+            Set(input, false);
+        }
+
+        private void Set(float input, bool sendCallback)
+        {
+            float newValue = Mathf.Clamp01(input);
+            if (m_Value == newValue)
+            {
+                return;
+            }
+            m_Value = newValue;
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(newValue);
+            }
+        }
+    }
+
+    public class Dropdown : Selectable
+    {
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField]
+            private string m_Text;
+            [SerializeField]
+            private Sprite m_Image;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                m_Text = text;
+            }
+
+            public OptionData(Sprite image)
+            {
+                m_Image = image;
+            }
+
+            public OptionData(string text, Sprite image)
+            {
+                m_Text = text;
+                m_Image = image;
+            }
+
+            public string text
+            {
+                get { return m_Text; }
+                set { m_Text = value; }
+            }
+
+            public Sprite image
+            {
+                get { return m_Image; }
+                set { m_Image = value; }
+            }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        [SerializeField]
+        private int m_Value;
+        [SerializeField]
+        private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField]
+        private DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+        public List<OptionData> options
+        {
+            get { return m_Options; }
+            set { m_Options = value; }
+        }
+
+        public DropdownEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        public int value
+        {
+            get { return m_Value; }
+            set { Set(value, true); }
+        }
+
+        public void SetValueWithoutNotify(int input)
+        {
+            Set(input, false);
+        }
+
+        // As Unity: ignored when unchanged or when there are no options; otherwise clamped to the options, then announced.
+        private void Set(int input, bool sendCallback)
+        {
+            if (input == m_Value || m_Options.Count == 0)
+            {
+                return;
+            }
+            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+
+        public void AddOptions(List<OptionData> options)
+        {
+            m_Options.AddRange(options);
+        }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (string s in options)
+            {
+                m_Options.Add(new OptionData(s));
+            }
+        }
+
+        public void AddOptions(List<Sprite> options)
+        {
+            foreach (Sprite s in options)
+            {
+                m_Options.Add(new OptionData(s));
+            }
+        }
+
+        public void ClearOptions()
+        {
+            m_Options.Clear();
+            m_Value = 0;
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [SerializeField]
+        protected string m_Text = "";
+        [SerializeField]
+        protected Graphic m_Placeholder;
+        [SerializeField]
+        protected Text m_TextComponent;
+        [SerializeField]
+        private SubmitEvent m_OnEndEdit = new SubmitEvent();
+        [SerializeField]
+        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [NonSerialized]
+        private bool mFocused;
+
+        public string text
+        {
+            get { return m_Text; }
+            set { SetText(value, true); }
+        }
+
+        public Graphic placeholder
+        {
+            get { return m_Placeholder; }
+            set { m_Placeholder = value; }
+        }
+
+        public Text textComponent
+        {
+            get { return m_TextComponent; }
+            set { m_TextComponent = value; }
+        }
+
+        public SubmitEvent onEndEdit
+        {
+            get { return m_OnEndEdit; }
+            set { m_OnEndEdit = value; }
+        }
+
+        public OnChangeEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        public bool isFocused
+        {
+            get { return mFocused; }
+        }
+
+        public void SetTextWithoutNotify(string input)
+        {
+            SetText(input, false);
+        }
+
+        private void SetText(string value, bool sendCallback)
+        {
+            if (m_Text == value)
+            {
+                return;
+            }
+            m_Text = value ?? "";
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(m_Text);
+            }
+        }
+
+        public void ActivateInputField()
+        {
+            if (!IsActive() || !IsInteractable())
+            {
+                return;
+            }
+            mFocused = true;
+        }
+
+        // Ending an edit (focus lost) announces the text through onEndEdit, as Unity does.
+        public void DeactivateInputField()
+        {
+            if (!mFocused)
+            {
+                return;
+            }
+            mFocused = false;
+            m_OnEndEdit.Invoke(m_Text);
+        }
+
+        public override void OnSelect(BaseEventData eventData)
+        {
+            base.OnSelect(eventData);
+            ActivateInputField();
+        }
+
+        public override void OnDeselect(BaseEventData eventData)
+        {
+            DeactivateInputField();
+            base.OnDeselect(eventData);
+        }
+
+        protected override void OnDisable()
+        {
+            DeactivateInputField();
+            base.OnDisable();
+        }
+    }
+}
