@@ -1,6 +1,5 @@
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Components.Skills;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Components.Motives;

@@ -5,6 +5,7 @@ using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Professions;
+using Assets.Scripts.Service.Events;
 
 namespace Assets.Scripts.Service.Persistence
 {

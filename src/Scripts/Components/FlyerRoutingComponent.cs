@@ -23,12 +23,12 @@ namespace Assets.Scripts.Components
         {
             switch(newState)
             {
-                case FlockMemberComponent.FlightState.GROUNDED:
+                case FlockMemberComponent.FlightState.Landed:
                     IsFlying = false;
                     mAnimator.SetInteger(kWalkStyleParamName, 0);
                     break;
-                case FlockMemberComponent.FlightState.CRUISING:
-                case FlockMemberComponent.FlightState.GLIDE_BLENDIN:
+                case FlockMemberComponent.FlightState.Flying:
+                case FlockMemberComponent.FlightState.Landing:
                     mAnimator.SetInteger(kWalkStyleParamName, kWalkStyleFlying);
                     IsFlying = true;
                     break;

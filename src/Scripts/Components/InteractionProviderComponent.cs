@@ -66,7 +66,7 @@ namespace Assets.Scripts.Components
 					Debug.LogWarning("Null interaction definition in InteractionProviderComponent for " + this.gameObject);
 				}
 				else if (interactionAssetDefinition.SatisfiesAllListedMotives(requiredMotives) &&
-				         interactionAssetDefinition.ComprehensiveTest(data))
+				         interactionAssetDefinition.ComprehensiveTest(data).Passed)
 				{
 					outList.Add(interactionAssetDefinition);
 				}
@@ -82,7 +82,7 @@ namespace Assets.Scripts.Components
 			{
 				foreach (InteractionAssetDefinition immediateInteractionDefinition in this.DebugInteractions)
 				{
-					if (immediateInteractionDefinition != null && immediateInteractionDefinition.ComprehensiveTest(data))
+					if (immediateInteractionDefinition != null && immediateInteractionDefinition.ComprehensiveTest(data).Passed)
 					{
 						outList.Add(immediateInteractionDefinition);
 					}
@@ -90,7 +90,7 @@ namespace Assets.Scripts.Components
 			}
 			foreach (InteractionAssetDefinition immediateInteractionDefinition2 in GlobalGameData.Tuning.GlobalDebugInteractions)
 			{
-				if (immediateInteractionDefinition2 != null && immediateInteractionDefinition2.ComprehensiveTest(data))
+				if (immediateInteractionDefinition2 != null && immediateInteractionDefinition2.ComprehensiveTest(data).Passed)
 				{
 					outList.Add(immediateInteractionDefinition2);
 				}

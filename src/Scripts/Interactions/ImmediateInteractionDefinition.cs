@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.Scripts.Actors;
 
 namespace Assets.Scripts.Interactions
 {

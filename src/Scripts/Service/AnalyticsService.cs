@@ -1,4 +1,3 @@
-using Assets.Scripts.Gameplay;
 using DeltaDNA;
 using Steamworks;
 using System;

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.Localization;
-using Assets.Scripts.Service.Social;
-using static Assets.Scripts.Service.Social.SteamWorksSocialService;
 using DeltaDNA;
 
 namespace Assets.Scripts.Service

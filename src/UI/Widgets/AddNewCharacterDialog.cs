@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
-using Assets.Scripts.Content;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.Inventory;
 using Assets.Scripts.UI.Widgets.Dialog;
 using TMPro;
 using UnityEngine;

@@ -40,6 +40,9 @@ namespace Assets.Scripts.Animation
         SPELL_ATTACK_HIT = 100002,
         SPELL_MELEE_HEAL_START = 110001,
         SPELL_RANGED_HEAL_START = 120001,
-        MID_SPIN = 20000
+        MID_SPIN = 20000,
+        // Raised by combat interactions themselves around an attack, never by an animation
+        MainHand_AttackStart = 900001,
+        MainHand_AttackEnd = 900002
     }
 }

@@ -300,7 +300,7 @@ namespace Assets.Scripts.Components
                 this.mRefund = null;
             }
 
-            ConstructionHelpers.PushCharactersFromFootprint(this);
+            ConstructionHelpers.PushCharactersFromFootprint(this, false);
 
             Services.Town.RemovePlacedObject(this);
 

@@ -9,7 +9,7 @@ using Assets.Scripts.Service.DateTime;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Objectives;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using Assets.Scripts.UI.Widgets.Objectives;
 using System;
 using System.Collections;
@@ -164,7 +164,7 @@ namespace Assets.Scripts.Components
                         continue;
                     }
                 }
-                else if (objective.IsMet(gameObject) == true)
+                else if (objective.IsMet(gameObject, null) == true)
                 {
                     continue;
                 }
@@ -277,7 +277,7 @@ namespace Assets.Scripts.Components
         public void AcceptCurrentObjective(bool force)
         {
             var objective = CurrentlyAvailableObjective;
-            if (objective == null || objective.IsMet(gameObject) == true)
+            if (objective == null || objective.IsMet(gameObject, null) == true)
             {
                 return;
             }
@@ -308,7 +308,7 @@ namespace Assets.Scripts.Components
         private void ListenToEventsOnCurrentObjective()
         {
             ObjectiveAssetDefinition objective = CurrentlyAvailableObjective;
-            if ((objective != null) && (objective.UpdateOnEvent != GlobalEventType.kNone))
+            if ((objective != null) && (objective.UpdateOnEvent != GlobalEventType.kUnknown))
             {
                 CharacterSpecificObjective specificObjective = objective as CharacterSpecificObjective;
                 var listenInstanceId = specificObjective != null && specificObjective.ListenToEventOnCharacterOnly ?
@@ -363,7 +363,7 @@ namespace Assets.Scripts.Components
         {
             if (Services.IsShuttingDown == false)
             {
-                Services.Objectives.RemoveCharacterWithObjective(this);
+                Services.Objectives.RemoveCharacterWithObjective(this, null);
                 Services.Objectives.RemoveFromObjectiveQueue(this);
                 if (mAcceptedCurrentObjective == true && CurrentlyAvailableObjective is CharacterSpecificObjective specificObjective)
                 {

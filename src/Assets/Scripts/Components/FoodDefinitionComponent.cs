@@ -4,11 +4,8 @@ using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.HistoryTracker;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Trait;
-using Assets.Scripts.Events.ScriptedSequences;
-using Assets.Scripts.Gameplay;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.Tracking;
 using UnityEngine;
 
 

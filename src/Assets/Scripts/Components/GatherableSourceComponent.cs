@@ -1,11 +1,8 @@
 using System;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Assets.Scripts.Gameplay;
 using Assets.Scripts.Service;
-using Assets.Scripts.Components.Pickups;
 using Assets.Scripts.Components.HistoryTracker;
-using FluffyUnderware.DevTools.Extensions;
 using Assets.Scripts.HelperClasses;
 
 namespace Assets.Scripts.Components

@@ -1,6 +1,6 @@
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.UIService;
+using static Assets.Scripts.Service.UIService;
 using System;
 using UnityEngine;
 using static Assets.Scripts.Components.PlaceableObjectComponent;

@@ -7,7 +7,7 @@ using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Interactions;
-using Assets.Scripts.Interactions.AssetDefinitions.ChangeProfession;
+using static Assets.Scripts.Interactions.AssetDefinitions.ChangeProfession;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;

@@ -201,7 +201,7 @@ namespace Assets.Scripts.Components
 
         public string GetCatalogPath()
         {
-            CatalogReferenceComponent refComponent = Services.Catalog.GetCatalog(gameObject);
+            Catalog.CatalogInfo refComponent = Services.Catalog.GetCatalog(gameObject);
 
             return refComponent.AssetPath;
         }

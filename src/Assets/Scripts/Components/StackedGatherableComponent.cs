@@ -2,7 +2,6 @@ using Assets.Scripts.Components.Headlines;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.Tracking;
 using UnityEngine;
 
 namespace Assets.Scripts.Components

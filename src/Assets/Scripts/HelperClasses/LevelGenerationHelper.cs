@@ -1,7 +1,6 @@
 namespace Assets.Scripts.HelperClasses
 {
     using Assets.Scripts.Components;
-    using Assets.Scripts.LevelInitialization.LevelObjectGeneration;
     using UnityEngine;
 
     public class LevelGenerationHelper : MonoBehaviour

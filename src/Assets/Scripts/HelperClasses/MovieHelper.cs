@@ -1,16 +1,10 @@
 using System;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Catalog;
-using Assets.Scripts.Components.Quest.Conditions;
-using Assets.Scripts.Gameplay;
-using Assets.Scripts.Gameplay.Economy;
 using Assets.Scripts.LevelInitialization;
-using Assets.Scripts.LevelInitialization.ObjectPlacement;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.Quest.Core;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.Overworld;
 using DeltaDNA;
 using UnityEngine;
 using UnityEngine.Localization.Settings;

@@ -1,4 +1,3 @@
-using Assets.Scripts.GameStates;
 using UnityEngine;
 
 namespace Assets.Scripts.HelperClasses

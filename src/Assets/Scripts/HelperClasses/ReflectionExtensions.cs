@@ -1,4 +1,3 @@
-using Assets.Scripts.GameStates;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

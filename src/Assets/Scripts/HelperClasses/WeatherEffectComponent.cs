@@ -1,4 +1,3 @@
-using Assets.Scripts.GameStates;
 using Assets.Scripts.Service;
 using UnityEngine;
 

@@ -6,6 +6,7 @@ namespace Assets.Scripts.Interactions
         SHORT,
         MEDIUM,
         LONG,
-        REALLY_LONG
+        REALLY_LONG,
+        NONE
     }
 }

@@ -1,11 +1,9 @@
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Catalog;
-using Assets.Scripts.Components.DeJure;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Routing;
-using Assets.Scripts.Components.SettlementSimulation;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.HelperClasses;
@@ -627,7 +625,7 @@ namespace Assets.Scripts.Interactions
 				return false;
 			}
 			ReferenceListComponent orAddComponent = Target.GetOrAddComponent<ReferenceListComponent>();
-			if (orAddComponent.TryReserve(mDefinition.UseReserve, this))
+			if (orAddComponent.TryReserve(mDefinition.UseReserve, this, false))
 			{
 				mCurrentReferenceType = mDefinition.UseReserve;
 				return true;
@@ -673,7 +671,7 @@ namespace Assets.Scripts.Interactions
 					EquipmentRendererComponent component = Actor.GetComponent<EquipmentRendererComponent>();
 					if (component != null)
 					{
-						component.SetMainHandVisibility(show: false);
+						component.SetMainHandVisibility(isVisible: false);
 					}
 				}
 				break;

@@ -8,7 +8,6 @@ using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
-using Assets.Scripts.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -149,7 +148,7 @@ namespace Assets.Scripts.Interactions
 
             bool isAutonomous = (int)data.Priority <= (int)Interaction.InteractionPriority.AUTONOMY;
             bool isManual = data.Priority == Interaction.InteractionPriority.USER_DIRECTED;
-            if( isAutonomous && AllowAutonomousSetting == AutonomousAllowance.NEVER )
+            if( isAutonomous && AllowAutonomousSetting == AutonomousAllowance.Never )
             {
                 return InteractionTestResult.sGenericFalse;
             }
@@ -246,7 +245,7 @@ namespace Assets.Scripts.Interactions
             {
                 foreach( AllowedPosture posture in AllowedPostures )
                 {
-                    if( PostureType.STANDING != posture.PostureType || posture.Stipulation != PostureStipulation.REQUIRES)
+                    if( PostureType.STANDING != posture.PostureType || posture.Stipulation != PostureStipulation.NONE)
                     {
                         return false;
                     }
@@ -265,7 +264,7 @@ namespace Assets.Scripts.Interactions
 
             foreach( AllowedPosture posture in AllowedPostures )
             {
-                if (PostureType.STANDING == posture.PostureType && posture.Stipulation == PostureStipulation.REQUIRES )
+                if (PostureType.STANDING == posture.PostureType && posture.Stipulation == PostureStipulation.NONE )
                 {
                     return true;
                 }
@@ -391,7 +390,7 @@ namespace Assets.Scripts.Interactions
             }
 
             if (Services.Town.CurrentWorkDirective == TownManager.WorkDirective.TakeShelter && data.Target != null &&
-                !data.Actor.CanPerformActivity(ProfessionActivity.Fight) && TerrainService.GetNavMeshAreaTypeAtPos(data.Target.transform.position) == Utils.Utils.NavMeshAreas.Indoor)
+                !data.Actor.CanPerformActivity(ProfessionActivity.Fight) && TerrainService.GetNavMeshAreaTypeAtPos(data.Target.transform.position) == Utils.NavMeshAreas.Indoor)
             {
                 scoreFromInteraction *= GlobalGameData.Tuning.IndoorWhileShelteringMultiplier;
             }

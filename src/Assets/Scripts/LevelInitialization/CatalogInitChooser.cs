@@ -103,7 +103,7 @@ namespace Assets.Scripts.LevelInitialization
             {
                 foreach (var spawn in SpawnPoints)
                 {
-                    spawn.CatalogInfo.CreateNewObject(transform, spawn.Position, Quaternion.Euler(spawn.Rotation),preventAdditionalFrameLifeTime:true, addToManager:true);
+                    spawn.CatalogInfo.CreateNewObject(transform, spawn.Position, Quaternion.Euler(spawn.Rotation));
                 }
             }
         }

@@ -4,7 +4,7 @@ using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 using Assets.Scripts.Service.Persistence;
 using System;
 using TMPro;

@@ -2,9 +2,8 @@ using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
 using UnityEngine;
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Critters;
 using Assets.Scripts.Components.CharacterDescription;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 
 namespace Assets.Scripts.LevelInitialization
 {

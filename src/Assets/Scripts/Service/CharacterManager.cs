@@ -158,7 +158,7 @@ namespace Assets.Scripts.Service
 				SimpleCharacterDescription simpleCharacterDescription = factionChars.LoadedCharacterSet.GetDescription(id);
 				if (simpleCharacterDescription != null)
 				{
-					if (requiredRarity == SimpleCharacterDescription.Rarity.NONE ||
+					if (requiredRarity == SimpleCharacterDescription.Rarity.Unknown ||
 						(requiredRarity & simpleCharacterDescription.CharRarity) != 0)
 					{
 						if (requiredFlags == SimpleCharacterDescription.CharacterFlags.NONE || simpleCharacterDescription.HasFlag(requiredFlags))

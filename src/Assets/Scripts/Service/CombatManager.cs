@@ -3,7 +3,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Buff;
-using Assets.Scripts.Content;
 using Assets.Scripts.Service.Persistence;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -108,7 +107,7 @@ namespace Assets.Scripts.Service
             {
                 if (mAllSituations.ContainsKey(situationId))
                 {
-                    mAllSituations[situationId].RemoveMember(objectId);
+                    mAllSituations[situationId].RemoveMember(objectId, true);
                 }
                 else
                 {
@@ -166,12 +165,12 @@ namespace Assets.Scripts.Service
 
             if (member1SituationId != kInvalidSituationId && member2SituationId == kInvalidSituationId)
             {
-                mAllSituations[member1SituationId].AddMember(member2);
+                mAllSituations[member1SituationId].AddMember(member2, true);
                 resultingId = member1SituationId;
             }
             else if (member1SituationId == kInvalidSituationId && member2SituationId != kInvalidSituationId)
             {
-                mAllSituations[member2SituationId].AddMember(member1);
+                mAllSituations[member2SituationId].AddMember(member1, true);
                 resultingId = member2SituationId;
             }
             else if (member1SituationId != kInvalidSituationId && member2SituationId != kInvalidSituationId)
@@ -198,8 +197,8 @@ namespace Assets.Scripts.Service
                 if (memberClosestSituation1 != null && bestDistance <= DistanceToCombatSituationToAdd)
                 {
                     resultingId = memberClosestSituation1.Id;
-                    memberClosestSituation1.AddMember(member1);
-                    memberClosestSituation1.AddMember(member2);
+                    memberClosestSituation1.AddMember(member1, true);
+                    memberClosestSituation1.AddMember(member2, true);
                 }
                 else //no situation are close enough, we put them in a new situation
                 {
@@ -216,8 +215,8 @@ namespace Assets.Scripts.Service
             CombatSituation situation = CombatSituationCatalog.CreateNewObject(true).GetComponent<CombatSituation>();
             mNextSituationId++;
             situation.OnCreate(mNextSituationId);
-            situation.AddMember(member1);
-            situation.AddMember(member2);
+            situation.AddMember(member1, true);
+            situation.AddMember(member2, true);
             return situation.Id;
         }
 

@@ -4,6 +4,7 @@ using Assets.Scripts.Service.Events;
 using HighlightPlus;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
 
 namespace Assets.Scripts.Service
 {

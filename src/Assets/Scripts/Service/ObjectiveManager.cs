@@ -222,7 +222,7 @@ namespace Assets.Scripts.Service
             ListenToEvents();
 
             foreach (ObjectiveTracker obj in mObjectiveTrackers)
-                obj.Update(gameObject);
+                obj.Update(gameObject, null);
 
             CalculateAreAllObjectivesCompleted();
 
@@ -236,7 +236,7 @@ namespace Assets.Scripts.Service
         {
             foreach (ObjectiveTracker obj in mObjectiveTrackers)
             {
-                if (obj.Tuning.UpdateOnEvent != GlobalEventType.kNone)
+                if (obj.Tuning.UpdateOnEvent != GlobalEventType.kUnknown)
                     Services.EventsManager.AddListener(obj.Tuning.UpdateOnEvent, gameObject);
             }
         }
@@ -341,7 +341,7 @@ namespace Assets.Scripts.Service
                 Localization.LocalizeString(GoToLevelSelectText),
                 Localization.LocalizeString(StayAndPlayText));
 
-            Services.UI.ShowConfirmDialog(dialogData, showCancelButton:true);
+            Services.UI.ShowConfirmDialog(dialogData);
 
             mLevelCompletedDialogDelay = null;
         }

@@ -1,17 +1,12 @@
 using System.Collections.Generic;
 using Assets.Scripts.Components;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.PW.Library.Tools;
-using Assets.Scripts.Service.Analytics;
-using Assets.Scripts.Service.Lifecycles;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Helpers;
-using Assets.Scripts.UI.Managers.WorldSpaceText;
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.UI.Widgets.Icons;
 using Assets.Scripts.UI.Widgets.MiniMap;
 using Cinemachine;
 using ModelShark;
@@ -23,7 +18,6 @@ using UnityEngine.Profiling;
 using UObject = UnityEngine.Object;
 using UnityEngine.Assertions;
 using System;
-using PW.Audio;
 
 
 
@@ -537,7 +531,7 @@ namespace Assets.Scripts.Service
             ShowConfirmDialog(new GameOverDialog(description), true);
         }
 
-        private class GameOverDialog : Widgets.Dialog.ConfirmDialog.IController
+        private class GameOverDialog : UI.Widgets.Dialog.ConfirmDialog.IController
         {
             string mDescription;
 
@@ -567,7 +561,7 @@ namespace Assets.Scripts.Service
                 return Localization.LocalizeString(GlobalGameData.Tuning.GameOver);
             }
 
-            public void OnOptionButtonClicked(Widgets.Dialog.ConfirmDialog dialog, bool accepted)
+            public void OnOptionButtonClicked(UI.Widgets.Dialog.ConfirmDialog dialog, bool accepted)
             {
                 if (accepted)
                 {

@@ -1,7 +1,4 @@
-using Assets.Scripts.Characters;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Objects;
-using Assets.Scripts.Scenario;
 using UnityEngine;
 
 namespace Assets.Scripts.Service

@@ -1,5 +1,4 @@
 using Assets.Scripts.Components;
-using Assets.Scripts.Objects.Items;
 using Assets.Scripts.Service.Persistence;
 using System.Collections.Generic;
 using Unity.AI.Navigation;

@@ -4,6 +4,7 @@ using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
 using System;
 using UnityEngine;
+using Assets.Scripts.Components.Character;
 
 namespace Assets.Scripts.Components.Postures
 {

@@ -181,7 +181,7 @@ namespace Assets.Scripts.Components.Grouping
 
         public void Update()
         {
-            if(Services.DateTime.CurrentGameSpeed == TimeService.GameSpeed.Paused)
+            if(Services.DateTime.CurrentGameSpeed == DateTimeService.GameSpeed.Paused)
             {
                 //if game is not playing. stop being birds for a sec
                 return;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Components.Catalog;
-using Assets.Scripts.Components.Skills;
 
 namespace Assets.Scripts.Components.Interactions
 {

@@ -1,9 +1,8 @@
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Character;
 using Assets.Scripts.Components.Relationships;
-using Assets.Scripts.Components.Relationships.RelationshipTuning;
+using static Assets.Scripts.Components.Relationships.RelationshipTuning;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.GlobalGameDataInternal;
 using Assets.Scripts.Service.Persistence;
 using System;
 using System.Collections;
@@ -100,7 +99,7 @@ namespace Assets.Scripts.Components
 
         public void UpdateRelationship(GameObject b, RelationshipTuning.RelChangeType change, string fromSocial)
         {
-            if (change == RelationshipTuning.RelChangeType.None)
+            if (change == RelationshipTuning.RelChangeType.NoChange)
             {
                 return;
             }
@@ -198,7 +197,7 @@ namespace Assets.Scripts.Components
                     if (rel != null)
                     {
                         var relType = rel.RelType;
-                        if (relType <= RelationshipType.Enemy)
+                        if (relType <= RelationshipType.Adversary)
                         {
                             foundEnemy = true;
                         }

@@ -6,6 +6,7 @@ using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using UnityEngine;
+using Trait = Assets.Scripts.Components.Trait;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -15,6 +15,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Localization;
+using Trait = Assets.Scripts.Components.Trait;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.Components.Preconditions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Service;

@@ -2,7 +2,7 @@ using UnityEngine;
 using Assets.Scripts.Components;
 using Assets.Scripts.Service;
 using Assets.Scripts.Components.Scenarios;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
-using Assets.Scripts.Components.Preconditions;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.GlobalGameData;
+using static Assets.Scripts.Service.GlobalGameData;
 using System.Collections;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions

@@ -3,13 +3,12 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components.Farm;
-using Assets.Scripts.Components.Preconditions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
-using Assets.Scripts.Service.GlobalGameData;
 using System.Collections;
+using HistoryTracker = Assets.Scripts.Components.HistoryTracker;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -68,14 +67,14 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 					{
 						case GrowthPhaseType.GROWING:
 							farmDirtAnim = !isRaining && !farmDirt.IsDamaged
-								? LoopingAnimState.TendGrowingPlantsFirstHalf
-								: LoopingAnimState.TendGrowingPlantsSecondHalf;
+								? LoopingAnimState.TendPlants
+								: LoopingAnimState.TendPlants;
 							break;
 						case GrowthPhaseType.HARVESTABLE:
 						case GrowthPhaseType.WITHERED:
 							farmDirtAnim = !farmDirt.IsDamaged
-								? LoopingAnimState.TendGrownPlants
-								: LoopingAnimState.TendGrowingPlantsSecondHalf;
+								? LoopingAnimState.TendPlants
+								: LoopingAnimState.TendPlants;
 							break;
 					}
 

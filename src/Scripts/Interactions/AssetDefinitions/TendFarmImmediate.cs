@@ -1,7 +1,7 @@
 using UnityEngine;
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Preconditions;
 using Assets.Scripts.Service;
+using Assets.Scripts.Components.Farm;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -16,11 +16,11 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
       {
         foreach (var dirtPlot in component.DirtPlots)
         {
-          if (this.TendDef.Test(actor: actor, target: ((UnityEngine.Component) dirtPlot).gameObject))
+          if (this.TendDef.Test(actor: actor, target: ((UnityEngine.Component) dirtPlot).gameObject, isAutonomous: false))
           {
             InteractionData data = new InteractionData(actor: actor, target: ((UnityEngine.Component) dirtPlot).gameObject, priority: Interaction.InteractionPriority.USER_DIRECTED);
             bool queueAtBack = UnityEngine.Input.GetKey(key: KeyCode.LeftShift) || UnityEngine.Input.GetKey(key: KeyCode.RightShift);
-            this.TendDef.Queue(data: data, queueAtBack: !queueAtBack);
+            this.TendDef.Queue(data: data, cancelEqualOrLowerPriority: !queueAtBack);
             break;
           }
         }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Preconditions;
 using Assets.Scripts.Components.Equipment;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Stats;

@@ -3,7 +3,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Postures;
 using System.Collections;
 using Assets.Scripts.Animation;
-using Assets.Scripts.Components.Preconditions;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

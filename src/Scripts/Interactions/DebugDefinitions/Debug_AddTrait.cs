@@ -22,7 +22,7 @@ namespace Assets.Scripts.Interactions.DebugDefinitions
         {
             foreach (TraitType trait in newList)
             {
-                if( trait == TraitType.NONE )
+                if( trait == TraitType.Unknown )
                 {
                     continue;
                 }

@@ -11,7 +11,7 @@ namespace Assets.Scripts.Interactions.DebugDefinitions
 
         public override void RunImmediate(GameObject actor, GameObject target)
         {
-            Utils.Utils.DestroyObjectSafe( target );
+            Utils.DestroyObjectSafe( target );
         }
 
         public override bool Test(GameObject actor, GameObject target)

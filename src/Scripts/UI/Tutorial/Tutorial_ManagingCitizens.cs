@@ -136,7 +136,7 @@ namespace Assets.Scripts.UI.Tutorial {
             {
                 case Section.Applications:
                     AcceptNewCitizensTooltip.SetActive(true);
-                    Services.Town.UpdateTownApplicants(NumNewCitizens, NewCitizenRarity);
+                    Services.Town.UpdateTownApplicants(NumNewCitizens, NewCitizenRarity, false);
                     manager.Focus.FocusOnTransform(TownStatus.TownApplicantsButton.transform, CitizenApplicationFocusOffset, 150);
                     break;
                 case Section.SelectNewVillager:

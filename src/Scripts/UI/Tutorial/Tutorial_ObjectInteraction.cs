@@ -6,8 +6,6 @@ using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.UI.EventSounds;
-using Assets.Scripts.UI.Input;
 using Assets.Scripts.UI.Widgets;
 using Cinemachine;
 using System.Collections;

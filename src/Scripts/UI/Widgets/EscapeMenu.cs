@@ -2,7 +2,6 @@ using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
 using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.UI.Widgets.OKDialog;
 using TMPro;
 using UnityEngine.Localization;
 

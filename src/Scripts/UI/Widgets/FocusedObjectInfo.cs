@@ -1,7 +1,6 @@
 using Assets.Scripts.Components;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.UI.Screens.Gameplay;
 using Assets.Scripts.UI.Widgets.Abilities;
 using Assets.Scripts.UI.Widgets.InteractionQueue;
 using TMPro;
@@ -86,7 +85,7 @@ namespace Assets.Scripts.UI.Widgets
                         {
                             var message = Localization.LocalizeString(relationshipTypeData.MessageOnChange, focused, triggeringGameObject);
                             Services.Town.AddMessage(new TownManager.TownMessage(message, focused.GetObjectId(), 
-                                relationshipTypeData.RelType > 0 ? TownManager.TownMessage.MessageType.kFriend : TownManager.TownMessage.MessageType.kGrudge
+                                relationshipTypeData.RelType > 0 ? TownManager.TownMessage.MessageType.Positive : TownManager.TownMessage.MessageType.Negative
                             ), true);
                         }
                     }

@@ -4,7 +4,6 @@ using Assets.Scripts;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.UI.Dialogs;
 using Assets.Scripts.UI.Helpers;
 using DeltaDNA;
 using ModelShark;
@@ -14,7 +13,7 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.UI.Widgets
 {
@@ -188,7 +187,7 @@ namespace Assets.Scripts.UI.Widgets
 
     public void SetGameMode(int gameMode)
     {
-      mNewGameMode = (gameMode == 1) ? GameMode.Endless : GameMode.Campaign;
+      mNewGameMode = (gameMode == 1) ? GameMode.Sandbox : GameMode.Campaign;
     }
 
     public void OnNewGame(int difficultyLevel)
@@ -201,7 +200,7 @@ namespace Assets.Scripts.UI.Widgets
         GlobalGameData.Instance.BackUpScratchSave();
       }
 
-      GameDifficulty gameDifficulty = (difficultyLevel == 0) ? GameDifficulty.EASY : GameDifficulty.NORMAL;
+      GameDifficulty gameDifficulty = (difficultyLevel == 0) ? GameDifficulty.Easy : GameDifficulty.Normal;
 
       GlobalGameData.Instance.StartNewGame(mNewGameMode, gameDifficulty);
 

@@ -1,6 +1,5 @@
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Content;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
 using System;

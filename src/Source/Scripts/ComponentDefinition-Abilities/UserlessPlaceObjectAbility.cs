@@ -2,10 +2,10 @@ using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.PlaceableObject;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Content;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.StateMachine;
 using UnityEngine;
+using StateMachine = Assets.Scripts.UI.StateMachine;
 
 namespace Assets.Scripts.Components.Abilities.AssetDefinitions
 {
@@ -29,7 +29,7 @@ namespace Assets.Scripts.Components.Abilities.AssetDefinitions
     {
       if (Services.Town.Debug_LearnAllAbilities)
         return true;
-      if (!this.TownMeetsProfRequirements() || GlobalGameData.Instance.CurrentSaveMetaData.Mode == GameMode.Campaign && this.RequiredCampaignLevel > 0 && Services.Persistence.LevelIndex < this.RequiredCampaignLevel || this.TraitRequestReward != Trait.TraitType.NONE && !GlobalGameData.Instance.CharactersData.IsUnlocked(this.AssetPath))
+      if (!this.TownMeetsProfRequirements() || GlobalGameData.Instance.CurrentSaveMetaData.Mode == GameMode.Campaign && this.RequiredCampaignLevel > 0 && Services.Persistence.LevelIndex < this.RequiredCampaignLevel || this.TraitRequestReward != Trait.TraitType.Unknown && !GlobalGameData.Instance.CharactersData.IsUnlocked(this.AssetPath))
         return false;
       return true;
     }

@@ -5,7 +5,7 @@ using Assets.Scripts.Service;
 using Assets.Scripts.Service.DateTime;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;
@@ -79,7 +79,7 @@ namespace Assets.Scripts.Components.Spawner
               !Services.FogOfWar.IsInCompleteFog(bear.transform.position))
           {
             long currentTime = Services.DateTime.GameTicksElapsed;
-            if (mLastBearWarningTime + (long)(WarningCooldownHours * TimeConstantsInMilliseconds.kMillisecondsInHour) < currentTime)
+            if (mLastBearWarningTime + (long)(WarningCooldownHours * TimeConstants.kMillisecondsPerHour) < currentTime)
             {
               mLastBearWarningTime = currentTime;
               

@@ -4,7 +4,7 @@ using Assets.Scripts.Interactions;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.Localization;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.Components.Interaction;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.HelperClasses;

@@ -32,7 +32,7 @@ namespace Assets.Scripts.LevelInitialization
 
         private void Awake()
         {
-            if ((RequiredGameDifficulty & Services.GlobalGameData.Instance.CurrentSaveMetaData.Difficulty) != GameDifficulty.None)
+            if ((RequiredGameDifficulty & GlobalGameData.Instance.CurrentSaveMetaData.Difficulty) != GameDifficulty.None)
             {
                 return;
             }

@@ -284,7 +284,7 @@ namespace Assets.Scripts.Components
             }
             
             Interaction current = mInteractionQueue.CurrentVisibleInteraction;
-            if (current != null && current.Priority >= Interaction.InteractionPriority.AUTONOMY_INTERACTION)
+            if (current != null && current.Priority >= Interaction.InteractionPriority.AUTONOMY)
             {
                 IRunAutonomyPing autonomyPingObject = current as IRunAutonomyPing;
                 if (autonomyPingObject == null || autonomyPingObject.ShouldRunAutonomyPing() == false)

@@ -116,7 +116,7 @@ namespace Assets.Scripts.Components.Buff
                 }
             }
 
-            if (ExclusiveWithImmunity != BuffGrantedImmunities.None)
+            if (ExclusiveWithImmunity != BuffGrantedImmunities.NONE)
             {
                 if (owner.HasImmunity(ExclusiveWithImmunity))
                 {
@@ -131,8 +131,8 @@ namespace Assets.Scripts.Components.Buff
         {
             switch (Alignment)
             {
-                case BuffAlignment.Negative:
-                case BuffAlignment.VeryNegative:
+                case BuffAlignment.NEGATIVE:
+                case BuffAlignment.WARNING:
                     return true;
                 case BuffAlignment.AUTO_CALCULATE:
                     int netStatValue = GetNetAppliedStats();

@@ -1,8 +1,5 @@
-using Assets.Scripts.Components.HighlightPlus;
 using Assets.Scripts.Components.PlaceableObject;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.Town;
-using Assets.Scripts.Shared;
 using FoW;
 using UnityEngine;
 using UnityEngine.AI;
@@ -136,7 +133,7 @@ namespace Assets.Scripts.Components.Building
         public void TryUnparentFromSlot()
         {
             Transform decorationParent = transform.parent;
-            if (mParentSlot != SlotComponent.SlotName.None && decorationParent != null)
+            if (mParentSlot != SlotComponent.SlotName.UNKNOWN && decorationParent != null)
             {
                 SlotComponent parentSlotComponent = transform.parent.GetComponent<SlotComponent>();
                 if (parentSlotComponent != null)
@@ -148,7 +145,7 @@ namespace Assets.Scripts.Components.Building
 
         public bool IsParentedToDecoSlot()
         {
-            return mParentSlot != SlotComponent.SlotName.None && transform.parent != null;
+            return mParentSlot != SlotComponent.SlotName.UNKNOWN && transform.parent != null;
         }
 
         private void OnDestroy()

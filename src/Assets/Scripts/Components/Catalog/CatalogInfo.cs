@@ -1,13 +1,10 @@
 using Assets.Scripts.Components.Equipment;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Levels;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.ECS;
 using Assets.Scripts.Service.Persistence;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Localization;
-using PathFind;
 namespace Assets.Scripts.Components.Catalog
 {
     using Assets.Scripts.Components.Tuning;

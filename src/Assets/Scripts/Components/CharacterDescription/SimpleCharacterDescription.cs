@@ -4,7 +4,6 @@ using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.Services;
 using UnityEngine;
 
 namespace Assets.Scripts.Components.CharacterDescription

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.AutonomySchedulerService;
+using static Assets.Scripts.Service.AutonomySchedulerService;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using Assets.Scripts.Components.Professions;
 using UnityEngine;
 using UnityEngine.Localization;

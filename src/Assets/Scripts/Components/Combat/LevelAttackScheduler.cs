@@ -4,7 +4,6 @@ using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,6 +1,6 @@
 using Assets.Scripts.Components.Character;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -6,7 +6,7 @@ using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.Localization;
 

@@ -1,16 +1,6 @@
-using Assets.Scripts.Actions.Results;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Gameplay;
-using Assets.Scripts.Gameplay.Interaction;
-using Assets.Scripts.Gameplay.Objects.Items;
-using Assets.Scripts.Interactions.Motives.Assets;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.FMOD;
-using Assets.Scripts.Service.LevelManagement;
-using Assets.Scripts.Service.Networking;
-using Assets.Scripts.Service.ObjectManagement;
-using Assets.Scripts.Tasks;
 using UnityEngine;
 namespace Assets.Scripts.Components.DebugItems
 {
@@ -37,7 +27,7 @@ namespace Assets.Scripts.Components.DebugItems
 			var prof = gameObject.GetComponent<CharacterInstanceComponent>().Profession;
 			if (prof != null)
 			{
-				prof.DebugForceLevelUp();
+				prof.DebugForceLevelUp(false);
 			}
 		}
 	}

@@ -3,9 +3,6 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 using Assets.Scripts.Service;
 using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Gameplay;
-using Assets.Scripts.Gameplay.DisplayCabinet;
-using Assets.Scripts.Service.FMOD;
 using Assets.Scripts.Components.Buff;
 
 namespace Assets.Scripts.Components.Equipment

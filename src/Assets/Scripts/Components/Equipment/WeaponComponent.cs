@@ -2,8 +2,6 @@ using Assets.Scripts.Animation;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
-using Assets.Scripts.Gameplay;
-using Assets.Scripts.Gameplay.Pooling;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
 using System;
@@ -133,7 +131,7 @@ namespace Assets.Scripts.Components.Equipment
 				bool isMagical = weaponTuning.RangeType == WeaponRangeType.MAGIC;
 				float armor = isMagical ? 0.0f : targetStats.GetStatValue(StatType.ARMOR);
 				float attackValue = GetBaseAttackValue(actorStats, isMagical);
-				float flatValue = actorStats.GetStatValue(isMagical ? StatType.MAGIC_DAMAGE : StatType.DAMAGE);
+				float flatValue = actorStats.GetStatValue(isMagical ? StatType.MAGICAL_DAMAGE_BONUS : StatType.PHYSICAL_DAMAGE_BONUS);
 				attackValue += flatValue;
 
 				if(targetCharComp != null && TraitComponent.HasTrait(target, Trait.TraitType.Brutish))

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using FoW;
-using FluffyUnderware.DevTools.Extensions;
 using UnityEngine;
 using Assets.Scripts.Service;
-using Assets.Scripts.Gameplay;
 using Assets.Scripts.Components.Catalog;
 
 namespace Assets.Scripts.Components.Farm

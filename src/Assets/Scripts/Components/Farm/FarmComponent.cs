@@ -8,10 +8,10 @@ using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Widgets;
-using FluffyUnderware.DevTools.Extensions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Random = UnityEngine.Random;
+using StateMachine = Assets.Scripts.UI.StateMachine;
 
 namespace Assets.Scripts.Components.Farm
 {

@@ -90,7 +90,7 @@ namespace Assets.Scripts.Components.Farm
 			var phase = mSelectedCrop.GetGrowthPhaseData(mCurrentGrowthPhase);
 
 			if (phase == null ||
-				(phase.PhaseType != GrowthPhaseType.HEALTHY && phase.PhaseType != GrowthPhaseType.HARVESTABLE))
+				(phase.PhaseType != GrowthPhaseType.GROWING && phase.PhaseType != GrowthPhaseType.HARVESTABLE))
 			{
 				return false;
 			}
@@ -178,7 +178,7 @@ namespace Assets.Scripts.Components.Farm
 			{
 				if (!isDamaged)
 				{
-					var newStacked = mSelectedCrop.CropCatalog.CreateNewObject(null, transform.position, transform.rotation, inRoomGroup: true);
+					var newStacked = mSelectedCrop.CropCatalog.CreateNewObject(null, transform.position, transform.rotation);
 					var newFoodcomp = newStacked.GetComponent<StackedGatherableComponent>();
 					if (newFoodcomp != null)
 						newFoodcomp.ChangeStacks(mSelectedCrop.FoodStacksPerCrop - 1);

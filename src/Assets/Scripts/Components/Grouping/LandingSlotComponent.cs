@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.Networking;
 using UnityEngine;
 namespace Assets.Scripts.Components.Grouping
 {

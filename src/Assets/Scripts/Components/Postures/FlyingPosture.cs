@@ -1,7 +1,5 @@
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Components.Navigation;
-using Assets.Scripts.Components.Navigation.Flock;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service.Persistence;
 using UnityEngine;

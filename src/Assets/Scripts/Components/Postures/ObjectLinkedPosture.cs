@@ -3,7 +3,6 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.Reservations;
 using System;
 using UnityEngine;
 
@@ -14,7 +13,7 @@ namespace Assets.Scripts.Components.Postures
     order = 1)]
     public class ObjectLinkedPostureAssetDefinition : PostureAssetDefinition
     {
-        public SlotComponent.SlotName AttachmentSlotName = SlotComponent.SlotName.None;
+        public SlotComponent.SlotName AttachmentSlotName = SlotComponent.SlotName.UNKNOWN;
     }
 
     [PersistedClass]

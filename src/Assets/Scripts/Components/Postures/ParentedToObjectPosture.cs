@@ -12,7 +12,7 @@ namespace Assets.Scripts.Components.Postures
         const float kMaxDistanceFromSlotNavTest = 2f;
 
         Vector3 mEnterPosition = Vector3.zero;
-        SlotComponent.SlotName mContainmentSlot = SlotComponent.SlotName.None;
+        SlotComponent.SlotName mContainmentSlot = SlotComponent.SlotName.UNKNOWN;
 
         ReferenceListComponent.ReferenceType mRefType = ReferenceListComponent.ReferenceType.RESERVED_SINGLE;
 
@@ -39,12 +39,12 @@ namespace Assets.Scripts.Components.Postures
             NavMeshAgent navmesh = actor.GetComponent<NavMeshAgent>();
             navmesh.enabled = false;
 
-            if (mContainmentSlot != SlotComponent.SlotName.None)
+            if (mContainmentSlot != SlotComponent.SlotName.UNKNOWN)
             {
                 SlotComponent slots = linkedObject.GetComponent<SlotComponent>();
                 if (slots != null)
                 {
-                    Tuple<Vector3, Quaternion> slot = slots.GetSlot(mContainmentSlot);
+                    SlotComponent.Slot slot = slots.GetSlot(mContainmentSlot);
                     if (slot != null)
                     {
                         actor.transform.position = slots.GetSlotWorldPosition(mContainmentSlot);

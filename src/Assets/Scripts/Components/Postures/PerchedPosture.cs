@@ -1,6 +1,5 @@
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Grouping;
-using Assets.Scripts.Components.Navigation;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
@@ -14,7 +13,7 @@ namespace Assets.Scripts.Components.Postures
     {
         const float kMaxDistanceFromSlotNavTest = 2f;
 
-        SlotComponent.SlotName mContainmentSlot = SlotComponent.SlotName.None;
+        SlotComponent.SlotName mContainmentSlot = SlotComponent.SlotName.UNKNOWN;
         ReferenceListComponent.ReferenceType mRefType = ReferenceListComponent.ReferenceType.RESERVED_SINGLE;
 
         protected override ReferenceListComponent.ReferenceType RefType { get { return mRefType; } }

@@ -98,7 +98,7 @@ namespace Assets.Scripts.Components.Postures
 
             // Determine the positivity/negativity of the social and update the relationship, and determine
             // the overall feedback to the actor based on the overall status of the conversation
-            if (relChange < RelationshipTuning.RelChangeType.Normal)
+            if (relChange < RelationshipTuning.RelChangeType.NoChange)
             {
                 --mPositivity;
             }

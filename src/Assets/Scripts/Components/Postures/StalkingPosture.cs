@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Assets.Scripts.Components.Postures
 {
+    using Interactions = Assets.Scripts.Interactions;
     [PersistedClass]
     public class StalkingPosture : Posture, Assets.Scripts.Components.Combat.IPreventAggroPosture
     {
@@ -48,7 +49,7 @@ namespace Assets.Scripts.Components.Postures
 
             if (profession != null)
             {
-                if (profession.CurrentProfessionTuning.GoHereWalkStyle != ProfessionWalkStyle.NORMAL)
+                if (profession.CurrentProfessionTuning.GoHereWalkStyle != RoutingComponent.WalkStyle.Walk)
                 {
                     return profession.CurrentProfessionTuning.AlwaysDisplayHandEquipment;
                 }

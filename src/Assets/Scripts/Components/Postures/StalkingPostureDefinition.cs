@@ -1,5 +1,5 @@
 using Assets.Scripts.Components.Buff;
-using Assets.Scripts.Service.ThumbnailService;
+using static Assets.Scripts.Service.ThumbnailService;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -11,7 +11,7 @@ using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Components.Catalog;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 
 namespace Assets.Scripts.Components.Professions
 {

@@ -1,7 +1,7 @@
 using System;
 using Assets.Scripts.Service;
 using UnityEngine;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 
 namespace Assets.Scripts.Components.Professions
 {
@@ -46,7 +46,7 @@ namespace Assets.Scripts.Components.Professions
         {
             var profComp = actor.GetComponent<CharacterInstanceComponent>().Profession;
             var statisticComp = actor.GetComponent<CharacterInstanceComponent>().Traits;
-            if (ProfType != ProfessionType.UNSET && ProfType != profComp.CurrentProfessionType)
+            if (ProfType != ProfessionType.None && ProfType != profComp.CurrentProfessionType)
                 return false;
             if (RequiredLevel > profComp.Level)
                 return false;

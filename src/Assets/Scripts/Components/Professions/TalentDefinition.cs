@@ -6,7 +6,6 @@ using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Service.FactionManager;
 using UnityEngine.Localization;
 
 namespace Assets.Scripts.Components.Professions
@@ -35,7 +34,7 @@ namespace Assets.Scripts.Components.Professions
         public ProfessionActivity AddedActivities;
         public string GetLocalizedName()
         {
-            if (StatModification.Type != StatType.None)
+            if (StatModification.Type != StatType.UNDEFINED)
             {
                 StatUIInfo stat = GlobalGameData.Tuning.GetStatUIInfo(StatModification.Type);
                 return Localization.LocalizeString(Name, Localization.LocalizeString(stat.Name), StatModification.Value);
@@ -45,7 +44,7 @@ namespace Assets.Scripts.Components.Professions
 
         public string GetLocalizedDescription()
         {
-            if (StatModification.Type != StatType.None)
+            if (StatModification.Type != StatType.UNDEFINED)
             {
                 StatUIInfo stat = GlobalGameData.Tuning.GetStatUIInfo(StatModification.Type);
                 return Localization.LocalizeString(Description, Localization.LocalizeString(stat.Name), StatModification.Value);
@@ -99,7 +98,7 @@ namespace Assets.Scripts.Components.Professions
                 abilityHolder.AddAbilitiesList(AddedAbilities);
             }
 
-            if (StatModification.Type != StatType.None)
+            if (StatModification.Type != StatType.UNDEFINED)
             {
                 StatModifier mod = owner.GetStatModifierIfExists(AssetPath);
                 if (mod == null)

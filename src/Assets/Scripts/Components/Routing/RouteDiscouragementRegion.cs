@@ -1,8 +1,8 @@
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.AutonomySchedulerService;
+using static Assets.Scripts.Service.AutonomySchedulerService;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.Components.Routing
 {

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.Components.Routing
 {

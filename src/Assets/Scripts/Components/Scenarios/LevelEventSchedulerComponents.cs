@@ -1,11 +1,10 @@
 using Scenario = Assets.Scripts.Components.Combat.Scenario;
-using Assets.Scripts.Events.ScenarioEvents;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.ScenarioManager;
+using static Assets.Scripts.Service.ScenarioManager;
 using System;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service.DateTime;

@@ -4,23 +4,16 @@ using System.Collections.Generic;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Combat;
-using Assets.Scripts.Components.Npc;
 using Assets.Scripts.Components.Scenarios;
-using Assets.Scripts.Components.Tokens;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Ftue;
-using Assets.Scripts.Gameplay;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.CharacterManager;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 using Assets.Scripts.Service.Objectives;
 using Assets.Scripts.Service.Objectives.Definitions;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.ScenarioManager;
-using Assets.Scripts.Service.TownManager;
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets.Dialog;
 using UnityEngine;
@@ -206,7 +199,7 @@ namespace Assets.Scripts.Components.Scenarios {
     }
 
     public bool OnOptionButtonClicked(CharacterSpeechDialog dialog, ButtonOptionType option) {
-      if (option == ButtonOptionType.DISMISS) {
+      if (option == ButtonOptionType.CLOSE) {
         return true;
       }
 

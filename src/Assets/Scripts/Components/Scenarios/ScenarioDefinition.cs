@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Assets.Scripts.Components.Motives;
-using Assets.Scripts.Components.Npc;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Serialization;
@@ -65,7 +64,7 @@ namespace Assets.Scripts.Components.Scenarios {
     public virtual bool IsAvailable(ScenarioTestData testData) {
       // If this scenario is not valid for the current game difficulty setting, then it's not available
       if ((RequiredGameDifficulty &
-           GlobalGameData.Instance.CurrentSaveMetaData.Difficulty) == GameDifficulty.Off) {
+           GlobalGameData.Instance.CurrentSaveMetaData.Difficulty) == GameDifficulty.None) {
         return false;
       }
 

@@ -1,4 +1,4 @@
-using Assets.Scripts.Service.ScenarioManager;
+using static Assets.Scripts.Service.ScenarioManager;
 using UnityEngine;
 
 namespace Assets.Scripts.Components.Scenarios {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.ScenarioManager;
+using static Assets.Scripts.Service.ScenarioManager;
 using UnityEngine;
 
 namespace Assets.Scripts.Components.Scenarios {

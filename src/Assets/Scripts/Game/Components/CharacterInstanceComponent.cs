@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.Audio.Event;
 using Assets.Scripts.Components.Character;
 using Assets.Scripts.HelperClasses;
-using Assets.Scripts.Levels;
-using Assets.Scripts.RendererAndExporter;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.AutonomySchedulerService;
+using static Assets.Scripts.Service.AutonomySchedulerService;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.UI;
-using Assets.Scripts.Service.UI.PropertyControllers;
 using UnityEngine;
 using UnityEngine.AI;
 

@@ -5,7 +5,6 @@ using Assets.Scripts.Components.Autonomy;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.AmbientLife;
 using UnityEngine;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions

@@ -8,6 +8,7 @@ using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using UnityEngine;
+using Trait = Assets.Scripts.Components.Trait;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -7,6 +7,7 @@ using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using UnityEngine;
+using Trait = Assets.Scripts.Components.Trait;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -4,11 +4,15 @@ using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Equipment;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Postures;
-using Assets.Scripts.Components.RoutingComponent;
+using static Assets.Scripts.Components.RoutingComponent;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
 using UnityEngine;
 using UnityEngine.Localization;
+using Trait = Assets.Scripts.Components.Trait;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
+using HistoryTracker = Assets.Scripts.Components.HistoryTracker;
+using Professions = Assets.Scripts.Components.Professions;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -141,7 +145,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
         position = target.transform.position;
         if ((double) Vector3.Distance(position, actor.transform.position) > (double) this.AutonomyDistanceLimit)
           return false;
-        if ((double) Mathf.Abs(position.y - actor.transform.position.y) > (double) Combat_Attack.AutonomyYDifferenceLimit)
+        if ((double) Mathf.Abs(position.y - actor.transform.position.y) > (double) this.AutonomyYDifferenceLimit)
         {
           WeaponComponent weapon = EquipmentRendererComponent.GetWeapon(actor);
           if (((Object) weapon == (Object) null || !weapon.Tuning.HasRangedAttackDistance())
@@ -402,7 +406,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
       {
         if (this.mTargetWillDie)
           return true;
-        Interaction.InteractionPriority interactionPriority = this.mTargetWillRun ? Interaction.InteractionPriority.RUN_AWAY_OVERRIDE : Interaction.InteractionPriority.RESPOND_COMBAT_ATTACK;
+        Interaction.InteractionPriority interactionPriority = this.mTargetWillRun ? Interaction.InteractionPriority.FORCED : Interaction.InteractionPriority.COMBAT_NONCRITICAL;
         if ((Object) this.mTargetInteractionQueue != (Object) null 
             && this.mTargetInteractionQueue.CurrentVisibleInteraction != null)
         {

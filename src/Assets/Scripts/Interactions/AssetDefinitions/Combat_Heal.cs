@@ -1,7 +1,7 @@
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Motives;
-using Assets.Scripts.Components.RoutingComponent;
+using static Assets.Scripts.Components.RoutingComponent;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Service;
 using UnityEngine;

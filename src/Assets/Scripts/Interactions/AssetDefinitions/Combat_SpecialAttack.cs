@@ -15,6 +15,8 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
     using Assets.Scripts.UI.Helpers;
     using UnityEngine;
     using Object = UnityEngine.Object;
+    using HistoryTracker = Assets.Scripts.Components.HistoryTracker;
+    using Trait = Assets.Scripts.Components.Trait;
 
     [Serializable]
     public class Combat_SpecialAttack : CombatInteractionA

@@ -9,6 +9,7 @@ using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
 using UnityEngine;
+using HistoryTracker = Assets.Scripts.Components.HistoryTracker;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -5,7 +5,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.Localization;
 

@@ -8,6 +8,7 @@ using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using UnityEngine;
+using HistoryTracker = Assets.Scripts.Components.HistoryTracker;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

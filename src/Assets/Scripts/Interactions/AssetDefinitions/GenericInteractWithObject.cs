@@ -69,21 +69,21 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 if (HasAnyExitReason)
                     yield break;
 
-                if(def.BroadcastedEvent != BroadcastEventType.UNDEFINED)
+                if(def.BroadcastedEvent != BroadcastEventType.Unknown)
                 {
                     BroadcastReceiverComponent.BroadcastEvent(def.BroadcastedEvent, Actor, def.BroadcastRadius);
                 }
 
-                if(def.SpecialTrait != TraitType.UNDEFINED && mActorTraitComponent != null && mActorTraitComponent.HasTrait(def.SpecialTrait) && def.SpecialAnim != LoopingAnimState.UNDEFINED)
+                if(def.SpecialTrait != TraitType.Unknown && mActorTraitComponent != null && mActorTraitComponent.HasTrait(def.SpecialTrait) && def.SpecialAnim != LoopingAnimState.None)
                 {
                     yield return DoLoop(def.SpecialLoopMins, ExitReason.DEFAULT, null, def.SpecialAnim);
                 }
-                else if (def.LoopingAnim != LoopingAnimState.UNDEFINED)
+                else if (def.LoopingAnim != LoopingAnimState.None)
                     yield return DoLoop(def.LoopMins, ExitReason.DEFAULT, null, def.LoopingAnim);
                 else
                     yield return PlayAnimation(def.OneshotAnim);
 
-                if (def.SpecialTrait != TraitType.UNDEFINED && mActorTraitComponent != null && mActorTraitComponent.HasTrait(def.SpecialTrait) && def.SpecialBuff != null)
+                if (def.SpecialTrait != TraitType.Unknown && mActorTraitComponent != null && mActorTraitComponent.HasTrait(def.SpecialTrait) && def.SpecialBuff != null)
                 {
                     mActorBuffComponent.AddBuff(def.SpecialBuff);
                 }

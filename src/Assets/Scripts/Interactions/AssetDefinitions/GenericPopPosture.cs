@@ -28,14 +28,14 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 {
                     AddAnimationCallback(def.WaitForAnimEvent, PopPosture);
 
-                    mAnimator.SetInteger("Posture", (int)PostureComponent.PostureType.STAND);
+                    mAnimator.SetInteger("Posture", (int)Components.Postures.PostureType.STANDING);
                     if (def.WaitForAnimCallback)
                         yield return WaitForAnimCallback();
                     ClearAllAnimCallbacks();
                 }
                 else
                 {
-                    AddAnimationCallback(AnimationEventId.ENTERED_MAIN_STATE);
+                    AddAnimationCallback(AnimationEventId.ENTERED_MAIN_STATE, null);
 
                     PopPosture(AnimationEventId.UNKNOWN);
                     if (def.WaitForAnimCallback)

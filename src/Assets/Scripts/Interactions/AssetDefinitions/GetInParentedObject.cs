@@ -21,13 +21,13 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
         public override bool ProvidesPosture(AllowedPosture requiredPosture)
         {
-            if (ProvidedPosture.PostureType == PostureComponent.PostureType.UNKNOWN)
+            if (ProvidedPosture.PostureType == PostureType.NONE)
                 return false;
 
             if (ProvidedPosture.PostureType != requiredPosture.PostureType)
                 return false;
 
-            if (requiredPosture.Stipulation == AllowedPosture.PostureStipulation.Any)
+            if (requiredPosture.Stipulation == PostureStipulation.NONE)
                 return true;
 
             return ProvidedPosture.Stipulation == requiredPosture.Stipulation;
@@ -84,7 +84,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 PostureComponent postureComponent = Actor.GetComponent<PostureComponent>();
                 mPostureDef = postureComponent.GetDefForPosture(def.ProvidedPosture.PostureType) as ObjectLinkedPostureAssetDefinition;
 
-                if (def.PostureAnimatorEnterState != OneShotAnimState.UNDEFINED && mPostureDef.ReplacementAnimatorController != null)
+                if (def.PostureAnimatorEnterState != OneShotAnimState.None && mPostureDef.ReplacementAnimatorController != null)
                 {
                     mAnimator.runtimeAnimatorController = mPostureDef.ReplacementAnimatorController;
                     if (supportsMirroredSlots)

@@ -89,14 +89,14 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     AddAnimationCallback(mirroredSlot ? def.WaitForAnimEventMirrored : def.WaitForAnimEvent, PopPosture);
 
                     SetAnimBool("IsMirrored", mirroredSlot);
-                    mAnimator.SetInteger("Posture", (int)PostureComponent.PostureType.STAND);
+                    mAnimator.SetInteger("Posture", (int)PostureType.STANDING);
                     yield return WaitForAnimCallback();
                     ClearAllAnimCallbacks();
-                    AddAnimationCallback(AnimationEventId.ENTERED_MAIN_STATE);
+                    AddAnimationCallback(AnimationEventId.ENTERED_MAIN_STATE, null);
                 }
                 else
                 {
-                    AddAnimationCallback(AnimationEventId.ENTERED_MAIN_STATE);
+                    AddAnimationCallback(AnimationEventId.ENTERED_MAIN_STATE, null);
 
                     PopPosture(AnimationEventId.UNKNOWN);
                 }

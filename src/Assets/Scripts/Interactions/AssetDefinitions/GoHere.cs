@@ -89,7 +89,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 if (postureComp != null)
                 {
                     RoutingComponent.WalkStyle postureWalkStyle = postureComp.CurrentPosture.GetGoHereWalkStyle();
-                    if (postureWalkStyle != RoutingComponent.WalkStyle.UNDEFINED)
+                    if (postureWalkStyle != RoutingComponent.WalkStyle.ChooseBest)
                     {
                         RequestWalkStyle(postureWalkStyle);
                     }

@@ -47,7 +47,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 ScenarioManager.IScenarioScheduler scheduler = Services.Scenarios.GetScheduler(Actor);
                 scheduler?.TryTriggerScenarioMessage(Actor);
 
-                if (def.ReactionToPlay != OneShotAnimState.UNDEFINED)
+                if (def.ReactionToPlay != OneShotAnimState.None)
                 {
                     yield return PlayAnimation(def.ReactionToPlay);
                 }

@@ -1,6 +1,7 @@
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using UnityEngine;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

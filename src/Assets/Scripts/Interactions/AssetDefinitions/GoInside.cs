@@ -4,7 +4,7 @@ using Assets.Scripts.Service;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -6,7 +6,7 @@ using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using System.Collections;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

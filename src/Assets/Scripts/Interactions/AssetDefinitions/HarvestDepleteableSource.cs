@@ -10,7 +10,7 @@ using Assets.Scripts.Service;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -180,7 +180,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
                 GameObject target = Target;
                 Vector3 lootDropPosition = target.transform.position;
-                if (harvestDef.DropLootSlot != SlotComponent.SlotName.NONE)
+                if (harvestDef.DropLootSlot != SlotComponent.SlotName.UNKNOWN)
                 {
                     SlotComponent slots = Target.GetComponent<SlotComponent>();
                     lootDropPosition = slots.GetSlotWorldPosition(harvestDef.DropLootSlot);
@@ -257,7 +257,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
                 if (firstInstantiated != null)
                 {
-                    TryPushAsContinuation(Services.GlobalGameData.Tuning.GatherItemInteraction2, firstInstantiated, Data.Priority);
+                    TryPushAsContinuation(GlobalGameData.Tuning.GatherItemInteraction2, firstInstantiated, Data.Priority);
                 }
             }
         }

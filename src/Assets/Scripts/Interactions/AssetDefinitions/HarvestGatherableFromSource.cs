@@ -9,7 +9,7 @@ using Assets.Scripts.Service;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -261,7 +261,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 // If we did not schedule this, then push the continuation
                 if (!scheduledNextHarvest && firstInstantiated != null)
                 {
-                    TryPushAsContinuation(Services.GlobalGameData.Tuning.GatherItemInteraction2, firstInstantiated, Data.Priority);
+                    TryPushAsContinuation(GlobalGameData.Tuning.GatherItemInteraction2, firstInstantiated, Data.Priority);
                 }
             }
 

@@ -67,7 +67,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 }
 
                 // Can't interrupt work or cooking
-                if (Utils.GetRunningInteractionPriority(target) > Interaction.InteractionPriority.AUTONOMOUS_AND_CONTINUATION)
+                if (Utils.GetRunningInteractionPriority(target) > Interaction.InteractionPriority.AUTONOMOUS_CONTINUATION)
                 {
                     return false;
                 }
@@ -101,7 +101,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 {
                     CarryPosture.PickUpCarryTarget(Actor, instLoot);
                     // Queue up the gather interaction.
-                    TryPushAsContinuation(Services.GlobalGameData.Tuning.GatherItemInteraction2, instLoot, Data.Priority);
+                    TryPushAsContinuation(GlobalGameData.Tuning.GatherItemInteraction2, instLoot, Data.Priority);
                 }
             }
 
@@ -112,7 +112,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
             public override bool IsTargetStillValid(GameObject actor, GameObject target)
             {
-                if (Priority >= Interaction.InteractionPriority.MANUAL)
+                if (Priority >= Interaction.InteractionPriority.USER_DIRECTED)
                 {
                     // Manual overrides everything.
                     return Utils.GetRunningInteractionPriority(target) <= Priority;
@@ -127,7 +127,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 }
 
                 // Can't interrupt work or cooking
-                if (!(Utils.CanBeInterruptedForSocials(target) && Utils.GetRunningInteractionPriority(target) <= Interaction.InteractionPriority.AUTONOMOUS_AND_CONTINUATION))
+                if (!(Utils.CanBeInterruptedForSocials(target) && Utils.GetRunningInteractionPriority(target) <= Interaction.InteractionPriority.AUTONOMOUS_CONTINUATION))
                 {
                     return false;
                 }

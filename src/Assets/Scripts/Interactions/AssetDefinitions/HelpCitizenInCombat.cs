@@ -1,6 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 using UnityEngine;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Equipment;

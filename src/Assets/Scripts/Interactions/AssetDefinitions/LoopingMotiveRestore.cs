@@ -6,7 +6,7 @@ using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Components.SlotComponent;
+using static Assets.Scripts.Components.SlotComponent;
 using Assets.Scripts.Components.Trait;
 using UnityEngine;
 
@@ -37,7 +37,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 			{
 				if (RequiredTraitsForAutonomous != null && RequiredTraitsForAutonomous.Length > 0 && !data.Actor.HasAnyTrait(RequiredTraitsForAutonomous))
 				{
-					return new InteractionTestResult(this, data, false, null);
+					return new InteractionTestResult(this, data, false);
 				}
 			}
 

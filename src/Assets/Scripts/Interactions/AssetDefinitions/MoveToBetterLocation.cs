@@ -1,5 +1,5 @@
 using System.Collections;
-using Assets.Scripts.Components.ReferenceListComponent;
+using static Assets.Scripts.Components.ReferenceListComponent;
 using Assets.Scripts.Components.Routing;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions

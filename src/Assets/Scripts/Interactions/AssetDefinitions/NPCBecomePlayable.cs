@@ -2,7 +2,6 @@ using System.Collections;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Components.Vfx;
 using Assets.Scripts.Service;
 using UnityEngine.Localization;
 

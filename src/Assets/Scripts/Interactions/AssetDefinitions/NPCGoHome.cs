@@ -1,10 +1,11 @@
 using System.Collections;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Postures;
-using Assets.Scripts.Components.ReferenceListComponent;
+using static Assets.Scripts.Components.ReferenceListComponent;
 using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Service;
 using UnityEngine;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

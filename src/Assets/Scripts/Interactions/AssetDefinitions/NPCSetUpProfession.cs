@@ -1,10 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using Assets.Scripts.Components;
-using Assets.Scripts.Service.ScenarioManager;
+using static Assets.Scripts.Service.ScenarioManager;
 using Assets.Scripts.Service;
 using Assets.Scripts.Components.Catalog;
-using Assets.Scripts.Components.Renown;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -47,7 +46,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
 				if(definition.ItemToSpawn != null)
 				{
-					GameObject gameObject = LootComponent.SpawnSingleLoot(definition.ItemToSpawn, Actor.transform.position);
+					GameObject gameObject = LootComponent.SpawnSingleLoot(definition.ItemToSpawn, Actor.transform.position, 0f);
 					OwnableObjectComponent ownableObject = gameObject.GetComponent<OwnableObjectComponent>();
 					if(ownableObject != null)
 					{

@@ -10,6 +10,7 @@ using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
+using Trait = Assets.Scripts.Components.Trait;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -5,6 +5,7 @@ using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Service;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -36,7 +37,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 					yield break;
 				}
 
-				if (runAwayDef.ReactionToPlay != OneShotAnimState.NONE
+				if (runAwayDef.ReactionToPlay != OneShotAnimState.None
 					&& (runAwayDef.AgeSpeciesForReaction & mActorCharacterInstance.AgeSpecies) != 0)
 				{
 					yield return PlayAnimation(runAwayDef.ReactionToPlay);

@@ -7,7 +7,9 @@ using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.FactionManager;
+using static Assets.Scripts.Service.FactionManager;
+using Trait = Assets.Scripts.Components.Trait;
+using Buff = Assets.Scripts.Components.Buff;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -52,7 +52,7 @@ namespace Assets.Scripts.Interactions.CustomYields {
 
             //Animation setup
             mTrackedAnimator = mOwner.Actor.GetComponentInChildren<Animator>();
-            if (animationStateName != LoopingAnimState.NONE) {
+            if (animationStateName != LoopingAnimState.None) {
                 mHasAnimation = true;
                 mTrackedAnimator.SetBool(sLoopParameterHash, true);
                 mTrackedAnimator.Play(Utils.AnimStates.GetHash(((int)animationStateName)));

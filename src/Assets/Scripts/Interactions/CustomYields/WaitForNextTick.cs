@@ -5,7 +5,7 @@ namespace Assets.Scripts.Interactions.CustomYields {
     public class WaitForNextTick : CustomYieldInstruction {
         public override bool keepWaiting {
             get {
-                if (Services.DateTime.CurrentGameSpeed == DateHandler.GameSpeed.PAUSED) {
+                if (Services.DateTime.CurrentGameSpeed == DateTimeService.GameSpeed.Paused) {
                     return true;
                 }
                 return false;

@@ -20,7 +20,7 @@ namespace Assets.Scripts.Interactions.DebugDefinitions {
             //Set the relationship
             Relationship rel = relComp.GetRelationship(Utils.GetCharacterGuid(target), true);
             //Step the relationship up or down until it reaches the target level
-            RelationshipTuning.RelChangeType changeType = NewRelType < rel.RelType ? RelationshipTuning.RelChangeType.ACQUAINTANCESHIP_DOWN : RelationshipTuning.RelChangeType.ACQUAINTANCESHIP_UP;
+            RelationshipTuning.RelChangeType changeType = NewRelType < rel.RelType ? RelationshipTuning.RelChangeType.NegativeSmall : RelationshipTuning.RelChangeType.PositiveSmall;
             while (rel.RelType != NewRelType) {
                 rel.Change(changeType);
             }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Assets.Scripts.Interactions.DebugDefinitions {
     public class Debug_Tend : ImmediateInteractionDefinition {
         public override void RunImmediate(GameObject actor, GameObject target) {
-            FarmDirtPlotComponent[] dirtPlots = target.GetComponent<FarmComponent>().DirtPlots;
+            var dirtPlots = target.GetComponent<FarmComponent>().DirtPlots;
             foreach (FarmDirtPlotComponent c in dirtPlots) {
                 if (c.CanBeTended) {
                     c.Tend(actor);

@@ -1,6 +1,6 @@
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
-using Assets.Scripts.Interactions.AssetDefinitions.SocialA;
+using static Assets.Scripts.Interactions.AssetDefinitions.SocialA;
 using Assets.Scripts.Service;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -373,7 +373,7 @@ namespace Assets.Scripts.Service
         {
             if (mCurrentSaveFileName == null)
             {
-                string newName = DateTime.Now.ToString("MM_dd_yy_Hmmss");
+                string newName = System.DateTime.Now.ToString("MM_dd_yy_Hmmss");
                 mCurrentSaveFileName = "save_" + newName;
             }
 
@@ -385,7 +385,7 @@ namespace Assets.Scripts.Service
         /// </summary>
         public void SaveAsNewFile()
         {
-            string newName = DateTime.Now.ToString("MM_dd_yy_Hmmss");
+            string newName = System.DateTime.Now.ToString("MM_dd_yy_Hmmss");
             mCurrentSaveFileName = "save_" + newName;
 
             mSaveCoroutine = StartCoroutine(SaveGameToFileName(mCurrentSaveFileName));
@@ -653,7 +653,7 @@ namespace Assets.Scripts.Service
                     {
                         string levelName = Services.Persistence.LevelName;
                         string levelFileName = ConvertLevelNameToFileName(levelName);
-                        LevelMetaData levelMetaData = mCurrentSaveMetaData.GetLevelMetaData(levelName, createIfNotFound: true);
+                        LevelMetaData levelMetaData = mCurrentSaveMetaData.GetLevelMetaData(levelName, addIfNoneExists: true);
 
                         levelMetaData.CompletionTime = Services.Objectives.CompletionTimeInGameHours;
                         levelMetaData.TotalPlayTime = Services.DateTime.GetFormattedDate().GetTotalHours();
@@ -678,7 +678,7 @@ namespace Assets.Scripts.Service
 
                 //save out the meta data
                 string metaPath = scratchSavePath + "/" + kMetaDataFileName;
-                mCurrentSaveMetaData.TimeStamp= DateTime.Now.Ticks;
+                mCurrentSaveMetaData.TimeStamp= System.DateTime.Now.Ticks;
                 mCurrentSaveMetaData.BuildVersion = Utils.BuildInfo.Version;
                 lOutStream = File.Open(metaPath, FileMode.Create, FileAccess.Write);
                 lFormatter.Serialize(lOutStream, mCurrentSaveMetaData);
@@ -727,7 +727,7 @@ namespace Assets.Scripts.Service
         /// </summary>
         public void BackUpScratchSave()
         {
-            string newName = DateTime.Now.ToString("MM_dd_yy_Hmmss");
+            string newName = System.DateTime.Now.ToString("MM_dd_yy_Hmmss");
             string backupName = "backup_" + newName;
             
 

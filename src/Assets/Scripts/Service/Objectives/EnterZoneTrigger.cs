@@ -29,8 +29,8 @@ namespace Assets.Scripts.Service.Objectives
 		{
 			FactionManager.FactionType faction = Services.Factions.GetFaction(collider.gameObject);
 
-			if ((RequiredFaction == FactionManager.FactionType.None && faction != FactionManager.FactionType.None)
-				|| (RequiredFaction != FactionManager.FactionType.None && RequiredFaction == faction))
+			if ((RequiredFaction == FactionManager.FactionType.UNKNOWN && faction != FactionManager.FactionType.UNKNOWN)
+				|| (RequiredFaction != FactionManager.FactionType.UNKNOWN && RequiredFaction == faction))
 			{
 				HasBeenTriggered = true;
 				Services.EventsManager.TriggerDelayedEvent(GlobalEventType.kZoneTriggered);

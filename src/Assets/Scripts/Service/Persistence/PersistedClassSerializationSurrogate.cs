@@ -13,7 +13,7 @@ namespace Assets.Scripts.Service.Persistence
 			// Iterate over all the fields on the object, and add each of them to the
 			// SerializationInfo
 			
-			foreach (FieldInfo field in obj.GetType().GetAllFields())
+			foreach (FieldInfo field in obj.GetType().GetAllFields(PersistenceService.sSavedFieldsBindingFlags))
 			{
 				if (IsPersisted(field))
 				{
@@ -45,7 +45,7 @@ namespace Assets.Scripts.Service.Persistence
 		public object SetObjectData (object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
 		{
 			// We assume the object's type is the same as the SerializationInfo's type
-			foreach (FieldInfo field in obj.GetType().GetAllFields())
+			foreach (FieldInfo field in obj.GetType().GetAllFields(PersistenceService.sSavedFieldsBindingFlags))
 			{
 				if (IsPersisted(field))
 				{

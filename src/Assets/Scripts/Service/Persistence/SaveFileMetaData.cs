@@ -4,7 +4,7 @@ using Assets.Scripts.Components.Tuning;
 using UnityEngine;
 using Assets.Scripts.HelperClasses;
 using System.ComponentModel;
-using Utils;
+using static Utils;
 
 namespace Assets.Scripts.Service.Persistence
 {

@@ -1,8 +1,6 @@
 using System;
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Scripted;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Service.Hud;
 using UnityEngine;
 namespace Assets.Scripts.Service.Persistence
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Assets.Scripts.UI.Widgets.Citizens;
 using TMPro;
+using Assets.Scripts.Service;
 
 namespace Assets.Scripts.UI.StateMachine
 {

@@ -5,7 +5,6 @@ using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.Service_Traits.Reactionary;
 using Assets.Scripts.UI.Widgets;
 using ModelShark;
 using UnityEngine;
@@ -13,6 +12,7 @@ using UnityEngine.EventSystems;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
 using UnityEngine.Localization;
+using Trait = Assets.Scripts.Components.Trait;
 
 namespace Assets.Scripts.UI.StateMachine
 {
@@ -544,7 +544,7 @@ namespace Assets.Scripts.UI.StateMachine
 
                 Vector3 tooltipPos = trigger.Tooltip.RectTransform.position;
                 float dist = Vector3.Distance(mousePos, tooltipPos);
-                Services.UI.SetDebugText(UIService.DebuggerMessageType.MISC_MESSAGE, "mouse pos: " + mousePos + "\ntooltipPos: " + tooltipPos + "\n distance: " + dist, true);
+                Services.UI.SetDebugText(UIService.DebuggerMessageType.TOOLTIP, "mouse pos: " + mousePos + "\ntooltipPos: " + tooltipPos + "\n distance: " + dist, true);
                 if (dist < mMouseTooFarFromTooltipPixels)
                 {
                     return;

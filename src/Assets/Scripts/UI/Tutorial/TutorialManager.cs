@@ -9,7 +9,6 @@ using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.Components;
 using Assets.Scripts.LevelInitialization;
 using Cinemachine;
-using MEC;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Components.Relationships;
@@ -137,7 +136,7 @@ namespace Assets.Scripts.UI.Tutorial
 
                 for (int i = 0; i < 3; i++)
                 {
-                    RelationshipComponent.UpdateRelationship(Character1, Character2, RelationshipTuning.RelChangeType.PositiveLarge);
+                    RelationshipComponent.UpdateRelationship(Character1, Character2, RelationshipTuning.RelChangeType.PositiveLarge, null);
                 }
             }
         }

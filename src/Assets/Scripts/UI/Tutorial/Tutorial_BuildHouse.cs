@@ -4,11 +4,9 @@ using UnityEngine.EventSystems;
 using Assets.Scripts.UI.Widgets;
 using UnityEngine.UI;
 using Assets.Scripts.Service;
-using Assets.Scripts.Component;
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Components;
-using Assets.Scripts.UI.Widgets.Buildings;
 using Assets.Scripts.Components.Catalog;
 
 namespace Assets.Scripts.UI.Tutorial
@@ -81,7 +79,7 @@ namespace Assets.Scripts.UI.Tutorial
                     manager.Dialog.ForceChangePage((int)section);
                     manager.Focus.FocusOnTransform(
                         BuildOpenButton,
-                        BuildOpenOffset);
+                        BuildOpenOffset, BuildButtonFocusSize);
                     break;
                 case Section.ChooseHouseAbility:
                     manager.Dialog.ForceChangePage((int)section);

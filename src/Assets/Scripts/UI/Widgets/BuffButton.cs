@@ -3,10 +3,10 @@ using UnityEngine.UI;
 using TMPro;
 using Assets.Scripts.Service;
 using Assets.Scripts.Components.Buff;
-using Assets.Scripts.Service.Alarm;
 using Assets.Scripts.Components;
 using ModelShark;
 using UnityEngine.EventSystems;
+using Assets.Scripts.Components.Motives;
 
 namespace  Assets.Scripts.UI.Widgets
 {
@@ -80,7 +80,7 @@ namespace  Assets.Scripts.UI.Widgets
 
             if (SolveButton != null)
             {
-                bool canInteract = (definition.MotiveToSolve != Motive.None);
+                bool canInteract = (definition.MotiveToSolve != Motive.UNKNOWN);
                 SolveButton.interactable = canInteract || GlobalGameData.Options.CheatsEnabled;
                 if (canInteract)
                 {
@@ -114,7 +114,7 @@ namespace  Assets.Scripts.UI.Widgets
             GameObject buffActor = buff.Actor;
             string description = Localization.LocalizeString(definition.Description, buffActor);
 
-            if (buff.Definition.MotiveToSolve != Motive.None)
+            if (buff.Definition.MotiveToSolve != Motive.UNKNOWN)
             {
                 description = description + "\n" + Localization.LocalizeString(ClickToSolve);
             }

@@ -2,7 +2,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Simulation;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

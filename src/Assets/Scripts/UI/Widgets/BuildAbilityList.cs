@@ -2,7 +2,8 @@ using UnityEngine;
 using Assets.Scripts.Service;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using System.Collections.Generic;
-using Assets.Scripts.UI.StateMachine.InBuildState;
+using Assets.Scripts.UI.StateMachine;
+using static Assets.Scripts.UI.StateMachine.InBuildState;
 using Assets.Scripts.UI.Widgets.Dialog;
 
 namespace Assets.Scripts.UI.Widgets
@@ -62,7 +63,7 @@ namespace Assets.Scripts.UI.Widgets
                     var state = Services.UI.GetCurrentState() as InBuildState;
                     if (state != null)
                     {
-                        state.StopPlacing();
+                        state.StopPlacing(true);
                     }
 
                     mOwner.UpdateSelectedAbility(mSelectedAbility);
@@ -85,7 +86,7 @@ namespace Assets.Scripts.UI.Widgets
         public void UpdateList()
         {
             List<UserlessPlaceObjectAbility> abilities = Services.Town.GetBuildAbilities(Category);
-            if (Category2 != BuildCategory.ANY)
+            if (Category2 != BuildCategory.Unknown)
             {
                 abilities.AddRange(Services.Town.GetBuildAbilities(Category2));
             }
@@ -110,7 +111,7 @@ namespace Assets.Scripts.UI.Widgets
                     }
 
                     UserlessPlaceObjectAbility itemDef = abilities[i];
-                    bool learned = itemDef.HasBeenLearned();
+                    bool learned = itemDef.HasBeenLearned(null);
                     string name = itemDef.GetLocalizedName();
 
                     if (Services.Town.IsAbilityNew(itemDef.AssetPath))
@@ -123,8 +124,8 @@ namespace Assets.Scripts.UI.Widgets
                         Color.white,
                         name,
                         itemDef.GetTooltipDescription(),
-                        tag: itemDef,
-                        interactionType: learned ? ItemDialogRow.InteractionType.SELECTABLE : ItemDialogRow.InteractionType.NOT_INTERACTABLE
+                        count: null, tag: itemDef,
+                        interactionState: learned ? ItemDialogRow.InteractionType.Interactable : ItemDialogRow.InteractionType.Disabled
                     );
 
                     row.gameObject.SetActive(true);
@@ -134,7 +135,7 @@ namespace Assets.Scripts.UI.Widgets
                         mSelectedAbility = itemDef;
                         if (mOwner.IsCurrentlySelectedTab(this))
                         {
-                            mOwner.UpdateSelectedAbility(mSelectedAbility, updateName: false);
+                            mOwner.UpdateSelectedAbility(mSelectedAbility);
                         }
                     }
                     else

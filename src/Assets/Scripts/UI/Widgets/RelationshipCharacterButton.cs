@@ -2,7 +2,6 @@ using System;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.ThumbnailService;
 using Assets.Scripts.UI.StateMachine;
 using ModelShark;
 using UnityEngine;

@@ -3,7 +3,7 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.ThumbnailService;
+using static Assets.Scripts.Service.ThumbnailService;
 using Assets.Scripts.UI.StateMachine;
 using ModelShark;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Assets.Scripts.Components;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.ThumbnailService;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

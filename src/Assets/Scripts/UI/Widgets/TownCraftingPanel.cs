@@ -1,6 +1,6 @@
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.CraftingManager;
+using static Assets.Scripts.Service.CraftingManager;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Widgets.Dialog;
@@ -9,6 +9,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 
 
 namespace Assets.Scripts.UI.Widgets
@@ -155,11 +156,11 @@ namespace Assets.Scripts.UI.Widgets
 					UserlessAbilityItemRow row = GetInventoryRow(cellIndex);
 					CraftRecipeAbility item = abilityDef as CraftRecipeAbility;
 
-					ItemDialogRow.InteractionType type = item.HasBeenLearned()
-						? ItemDialogRow.InteractionType.SELECTABLE : ItemDialogRow.InteractionType.LABELED;
+					ItemDialogRow.InteractionType type = item.HasBeenLearned(null)
+						? ItemDialogRow.InteractionType.Interactable : ItemDialogRow.InteractionType.Disabled;
 
 					string tooltip = item.GetTooltipDescription();
-					if (item.CanBeUsed(null) == false && item.HasBeenLearned())
+					if (item.CanBeUsed(null) == false && item.HasBeenLearned(null))
 					{
 						tooltip += "\n" + Localization.LocalizeError(GlobalGameData.Tuning.NotEnoughResources);
 					}
@@ -189,7 +190,7 @@ namespace Assets.Scripts.UI.Widgets
 			CraftRecipeAbility item = row.ItemTag as CraftRecipeAbility;
 			if (item != null)
 			{
-				return item.CanBeUsed();
+				return item.CanBeUsed(null);
 			}
 			return true;
 		}
@@ -200,7 +201,7 @@ namespace Assets.Scripts.UI.Widgets
 			CraftRecipeAbility item = row.ItemTag as CraftRecipeAbility;
 			if (item != null)
 			{
-				item.TryUse();
+				item.TryUse(null);
 			}
 
 			// Deselect others

@@ -1,9 +1,10 @@
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using Assets.Scripts.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 
 
 namespace Assets.Scripts.UI.Widgets

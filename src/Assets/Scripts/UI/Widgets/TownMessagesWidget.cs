@@ -6,7 +6,8 @@ using Assets.Scripts.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
+using UnityEngine.EventSystems;
 
 
 namespace Assets.Scripts.UI.Widgets
@@ -186,7 +187,7 @@ namespace Assets.Scripts.UI.Widgets
             public bool OnOptionButtonClicked(SelectItemDialog dialog, SelectItemDialog.Option option)
             {
                 // If canceled, close without doing anything
-                if (option == SelectItemDialog.Option.CANCEL)
+                if (option == SelectItemDialog.Option.CLOSE)
                 {
                     return true;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Service;
-using Assets.Scripts.Utility;
 using UnityEngine;
 
 namespace Assets.Scripts.Components

@@ -2,15 +2,13 @@ using System;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Equipment;
-using Assets.Scripts.Components.Profession;
 using Assets.Scripts.Components.Stats;
 using UnityEngine;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.Statistics;
 using System.Collections.Generic;
-using Assets.Scripts.Components.InventoryItem;
+using Assets.Scripts.Components.Professions;
 
 namespace Assets.Scripts.Components
 {

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
-using Assets.Scripts.Gui.WorldSpace.Common;
 using Assets.Scripts.Components.Buff;
-using Assets.Scripts.Components.Combat.ClientCombat.StatusEffects;
 using Assets.Scripts.Components.Equipment;
-using Assets.Scripts.Components.Profession;
 using UnityEngine;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Gui.WorldSpace.VisualEffect;
 using Assets.Scripts.Components.Catalog;
 using HighlightPlus;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.Components.Buildings;
 using Assets.Scripts.Service;
 using UnityEngine;
 

@@ -53,7 +53,7 @@ namespace Assets.Scripts.Components.Motives
         {
             var tuning = Tuning;
 
-            if (tuning.LinkedStat != StatType.None)
+            if (tuning.LinkedStat != StatType.UNDEFINED)
             {
                 var statComp = GetOwnerStatComp();
 
@@ -80,7 +80,7 @@ namespace Assets.Scripts.Components.Motives
             // If it's null, try getting it off of CharacterInstance
             if(comp == null)
             {
-                var charInst = owner.GetComponent<Inventory.CharacterInstanceComponent>();
+                var charInst = owner.GetComponent<CharacterInstanceComponent>();
                 if(charInst != null)
                 {
                     comp = charInst.Stats;

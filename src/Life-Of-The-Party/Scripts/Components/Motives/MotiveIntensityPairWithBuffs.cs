@@ -11,7 +11,7 @@ namespace Assets.Scripts.Components.Motives
     {
         public MotiveIntensityPairWithBuffs(GameObject owner, DecayWithBuffsMotiveDefinition tuning) : base(owner, tuning)
         {
-            if(tuning.DesireType == Motive.ENERGY && Trait.TraitComponent.HasTrait(owner, Trait.TraitType.Nocturnal))
+            if(tuning.DesireType == Motive.ENERGY && TraitComponent.HasTrait(owner, Trait.TraitType.Nocturnal))
             {
                 float startingValue = MaxValueWithOverride;
                 SetValue(startingValue - (Value - 0.75f * startingValue));

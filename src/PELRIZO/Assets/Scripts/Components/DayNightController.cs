@@ -1,9 +1,6 @@
-using Assets.Scripts.Gui.Common;
-using Assets.Scripts.Gui.Player;
 using Assets.Scripts.Service;
 using UnityEngine;
 using System;
-using Assets.Scripts.Gui.Dialog;
 
 namespace Assets.Scripts.Components
 {

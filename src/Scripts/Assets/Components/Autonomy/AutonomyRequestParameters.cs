@@ -3,16 +3,12 @@ namespace Assets.Scripts.Components.Autonomy
     using Assets.Scripts.Components.Catalog;
     using Assets.Scripts.Components.Character;
     using Assets.Scripts.Components.Interactions;
-    using Assets.Scripts.Components.Items;
-    using Assets.Scripts.Components.Items.Components;
     using Assets.Scripts.Components.Motives;
     using Assets.Scripts.Components.Relationships;
     using Assets.Scripts.Components.Trait;
     using Assets.Scripts.Interactions;
     using Assets.Scripts.Interactions.AssetDefinitions;
     using Assets.Scripts.Service;
-    using Assets.Scripts.Service.Classes;
-    using Assets.Scripts.Service.Map;
     using Assets.Scripts.Service.Persistence;
     using ModelShark;
     using UnityEngine;

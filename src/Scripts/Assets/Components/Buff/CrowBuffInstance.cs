@@ -3,7 +3,6 @@ namespace Assets.Scripts.Components.Buff
 	using Assets.Scripts.Components.Character;
 	using Assets.Scripts.Interactions;
 	using Assets.Scripts.Service;
-	using Assets.Scripts.Service.Factions;
 	using Assets.Scripts.Service.Persistence;
 	using UnityEngine;
 	[PersistedClass]

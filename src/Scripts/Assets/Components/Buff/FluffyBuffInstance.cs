@@ -1,7 +1,6 @@
 namespace Assets.Scripts.Components.Buff
 {
 	using Assets.Scripts.Components.Character;
-	using Assets.Scripts.Components.Visual;
 	using Assets.Scripts.Service;
 	using Assets.Scripts.Service.Persistence;
 	using UnityEngine;

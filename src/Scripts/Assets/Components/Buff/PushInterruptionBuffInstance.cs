@@ -27,7 +27,7 @@ namespace Assets.Scripts.Components.Buff
 				InteractionQueueComponent iq = actor.GetComponent<InteractionQueueComponent>();
 				if(iq != null)
 				{
-					if(iq.CurrentVisibleInteraction == null || iq.CurrentVisibleInteraction.Priority <= Interaction.InteractionPriority.MOVEMENT)
+					if(iq.CurrentVisibleInteraction == null || iq.CurrentVisibleInteraction.Priority <= Interaction.InteractionPriority.AUTONOMY)
 					{
 						BuffAssetDefinition def = Definition;
 						def.InteractionPushed.Queue(new InteractionData(actor, actor, def.InteractionPushPriority), true);

@@ -7,20 +7,9 @@ namespace Assets.Scripts.Components.Buff
 	using Assets.Scripts.Components.Trait;
 	using Assets.Scripts.Interactions;
 	using Assets.Scripts.Service;
-	using Assets.Scripts.Service.BuffsAndAilments;
-	using Assets.Scripts.Service.CatalogCategories;
-	using Assets.Scripts.Service.Classes;
 	using Assets.Scripts.Service.Persistence;
-	using Assets.Scripts.Service.Pools;
-	using Assets.Scripts.Utils;
 
     using Assets.Scripts.Components.Character;
-    using Assets.Scripts.Components.Items;
-    using Assets.Scripts.Service.Classes.Floats;
-    using Assets.Scripts.Service.Data;
-	using Assets.Scripts.Service.Map;
-    using Assets.Scripts.Service.Splines;
-    using Assets.Scripts.Service.Tooltips;
     using UnityEngine;
 
 	[PersistedClass]

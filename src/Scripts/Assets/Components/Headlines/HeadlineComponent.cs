@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Assets.Scripts.Content;
 using Assets.Scripts.Service;
 
 namespace Assets.Scripts.Components.Headlines

@@ -1,4 +1,3 @@
-using Assets.Scripts.Content;
 using UnityEngine;
 
 namespace Assets.Scripts.Components.Headlines

@@ -3,7 +3,6 @@ using UnityEngine;
 using Assets.Scripts.Interactions;
 
 using Assets.Scripts.Interactions.AssetDefinitions;
-using Assets.Simulation;
 using Assets.Scripts.Components.Trait;
 
 namespace Assets.Scripts.Components.InteractionProvider

@@ -7,7 +7,7 @@ using Assets.Scripts.Service.Objectives;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;
-using static Assets.Scripts.Service.Objectives.ObjectivesTracker;
+using static Assets.Scripts.Service.Objectives.ObjectiveTracker;
 
 namespace Assets.Scripts.Components.Objectives.Definitions
 {

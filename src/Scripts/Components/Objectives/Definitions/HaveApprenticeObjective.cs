@@ -4,7 +4,7 @@ using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Objectives;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using static Assets.Scripts.Service.Objectives.ObjectivesTracker;
+using static Assets.Scripts.Service.Objectives.ObjectiveTracker;
 
 namespace Assets.Scripts.Components.Objectives.Definitions
 {

@@ -3,7 +3,7 @@ using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Service;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using static Assets.Scripts.Service.Objectives.ObjectivesTracker;
+using static Assets.Scripts.Service.Objectives.ObjectiveTracker;
 
 namespace Assets.Scripts.Components.Objectives.Definitions
 {

@@ -4,7 +4,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.UI.StateMachine;
-using Shared;
 using UnityEngine;
 using UnityEngine.UI;
 using Guid = System.Guid;

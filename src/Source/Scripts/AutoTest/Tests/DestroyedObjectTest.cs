@@ -39,7 +39,7 @@ namespace Assets.Scripts.AutoTest.Tests
       if ((Object) mSpawnedObject != (Object) null)
       {
         MotiveComponent component = mSpawnedObject.GetComponent<MotiveComponent>();
-        this.SetSuccess(true, "killed targets with HP left " + component.GetMotiveValue(Motive.HEALTH).ToString());
+        this.SetSuccess(true, "killed targets with HP left " + component.GetMotiveValue(Motive.HEALTH, 0f).ToString());
       }
       else
         this.SetSuccess(true, "All spawned objects destroyed ");

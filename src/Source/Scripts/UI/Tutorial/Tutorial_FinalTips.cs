@@ -92,7 +92,7 @@ namespace Assets.Scripts.UI.Tutorial
           {
             ObjectivesTab.OpenTab(ObjectivesTabIndex);
           }
-          manager.Focus.FocusOnTransform(ObjectivesFocusTransform, ObjectivesFocusOffset, ObjectivesFocusSize, focusWhenLost: false);
+          manager.Focus.FocusOnTransform(ObjectivesFocusTransform, ObjectivesFocusOffset, ObjectivesFocusSize);
 
           mTimeStartObjectivesSection = Time.unscaledTime;
           break;

@@ -108,7 +108,7 @@ namespace Assets.Scripts.UI.Tutorial
 
       if (GatherableTree != null)
       {
-        manager.Focus.FocusOnTransform(GatherableTree.transform, new Vector2(0f, -0.1f), 450, focusWhenLost: true, focusOffScreen: true);
+        manager.Focus.FocusOnTransform(GatherableTree.transform, new Vector2(0f, -0.1f), 450);
       }
     }
 

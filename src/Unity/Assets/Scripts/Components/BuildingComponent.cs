@@ -881,17 +881,17 @@ namespace Assets.Scripts.Components
             foreach (InteractionQueueComponent character in characters)
             {
                 SlotComponent.SlotName closestSlot = slots.GetClosestSlot(character.transform.position, routingSlots);
-                if (closestSlot != SlotComponent.SlotName.MAX)
+                if (closestSlot != SlotComponent.SlotName.UNKNOWN)
                 {
                     Vector3 slotPosition = slots.GetSlotWorldPosition(closestSlot);
-                    Interactions.AssetDefinitions.TeleportHere.QueueTeleport(character.gameObject, slotPosition);
+                    global::Assets.Scripts.Interactions.AssetDefinitions.TeleportHere.QueueTeleport(character.gameObject, slotPosition);
                 }
             }
 
             foreach (GameObject pushMe in gatherables)
             {
                 SlotComponent.SlotName closestSlot = slots.GetClosestSlot(pushMe.transform.position, routingSlots);
-                if (closestSlot != SlotComponent.SlotName.MAX)
+                if (closestSlot != SlotComponent.SlotName.UNKNOWN)
                 {
                     Vector3 slotPosition = slots.GetSlotWorldPosition(closestSlot);
                     pushMe.transform.position = slotPosition;

@@ -1,24 +1,17 @@
-using Assets.Scripts.Audio;
 using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
-using Assets.Scripts.UI.Screens;
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.DataValues;
-using Sylador;
 using ModelShark;
 using System;
 using UnityEngine;
 using UnityEngine.Localization;
 using static Assets.Scripts.Components.Building.PaintableComponent;
-using static Assets.Scripts.Components.PetTameComponent;
 using static Assets.Scripts.UI.Widgets.Dialog.SelectItemDialog;
-using static Assets.Scripts.Utils.DataValues.InventorySortUtility;
 using static UnityEngine.UI.GridLayoutGroup;
 using static Utils;
 

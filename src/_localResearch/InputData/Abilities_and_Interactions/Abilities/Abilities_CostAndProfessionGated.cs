@@ -1,11 +1,8 @@
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Components.StoreItems;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
-using Assets.Scripts.Utils;
-using Sylador;
 using ModelShark;
 using System.Text;
 using UnityEngine;

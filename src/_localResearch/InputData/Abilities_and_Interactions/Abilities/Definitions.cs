@@ -1,19 +1,12 @@
 using Assets.Scripts.Animation;
-using Assets.Scripts.Audio;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Equipment;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Components.StoreItems;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Components.Walkers;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.Areas;
-using Assets.Scripts.UI.Screens;
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.UI.Widgets.Dialog.Buttons.Specific;
-using Sylador;
 using UnityEngine;
 using UnityEngine.Localization;
 

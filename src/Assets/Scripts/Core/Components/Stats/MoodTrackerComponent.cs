@@ -4,12 +4,12 @@ using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using ResourceExtensions;
 using System.Collections.Generic;
 using CoroutineUtils = Assets.Scripts.HelperClasses.CoroutineUtils;
 using ThumbnailService = Assets.Scripts.Service.ThumbnailService;
 
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Assets.Scripts.Components.Stats {
 	[DisallowMultipleComponent]
@@ -34,7 +34,7 @@ namespace Assets.Scripts.Components.Stats {
         public Buff.BuffAssetDefinition[] ExclusiveWithPackingBagsBuff;
 
         private StatData mMoodStatData;
-		private Trait.TraitComponent mTraitComponent;
+		private TraitComponent mTraitComponent;
 		private BuffComponent mBuffComponent;
 		private StatisticComponent mStatComponent;
 

@@ -64,7 +64,7 @@ namespace Assets.Scripts.Components.Trait
 			foreach (AbilityAssetDefinition ability in AddedTownAbilities)
 			{
 			    var placeObjectAbility = (Abilities.AssetDefinitions.UserlessPlaceObjectAbility) ability;
-                if (placeObjectAbility.TraitRequestReward != TraitType.FORCED_EMPTY)
+                if (placeObjectAbility.TraitRequestReward != TraitType.Unknown)
 				{
                     if (placeObjectAbility.TraitRequestReward != Trait)
                     {
@@ -91,7 +91,7 @@ namespace Assets.Scripts.Components.Trait
             }
             if (MotiveOverrides != null && MotiveOverrides.Length > 0)
             {
-                Motives.MotiveComponent motives = instance.GetComponent<Motives.MotiveComponent>();
+                MotiveComponent motives = instance.GetComponent<MotiveComponent>();
 
                 foreach(var motiveOverride in MotiveOverrides)
                 {
@@ -100,7 +100,7 @@ namespace Assets.Scripts.Components.Trait
             }
             if (AlwaysOnBuffs != null && AlwaysOnBuffs.Length > 0)
             {
-                Buff.BuffComponent buffComponent = instance.GetComponent<Buff.BuffComponent>();
+                BuffComponent buffComponent = instance.GetComponent<BuffComponent>();
 
                 foreach (var buff in AlwaysOnBuffs)
                 {
@@ -125,7 +125,7 @@ namespace Assets.Scripts.Components.Trait
 
             if (AddedSocialTopics != null && AddedSocialTopics.Length > 0)
             {
-                Socialization.SocializationComponent socialComp = instance.GetComponent<Socialization.SocializationComponent>();
+                SocializationComponent socialComp = instance.GetComponent<SocializationComponent>();
                 if (socialComp != null)
                 {
                     foreach (var socialTopic in AddedSocialTopics)
@@ -167,7 +167,7 @@ namespace Assets.Scripts.Components.Trait
             }
             if (MotiveOverrides != null && MotiveOverrides.Length > 0)
             {
-                Motives.MotiveComponent motives = instance.GetComponent<Motives.MotiveComponent>();
+                MotiveComponent motives = instance.GetComponent<MotiveComponent>();
 				
                 foreach(var motiveOverride in MotiveOverrides)
                 {
@@ -176,7 +176,7 @@ namespace Assets.Scripts.Components.Trait
             }
             if (AlwaysOnBuffs != null && AlwaysOnBuffs.Length > 0)
             {
-                Buff.BuffComponent buffComponent = instance.GetComponent<Buff.BuffComponent>();
+                BuffComponent buffComponent = instance.GetComponent<BuffComponent>();
 				
                 foreach (var buff in AlwaysOnBuffs)
                 {
@@ -207,7 +207,7 @@ namespace Assets.Scripts.Components.Trait
 
             if (AddedSocialTopics != null && AddedSocialTopics.Length > 0)
             {
-                Socialization.SocializationComponent socialComp = instance.GetComponent<Socialization.SocializationComponent>();
+                SocializationComponent socialComp = instance.GetComponent<SocializationComponent>();
                 if (socialComp != null)
                 {
                     foreach (var socialTopic in AddedSocialTopics)
@@ -262,7 +262,7 @@ namespace Assets.Scripts.Components.Trait
             {
                 int weight = traitDef.RandomWeight;
                 
-                if (weight > 0 && traitDef.Availability == TraitUnlockRequirement.NONE)
+                if (weight > 0 && traitDef.Availability == TraitUnlockRequirement.AlwaysAvailable)
                 {
                     sRandomTraitSelector.AddWeightedOption(traitDef, weight);
                     switch (traitDef.Alignment)
@@ -356,7 +356,7 @@ namespace Assets.Scripts.Components.Trait
             List<TraitDefinition> traitList = new List<TraitDefinition>();
             foreach (var trait in sTraitMap.Values)
             {
-                if (trait.Availability == TraitUnlockRequirement.NONE)
+                if (trait.Availability == TraitUnlockRequirement.AlwaysAvailable)
                 {
                     traitList.Add(trait);
                 }

@@ -323,7 +323,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 else
                 {
                     // otherwise, only keep chasing if their working in player autonomy.
-                    if (Priority < InteractionPriority.PLAYER_AUTONOMY && Vector3.Distance(targetPosition, mActorStartPos) > kMaxChaseDistanceWithoutLeash)
+                    if (Priority < InteractionPriority.USER_DIRECTED && Vector3.Distance(targetPosition, mActorStartPos) > kMaxChaseDistanceWithoutLeash)
                     {
                         return false;
                     }

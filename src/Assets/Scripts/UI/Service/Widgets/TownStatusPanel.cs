@@ -1,12 +1,8 @@
 using System;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Gameplay;
-using Assets.Scripts.GameplayLocations;
-using Assets.Scripts.Objects.Spaces;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.UI.Tutorial;
-using Assets.Scripts.UI.Visuals;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

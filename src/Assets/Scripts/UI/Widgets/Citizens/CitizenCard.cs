@@ -27,7 +27,7 @@ namespace Assets.Scripts.UI.Widgets.Citizens
 
             // Name
             var character = Services.CharacterManager.GetCharacterDescription(guid);
-            Name.text = Localization.GetName(character.gameObject, markUpdated:false);
+            Name.text = Localization.GetName(character.gameObject);
 
             // Traits
             TraitComponent traitComponent = character.GetComponent<TraitComponent>();

@@ -48,7 +48,7 @@ namespace Assets.Scripts.UI.Widgets.Citizens
                     Tooltip.SetText("BodyText", " ");
                 }
 
-                Tooltip.SetText("TitleText", Localization.GetName(character.gameObject, markUpdated: false));
+                Tooltip.SetText("TitleText", Localization.GetName(character.gameObject));
             }
             return returnVal;
         }

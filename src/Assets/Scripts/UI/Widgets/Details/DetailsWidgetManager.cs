@@ -1,10 +1,8 @@
-using Assets.Scripts.Gameplay;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Assets.Scripts.Components;
-using Assets.Scripts.Service.Session;
 using UnityEngine.EventSystems;
 
 namespace Assets.Scripts.UI.Widgets.Details

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Damage;
-using Assets.Scripts.Components.RunningScripts;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.ThumbnailService;
-using PathologicalGames;
+using static Assets.Scripts.Service.ThumbnailService;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -748,7 +745,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
             List<CharacterDescriptionComponent> possibleOwners = Services.CharacterManager.GetPlayerControllableCharacterDescriptions();
             foreach (Guid id in mOriginalOwners)
             {
-                CharacterInstanceComponent inst = Services.CharacterManager.GetCharacter(id);
+                GameObject inst = Services.CharacterManager.GetCharacter(id);
                 if (inst == null)
                 {
                     possibleOwners.Add(GlobalGameData.Instance.CharactersData.GetCharacterDescription(id));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TMPro;
 using Assets.Scripts.Components;
 using Assets.Scripts.Service;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
 
 namespace Assets.Scripts.UI.Widgets.Dialog
 {

@@ -219,7 +219,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
         dialog.AddItem(trade.Icon, Color.white, GetName(trade), GetDescription(trade),
           GetCountString(trade, numInInventory),
           trade, 
-          numInInventory >= trade.From.Value ? ItemDialogRow.InteractionType.Normal : ItemDialogRow.InteractionType.Disabled);
+          numInInventory >= trade.From.Value ? ItemDialogRow.InteractionType.Interactable : ItemDialogRow.InteractionType.Disabled);
       }
 
       if (mSelectedTrade == null)

@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.Cameras;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
@@ -8,7 +7,6 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
-using Assets.Scripts.Util;
 using ModelShark;
 using TMPro;
 using UnityEngine;

@@ -38,12 +38,12 @@ namespace Assets.Scripts.UI.Helpers
         for (int i = 0; i < HotKeys.Length; i++)
         {
           HotKeyMapping mapping = HotKeys[i];
-          if (mapping.HotKey != HotKeyType.NONE &&
+          if (mapping.HotKey != HotKeyType.None &&
               GlobalGameData.Options.GetKeyCode(mapping.HotKey) != current.keyCode)
           {
             continue;
           }
-          else if(mapping.HotKey == HotKeyType.NONE &&
+          else if(mapping.HotKey == HotKeyType.None &&
                    mapping.KeyCode != current.keyCode)
           {
             continue;

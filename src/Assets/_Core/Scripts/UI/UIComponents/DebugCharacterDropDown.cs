@@ -28,16 +28,14 @@ namespace Assets.Scripts.UI.DebugTools
     private void OnEnable()
     {
       Services.EventsManager.AddListener(GlobalEventType.kCharacterAddedOrRemoved,
-                                         gameObject,
-                                         EventPriority.VeryHigh);
+                                         gameObject);
       EnsureInitialized();
     }
 
     private void OnDisable()
     {
       Services.EventsManager.RemoveListener(GlobalEventType.kCharacterAddedOrRemoved,
-                                            gameObject.GetInstanceID(),
-                                            EventPriority.VeryHigh);
+                                            gameObject.GetInstanceID());
     }
 
     private void EnsureInitialized()

@@ -6,7 +6,6 @@ using Assets.Scripts.Components.Headlines;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI.StateMachine;
-using Assets.Scripts.UI.Widgets.Core;
 using Assets.Scripts.UI.Widgets.Dialog;
 using UnityEngine;
 using UnityEngine.AI;
@@ -403,7 +402,7 @@ namespace Assets.Scripts.Components.PlaceableObject
 				Services.UI.SetDebugText(UIService.DebuggerMessageType.OBJECT_PLACEMENT, "In Complete Fog : " + pos);
 				return false;
 			}
-			for (int i = 0; i < VisualizerPlaceableComponent.PlacementBlockers.Count; i++)
+			for (int i = 0; i < VisualizerPlaceableComponent.PlacementBlockers.Length; i++)
 			{
 				Vector3 vector = matrix4x.MultiplyPoint(VisualizerPlaceableComponent.PlacementBlockers[i].Center);
 				Collider[] array = Physics.OverlapBox(vector, VisualizerPlaceableComponent.PlacementBlockers[i].Size / 2f, rotation, mLayerMask);
@@ -424,7 +423,7 @@ namespace Assets.Scripts.Components.PlaceableObject
 		{
 			if (Services.UI.GetCurrentState() is InBuildState inBuildState)
 			{
-				inBuildState.StopPlacing();
+				inBuildState.StopPlacing(true);
 			}
 		}
 

@@ -4,7 +4,7 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Interactions;
-using Assets.Scripts.Interactions.AssetDefinitions.PlayIdle;
+using static Assets.Scripts.Interactions.AssetDefinitions.PlayIdle;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
@@ -226,7 +226,7 @@ namespace Assets.Scripts.Components
       foreach (BuffInstance buffInstance in buffInstanceList)
       {
         BuffAssetDefinition definition = buffInstance.Definition;
-        if (collector != null && definition.IdleAnim != AnimationOverrideType.None)
+        if (collector != null && definition.IdleAnim != Animation.OneShotAnimState.None)
           collector.AddWeightedOption((object) buffInstance, definition.IdleWeight);
       }
       if (collector.ChooseWeightedRandom() is BuffInstance weightedRandom)

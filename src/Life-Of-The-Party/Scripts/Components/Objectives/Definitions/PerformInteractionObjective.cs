@@ -44,7 +44,7 @@ namespace Assets.Scripts.Components.Objectives.Definitions
                 return false;
 
             // First check required interaction
-            if (RequiredInteraction.RequireActorKnowsActivity != BuildingActivityType.None)
+            if (RequiredInteraction.RequireActorKnowsActivity != Professions.ProfessionActivity.None)
             {
                 if (!Utils.CanPerformActivity(owner, RequiredInteraction.RequireActorKnowsActivity))
                     return false;

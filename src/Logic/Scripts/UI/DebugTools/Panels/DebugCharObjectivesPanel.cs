@@ -61,7 +61,7 @@ namespace Assets.Scripts.UI.DebugTools
             ObjectiveAssetDefinition currentObjective = charObjectives.CurrentlyAvailableObjective;
             if (currentObjective != null)
             {
-                charObjectives.StopTrackingCurrentObjective();
+                charObjectives.StopTrackingCurrentObjective(false);
             }
 
             string newObjectiveName = mAllObjectiveNames[DropDown.value];

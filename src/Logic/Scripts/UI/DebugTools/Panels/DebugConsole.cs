@@ -3,8 +3,6 @@ using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Components.Tuning.AI_Idle;
-using Assets.Scripts.Constants.Scenarios;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
@@ -112,7 +110,7 @@ namespace Assets.Scripts.UI.DebugTools
             {
                 Services.Town.Debug_LearnAllAbilities = true;
 
-                List<ProfessionAssetDefinition> professions = ProfessionAssetDefinition.GetAllMainProfessions();
+                IEnumerable<ProfessionAssetDefinition> professions = ProfessionAssetDefinition.GetAllMainProfessions();
                 foreach (ProfessionAssetDefinition profession in professions)
                 {
                     var townAbilityDefinitions = profession.AddedTownAbilities;
@@ -127,7 +125,7 @@ namespace Assets.Scripts.UI.DebugTools
                     }
                 }
 
-                List<TraitDefinition> traits = TraitDefinition.GetAllTraits();
+                IEnumerable<TraitDefinition> traits = TraitDefinition.GetAllTraits();
                 foreach (TraitDefinition trait in traits)
                 {
                     var traitTownAbilities = trait.AddedTownAbilities;

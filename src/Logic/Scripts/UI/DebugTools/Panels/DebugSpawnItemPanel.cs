@@ -22,7 +22,7 @@ namespace Assets.Scripts.UI.DebugTools
             mAllCatalogsNames = new List<string>();
             foreach (CatalogInfo itemCatalog in allCatalogItems)
             {
-                if (itemCatalog.DefaultParentType != CatalogInfo.ParentType.Unused)
+                if (itemCatalog.DefaultParentType != Assets.Scripts.Service.Persistence.PersistableParentType.NEVER_IN_WORLD)
                 {
                     string assetPath = itemCatalog.AssetPath;
                     int lastSlashPos = assetPath.LastIndexOf('/');

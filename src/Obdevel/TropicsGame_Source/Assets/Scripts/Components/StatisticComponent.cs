@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Components.Stats;
-using Assets.Scripts.Service.Logging;
 using Assets.Scripts.Service.Persistence;
 using UnityEngine;
 
@@ -61,7 +60,7 @@ namespace Assets.Scripts.Components
 		{
 			foreach ( KeyValuePair<StatType, StatData> kvp in mStatData )
 			{
-				if ( kvp.Value.Stat == StatType.UNKNOWN )
+				if ( kvp.Value.Stat == StatType.UNDEFINED )
 					kvp.Value.ForceSetStatType( kvp.Key );
 			}
 

@@ -90,7 +90,7 @@ namespace Assets.Scripts.Components
             {
                 foreach(var def in DebugInteractions)
                 {
-                    if(def != null && def.ComprehensiveTest(data))
+                    if(def != null && def.ComprehensiveTest(data).Passed)
                         results.Add(def);
                 }
             }
@@ -336,7 +336,7 @@ namespace Assets.Scripts.Components
                 var objId = Utils.GetOrAddComponent<ObjectIdComponent>(gameObject);
                 if (objId.Id != -1)
                 {
-                    objId.ForceAssignNewStaticObjectId();
+                    objId.ForceAssignNewStaticObjectId(ObjectManager.kTerrainObjectId);
                 }
             }
         }

@@ -44,7 +44,7 @@ namespace Assets.Scripts.Components.Routing
       }
 
       // no nav links used the mid points yet, we can enable it later if we decide they might need it
-      if (MidpointSlot != SlotComponent.SlotName.None && mSlotComp != null)
+      if (MidpointSlot != SlotComponent.SlotName.UNKNOWN && mSlotComp != null)
       {
         return RoutingComponent.NavLinkStatus.GoingToMidpoint;
       }
@@ -78,7 +78,7 @@ namespace Assets.Scripts.Components.Routing
         if (router.CurrentNavLinkStatus == RoutingComponent.NavLinkStatus.GoingToStartPoint)
         {
           // went to startpos, now continue on our way
-          if (MidpointSlot != SlotComponent.SlotName.None && mSlotComp != null)
+          if (MidpointSlot != SlotComponent.SlotName.UNKNOWN && mSlotComp != null)
           {
             return RoutingComponent.NavLinkStatus.GoingToMidpoint;
           }

@@ -191,7 +191,7 @@ namespace Assets.Scripts.Components.Scenarios
 
     public bool OnOptionButtonClicked( CharacterSpeechDialog dialog, ButtonOptionType option )
     {
-      if (option == ButtonOptionType.SECONDARY)
+      if (option == ButtonOptionType.CLOSE)
       {
         // 'maybe later' just gets sent immediately to SCC
         return true;
@@ -310,7 +310,7 @@ namespace Assets.Scripts.Components.Scenarios
     private void StartTrackingObjective()
     {
       ObjectiveAssetDefinition def = CurrentlyAvailableObjective;
-      if (def != null && def.UpdateOnEvent != GlobalEventType.Invalid)
+      if (def != null && def.UpdateOnEvent != GlobalEventType.kUnknown)
       {
         CharacterSpecificObjective charDef = def as CharacterSpecificObjective;
         int characterOnly = charDef != null && charDef.ListenToEventOnCharacterOnly ? gameObject.GetInstanceID() : 0;

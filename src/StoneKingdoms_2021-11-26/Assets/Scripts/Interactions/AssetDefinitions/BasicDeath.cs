@@ -75,7 +75,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 PostureAssetDefinition posture = postureComp.GetDefForPosture(PostureType.DYING_ON_GROUND);
                 if (posture != null && postureComp.CurrentPostureType != PostureType.DYING_ON_GROUND)
                 {
-                    SimpleIdlePosture newPosture = new SimpleIdlePosture(posture, Actor, makeDefault: false);
+                    SimpleIdlePosture newPosture = new SimpleIdlePosture(posture, Actor);
                     postureComp.SetPosture(newPosture);
                     yield return WaitForAnimCallback(AnimationEventId.POSTURE_ENTER_DYING_ON_GROUND);
                 }
@@ -95,7 +95,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
                 if (lootComponent != null)
                 {
-                    lootComponent.RollAndInstantiateLoot(Actor.transform.position);
+                    lootComponent.RollAndInstantiateLoot(Actor.transform.position, 1f);
                 }
 
                 yield return DoLoop(def.LieOnFloorMinutes, ExitReason.SUCCESS);

@@ -41,7 +41,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     return false;
                 }
 
-                return mActorTraitComponent.HasTrait(TraitType.Socialite) || (Utils.CanBeInterruptedForSocials(target) && interactionPriority <= InteractionPriority.MED);
+                return mActorTraitComponent.HasTrait(TraitType.Socialite) || (Utils.CanBeInterruptedForSocials(target) && interactionPriority <= InteractionPriority.AUTONOMOUS_CONTINUATION);
             }
 
 
@@ -130,7 +130,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
             {
                 if (!actorTraitComp.HasTrait(TraitType.Socialite))
                 {
-                    if (!Utils.CanBeInterruptedForSocials(target) || Utils.GetRunningInteractionPriority(target) > Interaction.InteractionPriority.MED)
+                    if (!Utils.CanBeInterruptedForSocials(target) || Utils.GetRunningInteractionPriority(target) > Interaction.InteractionPriority.AUTONOMOUS_CONTINUATION)
                     {
                         return false;
                     }

@@ -4,7 +4,7 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using UnityEngine;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions

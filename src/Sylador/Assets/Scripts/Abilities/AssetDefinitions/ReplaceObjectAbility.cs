@@ -106,7 +106,7 @@ namespace Assets.Scripts.Components.Abilities.AssetDefinitions
                 Vector3 blockerSize = blocker.Size;
                 Vector3 collisionSize = blockerSize / 2.0f;
                 Collider[] collisions = Physics.OverlapBox(blockerCenter, collisionSize, userRotation, Utils.LayersMasks.GameObject);
-                Services.UI.SetDebugText(UIService.DebuggerMessageType.CATICS, "Calculating overlap with center " + blockerCenter + "and size" + blockerSize + " and orientation " + userRotation);
+                Services.UI.SetDebugText(UIService.DebuggerMessageType.OBJECT_PLACEMENT, "Calculating overlap with center " + blockerCenter + "and size" + blockerSize + " and orientation " + userRotation);
                 for (int i = 0; i < collisions.Length; i++)
                 {
                     if(CanSellToRemoveBlocker(collisions[i], userPosition))

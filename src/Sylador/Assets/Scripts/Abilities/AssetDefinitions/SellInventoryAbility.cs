@@ -1,10 +1,9 @@
 using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Content;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.DateTime;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using Assets.Scripts.UI.Widgets.Dialog;
 using ModelShark;
 using System.Text;

@@ -4,6 +4,7 @@ using Assets.Scripts.UI.StateMachine;
 using ModelShark;
 using System.Text;
 using UnityEngine;
+using Assets.Scripts.Components.Building;
 
 namespace Assets.Scripts.Components.Abilities.AssetDefinitions
 {

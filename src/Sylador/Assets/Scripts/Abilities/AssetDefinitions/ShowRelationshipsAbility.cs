@@ -1,8 +1,6 @@
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.Relationships;
-using Assets.Scripts.UI.Widgets.AutoListScaler;
 using Assets.Scripts.UI.Widgets.Dialog;
 using ModelShark;
 using System;

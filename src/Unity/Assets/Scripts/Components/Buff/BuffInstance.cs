@@ -3,15 +3,13 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Components.Selectables.Actions;
 using Assets.Scripts.Components.Socialization;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
-using Assets.Scripts.Routing;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using ModelShark;
 using System;
 using System.Collections.Generic;
@@ -146,14 +144,14 @@ namespace Assets.Scripts.Components.Buff
             GameObject actor = Actor;
             BuffAssetDefinition def = Definition;
 
-            if (def.MotiveToSolve != Motive.NONE && Utils.CurrentInteractionSatisfiesMotive(actor, def.MotiveToSolve) == false)
+            if (def.MotiveToSolve != Motive.UNKNOWN && Utils.CurrentInteractionSatisfiesMotive(actor, def.MotiveToSolve) == false)
             {
                 if (userDirected == false)
                 {
                     InteractionQueueComponent queue = actor.GetComponent<InteractionQueueComponent>();
                     if (queue != null &&
                         queue.CurrentVisibleInteraction != null &&
-                        queue.CurrentVisibleInteraction.Priority > Interaction.InteractionPriority.BUFF)
+                        queue.CurrentVisibleInteraction.Priority > Interaction.InteractionPriority.FULFILL_NEEDS)
                     {
                         return; //don't interrupt important things to solve a buff
                     }
@@ -162,7 +160,7 @@ namespace Assets.Scripts.Components.Buff
                 AutonomyComponent autonomy = actor.GetComponent<AutonomyComponent>();
                 if (autonomy != null)
                 {
-                    Interaction.InteractionPriority priority = userDirected ? Interaction.InteractionPriority.USER_DIRECTED : Interaction.InteractionPriority.BUFF;
+                    Interaction.InteractionPriority priority = userDirected ? Interaction.InteractionPriority.USER_DIRECTED : Interaction.InteractionPriority.FULFILL_NEEDS;
                     autonomy.TrySolveForMotive(def.MotiveToSolve, priority);
                 }
             }

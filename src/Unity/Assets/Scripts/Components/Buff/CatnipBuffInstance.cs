@@ -1,6 +1,5 @@
 using Assets.Scripts.Components.CharacterDescription; using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Components.TownLocations;
 using Assets.Scripts.Components.Tuning;
 
 namespace Assets.Scripts.Components.Buff

@@ -1,5 +1,4 @@
 using Assets.Scripts.Components.Tuning; using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Routing;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.Service.TownManager;
 using Assets.Scripts.Service.Events;
 
 namespace Assets.Scripts.Components.Buff
@@ -56,7 +55,7 @@ namespace Assets.Scripts.Components.Buff
                 {
                     var queue = actor.GetComponent<InteractionQueueComponent>();
                     var currentInteraction = queue.CurrentVisibleInteraction;
-                    if (currentInteraction == null || (currentInteraction.Priority < Interaction.InteractionPriority.COMBAT_END_TAUNTS && currentInteraction.Definition.SatisfiesMotive(Motive.FIGHT) == false))
+                    if (currentInteraction == null || (currentInteraction.Priority < Interaction.InteractionPriority.COMBAT_NONCRITICAL && currentInteraction.Definition.SatisfiesMotive(Motive.FIGHT) == false))
                     {
                         BuffAssetDefinition def = Definition;
                         def.InteractionPushed.Queue(new InteractionData(actor, hostiles[0].gameObject, def.InteractionPushPriority), true);

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Components;
-using Assets.Scripts.Game.Action;
-using Assets.Scripts.Gameplay;
-using Assets.Scripts.Gameplay.GSM.AI;
-using Assets.Scripts.Interactables;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.ThumbnailService;
+using static Assets.Scripts.Service.ThumbnailService;
 using Assets.Scripts.UI.StateMachine;
 using ModelShark;
 using TMPro;

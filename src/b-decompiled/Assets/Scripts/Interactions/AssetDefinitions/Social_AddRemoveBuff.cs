@@ -1,7 +1,6 @@
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.CharacterDescription;
-using Assets.Scripts.Components.Events;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Service;

@@ -1,11 +1,9 @@
 using System;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
-using Assets.Scripts.Components.Events;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.Data;
 using UnityEngine;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions

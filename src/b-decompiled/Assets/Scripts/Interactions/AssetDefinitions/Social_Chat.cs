@@ -29,7 +29,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 					{
 						return false;
 					}
-					if (Utils.GetRunningInteractionPriority(target) > Interaction.InteractionPriority.AUTONOMOUS_HI)
+					if (Utils.GetRunningInteractionPriority(target) > Interaction.InteractionPriority.AUTONOMOUS_CONTINUATION)
 					{
 						return false;
 					}
@@ -100,7 +100,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 				{
 					return true;
 				}
-				return Utils.CanBeInterruptedForSocials(target) && result <= Interaction.InteractionPriority.AUTONOMOUS_HI;
+				return Utils.CanBeInterruptedForSocials(target) && result <= Interaction.InteractionPriority.AUTONOMOUS_CONTINUATION;
 			}
 		}
 	}

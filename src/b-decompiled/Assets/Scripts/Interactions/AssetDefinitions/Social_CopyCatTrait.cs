@@ -121,7 +121,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 				if (option == SelectItemDialog.Option.ACCEPT)
 				{
 					GameObject gameObject = mActorRef.Get();
-					if (mRemovedTrait != TraitType.None && mReplacementTrait != TraitType.None && gameObject != null)
+					if (mRemovedTrait != TraitType.Unknown && mReplacementTrait != TraitType.Unknown && gameObject != null)
 					{
 						InteractionAssetDefinition changeTraitsInteraction = GlobalGameData.Tuning.ChangeTraitsInteraction;
 						var data = new InteractionData(gameObject, gameObject, Interaction.InteractionPriority.USER_DIRECTED);

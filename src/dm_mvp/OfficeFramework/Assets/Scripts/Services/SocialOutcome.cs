@@ -26,12 +26,12 @@ namespace Assets.Scripts.Components.Relationships
 
         public bool Matches(GameObject actor, GameObject target, Assets.Scripts.Interactions.InteractionAssetDefinition def)
         {
-            if (RequiredATrait != TraitType.UNKNOWN && !TraitComponent.HasTrait(actor, RequiredATrait))
+            if (RequiredATrait != TraitType.Unknown && !TraitComponent.HasTrait(actor, RequiredATrait))
             {
                 return false;
             }
 
-            if (RequiredBTrait != TraitType.UNKNOWN && !TraitComponent.HasTrait(target, RequiredBTrait))
+            if (RequiredBTrait != TraitType.Unknown && !TraitComponent.HasTrait(target, RequiredBTrait))
             {
                 return false;
             }

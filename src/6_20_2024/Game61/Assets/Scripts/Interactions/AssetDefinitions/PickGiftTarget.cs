@@ -1,5 +1,4 @@
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Attributes;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Relationships;

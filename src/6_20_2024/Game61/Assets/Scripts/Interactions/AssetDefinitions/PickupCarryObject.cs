@@ -1,7 +1,6 @@
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Components.Map;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Service;
@@ -20,7 +19,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 return false;
             }
 
-            return requiredPosture.Stipulation == PostureStipulation.ANY ||
+            return requiredPosture.Stipulation == PostureStipulation.NONE ||
                 requiredPosture.Stipulation == PostureStipulation.IS_TARGET;
         }
 

@@ -4,7 +4,6 @@ using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Container;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Components.Map;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Service;
@@ -24,7 +23,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 return false;
             }
 
-            return requiredPosture.Stipulation == PostureStipulation.ANY ||
+            return requiredPosture.Stipulation == PostureStipulation.NONE ||
                 requiredPosture.Stipulation == PostureStipulation.IS_TARGET;
         }
 

@@ -3,7 +3,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Components.Map;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Service;

@@ -1,10 +1,8 @@
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Attributes;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Container;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Postures;
-using Assets.Scripts.Components.Return;
 using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Service;
 using System.Collections;

@@ -1,14 +1,7 @@
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Attributes;
-using Assets.Scripts.Components.Character.Statistics;
-using Assets.Scripts.Components.Dialog;
 using Assets.Scripts.Components.Headlines;
-using Assets.Scripts.Components.History;
 using Assets.Scripts.Components.Interactions;
-using Assets.Scripts.Components.Map;
-using Assets.Scripts.Components.Return;
-using Assets.Scripts.Components.Suspense;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using System.Collections;

@@ -63,7 +63,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     yield break;
                 }
 
-                if (def.BroadcastedEvent != BroadcastEventType.NONE)
+                if (def.BroadcastedEvent != BroadcastEventType.Unknown)
                 {
                     BroadcastReceiverComponent.BroadcastEvent(def.BroadcastedEvent, Actor, def.BroadcastRadius);
                 }

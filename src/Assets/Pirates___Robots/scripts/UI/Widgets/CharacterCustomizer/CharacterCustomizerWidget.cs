@@ -11,7 +11,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
 using ModelShark;
-using Service;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -384,7 +383,7 @@ namespace Assets.Scripts.UI.Widgets.CharacterCustomizer
 			traitComp.RemoveAllTraits();
 			foreach (var traitType in newList)
 			{
-				if (traitType != TraitType.invalid)
+				if (traitType != TraitType.Unknown)
 					traitComp.AddTrait(traitType);
 			}
 		}

@@ -46,9 +46,9 @@ namespace Assets.Scripts.UI.Widgets.Dialog
             NameText.text = ability.GetLocalizedName();
             DescriptionText.text = ability.GetLocalizedDescription();
 
-            bool allRequirementsMet = ability.CanBeUsed();
+            bool allRequirementsMet = ability.CanBeUsed(null);
 
-            bool isLearned = ability.HasBeenLearned();
+            bool isLearned = ability.HasBeenLearned(null);
             if (RequirementsNotMetText != null)
             {
                 // If not learned or is learned but requirements are not met with the current active professions in
@@ -74,7 +74,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
                 }
             }
 
-            if (mAbility.TraitRequestReward != TraitType.NONE
+            if (mAbility.TraitRequestReward != TraitType.Unknown
                 && !GlobalGameData.Instance.CharactersData.IsUnlocked(mAbility.AssetPath)
                 && i < RequiredProfImages.Length)
             {

@@ -1,6 +1,5 @@
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.CharacterDescription;
-using Assets.Scripts.Components.Core;
 using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.LevelInitialization;

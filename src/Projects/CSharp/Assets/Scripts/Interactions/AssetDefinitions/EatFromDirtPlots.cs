@@ -51,7 +51,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 mCrowCheck = def.CrowCheckForScaryObject;
 
                 var routeStage = new RouteToSingleDestinationWithCallback();
-                routeStage.SetDestination(Target.transform.position, ShouldContinueToDestination, Target);
+                routeStage.SetDestination(Target.transform.position, ShouldContinueToDestination, Target, 0f);
                 yield return routeStage.ExecuteRoute(this, mActorRoutingComponent, Definition.RoutingReserve);
                 if (HasAnyExitReason)
                 {

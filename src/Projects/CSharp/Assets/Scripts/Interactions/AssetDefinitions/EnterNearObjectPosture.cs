@@ -57,13 +57,13 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 var postureComp = Actor.GetComponent<PostureComponent>();
                 mPostureDef = postureComp.GetDefForPosture(def.ProvidedPostureType) as ObjectLinkedPostureAssetDefinition;
 
-                if (def.PostureAnimatorEnterState != OneShotAnimState.NONE &&
+                if (def.PostureAnimatorEnterState != OneShotAnimState.None &&
                     mPostureDef.ReplacementAnimatorController != null)
                 {
                     mAnimator.runtimeAnimatorController = mPostureDef.ReplacementAnimatorController;
                     yield return PlayAnimation(def.PostureAnimatorEnterState);
                     SetPosture(def.WaitForAnimEvent);
-                } else if (def.WaitForAnimEvent != AnimationEventId.NONE)
+                } else if (def.WaitForAnimEvent != AnimationEventId.UNKNOWN)
                 {
                     AddAnimationCallback(def.WaitForAnimEvent, SetPosture);
                     mAnimator.SetInteger("Posture", (int)def.ProvidedPostureType);

@@ -38,7 +38,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 if (mActorInteractionQueue.CurrentVisibleInteraction != this && mActorInteractionQueue.CurrentVisibleInteraction.Target != null)
                 {
                     Vector3 pos = mActorInteractionQueue.CurrentVisibleInteraction.Target.transform.position;
-                    if (TerrainService.GetClosestRoutablePosition(pos, 10f, out pos, SurfaceType.Land))
+                    if (TerrainService.GetClosestRoutablePosition(pos, 10f, out pos))
                     {
                         return pos;
                     }
@@ -77,7 +77,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 }
 
                 bool isDying = false;
-                if (mActorMotiveComponent.GetMotiveValue(Motive.HEALTH) <= 0f)
+                if (mActorMotiveComponent.GetMotiveValue(Motive.HEALTH, 0f) <= 0f)
                 {
                     isDying = true;
 
@@ -107,7 +107,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 else
                 {
                     flockMember.LandAtExactPosition(landPos, def.LandOnGroundTuning);
-                    while (flockMember.CurrentState != FlockMemberComponent.FlockMemberState.Landed && !HasAnyExitReason)
+                    while (flockMember.CurrentState != FlockMemberComponent.FlightState.Landed && !HasAnyExitReason)
                     {
                         yield return new WaitForSeconds(1f);
                         CheckIfShouldKeepLanding();

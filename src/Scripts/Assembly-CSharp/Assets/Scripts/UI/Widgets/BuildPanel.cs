@@ -2,7 +2,6 @@ using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.DataLayer.Toolbar.Events;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.UI.StateMachine;

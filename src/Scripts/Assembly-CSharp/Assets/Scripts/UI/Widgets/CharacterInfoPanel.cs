@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Relationships;
-using Assets.Scripts.Components.Stats.MoodTuning;
+using static Assets.Scripts.Components.Stats.MoodTuning;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.UI.Widgets.Objectives;
 using ModelShark;

@@ -1,6 +1,6 @@
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.CraftingManager;
+using static Assets.Scripts.Service.CraftingManager;
 using ModelShark;
 using TMPro;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Objectives;
-using Assets.Scripts.Components.Stats.Buffs;
 using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
@@ -127,7 +126,7 @@ namespace Assets.Scripts.UI.Widgets.Details
                 if (mActorDesc != null)
                 {
                     Guid apprenticeId = target.GetComponent<CharacterInstanceComponent>().Description.GuidId;
-                    mActorDesc.GetComponent<RelationshipComponent>().UpdateRelationship(apprenticeId, RelationshipTuning.RelChangeType.NoChange);
+                    mActorDesc.GetComponent<RelationshipComponent>().UpdateRelationship(apprenticeId, RelationshipTuning.RelChangeType.NoChange, null);
 
                     InteractionData data = new InteractionData(mActorDesc.Instantiated.gameObject, target, Interaction.InteractionPriority.USER_DIRECTED);
                     GlobalGameData.Tuning.OfferApprenticeshipInteraction.Queue(data, true);
@@ -198,7 +197,7 @@ namespace Assets.Scripts.UI.Widgets.Details
                             string msg = Localization.LocalizeString(data.MessageOnChange, 
                                 new object[] { charA, charB }); 
                             Services.Town.AddMessage(new TownManager.TownMessage(msg, Utils.GetObjectId(charA), 
-                                ((int)data.RelType > 0 ? TownManager.TownMessage.MessageType.POSITIVE : TownManager.TownMessage.MessageType.NEGATIVE)), true);
+                                ((int)data.RelType > 0 ? TownManager.TownMessage.MessageType.Positive : TownManager.TownMessage.MessageType.Negative)), true);
                         }
                     }
                 }
@@ -440,7 +439,7 @@ namespace Assets.Scripts.UI.Widgets.Details
             {
                 for (int i = 0; i < StatDisplays.Length; i++)
                 {
-                    StatDisplays[i].UpdateDisplay(statComp);
+                    StatDisplays[i].UpdateDisplay(statComp, false, false);
                 }
 
                 float armor = statComp.GetStatValue(StatType.ARMOR);

@@ -81,7 +81,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
                 // if the check is done, land again
                 if (mFlockChild != null &&
-                    mFlockChild.CurrentState == FlockMemberComponent.FlockMemberInterals.FlockState.STOP_FLOCK &&
+                    mFlockChild.CurrentState == FlockMemberComponent.FlightState.Landed &&
                     postureComponent.CurrentPostureType == PostureType.FLYING &&
                     mFlockChild.LandingObject != null)
                 {

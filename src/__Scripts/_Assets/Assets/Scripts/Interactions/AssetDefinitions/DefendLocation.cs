@@ -139,7 +139,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
         public Interaction GetResumeInteraction(GameObject actor, PersistedInteractionData persistedInteractionData)
         {
             AutonomyComponent component = actor.GetComponent<AutonomyComponent>();
-            Debug.Assert(component != null, "Autonomy component required to resume " + Id + " for " + actor);
+            Debug.Assert(component != null, "Autonomy component required to resume " + name + " for " + actor);
 
             InteractionData data = new InteractionData(actor, Services.Terrain.TerrainObject, Interaction.InteractionPriority.COMBAT_NONCRITICAL, persistedInteractionData.ClickedPoint);
 

@@ -7,9 +7,9 @@ using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.Localization;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -75,9 +75,9 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                         destinationPlanner = new RouteToRadiusDestinationPlanner();
                         destinationPlanner.SetRadialRouteParameters(
                                                                     minRadius: 0.1f, maxRadius: 2f, 
-                                                                    minYAngle: 0.1f, maxYangle: 0.25f,
-                                                                    minAngle: 0f, maxAngle: 360f * Mathf.Deg2Rad,
-                                                                    minAngleStep: 360f * Mathf.Deg2Rad / 20f);
+                                                                    spacing: 0.1f, step: 0.25f,
+                                                                    startAngle: 0f, endAngle: 360f * Mathf.Deg2Rad,
+                                                                    angleJitter: 360f * Mathf.Deg2Rad / 20f);
                         destinationPlanner.SetDestination(Target);
                     }
                 }
@@ -87,9 +87,9 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     destinationPlanner = new RouteToRadiusDestinationPlanner();
                     destinationPlanner.SetRadialRouteParameters(
                                                                 minRadius: 0.1f, maxRadius: 2f, 
-                                                                minYAngle: 0.1f, maxYangle: 0.25f,
-                                                                minAngle: 0f, maxAngle: 360f * Mathf.Deg2Rad,
-                                                                minAngleStep: 360f * Mathf.Deg2Rad / 20f);
+                                                                spacing: 0.1f, step: 0.25f,
+                                                                startAngle: 0f, endAngle: 360f * Mathf.Deg2Rad,
+                                                                angleJitter: 360f * Mathf.Deg2Rad / 20f);
                     destinationPlanner.SetDestination(Services.LevelTuning.ExitPoint.gameObject);
                 }
 

@@ -8,12 +8,12 @@ using UnityEngine;
 using UnityEngine.Localization;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Catalog;
-using Assets.Scripts.Components.Relationships.RelationshipTuning;
+using static Assets.Scripts.Components.Relationships.RelationshipTuning;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.TownManager;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.Widgets.MiniMap;
+using CharacterDescription = Assets.Scripts.Components.CharacterDescription;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

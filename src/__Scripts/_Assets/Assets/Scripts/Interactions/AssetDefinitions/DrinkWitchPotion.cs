@@ -7,7 +7,6 @@ using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
-using Assets.Scripts.UI.Windows.DevConsoles;
 using Assets.Scripts.UI.Widgets.Dialog;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -42,7 +41,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
         protected class DrinkWitchPotionInteraction : Interaction
         {
-            private TraitType mDesiredNewTrait = TraitType.Undefined;
+            private TraitType mDesiredNewTrait = TraitType.Unknown;
             private bool mShowingDialog = false;
             
             public override IEnumerator Run()
@@ -74,11 +73,11 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
             
             private void OnLoop(float elapsedTime)
             {
-                if (mDesiredNewTrait != TraitType.Undefined && !mShowingDialog)
+                if (mDesiredNewTrait != TraitType.Unknown && !mShowingDialog)
                 {
                     mShowingDialog = true;
                     // open the select trait instead so people can use this.
-                    Services.UI.ShowWideItemDialog(new Social_CopyCatTrait.ReplaceTraitDialogController(Actor, mDesiredNewTrait, null));
+                    Services.UI.ShowWideItemDialog(new Social_CopyCatTrait.ReplaceTraitDialogController(Actor, mDesiredNewTrait, null, 0f));
                 }
             }
 
@@ -91,7 +90,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
         public  class SelectKnownTraitDialogController : SelectItemDialog.IController
         {
             private Service.Persistence.GameObjectRef mActorRef;
-            private TraitType mChosenTrait = TraitType.Undefined;
+            private TraitType mChosenTrait = TraitType.Unknown;
             private OnSelectedTrait mCallback;
 
             public SelectKnownTraitDialogController(GameObject actor, OnSelectedTrait callback)
@@ -116,7 +115,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 {
                     GameObject actor = mActorRef.Get();
                     
-                    if (mChosenTrait != TraitType.Undefined && actor != null)
+                    if (mChosenTrait != TraitType.Unknown && actor != null)
                     {
                         mCallback(actor, mChosenTrait);
                     }
@@ -146,14 +145,14 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     
                     dialog.AddItem(
                                    icon: traitDef.Icon,
-                                   iconColor: Color.white,
-                                   item: Localization.LocalizeString(traitDef.Name, actor),
-                                   desc: Localization.LocalizeString(traitDef.Description, actor),
+                                   spriteColor: Color.white,
+                                   name: Localization.LocalizeString(traitDef.Name, actor),
+                                   description: Localization.LocalizeString(traitDef.Description, actor),
                                    count: null,
                                    tag: traitDef.Trait,
-                                   type: (canAddTrait
-                                       ? ItemDialogRow.InteractionType.SELECTABLE
-                                       : ItemDialogRow.InteractionType.UNSELECTABLE));
+                                   interactionState: (canAddTrait
+                                       ? ItemDialogRow.InteractionType.Interactable
+                                       : ItemDialogRow.InteractionType.Disabled));
                 }
             }
 

@@ -4,7 +4,6 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Service;
 using UnityEngine;
-using Random = Assets.Scripts.Service.Random;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {

@@ -34,7 +34,7 @@ namespace Assets.Scripts.Components.Professions
 
         public AbilityAssetDefinition[] DefaultAbilities;
         public ProfTalentTree TalentTree;
-        public RoutingComponent.WalkStyle GoHereWalkStyle = RoutingComponent.WalkStyle.NORMAL_WALK;
+        public RoutingComponent.WalkStyle GoHereWalkStyle = RoutingComponent.WalkStyle.Walk;
 
         [FlagsChecklist(typeof(ProfessionActivity))]
         public ProfessionActivity KnownActivities = ProfessionActivity.None;

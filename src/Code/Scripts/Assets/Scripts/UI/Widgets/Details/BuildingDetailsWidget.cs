@@ -1,9 +1,7 @@
-using Assets.Scripts.Components.Buffs;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.PlaceableObject;
 using Assets.Scripts.Service;
-using Assets.Scripts.Simulation.Buffs;
 using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.Components;

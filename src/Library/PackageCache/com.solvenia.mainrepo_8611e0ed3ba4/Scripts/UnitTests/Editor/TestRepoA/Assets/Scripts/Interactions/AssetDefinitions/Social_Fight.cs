@@ -1,15 +1,13 @@
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Equipment;
-using Assets.Scripts.Components.MapFragmentComponents;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Components.Routing;
-using Assets.Scripts.Components.SquadMemberComponents;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.TownManager;
+using static Assets.Scripts.Service.TownManager;
 using UnityEngine;
 using UnityEngine.Localization;
 

@@ -2,6 +2,7 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Service;
+using static Assets.Scripts.Interactions.Interaction;
 using System;
 using UnityEngine;
 

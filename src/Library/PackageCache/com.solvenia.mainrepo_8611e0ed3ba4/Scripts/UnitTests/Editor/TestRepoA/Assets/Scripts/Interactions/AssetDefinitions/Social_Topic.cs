@@ -81,7 +81,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions {
       protected override void ChooseOutcome() {
         Social_Topic def = Definition as Social_Topic;
         SocialTopicDefinition topicDef = mTopic.Definition;
-        if (topicDef.LinkedTrait != TraitType.INVALID) {
+        if (topicDef.LinkedTrait != TraitType.Unknown) {
           if (Target.HasTrait(topicDef.LinkedTrait)) {
             mChosenOutcome = topicDef.OverrideLinkedTraitOutcome != null ? topicDef.OverrideLinkedTraitOutcome : def.OutcomeSameLinkedTrait;
           } else if (Target.HasAnyTrait(topicDef.HatedByTraits)) {

@@ -44,7 +44,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions {
 
       //Cannot stalk dead players
       MotiveComponent motiveComponent = target.GetComponent<MotiveComponent>();
-      if (motiveComponent == null || motiveComponent.GetMotiveValue(Motive.HEALTH) <= 0.0f) {
+      if (motiveComponent == null || motiveComponent.GetMotiveValue(Motive.HEALTH, 0.0f) <= 0.0f) {
         return false;
       }
 

@@ -7,6 +7,7 @@ using Assets.Scripts.Components.Container;
 using Assets.Scripts.Components.Inventory;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Service;
+using static Assets.Scripts.Interactions.Interaction;
 using System.Collections.Generic;
 using UnityEngine;
 
