@@ -13,6 +13,7 @@ namespace UnityEngine.Headless
         private static readonly List<GameObject> sObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> sPendingStart = new List<MonoBehaviour>();
         private static readonly List<MonoBehaviour> sUpdatable = new List<MonoBehaviour>();
+        private static readonly List<MonoBehaviour> sLateUpdatable = new List<MonoBehaviour>();
         private static readonly List<Behaviour> sEngineUpdatable = new List<Behaviour>();
         private static readonly List<(Object obj, float due)> sDestroyQueue = new List<(Object, float)>();
         private static readonly List<Component> sDeferredAwake = new List<Component>();
@@ -209,6 +210,10 @@ namespace UnityEngine.Headless
                 {
                     sUpdatable.Add(mb);
                     SortByOrder(sUpdatable);
+                }
+                if (Messages.Has(mb, "LateUpdate"))
+                {
+                    sLateUpdatable.Add(mb);
                 }
             }
             if (c is Behaviour b)
@@ -410,7 +415,7 @@ namespace UnityEngine.Headless
             sDestroyQueue.Add((obj, Time.time + delay));
         }
 
-        // Runs one frame: physics step, Start, Update, Invoke timers, coroutines, engine components, then the frame's Destroy calls.
+        // Runs one frame: physics step, Start, Update, Invoke timers, coroutines, engine components, LateUpdate, then the frame's Destroy calls.
         public static void Frame(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
@@ -432,10 +437,18 @@ namespace UnityEngine.Headless
                     b.EngineUpdate();
                 }
             }
+            foreach (MonoBehaviour mb in sLateUpdatable.ToArray())
+            {
+                if (mb.mStarted && !mb.mDestroyed && mb.isActiveAndEnabled)
+                {
+                    Messages.Send(mb, "LateUpdate");
+                }
+            }
             SceneManager.ProcessPending();
             RunStarts();
             ProcessDestroyQueue();
             sUpdatable.RemoveAll(m => m.mDestroyed);
+            sLateUpdatable.RemoveAll(m => m.mDestroyed);
             sEngineUpdatable.RemoveAll(b => b.mDestroyed);
         }
 
@@ -589,6 +602,7 @@ namespace UnityEngine.Headless
             sObjects.Clear();
             sPendingStart.Clear();
             sUpdatable.Clear();
+            sLateUpdatable.Clear();
             sEngineUpdatable.Clear();
             sDestroyQueue.Clear();
             sDeferredAwake.Clear();
