@@ -1,5 +1,6 @@
-// The start: plays the Unity player's part for the game. For now it runs the engine loop on an empty level and exits.
+// The start: plays the Unity player's part. It loads the level, runs it for the game hours asked, quits, and prints the town.
 using System;
+using System.Globalization;
 using UnityEngine.Headless;
 
 namespace Catizens.Host
@@ -8,15 +9,25 @@ namespace Catizens.Host
     {
         public static int Main(string[] args)
         {
-            UnityEngine.Debug.Sink = (type, message) => Console.WriteLine(message);
-            Player.RegisterScene("Empty", () => { });
-            Player.LoadScene("Empty");
-            for (int i = 0; i < 10; i++)
+            float hours = 4f;
+            for (int i = 0; i + 1 < args.Length; i++)
             {
-                Player.Frame(1f / 30f);
+                if (args[i] == "--hours")
+                {
+                    hours = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
+                }
             }
+            bool traces = Environment.GetEnvironmentVariable("CATIZENS_TRACES") == "1";
+            UnityEngine.Debug.Sink = (type, message, stackTrace) => Console.WriteLine(traces && type == UnityEngine.LogType.Exception ? message + "\n" + stackTrace : message);
+            Level.Boot();
+            if (!Level.RunUntilLoaded())
+            {
+                Console.WriteLine("The level did not finish loading.");
+                Player.Quit();
+                return 1;
+            }
+            Level.RunGameHours(hours);
             Player.Quit();
-            Console.WriteLine("Ran 10 frames of an empty level.");
             return 0;
         }
     }

@@ -5,8 +5,8 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        // Where a headless player's log goes; the host prints it, tests may listen to logMessageReceived instead.
-        public static Action<LogType, string> Sink = (type, message) => Console.Error.WriteLine(message);
+        // Where a headless player's log goes (type, message, stack trace); the host prints it, tests may listen to logMessageReceived instead.
+        public static Action<LogType, string, string> Sink = (type, message, stackTrace) => Console.Error.WriteLine(message);
 
         public static bool isDebugBuild
         {
@@ -16,7 +16,7 @@ namespace UnityEngine
         private static void Write(LogType type, object message, string stackTrace)
         {
             string text = message == null ? "Null" : message.ToString();
-            Sink?.Invoke(type, type == LogType.Log ? text : type + ": " + text);
+            Sink?.Invoke(type, type == LogType.Log ? text : type + ": " + text, stackTrace ?? "");
             Application.RaiseLog(text, stackTrace ?? "", type);
         }
 
