@@ -1,7 +1,10 @@
 // The level scene a Unity build would load, made in code: what JOBS.md §1.6 says a level must hold.
 using System;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Tuning;
+using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
@@ -19,6 +22,9 @@ namespace Catizens.Host
         public const float FrameTime = 1f / 30f;
 
         public static bool Loaded { get; private set; }
+
+        // Scene objects carry the static (negative) ids the editor gave them; -1 is the terrain's.
+        private static long sNextStaticId;
 
         // Loads the level as the Unity player would: resources first, then the scene, woken in script execution order.
         public static void Boot()
@@ -62,6 +68,63 @@ namespace Catizens.Host
             services.AddComponent<LoadListener>();
             World.Build(services);
             Ui.Build(services);
+
+            Content.SetUpCharacters(services.GetComponent<CharacterManager>());
+            GameObject enter = new GameObject("EnterPoint");
+            enter.transform.position = new Vector3(0f, 0f, -10f);
+            LevelSpecificTuning tuning = new GameObject("LevelSpecificTuning").AddComponent<LevelSpecificTuning>();
+            tuning.DesignedForGameMode = GameMode.Campaign;
+            tuning.LevelDescription = Content.L("A quiet meadow");
+            tuning.StartingGameHour = 8f;
+            tuning.EnterPoint = enter.transform;
+            tuning.ExitPoint = enter.transform;
+            tuning.AllEnterExitPoints = new[] { enter.transform };
+            tuning.InitialCameraLookAt = new GameObject("InitialCameraLookAt").transform;
+            tuning.InitialWeather = WeatherDefinition.WeatherTypes.Sunny;
+            tuning.PopularityThresholds = new[] { 10, 20, 40 };
+            tuning.ApplicationsPerPopularityLevel = new[] { 1, 1, 2 };
+            tuning.RarityOfCitizensPerPopularityLevel = new[] { SimpleCharacterDescription.Rarity.Common, SimpleCharacterDescription.Rarity.Common, SimpleCharacterDescription.Rarity.Uncommon };
+
+            // The level's citizens and the objects that restore their needs.
+            sNextStaticId = -2;
+            Transform citizens = Parent(PersistableParentType.PLAYER_CHARACTERS);
+            SpawnPoint(citizens, "Character1", CharacterSpawnPoint.KnownCharacterPremadeId.Leandra, new Vector3(-2f, 0f, 0f));
+            SpawnPoint(citizens, "Character2", CharacterSpawnPoint.KnownCharacterPremadeId.Tommath, new Vector3(2f, 0f, 0f));
+            Place(Content.NapSpot, new Vector3(-8f, 0f, 6f));
+            Place(Content.FoodBowl, new Vector3(8f, 0f, 6f));
+            Place(Content.ScratchingPost, new Vector3(0f, 0f, 12f));
+        }
+
+        private static Transform Parent(PersistableParentType type)
+        {
+            foreach (PersistableObjectParent parent in UnityEngine.Object.FindObjectsOfType<PersistableObjectParent>())
+            {
+                if (parent.ParentType == type)
+                {
+                    return parent.transform;
+                }
+            }
+            return null;
+        }
+
+        private static void SpawnPoint(Transform parent, string name, CharacterSpawnPoint.KnownCharacterPremadeId premade, Vector3 position)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.position = position;
+            CharacterSpawnPoint point = go.AddComponent<CharacterSpawnPoint>();
+            point.DescriptionCatalog = Content.CatDescription;
+            point.PremadeId = premade;
+            point.MasterPremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
+        }
+
+        // A catalog object placed in the scene by the level designer.
+        private static void Place(CatalogInfo catalog, Vector3 position)
+        {
+            GameObject go = UnityEngine.Object.Instantiate(catalog.CanonicalInstance, position, Quaternion.identity, Parent(catalog.DefaultParentType));
+            go.name = catalog.CanonicalInstance.name;
+            go.AddComponent<CatalogReferenceComponent>().CatalogInfo = catalog;
+            go.AddComponent<ObjectIdComponent>().Set("m_Id", sNextStaticId--);
         }
 
         // Hears the game's kPostLevelLoadComplete.

@@ -1,6 +1,12 @@
 // The start: plays the Unity player's part. It loads the level, runs it for the game hours asked, quits, and prints the town.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Interactions;
+using Assets.Scripts.Service;
+using UnityEngine;
 using UnityEngine.Headless;
 
 namespace Catizens.Host
@@ -27,8 +33,32 @@ namespace Catizens.Host
                 return 1;
             }
             Level.RunGameHours(hours);
+            PrintTown();
             Player.Quit();
             return 0;
+        }
+
+        // The town at the end: game day and hour, each citizen with its current interaction and its needs.
+        private static void PrintTown()
+        {
+            DateTimeService time = Services.DateTime;
+            Console.WriteLine($"--- Day {time.Days + 1}, {time.GetHourOfDay():0.00} h ---");
+            foreach (GameObject citizen in Services.CharacterManager.GetAllCharacters())
+            {
+                Interaction current = citizen.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
+                MotiveComponent motives = citizen.GetComponent<MotiveComponent>();
+                List<string> needs = new List<string>();
+                foreach (Motive motive in Enum.GetValues(typeof(Motive)))
+                {
+                    MotiveIntensityPair need = motives.GetMotiveData(motive);
+                    if (need != null)
+                    {
+                        needs.Add($"{motive} {need.Value:0.0}");
+                    }
+                }
+                string doing = current != null ? current.GetLocalizedName() : "nothing";
+                Console.WriteLine($"{citizen.name}: {doing}; {string.Join(", ", needs)}");
+            }
         }
     }
 }

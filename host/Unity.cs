@@ -27,20 +27,25 @@ namespace Catizens.Host
         public static GameObject Prefab(string name, params Type[] components)
         {
             GameObject go = Player.CreatePrefab(name);
-            foreach (Type t in components)
-            {
-                go.AddComponent(t);
-            }
-            return go;
+            return go.With(components);
         }
 
         public static GameObject Child(this GameObject parent, string name, params Type[] components)
         {
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);
+            return go.With(components);
+        }
+
+        // Adds the components the object doesn't hold yet (one added earlier may have brought another as a requirement).
+        public static GameObject With(this GameObject go, params Type[] components)
+        {
             foreach (Type t in components)
             {
-                go.AddComponent(t);
+                if (go.GetComponent(t) == null)
+                {
+                    go.AddComponent(t);
+                }
             }
             return go;
         }

@@ -18,6 +18,7 @@ namespace UnityEngine
             {
                 sPaths.Add(path);
             }
+            Player.AsLoaded(asset);
             sAssets[path] = asset;
         }
 

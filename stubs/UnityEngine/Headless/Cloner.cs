@@ -205,6 +205,41 @@ namespace UnityEngine.Headless
             return t.IsSerializable || t.Assembly == sEngine || IsStubAssembly(t.Assembly);
         }
 
+        // What Unity's deserializer leaves in a loaded object: no null string, array, list or serializable class in its serialized fields.
+        internal static void FillDefaults(object target, int depth)
+        {
+            Type type = target.GetType();
+            if (depth > 7 || type.Assembly == sEngine || IsStubAssembly(type.Assembly))
+            {
+                return;
+            }
+            foreach (FieldInfo f in SerializedFields(type))
+            {
+                object value = f.GetValue(target);
+                if (value == null)
+                {
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType))
+                    {
+                        f.SetValue(target, CopyValue(null, f.FieldType, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), depth));
+                    }
+                }
+                else if (value is Array array && !array.GetType().GetElementType().IsPrimitive)
+                {
+                    foreach (object item in array)
+                    {
+                        if (item != null && !(item is Object) && item.GetType().IsClass && item.GetType().IsSerializable)
+                        {
+                            FillDefaults(item, depth + 1);
+                        }
+                    }
+                }
+                else if (!(value is Object) && !(value is string) && value.GetType().IsClass && value.GetType().IsSerializable && value.GetType().Assembly != typeof(object).Assembly)
+                {
+                    FillDefaults(value, depth + 1);
+                }
+            }
+        }
+
         private static void CopyFields(object source, object target, Dictionary<object, object> map, int depth)
         {
             foreach (FieldInfo f in SerializedFields(source.GetType()))

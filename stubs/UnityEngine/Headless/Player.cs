@@ -105,6 +105,23 @@ namespace UnityEngine.Headless
             return new GameObject(name, true);
         }
 
+        // An object made in code as Unity's deserializer would have left it: serialized strings, arrays, lists
+        // and serializable classes are never null (a scene's objects and Resources' assets get this when loaded).
+        public static void AsLoaded(Object obj)
+        {
+            if (obj is GameObject go)
+            {
+                foreach (Component c in go.GetComponentsInChildren<Component>(true))
+                {
+                    Cloner.FillDefaults(c, 0);
+                }
+            }
+            else if (obj != null)
+            {
+                Cloner.FillDefaults(obj, 0);
+            }
+        }
+
         internal static Component AddComponent(GameObject go, Type type)
         {
             if (type == typeof(Transform))
@@ -353,6 +370,10 @@ namespace UnityEngine.Headless
                 return;
             }
             List<Component> pending = sDeferredAwake.Distinct().ToList();
+            foreach (Component c in pending)
+            {
+                AsLoaded(c);
+            }
             sDeferredAwake.Clear();
             int seq = 0;
             Dictionary<Component, int> order = pending.ToDictionary(c => c, c => seq++);
