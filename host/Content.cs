@@ -50,7 +50,8 @@ namespace Catizens.Host
         private const string kCharacters =
             "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
             "1,Leandra,F,V,,,,,,,,,1,Villager,,3,3,2,3,3\n" +
-            "2,Tommath,M,V,,,,,,,,,1,Villager,,3,2,3,2,3\n";
+            "2,Tommath,M,V,,,,,,,,,1,Villager,,3,2,3,2,3\n" +
+            "3,Pip,F,V,,,,,,,,,1,,,2,3,3,3,2\n";
 
         public static void Register()
         {
@@ -314,6 +315,7 @@ namespace Catizens.Host
             go.GetComponent<CharacterInstanceComponent>().AgeSpecies = AgeSpeciesFlags.Adult_Cat;
             go.GetComponent<PostureComponent>().SupportedPostures = new[] { Standing };
             go.GetComponent<MotiveComponent>().InitialMotives = CatMotives;
+            go.GetComponent<Animator>().runtimeAnimatorController = Animation.MakeCatController();
             go.GetComponent<AnimatorHandler>().TargetAnimator = go.GetComponent<Animator>();
             go.GetComponent<AnimatorHandler>().Owner = go;
             go.GetComponent<FoW.FogOfWarUnit>().radius = 12f;

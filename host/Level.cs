@@ -23,19 +23,25 @@ namespace Catizens.Host
 
         public static bool Loaded { get; private set; }
 
+        private static Action sAddToScene;
+
         // Scene objects carry the static (negative) ids the editor gave them; -1 is the terrain's.
         private static long sNextStaticId;
 
         // Loads the level as the Unity player would: resources first, then the scene, woken in script execution order.
-        public static void Boot()
+        // A test scene adds its own objects (the game's AutoTest runner) with addToScene.
+        public static void Boot(Action addToScene = null)
         {
+            sAddToScene = addToScene;
             Player.Reset();
             NavMeshWorld.Reset();
-            Resources.Clear();
             Loaded = false;
             UnityEngine.Random.InitState(1);
             Player.ScriptExecutionOrder[typeof(ServiceInitScript)] = -100;
-            Content.Register();
+            if (Content.GlobalGameDataPrefab == null)
+            {
+                Content.Register();
+            }
             Player.RegisterScene(SceneName, Build);
             Player.LoadScene(SceneName);
         }
@@ -70,6 +76,13 @@ namespace Catizens.Host
             Ui.Build(services);
 
             Content.SetUpCharacters(services.GetComponent<CharacterManager>());
+            TownManager town = services.GetComponent<TownManager>();
+            town.CharacterJoinedTownMessage = Content.L("{NameCompName} joined the town");
+            town.NewTownApplicantsMessage = Content.L("New cats want to join the town");
+            town.NotEnoughHousing = Content.L("Not enough housing");
+            town.MaxPopReached = Content.L("The town is full");
+            town.NotEnoughGold = Content.L("Not enough gold");
+            town.NotEnoughFood = Content.L("Not enough food");
             GameObject enter = new GameObject("EnterPoint");
             enter.transform.position = new Vector3(0f, 0f, -10f);
             LevelSpecificTuning tuning = new GameObject("LevelSpecificTuning").AddComponent<LevelSpecificTuning>();
@@ -93,6 +106,7 @@ namespace Catizens.Host
             Place(Content.NapSpot, new Vector3(-8f, 0f, 6f));
             Place(Content.FoodBowl, new Vector3(8f, 0f, 6f));
             Place(Content.ScratchingPost, new Vector3(0f, 0f, 12f));
+            sAddToScene?.Invoke();
         }
 
         private static Transform Parent(PersistableParentType type)

@@ -49,7 +49,7 @@ namespace Catizens.Host
             ui.TooltipManager = tooltips;
         }
 
-        // The main canvas: the HUD widgets the states use, the four states, the dialog container and, drawn last, the blocking container.
+        // The main canvas: the HUD widgets the states use, the four states, the dialog container and, drawn over them, the blocking one.
         private static Canvas UiCanvas()
         {
             GameObject root = Unity.Prefab("UICanvas", typeof(RectTransform), typeof(Canvas), typeof(EscStack));
@@ -63,14 +63,10 @@ namespace Catizens.Host
             citizens.MiniCardPrefab = CitizenCardMini();
 
             TabGroup buildButtons = Tabs(root, "BuildButtons", "World", "Build");
-            GameObject newItems = Node(buildButtons.Tabs[1].gameObject, "NewItemsAvailable", typeof(Image));
-
-            GameObject dialogs = Node(root, "DialogContainer", typeof(DialogManager));
-            GameObject blocking = Node(root, "BlockingDialogContainer", typeof(Image), typeof(BlockingDialogContainer));
+            GameObject newItems = Node(buildButtons.Tabs[1].gameObject, "NewItemsAvailable");
 
             InWorldStateRTSControls world = Node(root, "InWorldState", typeof(InWorldStateRTSControls), typeof(TooltipTrigger)).GetComponent<InWorldStateRTSControls>();
-            world.SelectionRectanglePrefab = Unity.Prefab("SelectionRectangle", typeof(RectTransform), typeof(Image), typeof(MultiSelectRectangleDrawer)).GetComponent<MultiSelectRectangleDrawer>();
-            world.SelectionRectanglePrefab.RectangleUIImage = world.SelectionRectanglePrefab.GetComponent<Image>();
+            world.SelectionRectanglePrefab = Unity.Prefab("SelectionRectangle", typeof(RectTransform), typeof(MultiSelectRectangleDrawer)).GetComponent<MultiSelectRectangleDrawer>();
             world.InteractionMenuPrefab = InteractionMenu();
             world.InWorldObjectTooltip = world.GetComponent<TooltipTrigger>();
             world.InWorldOnlyUIElements = new GameObject[0];
@@ -104,6 +100,9 @@ namespace Catizens.Host
             select.TooltipObject = select.TooltipText.gameObject;
             select.TooltipObject.SetActive(false);
 
+            GameObject dialogs = Node(root, "DialogContainer", typeof(DialogManager));
+            GameObject blocking = Node(root, "BlockingDialogContainer", typeof(BlockingDialogContainer));
+
             DialogManager manager = dialogs.GetComponent<DialogManager>();
             manager.DialogContainer = dialogs.transform;
             manager.BlockingContainer = blocking.GetComponent<BlockingDialogContainer>();
@@ -129,13 +128,13 @@ namespace Catizens.Host
             GameObject go = Node(parent, "EscapeMenu", typeof(EscapeMenu));
             go.SetActive(false);
             EscapeMenu menu = go.GetComponent<EscapeMenu>();
-            menu.ResumeButton = Button(go, "Resume", "Resume");
-            menu.SaveAsButton = Button(go, "Save", "Save");
-            menu.SaveAsButton.GetComponentInChildren<TextMeshProUGUI>(true).gameObject.AddComponent<LocalizedUIText>().Text = L("Save");
-            menu.LoadSaveButton = Button(go, "Load", "Load");
-            menu.SettingsButton = Button(go, "Settings", "Settings");
-            menu.QuitButton = Button(go, "Quit", "Quit");
-            menu.ReturnToMainMenu = Button(go, "MainMenu", "Main Menu");
+            menu.ResumeButton = Button(go, "Resume");
+            menu.SaveAsButton = Button(go, "Save");
+            Text(menu.SaveAsButton.gameObject, "Text").gameObject.AddComponent<LocalizedUIText>().Text = L("Save");
+            menu.LoadSaveButton = Button(go, "Load");
+            menu.SettingsButton = Button(go, "Settings");
+            menu.QuitButton = Button(go, "Quit");
+            menu.ReturnToMainMenu = Button(go, "MainMenu");
             menu.SaveComplete = L("Saved");
             return menu;
         }
@@ -147,7 +146,7 @@ namespace Catizens.Host
             dialog.DescriptionLabel = Text(go, "Description");
             dialog.RotateLeftButton = Button(go, "RotateLeft");
             dialog.RotateRightButton = Button(go, "RotateRight");
-            dialog.CancelButton = Button(go, "Cancel", "Cancel");
+            dialog.CancelButton = Button(go, "Cancel");
             return dialog;
         }
 
@@ -168,9 +167,8 @@ namespace Catizens.Host
             dialog.TitleText = Text(go, "Title");
             dialog.DescriptionText = Text(go, "Description");
             dialog.InputTextField = Node(go, "Input", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-            dialog.InputTextField.textComponent = Text(dialog.InputTextField.gameObject, "Text");
-            dialog.AcceptButtonText = Button(go, "Accept", "OK").GetComponentInChildren<TextMeshProUGUI>(true);
-            dialog.CancelButton = Button(go, "Cancel", "Cancel");
+            dialog.AcceptButtonText = Caption(Button(go, "Accept"), "OK");
+            dialog.CancelButton = Button(go, "Cancel");
             return dialog;
         }
 
@@ -221,9 +219,9 @@ namespace Catizens.Host
             panel.LevelUpSummaryRight = L("Level {0.Number}");
             panel.StatLevelUpFormula = L("{0.Number} + {1.Number} = {2.Number}");
             panel.StatDisplayOrder = new[] { StatType.STRENGTH, StatType.STAMINA, StatType.LUCK, StatType.INTELLECT, StatType.SPEED };
-            panel.StatRows = Array.ConvertAll(panel.StatDisplayOrder, stat => Text(Node(go, stat.ToString(), typeof(TooltipTrigger)), "Value"));
+            panel.StatRows = Array.ConvertAll(panel.StatDisplayOrder, stat => Text(go, stat.ToString()));
             panel.TalentTreeContainer = Node(go, "TalentTree").transform;
-            panel.CloseButton = Button(go, "Close", "OK");
+            panel.CloseButton = Button(go, "Close");
             return panel;
         }
 
@@ -258,10 +256,6 @@ namespace Catizens.Host
             row.BackgroundImage = go.GetComponent<Image>();
             row.Icon = Image(go, "Icon");
             row.NameText = Text(go, "Name");
-            row.DescriptionText = Text(go, "Description");
-            row.CountText = Text(go, "Count");
-            row.SelectedColor = Color.yellow;
-            row.UnSelectedColor = Color.white;
             return row;
         }
 
@@ -273,7 +267,7 @@ namespace Catizens.Host
             menu.MenuButtons = new InteractionMenuItem[6];
             for (int i = 0; i < menu.MenuButtons.Length; i++)
             {
-                GameObject item = Node(go, "Item" + i, typeof(Image), typeof(Button), typeof(TooltipTrigger), typeof(InteractionMenuItem));
+                GameObject item = Node(go, "Item" + i, typeof(Button), typeof(TooltipTrigger), typeof(InteractionMenuItem));
                 InteractionMenuItem menuItem = item.GetComponent<InteractionMenuItem>();
                 menuItem.Button = item.GetComponent<Button>();
                 menuItem.TooltipTrigger = item.GetComponent<TooltipTrigger>();
@@ -303,16 +297,15 @@ namespace Catizens.Host
                 list.Category = category;
                 list.ItemRowPrefab = row;
                 list.ItemRowContainer = Node(list.gameObject, "Rows").transform;
-                list.NewItemsAvailableIndicator = Node(panel.Tabs.Tabs[Array.IndexOf(categories, category)].gameObject, "New", typeof(Image));
+                list.NewItemsAvailableIndicator = Node(panel.Tabs.Tabs[Array.IndexOf(categories, category)].gameObject, "New");
                 return list;
             });
-            panel.BuildButton = Button(go, "Build", "Build");
             return panel;
         }
 
         private static CitizenCard CitizenCard()
         {
-            GameObject go = Unity.Prefab("CitizenCard", typeof(RectTransform), typeof(Image), typeof(Button), typeof(CitizenCard));
+            GameObject go = Unity.Prefab("CitizenCard", typeof(RectTransform), typeof(Image), typeof(CitizenCard));
             CitizenCard card = go.GetComponent<CitizenCard>();
             Card(card);
             card.Name = Text(go, "Name");
@@ -327,7 +320,7 @@ namespace Catizens.Host
 
         private static CitizenCardMini CitizenCardMini()
         {
-            GameObject go = Unity.Prefab("CitizenCardMini", typeof(RectTransform), typeof(Image), typeof(Button), typeof(TooltipTrigger), typeof(CitizenCardMini));
+            GameObject go = Unity.Prefab("CitizenCardMini", typeof(RectTransform), typeof(Image), typeof(TooltipTrigger), typeof(CitizenCardMini));
             CitizenCardMini card = go.GetComponent<CitizenCardMini>();
             Card(card);
             card.Tooltip = go.GetComponent<TooltipTrigger>();
@@ -347,11 +340,9 @@ namespace Catizens.Host
             card.LevelUpButton = Button(go, "LevelUp");
             card.HealthSlider = Node(go, "Health", typeof(Slider)).GetComponent<Slider>();
             card.MoodIcon = Image(go, "Mood");
-            card.MoodTooltip = card.MoodIcon.gameObject.AddComponent<TooltipTrigger>();
             GameObject balloon = Node(go, "Request", typeof(CharacterObjectiveBalloon));
             CharacterObjectiveBalloon objectives = balloon.GetComponent<CharacterObjectiveBalloon>();
             objectives.ObjectiveBalloonBackground = Image(balloon, "Balloon");
-            objectives.ObjectiveBalloonImage = Image(objectives.ObjectiveBalloonBackground.gameObject, "Icon");
             objectives.ObjectiveTooltip = objectives.ObjectiveBalloonBackground.gameObject.AddComponent<TooltipTrigger>();
             objectives.Tooltip = L("{0.Name} asks: {1.String}");
             card.ObjectivesBalloon = objectives;
@@ -361,32 +352,34 @@ namespace Catizens.Host
         private static TabGroup Tabs(GameObject parent, string name, params string[] tabs)
         {
             TabGroup group = Node(parent, name, typeof(TabGroup)).GetComponent<TabGroup>();
-            group.Tabs = Array.ConvertAll(tabs, tab => Node(group.gameObject, tab, typeof(Image), typeof(Button), typeof(ToggleButton)).GetComponent<ToggleButton>());
+            group.Tabs = Array.ConvertAll(tabs, tab => Node(group.gameObject, tab, typeof(ToggleButton)).GetComponent<ToggleButton>());
             group.TabChangeEvent = new UnityEvent();
             return group;
         }
 
-        private static ButtonOptionPair Option(GameObject parent, ButtonOptionType option, string text)
+        // A dialog's option button with its caption (the text the dialog shows when its controller names none).
+        private static ButtonOptionPair Option(GameObject parent, ButtonOptionType option, string caption)
         {
-            Button button = Button(parent, option.ToString(), text);
-            return new ButtonOptionPair { Option = option, LinkedButton = button, ButtonText = button.GetComponentInChildren<TextMeshProUGUI>(true) };
+            Button button = Button(parent, option.ToString());
+            return new ButtonOptionPair { Option = option, LinkedButton = button, ButtonText = Caption(button, caption) };
         }
 
-        private static SelectItemDialog.ButtonOptionPair SelectOption(GameObject parent, SelectItemDialog.Option option, string text)
+        private static SelectItemDialog.ButtonOptionPair SelectOption(GameObject parent, SelectItemDialog.Option option, string caption)
         {
-            Button button = Button(parent, option.ToString(), text);
-            return new SelectItemDialog.ButtonOptionPair { OptionType = option, LinkedButton = button, ButtonText = button.GetComponentInChildren<TextMeshProUGUI>(true) };
+            Button button = Button(parent, option.ToString());
+            return new SelectItemDialog.ButtonOptionPair { OptionType = option, LinkedButton = button, ButtonText = Caption(button, caption) };
         }
 
-        // A button, with its caption as a child text when it has one.
-        private static Button Button(GameObject parent, string name, string caption = null)
+        private static TextMeshProUGUI Caption(Button button, string caption)
         {
-            GameObject go = Node(parent, name, typeof(Image), typeof(Button));
-            if (caption != null)
-            {
-                Text(go, "Text").text = caption;
-            }
-            return go.GetComponent<Button>();
+            TextMeshProUGUI text = Text(button.gameObject, "Text");
+            text.text = caption;
+            return text;
+        }
+
+        private static Button Button(GameObject parent, string name)
+        {
+            return Node(parent, name, typeof(Button)).GetComponent<Button>();
         }
 
         private static Image Image(GameObject parent, string name)

@@ -311,13 +311,15 @@ namespace UnityEngine.Headless
             Refresh(go, parentActive, go.IsAsset);
         }
 
+        // The whole subtree's flags change first, then its components hear of it, parents before children, as in Unity.
         private static void Refresh(GameObject go, bool parentActive, bool asset)
         {
-            bool now = !asset && go.mActiveSelf && parentActive;
-            if (now != go.mActiveInHierarchy)
+            List<GameObject> changed = new List<GameObject>();
+            MarkActivation(go, parentActive, asset, changed);
+            foreach (GameObject g in changed)
             {
-                go.mActiveInHierarchy = now;
-                foreach (Component c in go.mComponents.ToArray())
+                bool now = g.mActiveInHierarchy;
+                foreach (Component c in g.mComponents.ToArray())
                 {
                     if (c.mDestroyed)
                     {
@@ -348,12 +350,22 @@ namespace UnityEngine.Headless
                 }
                 if (!now)
                 {
-                    Scheduler.StopAllOn(go);
+                    Scheduler.StopAllOn(g);
                 }
+            }
+        }
+
+        private static void MarkActivation(GameObject go, bool parentActive, bool asset, List<GameObject> changed)
+        {
+            bool now = !asset && go.mActiveSelf && parentActive;
+            if (now != go.mActiveInHierarchy)
+            {
+                go.mActiveInHierarchy = now;
+                changed.Add(go);
             }
             foreach (Transform child in go.mTransform.mChildren.ToArray())
             {
-                Refresh(child.mGameObject, now, asset);
+                MarkActivation(child.mGameObject, now, asset, changed);
             }
         }
 
@@ -613,14 +625,21 @@ namespace UnityEngine.Headless
             ProcessDestroyQueue();
         }
 
-        // Puts the player back to its first frame (for tests that boot several levels in one process).
+        // Puts the player back to its first frame (for tests that boot several levels in one process); assets stay loaded.
         public static void Reset()
         {
             foreach (GameObject go in sObjects.ToArray())
             {
-                go.mDestroyed = true;
+                if (!go.IsAsset)
+                {
+                    go.mDestroyed = true;
+                    foreach (Component c in go.mComponents)
+                    {
+                        c.mDestroyed = true;
+                    }
+                }
             }
-            sObjects.Clear();
+            sObjects.RemoveAll(go => go.mDestroyed);
             sPendingStart.Clear();
             sUpdatable.Clear();
             sLateUpdatable.Clear();

@@ -1,0 +1,102 @@
+// The start and the citizens' life (J01, J11, J12), through the game's own code on the host's level.
+using System.Collections.Generic;
+using Assets.Scripts.AutoTest;
+using Assets.Scripts.AutoTest.Tests;
+using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Interactions.AssetDefinitions;
+using Assets.Scripts.LevelInitialization;
+using Assets.Scripts.Service;
+using Assets.Scripts.Service.Events;
+using Assets.Scripts.UI.StateMachine;
+using Catizens.Host;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Catizens.Tests
+{
+    public class LevelTests
+    {
+        public LevelTests()
+        {
+            UnityEngine.Debug.Sink = null;
+            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "catizens-tests");
+        }
+
+        [Fact]
+        public void J01_BootsTheLevel()
+        {
+            Level.Boot();
+            Assert.True(Level.RunUntilLoaded());
+            Level.RunGameHours(0.5f);
+
+            Assert.False(Services.Persistence.IsLoading);
+            Assert.Equal(DateTimeService.GameSpeed.Normal, Services.DateTime.CurrentGameSpeed);
+            Assert.True(Services.AutonomyScheduler.Running);
+            Assert.Equal(2, new List<GameObject>(Services.CharacterManager.GetAllCharacters()).Count);
+            Assert.Equal(StateType.IN_WORLD, Services.UI.CurrentStateType);
+        }
+
+        [Fact]
+        public void J11_CitizensRunInteractionsOnTheirOwn()
+        {
+            Level.Boot();
+            Assert.True(Level.RunUntilLoaded());
+            SuccessListener listener = new GameObject("Listener").AddComponent<SuccessListener>();
+            foreach (GameObject citizen in Services.CharacterManager.GetAllCharacters())
+            {
+                Services.EventsManager.AddListener(GlobalEventType.kInteractionSuccess, listener.gameObject, citizen.GetInstanceID());
+            }
+
+            Level.RunGameHours(4f);
+
+            Assert.Contains(listener.Succeeded, def => def is LoopingMotiveRestore);
+        }
+
+        [Fact]
+        public void J12_AutonomyRestoresALoweredNeed()
+        {
+            string verdict = null;
+            Application.LogCallback hear = (text, stack, type) =>
+            {
+                if (text.StartsWith("Test Solve Food"))
+                {
+                    verdict = text;
+                }
+            };
+            Application.logMessageReceived += hear;
+            Level.Boot(() =>
+            {
+                GameObject runner = new GameObject("TestRunner", typeof(TestRunner));
+                GameObject test = new GameObject("Solve Food", typeof(SolvedMotiveTest));
+                test.transform.SetParent(runner.transform);
+                test.GetComponent<SolvedMotiveTest>().MotiveToSolve = Motive.FOOD;
+                GameObject character = new GameObject("Character1", typeof(CharacterSpawnPoint));
+                character.transform.SetParent(test.transform);
+                character.GetComponent<CharacterSpawnPoint>().DescriptionCatalog = Content.CatDescription;
+                character.GetComponent<CharacterSpawnPoint>().PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.ChooseRandomValid;
+            });
+            Assert.True(Level.RunUntilLoaded());
+            for (int i = 0; i < 2400 && verdict == null; i++)
+            {
+                UnityEngine.Headless.Player.Frame(Level.FrameTime);
+            }
+            Application.logMessageReceived -= hear;
+
+            Assert.NotNull(verdict);
+            Assert.True(verdict.Contains("completed successfully"), verdict);
+        }
+
+        private class SuccessListener : MonoBehaviour, IGlobalEventHandler
+        {
+            public readonly List<object> Succeeded = new List<object>();
+
+            public void OnEvent(GlobalEventType eventType, BaseEventData eventData)
+            {
+                Succeeded.Add(((InteractionEventData)eventData).InteractionData.Definition);
+            }
+        }
+    }
+}
