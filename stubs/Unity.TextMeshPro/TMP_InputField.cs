@@ -1,4 +1,4 @@
-// Stand-in for TMPro.TMP_InputField: the edited text, focus, and its change/end-edit events firing as in TextMeshPro.
+// Stand-in for TMPro.TMP_InputField: the edited text, focus, and its end-edit event firing as in TextMeshPro.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -14,28 +14,19 @@ namespace TMPro
         {
         }
 
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField]
         protected string m_Text = "";
         [SerializeField]
         protected Graphic m_Placeholder;
         [SerializeField]
-        protected TMP_Text m_TextComponent;
-        [SerializeField]
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField]
-        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [NonSerialized]
         private bool mFocused;
 
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
+            set { m_Text = value ?? ""; }
         }
 
         public Graphic placeholder
@@ -44,45 +35,15 @@ namespace TMPro
             set { m_Placeholder = value; }
         }
 
-        public TMP_Text textComponent
-        {
-            get { return m_TextComponent; }
-            set { m_TextComponent = value; }
-        }
-
         public SubmitEvent onEndEdit
         {
             get { return m_OnEndEdit; }
             set { m_OnEndEdit = value; }
         }
 
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public bool isFocused
-        {
-            get { return mFocused; }
-        }
-
         public void SetTextWithoutNotify(string input)
         {
-            SetText(input, false);
-        }
-
-        private void SetText(string value, bool sendCallback)
-        {
-            if (m_Text == value)
-            {
-                return;
-            }
-            m_Text = value ?? "";
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Text);
-            }
+            m_Text = input ?? "";
         }
 
         public void ActivateInputField()
@@ -95,7 +56,7 @@ namespace TMPro
         }
 
         // Ending an edit (focus lost) announces the text through onEndEdit, as TextMeshPro does.
-        public void DeactivateInputField(bool clearSelection = false)
+        private void DeactivateInputField()
         {
             if (!mFocused)
             {

@@ -252,40 +252,17 @@ namespace UnityEngine.UI
         {
         }
 
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField]
         protected string m_Text = "";
         [SerializeField]
-        protected Graphic m_Placeholder;
-        [SerializeField]
-        protected Text m_TextComponent;
-        [SerializeField]
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField]
-        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [NonSerialized]
         private bool mFocused;
 
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
-        }
-
-        public Graphic placeholder
-        {
-            get { return m_Placeholder; }
-            set { m_Placeholder = value; }
-        }
-
-        public Text textComponent
-        {
-            get { return m_TextComponent; }
-            set { m_TextComponent = value; }
+            set { m_Text = value ?? ""; }
         }
 
         public SubmitEvent onEndEdit
@@ -294,46 +271,8 @@ namespace UnityEngine.UI
             set { m_OnEndEdit = value; }
         }
 
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public bool isFocused
-        {
-            get { return mFocused; }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
-
-        private void SetText(string value, bool sendCallback)
-        {
-            if (m_Text == value)
-            {
-                return;
-            }
-            m_Text = value ?? "";
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Text);
-            }
-        }
-
-        public void ActivateInputField()
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            mFocused = true;
-        }
-
         // Ending an edit (focus lost) announces the text through onEndEdit, as Unity does.
-        public void DeactivateInputField()
+        private void DeactivateInputField()
         {
             if (!mFocused)
             {
@@ -346,7 +285,7 @@ namespace UnityEngine.UI
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
-            ActivateInputField();
+            mFocused = IsActive() && IsInteractable();
         }
 
         public override void OnDeselect(BaseEventData eventData)

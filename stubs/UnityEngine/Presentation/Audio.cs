@@ -68,8 +68,6 @@ namespace UnityEngine
         private float mSpatialBlend;
         private float mMinDistance = 1f;
         private float mMaxDistance = 500f;
-        private float mPanStereo;
-        private int mPriority = 128;
         private AudioMixerGroup mOutputAudioMixerGroup;
         [NonSerialized]
         private bool mPlaying;
@@ -140,18 +138,6 @@ namespace UnityEngine
         {
             get { return mMaxDistance; }
             set { mMaxDistance = value; }
-        }
-
-        public float panStereo
-        {
-            get { return mPanStereo; }
-            set { mPanStereo = Mathf.Clamp(value, -1f, 1f); }
-        }
-
-        public int priority
-        {
-            get { return mPriority; }
-            set { mPriority = value; }
         }
 
         public AudioMixerGroup outputAudioMixerGroup
