@@ -225,8 +225,10 @@ namespace UnityEngine.Headless
                 sPendingStart.Add(mb);
                 if (Messages.Has(mb, "Update"))
                 {
-                    sUpdatable.Add(mb);
-                    SortByOrder(sUpdatable);
+                    // The newest script goes after every one of its execution order or lower, so the list stays sorted.
+                    int order = OrderOf(mb);
+                    int at = sUpdatable.FindIndex(other => OrderOf(other) > order);
+                    sUpdatable.Insert(at < 0 ? sUpdatable.Count : at, mb);
                 }
                 if (Messages.Has(mb, "LateUpdate"))
                 {
