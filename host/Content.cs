@@ -140,6 +140,7 @@ namespace Catizens.Host
             globalData.DefaultDifficulty = GameDifficulty.Easy;
             globalData.UISFXSource = ggd.Child("UISFX", typeof(AudioSource)).GetComponent<AudioSource>();
             globalData.UIJingleSource = ggd.Child("UIJingle", typeof(AudioSource)).GetComponent<AudioSource>();
+            ggd.GetComponent<OptionsManager>().AvailableHotKeys = HotKeys();
             TuningService tuning = ggd.GetComponent<TuningService>();
             tuning.GoHere2 = goHere;
             tuning.GoToTownInteraction2 = goToTown;
@@ -167,6 +168,33 @@ namespace Catizens.Host
             Resources.Add("ResourceDB", new TextAsset(string.Join("\n", sPaths)));
         }
 
+        // The keybinds the settings list, with their default keys.
+        private static OptionsManager.HotKeyTuning[] HotKeys()
+        {
+            (HotKeyType key, KeyCode code)[] defaults =
+            {
+                (HotKeyType.Keyboard_CameraRotateCW, KeyCode.E), (HotKeyType.Keyboard_CameraRotateCCW, KeyCode.Q),
+                (HotKeyType.Keyboard_CameraPanUp, KeyCode.W), (HotKeyType.Keyboard_CameraPanDown, KeyCode.S),
+                (HotKeyType.Keyboard_CameraPanLeft, KeyCode.A), (HotKeyType.Keyboard_CameraPanRight, KeyCode.D),
+                (HotKeyType.Keyboard_CameraZoomIn, KeyCode.R), (HotKeyType.Keyboard_CameraZoomOut, KeyCode.F),
+                (HotKeyType.Mouse_CameraPan, KeyCode.Mouse2), (HotKeyType.Mouse_CameraZoom, KeyCode.Mouse2), (HotKeyType.Mouse_CameraRotate, KeyCode.Mouse2),
+                (HotKeyType.Mouse_GameplaySelect, KeyCode.Mouse0), (HotKeyType.Mouse_GameplayInteract, KeyCode.Mouse1),
+                (HotKeyType.GameplaySpeedPause, KeyCode.P), (HotKeyType.GameplaySpeed1, KeyCode.F1), (HotKeyType.GameplaySpeed2, KeyCode.F2),
+                (HotKeyType.GameplaySpeed3, KeyCode.F3), (HotKeyType.GameplayTogglePause, KeyCode.Space), (HotKeyType.GameplayToggleUI, KeyCode.U),
+                (HotKeyType.GameplayGroup1, KeyCode.Alpha1), (HotKeyType.GameplayGroup2, KeyCode.Alpha2), (HotKeyType.GameplayGroup3, KeyCode.Alpha3),
+                (HotKeyType.GameplayGroup4, KeyCode.Alpha4), (HotKeyType.GameplayGroup5, KeyCode.Alpha5),
+                (HotKeyType.BuildRotateLeft, KeyCode.Z), (HotKeyType.BuildRotateRight, KeyCode.X), (HotKeyType.BuildCancelConstruction, KeyCode.Delete),
+                (HotKeyType.BuildToggleMenu, KeyCode.B), (HotKeyType.BuildToggleWalls, KeyCode.V),
+            };
+            return System.Array.ConvertAll(defaults, d => new OptionsManager.HotKeyTuning
+            {
+                HotKey = d.key,
+                DisplayName = L(d.key.ToString()),
+                Default = d.code,
+                Restriction = d.key >= HotKeyType.Mouse_CameraPan && d.key <= HotKeyType.Mouse_GameplayInteract ? HotKeyRestriction.MouseOnly : HotKeyRestriction.KeyboardOnly,
+            });
+        }
+
         // CharacterManager's data: the citizens' names and the premade characters of the player's faction.
         public static void SetUpCharacters(CharacterManager characters)
         {
@@ -176,6 +204,14 @@ namespace Catizens.Host
             {
                 new CharacterManager.FactionCharacterDefPair { Faction = FactionType.PLAYER, Characters = new TextAsset(kCharacters) },
             };
+        }
+
+        // Missing art: a blank placeholder sprite named for what it shows.
+        public static Sprite Art(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            return sprite;
         }
 
         public static LocalizedString L(string text)
@@ -244,6 +280,7 @@ namespace Catizens.Host
             go.GetComponent<InteractionProviderComponent>().TargetInteractions = new[] { interaction };
             go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = SlotName.ROUTING_SLOT_0, Position = new Vector3(0f, 0f, 1.5f), Rotation = new Vector3(0f, 180f, 0f) } };
             go.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+            go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
             return go;
         }
 
@@ -318,6 +355,8 @@ namespace Catizens.Host
             go.GetComponent<Animator>().runtimeAnimatorController = Animation.MakeCatController();
             go.GetComponent<AnimatorHandler>().TargetAnimator = go.GetComponent<Animator>();
             go.GetComponent<AnimatorHandler>().Owner = go;
+            go.GetComponent<FactionComponent>().IsHumanoidMember = true;
+            go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
             go.GetComponent<FoW.FogOfWarUnit>().radius = 12f;
             return go;
         }

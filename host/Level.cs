@@ -6,12 +6,10 @@ using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
-using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Helpers;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Headless;
 
 namespace Catizens.Host
@@ -19,59 +17,28 @@ namespace Catizens.Host
     public static class Level
     {
         public const string SceneName = "Meadow";
-        public const float FrameTime = 1f / 30f;
 
-        public static bool Loaded { get; private set; }
-
-        private static Action sAddToScene;
+        // Objects a test adds to the scene (the game's AutoTest runner).
+        public static Action AddToScene;
 
         // Scene objects carry the static (negative) ids the editor gave them; -1 is the terrain's.
         private static long sNextStaticId;
-
-        // Loads the level as the Unity player would: resources first, then the scene, woken in script execution order.
-        // A test scene adds its own objects (the game's AutoTest runner) with addToScene.
-        public static void Boot(Action addToScene = null)
-        {
-            sAddToScene = addToScene;
-            Player.Reset();
-            NavMeshWorld.Reset();
-            Loaded = false;
-            UnityEngine.Random.InitState(1);
-            Player.ScriptExecutionOrder[typeof(ServiceInitScript)] = -100;
-            if (Content.GlobalGameDataPrefab == null)
-            {
-                Content.Register();
-            }
-            Player.RegisterScene(SceneName, Build);
-            Player.LoadScene(SceneName);
-        }
-
-        // Runs frames until the game says the level finished loading (kPostLevelLoadComplete).
-        public static bool RunUntilLoaded(int maxFrames = 3000)
-        {
-            for (int i = 0; i < maxFrames && !Loaded && !Player.QuitRequested; i++)
-            {
-                Player.Frame(FrameTime);
-            }
-            return Loaded;
-        }
 
         public static void RunGameHours(float hours)
         {
             long end = Services.DateTime.GameTicksElapsed + (long)(hours * 3600000);
             while (Services.DateTime.GameTicksElapsed < end && !Player.QuitRequested)
             {
-                Player.Frame(FrameTime);
+                Player.Frame(Game.FrameTime);
             }
         }
 
-        private static void Build()
+        public static void Build()
         {
             GameObject services = new GameObject("Services");
             services.AddComponent<ServiceInitScript>().Set("m_GlobalGameDataPrefab", Content.GlobalGameDataPrefab);
             services.AddComponent<WeatherService>();
             services.AddComponent<TutorialService>();
-            services.AddComponent<LoadListener>();
             World.Build(services);
             Ui.Build(services);
 
@@ -106,7 +73,7 @@ namespace Catizens.Host
             Place(Content.NapSpot, new Vector3(-8f, 0f, 6f));
             Place(Content.FoodBowl, new Vector3(8f, 0f, 6f));
             Place(Content.ScratchingPost, new Vector3(0f, 0f, 12f));
-            sAddToScene?.Invoke();
+            AddToScene?.Invoke();
         }
 
         private static Transform Parent(PersistableParentType type)
@@ -139,20 +106,6 @@ namespace Catizens.Host
             go.name = catalog.CanonicalInstance.name;
             go.AddComponent<CatalogReferenceComponent>().CatalogInfo = catalog;
             go.AddComponent<ObjectIdComponent>().Set("m_Id", sNextStaticId--);
-        }
-
-        // Hears the game's kPostLevelLoadComplete.
-        private class LoadListener : MonoBehaviour, IGlobalEventHandler
-        {
-            private void Start()
-            {
-                Services.EventsManager.AddListener(GlobalEventType.kPostLevelLoadComplete, gameObject);
-            }
-
-            public void OnEvent(GlobalEventType eventType, BaseEventData eventData)
-            {
-                Loaded = true;
-            }
         }
     }
 }

@@ -1,13 +1,10 @@
-// The start: plays the Unity player's part. It loads the level, runs it for the game hours asked, quits, and prints the town.
+// The start: plays the Unity player's part. It loads the build's first scene (the title screen), or with --scene NAME that scene
+// directly, plays the player's input lines from stdin, and quits when they end, printing the town
+// at the end of a level, or the screen when there was no input.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
-using Assets.Scripts.Components;
-using Assets.Scripts.Components.Motives;
-using Assets.Scripts.Interactions;
 using Assets.Scripts.Service;
-using UnityEngine;
 using UnityEngine.Headless;
+using UnityEngine.SceneManagement;
 
 namespace Catizens.Host
 {
@@ -15,50 +12,29 @@ namespace Catizens.Host
     {
         public static int Main(string[] args)
         {
-            float hours = 4f;
+            string scene = TitleScene.Name;
             for (int i = 0; i + 1 < args.Length; i++)
             {
-                if (args[i] == "--hours")
+                if (args[i] == "--scene")
                 {
-                    hours = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
+                    scene = args[i + 1];
                 }
             }
             bool traces = Environment.GetEnvironmentVariable("CATIZENS_TRACES") == "1";
             UnityEngine.Debug.Sink = (type, message, stackTrace) => Console.WriteLine(traces && type == UnityEngine.LogType.Exception ? message + "\n" + stackTrace : message);
-            Level.Boot();
-            if (!Level.RunUntilLoaded())
+            SceneManager.sceneLoaded += (loaded, mode) => Console.WriteLine("[scene " + loaded.name + "]");
+            Game.Start(scene);
+            bool played = Play.Run(Console.In);
+            if (Game.InLevel && !Player.QuitRequested)
             {
-                Console.WriteLine("The level did not finish loading.");
-                Player.Quit();
-                return 1;
+                Play.PrintTown();
             }
-            Level.RunGameHours(hours);
-            PrintTown();
+            else if (!played)
+            {
+                Play.PrintScreen();
+            }
             Player.Quit();
             return 0;
-        }
-
-        // The town at the end: game day and hour, each citizen with its current interaction and its needs.
-        private static void PrintTown()
-        {
-            DateTimeService time = Services.DateTime;
-            Console.WriteLine($"--- Day {time.Days + 1}, {time.GetHourOfDay():0.00} h ---");
-            foreach (GameObject citizen in Services.CharacterManager.GetAllCharacters())
-            {
-                Interaction current = citizen.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
-                MotiveComponent motives = citizen.GetComponent<MotiveComponent>();
-                List<string> needs = new List<string>();
-                foreach (Motive motive in Enum.GetValues(typeof(Motive)))
-                {
-                    MotiveIntensityPair need = motives.GetMotiveData(motive);
-                    if (need != null)
-                    {
-                        needs.Add($"{motive} {need.Value:0.0}");
-                    }
-                }
-                string doing = current != null ? current.GetLocalizedName() : "nothing";
-                Console.WriteLine($"{citizen.name}: {doing}; {string.Join(", ", needs)}");
-            }
         }
     }
 }

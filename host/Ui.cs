@@ -150,7 +150,7 @@ namespace Catizens.Host
             return dialog;
         }
 
-        private static ConfirmDialog Confirm()
+        internal static ConfirmDialog Confirm()
         {
             GameObject go = Unity.Prefab("ConfirmDialog", typeof(RectTransform), typeof(ConfirmDialog));
             ConfirmDialog dialog = go.GetComponent<ConfirmDialog>();
@@ -226,7 +226,7 @@ namespace Catizens.Host
         }
 
         // A list of items to pick from: its rows go under the content panel.
-        private static SelectItemDialog SelectItem(GameObject go)
+        internal static SelectItemDialog SelectItem(GameObject go)
         {
             SelectItemDialog dialog = go.AddComponent<SelectItemDialog>();
             dialog.Title = Text(go, "Title");
@@ -256,6 +256,8 @@ namespace Catizens.Host
             row.BackgroundImage = go.GetComponent<Image>();
             row.Icon = Image(go, "Icon");
             row.NameText = Text(go, "Name");
+            row.DescriptionText = Text(go, "Description");
+            row.CountText = Text(go, "Count");
             return row;
         }
 
@@ -332,6 +334,7 @@ namespace Catizens.Host
         {
             GameObject go = card.gameObject;
             card.Background = go.GetComponent<Image>();
+            card.SelectedOverlay = Art("selected");
             card.Thumbnail = Image(go, "Portrait");
             card.ProfessionInfoParent = Node(go, "Profession", typeof(TooltipTrigger));
             card.ProfessionTooltip = card.ProfessionInfoParent.GetComponent<TooltipTrigger>();
@@ -364,36 +367,36 @@ namespace Catizens.Host
             return new ButtonOptionPair { Option = option, LinkedButton = button, ButtonText = Caption(button, caption) };
         }
 
-        private static SelectItemDialog.ButtonOptionPair SelectOption(GameObject parent, SelectItemDialog.Option option, string caption)
+        internal static SelectItemDialog.ButtonOptionPair SelectOption(GameObject parent, SelectItemDialog.Option option, string caption)
         {
             Button button = Button(parent, option.ToString());
             return new SelectItemDialog.ButtonOptionPair { OptionType = option, LinkedButton = button, ButtonText = Caption(button, caption) };
         }
 
-        private static TextMeshProUGUI Caption(Button button, string caption)
+        internal static TextMeshProUGUI Caption(Button button, string caption)
         {
             TextMeshProUGUI text = Text(button.gameObject, "Text");
             text.text = caption;
             return text;
         }
 
-        private static Button Button(GameObject parent, string name)
+        internal static Button Button(GameObject parent, string name)
         {
             return Node(parent, name, typeof(Button)).GetComponent<Button>();
         }
 
-        private static Image Image(GameObject parent, string name)
+        internal static Image Image(GameObject parent, string name)
         {
             return Node(parent, name, typeof(Image)).GetComponent<Image>();
         }
 
-        private static TextMeshProUGUI Text(GameObject parent, string name)
+        internal static TextMeshProUGUI Text(GameObject parent, string name)
         {
             return Node(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         }
 
         // A UI object: a child with a RectTransform and its widgets.
-        private static GameObject Node(GameObject parent, string name, params Type[] components)
+        internal static GameObject Node(GameObject parent, string name, params Type[] components)
         {
             GameObject go = parent.Child(name, typeof(RectTransform));
             foreach (Type t in components)

@@ -1,7 +1,9 @@
-// Stand-in for TMPro.TMP_InputField: the edited text, focus, and its end-edit event firing as in TextMeshPro.
+// Stand-in for TMPro.TMP_InputField: the edited text, focus (selecting the whole text), typing, and its end-edit event firing on Enter
+// or when focus is lost, as in TextMeshPro.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Headless;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -22,6 +24,8 @@ namespace TMPro
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [NonSerialized]
         private bool mFocused;
+        [NonSerialized]
+        private bool mSelectedWhole;
 
         public string text
         {
@@ -53,6 +57,15 @@ namespace TMPro
                 return;
             }
             mFocused = true;
+            mSelectedWhole = true;
+        }
+
+        private void LateUpdate()
+        {
+            if (mFocused && Devices.ApplyTyping(ref m_Text, ref mSelectedWhole))
+            {
+                DeactivateInputField();
+            }
         }
 
         // Ending an edit (focus lost) announces the text through onEndEdit, as TextMeshPro does.

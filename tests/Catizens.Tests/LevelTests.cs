@@ -21,16 +21,14 @@ namespace Catizens.Tests
     {
         public LevelTests()
         {
-            UnityEngine.Debug.Sink = null;
-            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "catizens-tests");
+            Fresh.Player();
         }
 
         [Fact]
         public void J01_BootsTheLevel()
         {
-            Level.Boot();
-            Assert.True(Level.RunUntilLoaded());
-            Level.RunGameHours(0.5f);
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.5");
 
             Assert.False(Services.Persistence.IsLoading);
             Assert.Equal(DateTimeService.GameSpeed.Normal, Services.DateTime.CurrentGameSpeed);
@@ -42,15 +40,14 @@ namespace Catizens.Tests
         [Fact]
         public void J11_CitizensRunInteractionsOnTheirOwn()
         {
-            Level.Boot();
-            Assert.True(Level.RunUntilLoaded());
+            Game.Start(Level.SceneName);
             SuccessListener listener = new GameObject("Listener").AddComponent<SuccessListener>();
             foreach (GameObject citizen in Services.CharacterManager.GetAllCharacters())
             {
                 Services.EventsManager.AddListener(GlobalEventType.kInteractionSuccess, listener.gameObject, citizen.GetInstanceID());
             }
 
-            Level.RunGameHours(4f);
+            Play.Lines("hours 4");
 
             Assert.Contains(listener.Succeeded, def => def is LoopingMotiveRestore);
         }
@@ -67,7 +64,7 @@ namespace Catizens.Tests
                 }
             };
             Application.logMessageReceived += hear;
-            Level.Boot(() =>
+            Game.Start(Level.SceneName, () =>
             {
                 GameObject runner = new GameObject("TestRunner", typeof(TestRunner));
                 GameObject test = new GameObject("Solve Food", typeof(SolvedMotiveTest));
@@ -78,10 +75,9 @@ namespace Catizens.Tests
                 character.GetComponent<CharacterSpawnPoint>().DescriptionCatalog = Content.CatDescription;
                 character.GetComponent<CharacterSpawnPoint>().PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.ChooseRandomValid;
             });
-            Assert.True(Level.RunUntilLoaded());
             for (int i = 0; i < 2400 && verdict == null; i++)
             {
-                UnityEngine.Headless.Player.Frame(Level.FrameTime);
+                UnityEngine.Headless.Player.Frame(Game.FrameTime);
             }
             Application.logMessageReceived -= hear;
 

@@ -15,15 +15,13 @@ namespace Catizens.Tests
     {
         public RuleTests()
         {
-            UnityEngine.Debug.Sink = null;
-            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "catizens-tests");
+            Fresh.Player();
         }
 
         [Fact]
         public void AnInteractionThatThrowsExitsWithTheExceptionAndTheQueueGoesOn()
         {
-            Level.Boot();
-            Assert.True(Level.RunUntilLoaded());
+            Game.Start(Level.SceneName);
             List<string> errors = new List<string>();
             Application.LogCallback hear = (text, stack, type) =>
             {
@@ -50,8 +48,7 @@ namespace Catizens.Tests
         [Fact]
         public void ASavedAssetPathFindsTheSameAsset()
         {
-            Level.Boot();
-            Assert.True(Level.RunUntilLoaded());
+            Game.Start(Level.SceneName);
 
             Assert.Same(Content.FoodBowl, CatalogService.GetCatalogFromPath("Assets/Resources/Tuning/Catalog/FoodBowl.asset"));
             Assert.Same(Content.FoodBowl, CatalogService.GetCatalogFromPath(Content.FoodBowl.AssetPath));

@@ -1,7 +1,10 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem and StandaloneInputModule: the current selection; no pointer input exists headless.
+// Stand-in for UnityEngine.EventSystems.EventSystem and StandaloneInputModule: the current selection, and the mouse's pointer events on
+// the UI object under the pointer (UnityEngine.Headless.Devices.PointerTarget, where Unity's UI raycast would find it): enter/exit,
+// down (which selects), up and click, each going up the hierarchy to the first object that handles it, as in Unity.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Headless;
 
 namespace UnityEngine.EventSystems
 {
@@ -90,16 +93,68 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject()
         {
-            return false;
+            return PointerTarget != null;
         }
 
-        public bool IsPointerOverGameObject(int pointerId)
+        private static GameObject PointerTarget
         {
-            return false;
+            get
+            {
+                GameObject target = Devices.PointerTarget;
+                return target != null && target.activeInHierarchy ? target : null;
+            }
+        }
+
+        private void Update()
+        {
+            StandaloneInputModule module = GetComponent<StandaloneInputModule>();
+            if (module != null && module.isActiveAndEnabled && current == this)
+            {
+                module.Process(this, PointerTarget);
+            }
         }
     }
 
     public class StandaloneInputModule : UIBehaviour
     {
+        [NonSerialized]
+        private GameObject mHovered;
+        [NonSerialized]
+        private GameObject mPressed;
+
+        internal void Process(EventSystem system, GameObject over)
+        {
+            PointerEventData data = new PointerEventData(system) { button = PointerEventData.InputButton.Left, position = Input.mousePosition };
+            if (over != mHovered)
+            {
+                ExecuteEvents.ExecuteHierarchy(mHovered, data, ExecuteEvents.pointerExitHandler);
+                mHovered = over;
+                ExecuteEvents.ExecuteHierarchy(mHovered, data, ExecuteEvents.pointerEnterHandler);
+            }
+            if (Input.GetMouseButtonDown(0))
+            {
+                GameObject selectable = ExecuteEvents.GetEventHandler<ISelectHandler>(over);
+                if (selectable != system.currentSelectedGameObject)
+                {
+                    system.SetSelectedGameObject(null, data);
+                }
+                GameObject pressed = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler);
+                mPressed = pressed != null ? pressed : ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+                if (selectable != null)
+                {
+                    system.SetSelectedGameObject(selectable, data);
+                }
+            }
+            if (Input.GetMouseButtonUp(0))
+            {
+                ExecuteEvents.Execute(mPressed, data, ExecuteEvents.pointerUpHandler);
+                if (mPressed != null && mPressed == ExecuteEvents.GetEventHandler<IPointerClickHandler>(over))
+                {
+                    data.clickCount = 1;
+                    ExecuteEvents.Execute(mPressed, data, ExecuteEvents.pointerClickHandler);
+                }
+                mPressed = null;
+            }
+        }
     }
 }

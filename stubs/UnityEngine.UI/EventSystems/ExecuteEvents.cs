@@ -80,6 +80,31 @@ namespace UnityEngine.EventSystems
             return handlers.Count > 0;
         }
 
+        // The event goes to the first object from target up its parents that handles it; that object is returned.
+        public static GameObject ExecuteHierarchy<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        {
+            GameObject handler = GetEventHandler<T>(target);
+            if (handler != null)
+            {
+                Execute(handler, eventData, functor);
+            }
+            return handler;
+        }
+
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            List<T> handlers = new List<T>();
+            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+            {
+                GetEventList(t.gameObject, handlers);
+                if (handlers.Count > 0)
+                {
+                    return t.gameObject;
+                }
+            }
+            return null;
+        }
+
         private static void GetEventList<T>(GameObject go, List<T> results) where T : IEventSystemHandler
         {
             if (go == null || !go.activeInHierarchy)

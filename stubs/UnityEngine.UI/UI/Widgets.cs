@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.Headless;
 
 namespace UnityEngine.UI
 {
@@ -258,6 +259,8 @@ namespace UnityEngine.UI
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [NonSerialized]
         private bool mFocused;
+        [NonSerialized]
+        private bool mSelectedWhole;
 
         public string text
         {
@@ -286,6 +289,16 @@ namespace UnityEngine.UI
         {
             base.OnSelect(eventData);
             mFocused = IsActive() && IsInteractable();
+            mSelectedWhole = true;
+        }
+
+        // Typing edits the focused field; Enter ends the edit.
+        private void LateUpdate()
+        {
+            if (mFocused && Devices.ApplyTyping(ref m_Text, ref mSelectedWhole))
+            {
+                DeactivateInputField();
+            }
         }
 
         public override void OnDeselect(BaseEventData eventData)

@@ -14,6 +14,7 @@ namespace UnityEngine.Headless
         private static readonly List<MonoBehaviour> sPendingStart = new List<MonoBehaviour>();
         private static readonly List<MonoBehaviour> sUpdatable = new List<MonoBehaviour>();
         private static readonly List<MonoBehaviour> sLateUpdatable = new List<MonoBehaviour>();
+        private static readonly List<MonoBehaviour> sGuiBehaviours = new List<MonoBehaviour>();
         private static readonly List<Behaviour> sEngineUpdatable = new List<Behaviour>();
         private static readonly List<(Object obj, float due)> sDestroyQueue = new List<(Object, float)>();
         private static readonly List<Component> sDeferredAwake = new List<Component>();
@@ -234,6 +235,10 @@ namespace UnityEngine.Headless
                 {
                     sLateUpdatable.Add(mb);
                 }
+                if (Messages.Has(mb, "OnGUI"))
+                {
+                    sGuiBehaviours.Add(mb);
+                }
             }
             if (c is Behaviour b)
             {
@@ -450,7 +455,8 @@ namespace UnityEngine.Headless
             sDestroyQueue.Add((obj, Time.time + delay));
         }
 
-        // Runs one frame: physics step, Start, Update, Invoke timers, coroutines, engine components, LateUpdate, then the frame's Destroy calls.
+        // Runs one frame: physics step, Start, Update, Invoke timers, coroutines, engine components, LateUpdate, OnGUI, then the frame's
+        // Destroy calls; the frame's presses, releases and typing end with it.
         public static void Frame(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
@@ -479,12 +485,34 @@ namespace UnityEngine.Headless
                     Messages.Send(mb, "LateUpdate");
                 }
             }
+            RunGui();
             SceneManager.ProcessPending();
             RunStarts();
             ProcessDestroyQueue();
+            Devices.EndFrame();
             sUpdatable.RemoveAll(m => m.mDestroyed);
             sLateUpdatable.RemoveAll(m => m.mDestroyed);
+            sGuiBehaviours.RemoveAll(m => m.mDestroyed);
             sEngineUpdatable.RemoveAll(b => b.mDestroyed);
+        }
+
+        // OnGUI hears each input event of the frame, then a repaint, as Unity's IMGUI pass gives them (one Event.current for all scripts).
+        private static void RunGui()
+        {
+            List<Event> events = new List<Event>(Devices.sEvents);
+            events.Add(new Event { type = EventType.Repaint, modifiers = Devices.Modifiers });
+            foreach (Event e in events)
+            {
+                Event.current = e;
+                foreach (MonoBehaviour mb in sGuiBehaviours.ToArray())
+                {
+                    if (mb.mStarted && !mb.mDestroyed && mb.isActiveAndEnabled)
+                    {
+                        Messages.Send(mb, "OnGUI");
+                    }
+                }
+            }
+            Event.current = null;
         }
 
         private static void RunStarts()
@@ -616,6 +644,7 @@ namespace UnityEngine.Headless
                     }
                 }
             }
+            PlayerPrefs.Save();
             Application.isPlaying = false;
             foreach (GameObject go in LiveObjects().ToArray())
             {
@@ -645,12 +674,14 @@ namespace UnityEngine.Headless
             sPendingStart.Clear();
             sUpdatable.Clear();
             sLateUpdatable.Clear();
+            sGuiBehaviours.Clear();
             sEngineUpdatable.Clear();
             sDestroyQueue.Clear();
             sDeferredAwake.Clear();
             sAwakeSequence.Clear();
             sLoadingDepth = 0;
             Scheduler.Clear();
+            Devices.Reset();
             Time.ResetClock();
             SceneManager.ResetScenes();
             Application.isPlaying = true;

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Event, EventType and EventModifiers: the IMGUI event record; no events arrive headless, so Event.current is null unless the host sets one.
+// Stand-in for UnityEngine.Event, EventType and EventModifiers: the IMGUI event record; Event.current is the event OnGUI is hearing
+// (the player loop gives the frame's mouse and key events, then a repaint).
 using System;
 
 namespace UnityEngine

@@ -1,11 +1,14 @@
-// Stand-in for UnityEngine.Input, Cursor and CursorMode: a headless player has no keyboard or mouse, so every query reports "no input".
+// Stand-in for UnityEngine.Input, Cursor and CursorMode: the game's input queries answered from the mouse and keyboard the host drives
+// (UnityEngine.Headless.Devices). Mouse buttons are also keys Mouse0-Mouse6, as in Unity.
+using UnityEngine.Headless;
+
 namespace UnityEngine
 {
     public static class Input
     {
         public static Vector3 mousePosition
         {
-            get { return Vector3.zero; }
+            get { return Devices.MousePosition; }
         }
 
         public static Vector2 mouseScrollDelta
@@ -15,101 +18,52 @@ namespace UnityEngine
 
         public static bool mousePresent
         {
-            get { return false; }
+            get { return true; }
         }
 
         public static bool anyKey
         {
-            get { return false; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return false; }
+            get { return Devices.sKeysHeld.Count > 0 || Devices.sButtonsHeld.Count > 0; }
         }
 
         public static string inputString
         {
-            get { return ""; }
+            get { return Devices.sTyped; }
         }
 
-        public static int touchCount
+        private static bool IsMouse(KeyCode key)
         {
-            get { return 0; }
+            return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6;
         }
 
         public static bool GetKey(KeyCode key)
         {
-            return false;
-        }
-
-        public static bool GetKey(string name)
-        {
-            return false;
+            return IsMouse(key) ? GetMouseButton(key - KeyCode.Mouse0) : Devices.sKeysHeld.Contains(key);
         }
 
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
-        }
-
-        public static bool GetKeyDown(string name)
-        {
-            return false;
+            return IsMouse(key) ? GetMouseButtonDown(key - KeyCode.Mouse0) : Devices.sKeysDown.Contains(key);
         }
 
         public static bool GetKeyUp(KeyCode key)
         {
-            return false;
-        }
-
-        public static bool GetKeyUp(string name)
-        {
-            return false;
+            return IsMouse(key) ? GetMouseButtonUp(key - KeyCode.Mouse0) : Devices.sKeysUp.Contains(key);
         }
 
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return Devices.sButtonsHeld.Contains(button);
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return Devices.sButtonsDown.Contains(button);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return false;
-        }
-
-        public static bool GetButton(string buttonName)
-        {
-            return false;
-        }
-
-        public static bool GetButtonDown(string buttonName)
-        {
-            return false;
-        }
-
-        public static bool GetButtonUp(string buttonName)
-        {
-            return false;
-        }
-
-        public static float GetAxis(string axisName)
-        {
-            return 0f;
-        }
-
-        public static float GetAxisRaw(string axisName)
-        {
-            return 0f;
-        }
-
-        public static void ResetInputAxes()
-        {
+            return Devices.sButtonsUp.Contains(button);
         }
     }
 

@@ -1,0 +1,21 @@
+// A player's first run: no log on the console, an empty data folder (no saves, no settings).
+using System.IO;
+using UnityEngine;
+
+namespace Catizens.Tests
+{
+    public static class Fresh
+    {
+        public static void Player()
+        {
+            UnityEngine.Debug.Sink = null;
+            string folder = Path.Combine(Path.GetTempPath(), "catizens-tests");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            Application.persistentDataPath = folder;
+            PlayerPrefs.DeleteAll();
+        }
+    }
+}
