@@ -27,7 +27,7 @@ using static Assets.Scripts.Service.FactionManager;
 
 namespace Catizens.Host
 {
-    public static class Content
+    public static partial class Content
     {
         public const string StringTable = "Catizens";
 
@@ -163,6 +163,16 @@ namespace Catizens.Host
             tuning.ExperienceTillNextLevel = new[] { 100, 200, 350, 550, 800, 1100, 1450, 1850, 2300, 2800 };
             tuning.RarityColors = new[] { Color.white, Color.green, Color.blue, Color.magenta, Color.yellow };
             tuning.MasterMixer = new AudioMixer();
+            // Each area's assets, in its own file (Content.<Area>.cs).
+            RegisterCampaign(tuning);
+            RegisterSaves(tuning);
+            RegisterLife(tuning);
+            RegisterControl(tuning);
+            RegisterBuilding(tuning);
+            RegisterEconomy(tuning);
+            RegisterPeople(tuning);
+            RegisterThreats(tuning);
+            RegisterHelp(tuning);
             GlobalGameDataPrefab = globalData;
 
             Resources.Add("ResourceDB", new TextAsset(string.Join("\n", sPaths)));
@@ -360,5 +370,15 @@ namespace Catizens.Host
             go.GetComponent<FoW.FogOfWarUnit>().radius = 12f;
             return go;
         }
+
+        static partial void RegisterCampaign(TuningService tuning);
+        static partial void RegisterSaves(TuningService tuning);
+        static partial void RegisterLife(TuningService tuning);
+        static partial void RegisterControl(TuningService tuning);
+        static partial void RegisterBuilding(TuningService tuning);
+        static partial void RegisterEconomy(TuningService tuning);
+        static partial void RegisterPeople(TuningService tuning);
+        static partial void RegisterThreats(TuningService tuning);
+        static partial void RegisterHelp(TuningService tuning);
     }
 }

@@ -14,7 +14,7 @@ using UnityEngine.Headless;
 
 namespace Catizens.Host
 {
-    public static class Level
+    public static partial class Level
     {
         public const string SceneName = "Meadow";
 
@@ -73,6 +73,15 @@ namespace Catizens.Host
             Place(Content.NapSpot, new Vector3(-8f, 0f, 6f));
             Place(Content.FoodBowl, new Vector3(8f, 0f, 6f));
             Place(Content.ScratchingPost, new Vector3(0f, 0f, 12f));
+            // Each area's scene objects, in its own file (Level.<Area>.cs).
+            BuildSaves(services, tuning);
+            BuildLife(services, tuning);
+            BuildControl(services, tuning);
+            BuildBuilding(services, tuning);
+            BuildEconomy(services, tuning);
+            BuildPeople(services, tuning);
+            BuildThreats(services, tuning);
+            BuildHelp(services, tuning);
             AddToScene?.Invoke();
         }
 
@@ -107,5 +116,14 @@ namespace Catizens.Host
             go.AddComponent<CatalogReferenceComponent>().CatalogInfo = catalog;
             go.AddComponent<ObjectIdComponent>().Set("m_Id", sNextStaticId--);
         }
+
+        static partial void BuildSaves(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildLife(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildControl(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildBuilding(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildEconomy(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildPeople(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildThreats(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildHelp(GameObject services, LevelSpecificTuning tuning);
     }
 }

@@ -20,7 +20,7 @@ using Object = UnityEngine.Object;
 
 namespace Catizens.Host
 {
-    public static class Ui
+    public static partial class Ui
     {
         // The scene's part: the scene loader, the event system, the tooltip manager and the UI canvas (an instance of its prefab
         // whose escape menu loads scenes through the scene's loader); UIService gets the prefabs it instantiates.
@@ -119,6 +119,15 @@ namespace Catizens.Host
             manager.InstructionPrefab = Instruction(Unity.Prefab("InstructionDialog", typeof(RectTransform)));
 
             blocking.GetComponent<BlockingDialogContainer>().EscMenu = EscapeMenu(blocking);
+            // Each area's widgets and dialogs, in its own file (Ui.<Area>.cs).
+            UiSaves(root, manager);
+            UiLife(root, manager);
+            UiControl(root, manager);
+            UiBuilding(root, manager);
+            UiEconomy(root, manager);
+            UiPeople(root, manager);
+            UiThreats(root, manager);
+            UiHelp(root, manager);
             return root.GetComponent<Canvas>();
         }
 
@@ -405,5 +414,14 @@ namespace Catizens.Host
             }
             return go;
         }
+
+        static partial void UiSaves(GameObject root, DialogManager manager);
+        static partial void UiLife(GameObject root, DialogManager manager);
+        static partial void UiControl(GameObject root, DialogManager manager);
+        static partial void UiBuilding(GameObject root, DialogManager manager);
+        static partial void UiEconomy(GameObject root, DialogManager manager);
+        static partial void UiPeople(GameObject root, DialogManager manager);
+        static partial void UiThreats(GameObject root, DialogManager manager);
+        static partial void UiHelp(GameObject root, DialogManager manager);
     }
 }

@@ -9,7 +9,7 @@ namespace Catizens.Tests
         public static void Player()
         {
             UnityEngine.Debug.Sink = null;
-            string folder = Path.Combine(Path.GetTempPath(), "catizens-tests");
+            string folder = Path.Combine(System.AppContext.BaseDirectory, "player-data");
             if (Directory.Exists(folder))
             {
                 Directory.Delete(folder, true);
