@@ -17,6 +17,8 @@ namespace Catizens.Host
                 new CatalogDataIntPair(Content.Stone, 10),
             };
             Place(Content.StorageChest, new Vector3(4f, 0f, -4f));
+            Place(Content.Tree, new Vector3(-6f, 0f, -5f));
+            Place(Content.Rock, new Vector3(8f, 0f, -7f));
         }
     }
 }

@@ -264,7 +264,9 @@ public static class Utils
             return false;
         }
 
-        ProfessionComponent profession = obj.GetComponent<ProfessionComponent>();
+        // A citizen in the world is asked through its description, which holds its profession.
+        CharacterInstanceComponent instance = obj.GetComponent<CharacterInstanceComponent>();
+        ProfessionComponent profession = instance != null && instance.Description != null ? instance.Profession : obj.GetComponent<ProfessionComponent>();
         return profession != null && profession.CanPerformActivity(activity);
     }
 
