@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets on
+// a scene or prefab object (kept by Instantiate and pointed at the copy of their target).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -12,12 +14,36 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        internal List<PersistentCall> mPersistentCalls;
+
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return mPersistentCalls != null ? mPersistentCalls.Count : 0;
         }
+
+        internal void InvokePersistentCalls()
+        {
+            if (mPersistentCalls != null)
+            {
+                foreach (PersistentCall call in mPersistentCalls.ToArray())
+                {
+                    if (call.Target != null)
+                    {
+                        call.Method.Invoke(call.Target, call.Arguments);
+                    }
+                }
+            }
+        }
+    }
+
+    // A call the editor stored: a method on a scene or prefab object, with its fixed arguments.
+    internal class PersistentCall
+    {
+        public Object Target;
+        public MethodInfo Method;
+        public object[] Arguments;
     }
 
     [Serializable]
@@ -43,6 +69,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (UnityAction a in Listeners.ToArray())
             {
                 a();

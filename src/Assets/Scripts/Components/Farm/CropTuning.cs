@@ -23,7 +23,7 @@ namespace Assets.Scripts.Components.Farm
 		private GameObject[] mModels;
 
 		private bool mInitialized = false; // this serves as a flag to fill the mModels array at the right time
-		[NonSerialized] public CatalogInfo CropCatalog;
+		public CatalogInfo CropCatalog;
 		private void EnsureMeshesArray()
 		{
 			if (mInitialized) { return; }
