@@ -27,6 +27,10 @@ namespace Catizens.Host
             Level.AddToScene = addToScene;
             Player.RegisterScene(TitleScene.Name, TitleScene.Build);
             Player.RegisterScene(Level.SceneName, Level.Build);
+            Player.RegisterScene(Level.CustomizerSceneName, Level.BuildCustomizer);
+            Player.RegisterScene(Level.TutorialSceneName, Level.BuildTutorial);
+            Player.RegisterScene(LevelSelectScene.Name, LevelSelectScene.Build);
+            Player.RegisterScene(Level.SecondLevelName, Level.Build);
             Player.LoadScene(scene);
             Settle();
         }

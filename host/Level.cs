@@ -33,9 +33,10 @@ namespace Catizens.Host
             }
         }
 
-        public static void Build()
+        // What every level scene holds: the services with their world and UI, the citizens' data, the town's messages, the level's tuning.
+        internal static LevelSpecificTuning BuildServices(out GameObject services)
         {
-            GameObject services = new GameObject("Services");
+            services = new GameObject("Services");
             services.AddComponent<ServiceInitScript>().Set("m_GlobalGameDataPrefab", Content.GlobalGameDataPrefab);
             services.AddComponent<WeatherService>();
             services.AddComponent<TutorialService>();
@@ -64,12 +65,19 @@ namespace Catizens.Host
             tuning.PopularityThresholds = new[] { 10, 20, 40 };
             tuning.ApplicationsPerPopularityLevel = new[] { 1, 1, 2 };
             tuning.RarityOfCitizensPerPopularityLevel = new[] { SimpleCharacterDescription.Rarity.Common, SimpleCharacterDescription.Rarity.Common, SimpleCharacterDescription.Rarity.Uncommon };
+            return tuning;
+        }
+
+        public static void Build()
+        {
+            LevelSpecificTuning tuning = BuildServices(out GameObject services);
 
             // The level's citizens and the objects that restore their needs.
             sNextStaticId = -2;
             Transform citizens = Parent(PersistableParentType.PLAYER_CHARACTERS);
             SpawnPoint(citizens, "Character1", CharacterSpawnPoint.KnownCharacterPremadeId.Leandra, new Vector3(-2f, 0f, 0f));
-            SpawnPoint(citizens, "Character2", CharacterSpawnPoint.KnownCharacterPremadeId.Tommath, new Vector3(2f, 0f, 0f));
+            // In the campaign the hero comes (the first point) with the citizens the player brings from level select.
+            SpawnPoint(citizens, "Character2", CharacterSpawnPoint.KnownCharacterPremadeId.Tommath, new Vector3(2f, 0f, 0f)).SpawnOnlyInDirectScenePlay = true;
             Place(Content.NapSpot, new Vector3(-8f, 0f, 6f));
             Place(Content.FoodBowl, new Vector3(8f, 0f, 6f));
             Place(Content.ScratchingPost, new Vector3(0f, 0f, 12f));
@@ -97,7 +105,7 @@ namespace Catizens.Host
             return null;
         }
 
-        private static void SpawnPoint(Transform parent, string name, CharacterSpawnPoint.KnownCharacterPremadeId premade, Vector3 position)
+        private static CharacterSpawnPoint SpawnPoint(Transform parent, string name, CharacterSpawnPoint.KnownCharacterPremadeId premade, Vector3 position)
         {
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent, false);
@@ -106,6 +114,7 @@ namespace Catizens.Host
             point.DescriptionCatalog = Content.CatDescription;
             point.PremadeId = premade;
             point.MasterPremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
+            return point;
         }
 
         // A catalog object placed in the scene by the level designer.

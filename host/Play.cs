@@ -198,12 +198,12 @@ namespace Catizens.Host
             Frames(1);
         }
 
-        // The active root canvases, each with its objects' paths.
+        // The active root canvases that draw (a disabled canvas draws nothing), each with its objects' paths.
         private static IEnumerable<(GameObject go, string path, int depth)> UiObjects()
         {
             foreach (Canvas canvas in UnityEngine.Object.FindObjectsOfType<Canvas>())
             {
-                if (canvas.transform.parent == null || canvas.transform.parent.GetComponentInParent<Canvas>() == null)
+                if (canvas.enabled && (canvas.transform.parent == null || canvas.transform.parent.GetComponentInParent<Canvas>() == null))
                 {
                     foreach (var item in Walk(canvas.gameObject, canvas.name, 0))
                     {

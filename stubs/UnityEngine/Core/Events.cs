@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -12,11 +13,39 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        // The listeners set in the editor: an object and the name of its method without parameters. They are kept with the event, so
+        // Instantiate's copy calls the copied object, and they run before the listeners added at run time.
+        private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
+
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return mPersistentCalls.Count;
+        }
+
+        internal void AddPersistentCall(Object target, string method)
+        {
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method });
+        }
+
+        protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in mPersistentCalls.ToArray())
+            {
+                if (call.Target != null)
+                {
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
+                }
+            }
+        }
+
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object Target;
+            public string Method;
         }
     }
 
@@ -43,6 +72,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (UnityAction a in Listeners.ToArray())
             {
                 a();
@@ -78,6 +108,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);
@@ -113,6 +144,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0, T1> a in Listeners.ToArray())
             {
                 a(arg0, arg1);

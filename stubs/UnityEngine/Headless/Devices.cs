@@ -47,11 +47,13 @@ namespace UnityEngine.Headless
             AddEvent(EventType.MouseUp, button, KeyCode.None);
         }
 
+        // Backspace and Enter also type, as Input.inputString shows them.
         public static void PressKey(KeyCode key)
         {
             sKeysHeld.Add(key);
             sKeysDown.Add(key);
             AddEvent(EventType.KeyDown, 0, key);
+            sTyped += key == KeyCode.Backspace ? "\b" : key == KeyCode.Return || key == KeyCode.KeypadEnter ? "\n" : "";
         }
 
         public static void ReleaseKey(KeyCode key)
