@@ -1,6 +1,7 @@
 // The level select scene (no services): the scene loader, the event system and the map canvas with LevelSelectScreen, a LevelButton
 // per campaign level, the details panel (LevelDetailsPanel) with the citizens to bring and the dialog to pick them, the message shown
 // when every level is complete, and the blocking container with the confirm dialog. Buttons call the game's handlers.
+using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI;
@@ -80,11 +81,32 @@ namespace Catizens.Host
             panel.MaxButtons = LevelDetailsPanel.kMaxCharactersToBringForVisit;
             details.CharacterPanel = panel;
             details.SelectCitizensDialog = SelectItem(Node(details.CitizensLoadOutParent, "SelectCitizens"));
+            details.SelectCitizensDialog.ItemRowPrefab = CitizenRow();
             details.DialogParent = details.CitizensLoadOutParent.transform;
 
             details.StartButton = Button(go, "Start");
             details.StartButtonText = Caption(details.StartButton, "Start");
             return details;
+        }
+
+        // A citizen in the dialog: name, profession level, stats, and a check mark when chosen (a lock when the level brings the citizen).
+        private static CharacterItemDialogRow CitizenRow()
+        {
+            GameObject go = Unity.Prefab("CitizenRow", typeof(RectTransform), typeof(Image), typeof(Button), typeof(TooltipTrigger), typeof(CharacterItemDialogRow));
+            CharacterItemDialogRow row = go.GetComponent<CharacterItemDialogRow>();
+            row.Button = go.GetComponent<Button>();
+            row.BackgroundImage = go.GetComponent<Image>();
+            row.Tooltip = go.GetComponent<TooltipTrigger>();
+            row.Icon = Image(go, "Portrait");
+            row.NameText = Text(go, "Name");
+            row.DescriptionText = Text(go, "Level");
+            row.ProfessionIcon = Image(go, "Profession");
+            row.DisplayedStats = new[] { StatType.STRENGTH, StatType.STAMINA, StatType.LUCK, StatType.INTELLECT, StatType.SPEED };
+            row.StatValueTexts = System.Array.ConvertAll(row.DisplayedStats, stat => Text(go, stat.ToString()));
+            row.ValidityIcon = Image(go, "Validity");
+            row.CheckMark = Art("chosen");
+            row.Locked = Art("locked");
+            return row;
         }
 
         // A citizen's portrait in the list of those who come (an empty slot shows the blank portrait).

@@ -450,9 +450,13 @@ namespace UnityEngine.Headless
             }
         }
 
+        // The game's finalizers (a thumbnail's texture) call Destroy on the finalizer thread.
         internal static void ScheduleDestroy(Object obj, float delay)
         {
-            sDestroyQueue.Add((obj, Time.time + delay));
+            lock (sDestroyQueue)
+            {
+                sDestroyQueue.Add((obj, Time.time + delay));
+            }
         }
 
         // Runs one frame: physics step, Start, Update, Invoke timers, coroutines, engine components, LateUpdate, OnGUI, then the frame's
@@ -547,8 +551,12 @@ namespace UnityEngine.Headless
 
         private static void ProcessDestroyQueue()
         {
-            List<(Object obj, float due)> due = sDestroyQueue.Where(d => d.due <= Time.time).ToList();
-            sDestroyQueue.RemoveAll(d => d.due <= Time.time);
+            List<(Object obj, float due)> due;
+            lock (sDestroyQueue)
+            {
+                due = sDestroyQueue.Where(d => d.due <= Time.time).ToList();
+                sDestroyQueue.RemoveAll(d => d.due <= Time.time);
+            }
             foreach ((Object obj, float _) in due)
             {
                 if (!obj.mDestroyed)
@@ -676,7 +684,10 @@ namespace UnityEngine.Headless
             sLateUpdatable.Clear();
             sGuiBehaviours.Clear();
             sEngineUpdatable.Clear();
-            sDestroyQueue.Clear();
+            lock (sDestroyQueue)
+            {
+                sDestroyQueue.Clear();
+            }
             sDeferredAwake.Clear();
             sAwakeSequence.Clear();
             sLoadingDepth = 0;
