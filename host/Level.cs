@@ -76,7 +76,7 @@ namespace Catizens.Host
             sNextStaticId = -2;
             Transform citizens = Parent(PersistableParentType.PLAYER_CHARACTERS);
             SpawnPoint(citizens, "Character1", CharacterSpawnPoint.KnownCharacterPremadeId.Leandra, new Vector3(-2f, 0f, 0f));
-            // In the campaign the hero comes (the first point) with the citizens the player brings from level select.
+            // Played directly the meadow has both; in the campaign the first point places the hero and the others come from level select.
             SpawnPoint(citizens, "Character2", CharacterSpawnPoint.KnownCharacterPremadeId.Tommath, new Vector3(2f, 0f, 0f)).SpawnOnlyInDirectScenePlay = true;
             Place(Content.NapSpot, new Vector3(-8f, 0f, 6f));
             Place(Content.FoodBowl, new Vector3(8f, 0f, 6f));
