@@ -30,22 +30,18 @@ namespace Catizens.Host
             TownCrafting(root);
         }
 
-        // The town's crafting panel: the recipes the town knows (click one to request it, its cost is paid) and the queue of
-        // requests (each with a cancel button). The Crafting button opens it, its Close button closes it.
+        // The town's crafting panel: its tab (shown once the town knows a recipe), the recipes (click one to request it, its cost
+        // is paid) and the queue of requests (each with a cancel button).
         private static void TownCrafting(GameObject root)
         {
-            Button open = Button(root, "CraftingButton");
-            Caption(open, "Crafting");
             GameObject go = Node(root, "CraftingPanel", typeof(TownCraftingPanel));
-            go.SetActive(false);
             TownCraftingPanel panel = go.GetComponent<TownCraftingPanel>();
-            panel.CraftingTabButton = open;
+            panel.CraftingTabButton = Button(go, "CraftingTab");
+            Caption(panel.CraftingTabButton, "Crafting");
             panel.Container = Node(go, "Recipes").transform;
             panel.CraftQueueContainer = Node(go, "Queue").transform;
             panel.RowPrefab = RecipeRow();
             panel.QueueRowPrefab = QueueRow();
-            PersistentListeners.Add<bool>(open.onClick, go.SetActive, true);
-            PersistentListeners.Add<bool>(Button(go, "Close").onClick, go.SetActive, false);
         }
 
         private static UserlessAbilityItemRow RecipeRow()
@@ -98,7 +94,7 @@ namespace Catizens.Host
             row.Tooltip = go.GetComponent<TooltipTrigger>();
             row.TooltipHasInventoryActions = L("Click to use it");
             row.InventoryButton = Button(go, "Use");
-            PersistentListeners.Add(row.InventoryButton.onClick, row.OnButtonClick);
+            UnityEventTools.AddPersistentListener(row.InventoryButton.onClick, row.OnButtonClick);
             row.InteractionMenuOffset = new Vector3(40f, 0f, 0f);
             row.NormalColor = Color.white;
             row.WarningColor = Color.red;

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets on
-// a scene or prefab object (kept by Instantiate and pointed at the copy of their target).
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,36 +13,40 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        internal List<PersistentCall> mPersistentCalls;
+        // The listeners set in the editor: an object and the name of its method without parameters. They are kept with the event, so
+        // Instantiate's copy calls the copied object, and they run before the listeners added at run time.
+        private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
 
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return mPersistentCalls != null ? mPersistentCalls.Count : 0;
+            return mPersistentCalls.Count;
         }
 
-        internal void InvokePersistentCalls()
+        internal void AddPersistentCall(Object target, string method)
         {
-            if (mPersistentCalls != null)
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method });
+        }
+
+        protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in mPersistentCalls.ToArray())
             {
-                foreach (PersistentCall call in mPersistentCalls.ToArray())
+                if (call.Target != null)
                 {
-                    if (call.Target != null)
-                    {
-                        call.Method.Invoke(call.Target, call.Arguments);
-                    }
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
                 }
             }
         }
-    }
 
-    // A call the editor stored: a method on a scene or prefab object, with its fixed arguments.
-    internal class PersistentCall
-    {
-        public Object Target;
-        public MethodInfo Method;
-        public object[] Arguments;
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object Target;
+            public string Method;
+        }
     }
 
     [Serializable]
@@ -105,6 +108,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);
@@ -140,6 +144,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0, T1> a in Listeners.ToArray())
             {
                 a(arg0, arg1);
