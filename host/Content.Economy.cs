@@ -4,7 +4,13 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Building;
+using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.CharacterDescription;
+using Assets.Scripts.Components.Scenarios;
+using Assets.Scripts.UI.Widgets.Dialog;
+using Assets.Scripts.LevelInitialization;
+using static Assets.Scripts.Service.FactionManager;
 using Assets.Scripts.Components.Farm;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components.Interactions;
@@ -43,15 +49,25 @@ namespace Catizens.Host
         public static CatalogInfo FarmPlot { get; private set; }
         public static CatalogInfo Fish { get; private set; }
         public static CatalogInfo FishingSpot { get; private set; }
+        public static CatalogInfo MarketStall { get; private set; }
+        public static SellInventoryAbility Trading { get; private set; }
+        public static CatalogInfo Milk { get; private set; }
+        public static CatalogInfo CowDescription { get; private set; }
+        public static CatalogInfo LivestockPen { get; private set; }
+        public static BuyLivestockAbility BuyCow { get; private set; }
 
         static partial void RegisterEconomy(TuningService tuning)
         {
             Gold = Resources.Load<CatalogInfo>("Tuning/Catalog/Gold");
+            Gold.SellPricePerUnit = 0;
             Berries = Add("Tuning/Catalog/Berries", Item("Berries", InventoryItemType.FOOD, 2));
             Berries.CanonicalInstance.AddComponent<FoodDefinitionComponent>().Flags = FoodDefinitionComponent.FoodFlags.Raw | FoodDefinitionComponent.FoodFlags.Vegetable;
             Wood = Add("Tuning/Catalog/Wood", Item("Wood", InventoryItemType.WOOD, 1));
             Stone = Add("Tuning/Catalog/Stone", Item("Stone", InventoryItemType.STONE, 1));
             StorageChest = Add("Tuning/Catalog/StorageChest", Catalog("Storage Chest", PersistableParentType.BUILDINGS, MakeStorageChest()));
+            // The chest's ability lists what the town holds.
+            ShowInventoryContentsAbility contents = Add("Tuning/Abilities/ShowContents", Ability<ShowInventoryContentsAbility>("Show Contents"));
+            StorageChest.CanonicalInstance.With(typeof(AbilitiesComponent), typeof(FactionComponent)).GetComponent<AbilitiesComponent>().Abilities = new[] { contents };
 
             // Citizens carry what they gather (and what they take out of storage) at their carry bone.
             Carrying = Add("Tuning/Postures/Carrying", Named(Unity.Asset<ObjectLinkedPostureAssetDefinition>("Carrying"), p =>
@@ -169,6 +185,34 @@ namespace Catizens.Host
             fishing.BaseChanceToCatch = 40f;
             fishing.AdvertisedMotives = Work(60f);
             FishingSpot = Add("Tuning/Catalog/FishingSpot", Catalog("Fishing Spot", PersistableParentType.OTHER_HARVESTABLES, MakeFishingSpot(fishing)));
+            // Trade: a merchant (Mac) comes to the market stall at 9 and leaves at 17; while he is there the stall's trade ability opens
+            // the buy/sell dialog. Berries can always be bought; two trades of the day can each be made once.
+            Trading = Add("Tuning/Abilities/Trade", Ability<SellInventoryAbility>("Trade"));
+            Trading.NoMerchantTooltip = L("No merchant at the stall");
+            Trading.GenericSellName = L("Sell");
+            Trading.GenericSellDescription = L("Sell {1.Number} {0.Name} for {2.Number} gold");
+            Trading.AcceptOptionName = L("Trade");
+            Trading.DialogTitle = L("Market");
+            Trading.AlwaysAvailableToBuy = new[] { Trade(null, Gold, 10, Berries, 5), Trade(null, Gold, 150, Stone, 20) };
+            Trading.SpecialBuyItems1 = new ShopDialogController.Trade[0];
+            Trading.SpecialBuyItems2 = new ShopDialogController.Trade[0];
+            Trading.AllTrades = new[] { Trade("WoodForGold", Wood, 5, Gold, 10), Trade("StoneForGold", Stone, 5, Gold, 12) };
+            Trading.NumDailyTradesAvailable = 2;
+            ProfessionAssetDefinition merchant = Add("Tuning/Professions/Merchant", Named(Unity.Asset<ProfessionAssetDefinition>("Merchant"), p =>
+            {
+                p.ProfType = ProfessionType.Merchant;
+                p.Name = L("Merchant");
+                p.IndefiniteArticleName = L("a Merchant");
+                p.Description = L("A travelling merchant");
+                p.Title = L("Merchant");
+            }));
+            MarketStall = Add("Tuning/Catalog/MarketStall", Catalog("Market Stall", PersistableParentType.BUILDINGS, MakeMarketStall(tuning)));
+            // Livestock: the pen's ability buys a cow (50 gold). She eats at the pen's trough, goes back into the pen when she strays, and
+            // when she is ready to be milked a citizen milks her (milk).
+            Milk = Add("Tuning/Catalog/Milk", Item("Milk", InventoryItemType.FOOD, 3));
+            Milk.CanonicalInstance.AddComponent<FoodDefinitionComponent>().Flags = FoodDefinitionComponent.FoodFlags.Raw;
+            MakeCow();
+            LivestockPen = Add("Tuning/Catalog/LivestockPen", Catalog("Livestock Pen", PersistableParentType.BUILDINGS, MakeLivestockPen()));
             Rock = Add("Tuning/Catalog/Rock", Catalog("Rock", PersistableParentType.OTHER_HARVESTABLES, Source("Rock", mine, ProfessionActivity.Mine, Loot(Stone, 1), 4)));
 
         }
@@ -269,6 +313,181 @@ namespace Catizens.Host
             spawner.HoursBeforeFirstSpawn = 6f;
             spawner.MinHoursBetweenSpawnAttempts = 6f;
             spawner.MaxHourDifferenceFromMin = 2f;
+            return go;
+        }
+
+        private static T Ability<T>(string name) where T : AbilityAssetDefinition
+        {
+            T ability = Unity.Asset<T>(name);
+            ability.Name = L(name);
+            ability.Description = L(name);
+            ability.Icon = Art(name);
+            return ability;
+        }
+
+        // A trade at the market: what the town gives (from) and gets (to); with a save key it is one of the day's limited trades.
+        private static ShopDialogController.Trade Trade(string saveKey, CatalogInfo from, int fromCount, CatalogInfo to, int toCount)
+        {
+            string name = saveKey == null ? "Buy {1.Number} " + to.name : "Sell {0.Number} " + from.name;
+            return new ShopDialogController.Trade
+            {
+                SaveKey = saveKey,
+                From = new CatalogDataIntPair(from, fromCount),
+                To = new CatalogDataIntPair(to, toCount),
+                Name = L(name),
+                Description = L("{3.Number} {1.Name} for {2.Number} {0.Name}"),
+                Icon = to.Icon,
+            };
+        }
+
+        // The stall: its merchant arrives from the road to the south and stands at the counter; the stall's trade ability sells.
+        private static GameObject MakeMarketStall(TuningService tuning)
+        {
+            GameObject go = Unity.Prefab("MarketStall", typeof(MerchantScheduler), typeof(OwnableObjectComponent), typeof(AbilitiesComponent),
+                typeof(FactionComponent), typeof(SlotComponent), typeof(BoxCollider));
+            go.layer = Utils.Layers.GameObject;
+            go.GetComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 1f);
+            go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.75f, 0f);
+            go.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { Trading };
+            go.GetComponent<OwnableObjectComponent>().Ownership = OwnableObjectComponent.OwnershipType.Role_Scheduler;
+            Transform counter = go.Child("Counter").transform;
+            counter.localPosition = new Vector3(0f, 0f, 1.5f);
+            Transform road = go.Child("Road").transform;
+            road.localPosition = new Vector3(0f, 0f, -12f);
+            CharacterSpawnPoint spawner = go.Child("MerchantSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
+            spawner.DescriptionCatalog = CatDescription;
+            spawner.PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.Mac;
+            spawner.OverrideFaction = FactionType.NEUTRAL;
+            spawner.MasterPremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
+            MerchantScheduler scheduler = go.GetComponent<MerchantScheduler>();
+            scheduler.ArriveHour = 9f;
+            scheduler.LeaveHour = 17f;
+            scheduler.CenterTransform = counter;
+            scheduler.TestPathPoints = new[] { counter };
+            scheduler.ChooseScenarioOption = Assets.Scripts.Components.Combat.Scenario.ScenarioChooseOption.RandomWeighted;
+            scheduler.LeaveInteraction = Add("Tuning/Interactions/NPCGoHome", Interaction<NPCGoHome>("Go Home"));
+            scheduler.PossibleScenarios = new[]
+            {
+                new Assets.Scripts.Components.Combat.Scenario
+                {
+                    Name = "Merchant",
+                    PossibleSpawners = new[] { spawner },
+                    SpawnPoints = new[] { road },
+                    MinNumToSpawn = 1,
+                    MaxNumToSpawn = 1,
+                    RequireSpawnPointsRoutable = false,
+                    Weight = 1f,
+                    PushedInteraction = tuning.GoHere2,
+                    FindClosestStorageLocation = false,
+                    ShowMessageOnSpawn = true,
+                    Message = L("{0.Name} the merchant has come to the market"),
+                    TownMessageType = TownManager.TownMessage.MessageType.Positive,
+                },
+            };
+            return go;
+        }
+
+        // The cow: a livestock description (her profession makes her ready to be milked every few hours) and her body in the world.
+        private static void MakeCow()
+        {
+            BuffAssetDefinition ready = Add("Tuning/Buffs/ReadyToMilk", Buff("Ready To Milk"));
+            ready.IsHiddenInUI = false;
+            DecayWithBuffsMotiveDefinition udder = (DecayWithBuffsMotiveDefinition)Add("Tuning/Motives/Milk", MakeMotive(Motive.PRODUCE_ITEM, 15f));
+            udder.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 0.5f);
+            udder.BuffTimes = new[] { new BuffIntPair { Buff = null, Value = 40 }, new BuffIntPair { Buff = ready, Value = 0 } };
+            ProfessionAssetDefinition livestock = Add("Tuning/Professions/Livestock", Named(Unity.Asset<ProfessionAssetDefinition>("Livestock"), p =>
+            {
+                p.ProfType = ProfessionType.GenericLivestock;
+                p.Name = L("Livestock");
+                p.IndefiniteArticleName = L("livestock");
+                p.Description = L("A farm animal");
+                p.Title = L("Livestock");
+                p.AddedMotives = new MotiveDefinition[] { udder };
+            }));
+
+            SocialB beMilked = Add("Tuning/Interactions/BeMilked", Interaction<SocialB>("Be Milked"));
+            beMilked.AllowedAgeSpecies = AgeSpeciesFlags.Adult_Cow;
+            HarvestProduceableFromLivestock milk = Add("Tuning/Interactions/MilkCow", Interaction<HarvestProduceableFromLivestock>("Milk"));
+            milk.RequiredBuff = ready;
+            milk.CustomSocialBDefinition = beMilked;
+            milk.SocialBName = L("Be milked by {1.Name}");
+            milk.ForceEnterSocialPosture = false;
+            milk.DefaultAnimStateB = OneShotAnimState.BeHarvested_Oneshot;
+            milk.Outcomes = new SocialA.SocialOutcomeWeightPair[0];
+            milk.ProducedItems = Loot(Milk, 1);
+            milk.TargetMotiveChanges = new[] { new MotiveFloatPair { Motive = Motive.PRODUCE_ITEM, Value = 100f } };
+            milk.RequireActorKnowsActivity = ProfessionActivity.TendLivestock;
+            milk.AllowAutonomousSetting = AutonomousAllowance.Always;
+            milk.AdvertisedMotives = Work(60f);
+            ReturnToLeashArea backToPen = Add("Tuning/Interactions/ReturnToPen", Interaction<ReturnToLeashArea>("Return To Pen"));
+            backToPen.AllowedAgeSpecies = AgeSpeciesFlags.Adult_Cow;
+            backToPen.AllowAutonomousSetting = AutonomousAllowance.Always;
+            backToPen.NotInCombatLeashRadius = 3f;
+            backToPen.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.BE_LIVESTOCK, AdvertisedValue = 100f, GrantedValue = 100f } };
+
+            GameObject body = MakeCatInstance();
+            body.name = "Cow";
+            MoodTrackerComponent catMood = CatInstance.CanonicalInstance.GetComponent<MoodTrackerComponent>();
+            body.GetComponent<MoodTrackerComponent>().PackingBagsBuff = catMood.PackingBagsBuff;
+            body.GetComponent<MoodTrackerComponent>().ThinkingOfPackingBagsBuff = catMood.ThinkingOfPackingBagsBuff;
+            body.With(typeof(LivestockComponent), typeof(LeashComponent), typeof(InteractionProviderComponent));
+            body.GetComponent<CharacterInstanceComponent>().AgeSpecies = AgeSpeciesFlags.Adult_Cow;
+            body.GetComponent<FactionComponent>().IsHumanoidMember = false;
+            body.GetComponent<MotiveComponent>().InitialMotives = new[]
+            {
+                Add("Tuning/Motives/CowFood", MakeMotive(Motive.FOOD, 10f)),
+                Add("Tuning/Motives/StayInPen", MakeMotive(Motive.BE_LIVESTOCK, 2f)),
+            };
+            body.GetComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { milk, backToPen };
+            CatalogInfo cow = Add("Tuning/Catalog/Cow", Catalog("Cow", PersistableParentType.NPC_CHARACTERS, body));
+
+            GameObject description = MakeCatDescription();
+            description.name = "CowDescription";
+            description.GetComponent<CharacterDescriptionComponent>().Set("m_Faction", FactionType.LIVESTOCK).InstanceCatalog = cow;
+            description.GetComponent<ProfessionComponent>().DefaultProfession = livestock;
+            description.GetComponent<StatisticComponent>().InitialStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.MOOD, BaseValue = 0 } };
+            CowDescription = Add("Tuning/Catalog/CowDescription", Catalog("Cow Description", PersistableParentType.NEVER_IN_WORLD, description));
+        }
+
+        // A fenced pen (six metres square) with a trough of feed; its ability buys a cow, who is kept inside.
+        private static GameObject MakeLivestockPen()
+        {
+            GameObject go = Unity.Prefab("LivestockPen", typeof(LivestockPenComponent), typeof(AbilitiesComponent), typeof(FactionComponent), typeof(SlotComponent), typeof(BoxCollider));
+            go.layer = Utils.Layers.GameObject;
+            go.GetComponent<BoxCollider>().size = new Vector3(0.5f, 1f, 0.5f);
+            go.GetComponent<BoxCollider>().center = new Vector3(-3f, 0.5f, -3f);
+            go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = SlotName.CONTAINMENT_SLOT_0, Position = new Vector3(0f, 0f, 1f) } };
+            LivestockPenComponent pen = go.GetComponent<LivestockPenComponent>();
+            pen.MaxLivestock = 2;
+            pen.Width = 6f;
+            pen.Length = 6f;
+            pen.SpawnPoints = new[] { SlotName.CONTAINMENT_SLOT_0 };
+            CharacterSpawnPoint spawner = go.Child("CowSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
+            spawner.DescriptionCatalog = CowDescription;
+            spawner.PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.Livestock_Cow;
+            spawner.MasterPremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
+            BuyCow = Add("Tuning/Abilities/BuyCow", Ability<BuyLivestockAbility>("Buy Cow"));
+            BuyCow.Cost = new AbilityCostTuning { CatalogCosts = new[] { new CatalogDataIntPair(Gold, 50) } };
+            BuyCow.LivestockSpawner = spawner;
+            BuyCow.PremadeIds = new[] { BuyLivestockAbility.LiveStockIds.Livestock_Cow_Brown };
+            go.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { BuyCow };
+
+            EatFromTrough eat = Add("Tuning/Interactions/EatFromTrough", Interaction<EatFromTrough>("Eat From Trough"));
+            eat.RoutingSlots = new[] { SlotName.ROUTING_SLOT_0 };
+            eat.AllowedAgeSpecies = AgeSpeciesFlags.Adult_Cow;
+            eat.AllowAutonomousSetting = AutonomousAllowance.Always;
+            eat.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.FOOD, AdvertisedValue = 100f, GrantedValue = 100f } };
+            GameObject trough = Provider("Trough", eat).With(typeof(StackedGatherableComponent));
+            trough.transform.SetParent(go.transform, false);
+            trough.transform.localPosition = new Vector3(2f, 0f, 2f);
+            trough.GetComponent<SlotComponent>().Slots[0].Position = new Vector3(0f, 0f, -1.2f);
+            StackedGatherableComponent feed = trough.GetComponent<StackedGatherableComponent>();
+            feed.StackVisuals = new GameObject[10];
+            for (int i = 0; i < feed.StackVisuals.Length; i++)
+            {
+                feed.StackVisuals[i] = trough.Child("Feed" + (i + 1));
+            }
+            feed.Set("m_CurrentStacks", 10);
             return go;
         }
 

@@ -3,12 +3,22 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.LevelInitialization;
+using System.Linq;
+using Assets.Scripts.Service;
 using UnityEngine;
 
 namespace Catizens.Host
 {
     public static partial class Level
     {
+        private const string kNeutralCharacters =
+            "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
+            "962678B,Mac,M,,,,,,,,,,1,Merchant,,3,3,3,3,3\n";
+
+        private const string kLivestock =
+            "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
+            "3FD12473,Bessie,F,,,,,,,,,,1,GenericLivestock,,2,2,2,2,2\n";
+
         static partial void BuildEconomy(GameObject services, LevelSpecificTuning tuning)
         {
             tuning.InitialInventoryItems = new[]
@@ -27,6 +37,19 @@ namespace Catizens.Host
             // The meadow's pond has a fishing spot, and Leandra knows how to fish.
             tuning.AvailableActivites = LevelSpecificTuning.LevelActivities.Fishing | LevelSpecificTuning.LevelActivities.ChoppingTrees;
             Place(Content.FishingSpot, new Vector3(6f, 0f, 2f));
+            Place(Content.MarketStall, new Vector3(10f, 0f, -2f));
+            Place(Content.LivestockPen, new Vector3(-12f, 0f, 8f));
+            // The merchant is a neutral cat of the level's road; the cows the pen buys are the level's livestock.
+            CharacterManager characters = services.GetComponent<CharacterManager>();
+            characters.PredefinedCharacters = characters.PredefinedCharacters.Concat(new[] { new CharacterManager.FactionCharacterDefPair
+            {
+                Faction = FactionManager.FactionType.NEUTRAL,
+                Characters = new TextAsset(kNeutralCharacters),
+            }, new CharacterManager.FactionCharacterDefPair
+            {
+                Faction = FactionManager.FactionType.LIVESTOCK,
+                Characters = new TextAsset(kLivestock),
+            } }).ToArray();
             GameObject.Find("Character1").GetComponent<CharacterSpawnPoint>().Traits = new[] { TraitType.Fisher };
         }
     }

@@ -1,5 +1,6 @@
 // Economy's widgets on the level's UI canvas: the town's inventory panel.
 using Assets.Scripts.Components;
+using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.UI.Widgets.Inventory;
@@ -30,14 +31,19 @@ namespace Catizens.Host
             TownCrafting(root);
         }
 
-        // The town's crafting panel: its tab (shown once the town knows a recipe), the recipes (click one to request it, its cost
-        // is paid) and the queue of requests (each with a cancel button).
+        // The town's crafting panel: the recipes the town knows (click one to request it, its cost is paid) and the queue of
+        // requests (each with a cancel button). Its tab, the Crafting button (shown once the town knows a recipe), opens and closes it.
         private static void TownCrafting(GameObject root)
         {
-            GameObject go = Node(root, "CraftingPanel", typeof(TownCraftingPanel));
+            Button tab = Button(root, "CraftingButton");
+            Caption(tab, "Crafting");
+            GameObject go = Node(root, "CraftingPanel", typeof(ToggleableObject), typeof(TownCraftingPanel));
+            go.SetActive(false);
+            ExpandToggleButton toggle = tab.gameObject.AddComponent<ExpandToggleButton>();
+            toggle.Expandables = new[] { go };
+            UnityEventTools.AddPersistentListener(tab.onClick, toggle.Toggle);
             TownCraftingPanel panel = go.GetComponent<TownCraftingPanel>();
-            panel.CraftingTabButton = Button(go, "CraftingTab");
-            Caption(panel.CraftingTabButton, "Crafting");
+            panel.CraftingTabButton = tab;
             panel.Container = Node(go, "Recipes").transform;
             panel.CraftQueueContainer = Node(go, "Queue").transform;
             panel.RowPrefab = RecipeRow();
