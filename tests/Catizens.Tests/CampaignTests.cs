@@ -65,7 +65,7 @@ namespace Catizens.Tests
             Assert.Contains("LevelSelectCanvas/Map/Riverbank  [button (disabled)] The Riverbank", screen.ToString());
             Assert.Equal(Level.SceneName, SceneManager.GetActiveScene().name);
             Assert.Equal(Level.SceneName, GlobalGameData.Instance.CurrentSaveMetaData.RestartLevelName);
-            string[] names = Services.CharacterManager.GetAllCharacters().Select(c => c.GetComponent<CharacterInstanceComponent>().Description.FullName).OrderBy(n => n).ToArray();
+            string[] names = Services.CharacterManager.GetAllCharacters().Where(Services.CharacterManager.IsPlayerControllableCharacter).Select(c => c.GetComponent<CharacterInstanceComponent>().Description.FullName).OrderBy(n => n).ToArray();
             Assert.Equal(new[] { "Leandra", "Pip", "Tommath" }, names);
         }
     }
