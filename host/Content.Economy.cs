@@ -37,6 +37,7 @@ namespace Catizens.Host
         public static CatalogInfo Wood { get; private set; }
         public static CatalogInfo Stone { get; private set; }
         public static CatalogInfo StorageChest { get; private set; }
+        public static CatalogInfo Potion { get; private set; }
         public static ObjectLinkedPostureAssetDefinition Carrying { get; private set; }
         public static CatalogInfo Tree { get; private set; }
         public static CatalogInfo Rock { get; private set; }
@@ -65,6 +66,19 @@ namespace Catizens.Host
             Wood = Add("Tuning/Catalog/Wood", Item("Wood", InventoryItemType.WOOD, 1));
             Stone = Add("Tuning/Catalog/Stone", Item("Stone", InventoryItemType.STONE, 1));
             StorageChest = Add("Tuning/Catalog/StorageChest", Catalog("Storage Chest", PersistableParentType.BUILDINGS, MakeStorageChest()));
+            // An item with an action on the inventory panel: a citizen takes the witch's potion out of storage and drinks it.
+            tuning.PickupItemFromStorageInteraction = Add("Tuning/Interactions/TakeFromStorage", Interaction<PickupCatalogFromAnyStorage>("Take From Storage"));
+            DrinkWitchPotion drink = Add("Tuning/Interactions/DrinkPotion", Interaction<DrinkWitchPotion>("Drink Potion"));
+            drink.AllowedPostures = Holding(PostureStipulation.IS_TARGET);
+            drink.AllowAutonomousSetting = AutonomousAllowance.Never;
+            drink.AlwaysPlayedAnim = OneShotAnimState.Eat_OneShot;
+            drink.SuccessAnim = OneShotAnimState.Spin;
+            drink.FailureAnim = OneShotAnimState.ShakeOffWater;
+            drink.ChanceSuccess01 = 0f;
+            drink.FailureBuff = new BuffIntPair { Buff = Add("Tuning/Buffs/Queasy", Buff("Queasy")), Value = 100 };
+            Potion = Add("Tuning/Catalog/WitchPotion", Item("Witch Potion", InventoryItemType.CONSUMABLE, 5));
+            Potion.CanonicalInstance.AddComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { drink };
+
             // The chest's ability lists what the town holds.
             ShowInventoryContentsAbility contents = Add("Tuning/Abilities/ShowContents", Ability<ShowInventoryContentsAbility>("Show Contents"));
             StorageChest.CanonicalInstance.With(typeof(AbilitiesComponent), typeof(FactionComponent)).GetComponent<AbilitiesComponent>().Abilities = new[] { contents };

@@ -27,6 +27,7 @@ namespace Catizens.Host
                 new CatalogDataIntPair(Content.Berries, 10),
                 new CatalogDataIntPair(Content.Wood, 20),
                 new CatalogDataIntPair(Content.Stone, 10),
+                new CatalogDataIntPair(Content.Potion, 1),
             };
             Place(Content.StorageChest, new Vector3(4f, 0f, -4f));
             Place(Content.Tree, new Vector3(-6f, 0f, -5f));

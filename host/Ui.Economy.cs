@@ -1,4 +1,4 @@
-// Economy's widgets on the level's UI canvas: the town's inventory panel.
+// Economy's widgets on the level's UI canvas: the town's inventory and storage panels and its crafting panel.
 using Assets.Scripts.Components;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.Widgets;
@@ -16,18 +16,24 @@ namespace Catizens.Host
     {
         static partial void UiEconomy(GameObject root, DialogManager manager)
         {
+            // The inventory panel counts the town's items by kind; the storage panel lists each item, with its action for the selected
+            // citizen.
+            InventoryRow row = InventoryRow();
             InventoryPanel inventory = Node(root, "InventoryPanel", typeof(InventoryPanel)).GetComponent<InventoryPanel>();
             inventory.Container = Node(inventory.gameObject, "Rows").transform;
-            inventory.RowPrefab = InventoryRow();
+            inventory.RowPrefab = row;
             inventory.Catagories = new[]
             {
-                Category(InventoryItemType.GOLD, "Gold", false, true),
-                Category(InventoryItemType.FOOD, "Food", true, true),
-                Category(InventoryItemType.WOOD, "Wood", false, true),
-                Category(InventoryItemType.STONE, "Stone", false, true),
-                Category(InventoryItemType.CRAFTING_MATERIAL, "Materials", true, false),
-                Category(InventoryItemType.CONSUMABLE, "Consumables", true, false),
+                Category(InventoryItemType.GOLD, "Gold", true),
+                Category(InventoryItemType.FOOD, "Food", true),
+                Category(InventoryItemType.WOOD, "Wood", true),
+                Category(InventoryItemType.STONE, "Stone", true),
+                Category(InventoryItemType.CRAFTING_MATERIAL, "Materials", false),
+                Category(InventoryItemType.CONSUMABLE, "Consumables", false),
             };
+            TownStoragePanel storage = Node(root, "StoragePanel", typeof(TownStoragePanel)).GetComponent<TownStoragePanel>();
+            storage.Container = Node(storage.gameObject, "Rows").transform;
+            storage.RowPrefab = row;
             TownCrafting(root);
         }
 
@@ -84,9 +90,9 @@ namespace Catizens.Host
             return row;
         }
 
-        private static InventoryPanel.CategoryData Category(InventoryItemType type, string name, bool expanded, bool always)
+        private static InventoryPanel.CategoryData Category(InventoryItemType type, string name, bool always)
         {
-            return new InventoryPanel.CategoryData { ItemType = type, Name = L(name), Description = L(name), Icon = Art(name), IsExpanded = expanded, ShowAlways = always };
+            return new InventoryPanel.CategoryData { ItemType = type, Name = L(name), Description = L(name), Icon = Art(name), ShowAlways = always };
         }
 
         // A row: the item (or category), its count, and a button that opens the item's actions for the selected citizen.
