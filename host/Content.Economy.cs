@@ -1,5 +1,6 @@
 // Economy's assets: the town's inventory items (food, wood, stone; gold is the shared content's) and the storage chest they
 // are kept in.
+using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
@@ -12,6 +13,7 @@ using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.LevelInitialization;
 using static Assets.Scripts.Service.FactionManager;
 using Assets.Scripts.Components.Farm;
+using Assets.Scripts.Components.HistoryTracker;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
@@ -116,6 +118,11 @@ namespace Catizens.Host
                 mood.ThinkingOfPackingBagsBuff = Add("Tuning/Buffs/ThinkingOfPackingBags", Buff("Thinking Of Packing Bags"));
             }
 
+            // A citizen remembers the work the player gave it (to go on with it) and its last piece of work (to finish its neighbours).
+            HistoryTrackerComponent history = CatInstance.CanonicalInstance.GetComponent<HistoryTrackerComponent>();
+            history.TrackedHistories = (history.TrackedHistories ?? new HistoryType[0]).Concat(new[] { HistoryType.User_Directed_Action, HistoryType.Work_Item }).ToArray();
+            history.MaxEntriesTracked = (history.MaxEntriesTracked ?? new int[0]).Concat(new[] { 1, 1 }).ToArray();
+
             // Villagers work: a need for it, and the simple jobs the town's sources and stations ask for.
             Villager.AddedMotives = new[] { Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 8f)) };
             Villager.KnownActivities |= ProfessionActivity.ChopTrees | ProfessionActivity.Mine | ProfessionActivity.SimpleHarvesting
@@ -168,7 +175,7 @@ namespace Catizens.Host
             selfCrafting.Recipe = burn;
             selfCrafting.SpawnSlots = new[] { SlotName.CONTAINMENT_SLOT_0, SlotName.CONTAINMENT_SLOT_1 };
             Kiln = Add("Tuning/Catalog/Kiln", Catalog("Kiln", PersistableParentType.BUILDINGS, kiln));
-            // Farming: citizens tend the plot's two beds (planting), carrots grow for three hours, are harvested by tending, and wither
+            // Farming: citizens tend the plot's two beds (planting), carrots grow for two hours, are harvested by tending, and wither
             // six hours after they are ripe if nobody comes.
             Carrots = Add("Tuning/Catalog/Carrots", Item("Carrots", InventoryItemType.FOOD, 2));
             Carrots.CanonicalInstance.AddComponent<FoodDefinitionComponent>().Flags = FoodDefinitionComponent.FoodFlags.Raw | FoodDefinitionComponent.FoodFlags.Vegetable;
@@ -289,7 +296,7 @@ namespace Catizens.Host
             crop.DamagedPhase = new CropGrowthPhase { PhaseName = "Damaged", Model = Unity.Prefab("DamagedCarrots") };
             crop.Set("m_GrowthPhases", new[]
             {
-                new CropGrowthPhase { PhaseName = "Growing", PhaseType = GrowthPhaseType.GROWING, Model = Unity.Prefab("CarrotSprouts"), HoursTillNextPhase = 3f },
+                new CropGrowthPhase { PhaseName = "Growing", PhaseType = GrowthPhaseType.GROWING, Model = Unity.Prefab("CarrotSprouts"), HoursTillNextPhase = 2f },
                 new CropGrowthPhase { PhaseName = "Ripe", PhaseType = GrowthPhaseType.HARVESTABLE, Model = Unity.Prefab("RipeCarrots"), HoursTillNextPhase = 6f },
                 new CropGrowthPhase { PhaseName = "Withered", PhaseType = GrowthPhaseType.WITHERED, Model = Unity.Prefab("WitheredCarrots"), HoursTillNextPhase = 6f },
             });

@@ -1,7 +1,16 @@
 // The economy (J30-J38) through the host's Meadow: gathering, storing, the inventory view, trade, crafting, farming, fishing, livestock.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.Farm;
+using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Service;
+using Assets.Scripts.Service.Events;
 using Catizens.Host;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Catizens.Tests
@@ -24,6 +33,209 @@ namespace Catizens.Tests
             Assert.Equal(20, Services.InventoryManager.GetCount(Content.Wood));
             Assert.Equal(10, Services.InventoryManager.GetCount(Content.Stone));
             Assert.True(Services.InventoryManager.HasContainers());
+        }
+
+        [Fact]
+        public void J30_ACitizenMinesTheRockOnOrder()
+        {
+            Game.Start(Level.SceneName);
+            Stored stored = Stored.Watch(Content.Stone);
+            DurabilityComponent rock = Placed(Content.Rock).Single().GetComponent<DurabilityComponent>();
+            Play.Lines("hours 0.2", "left Leandra(1)", "right Rock");
+            Until(() => stored.Added(Content.Stone) > 0, 8f);
+
+            Assert.True(rock.Durability < 4f);
+            Assert.True(stored.Added(Content.Stone) > 0);
+        }
+
+        [Fact]
+        public void J31_TheFelledTreesLogsAreCarriedToStorage()
+        {
+            Game.Start(Level.SceneName);
+            Stored stored = Stored.Watch(Content.Wood);
+            Play.Lines("hours 0.2", "left Leandra(1)", "right Tree");
+            Until(() => stored.Added(Content.Wood) == 3 && !Placed(Content.Wood).Any(), 10f);
+
+            Assert.Empty(Placed(Content.Tree));
+            Assert.Equal(3, stored.Added(Content.Wood));
+            Assert.Empty(Placed(Content.Wood));
+            Assert.False(CarryPosture.IsCarryingAnything(Citizen("Leandra")));
+        }
+
+        [Fact]
+        public void J32_ThePanelsListTheTownsItems()
+        {
+            Game.Start(Level.SceneName);
+            string screen = Screen("hours 0.1", "screen");
+
+            foreach (InventoryItemType type in System.Enum.GetValues(typeof(InventoryItemType)))
+            {
+                foreach (KeyValuePair<CatalogInfo, int> item in Services.InventoryManager.GetCanonicalsInInventory(type))
+                {
+                    string row = Row(screen, "StoragePanel", Assets.Scripts.Service.Localization.LocalizeString(item.Key.Name));
+                    Assert.Contains("/Count  [text] " + item.Value, row);
+                }
+            }
+            Assert.Contains("/Count  [text] 100", Row(screen, "InventoryPanel", "Gold"));
+        }
+
+        [Fact]
+        public void J34_TheTownCraftsABerryPieAndCancellingRefunds()
+        {
+            Game.Start(Level.SceneName);
+            Stored stored = Stored.Watch(Content.BerryPie);
+            Play.Lines("hours 0.1", "click CraftingButton", "click RecipeRow(Clone)", "click RecipeRow(Clone)");
+            Assert.Equal(4, Services.InventoryManager.GetCount(Content.Berries));
+            Assert.Equal(2, Services.Crafting.GetQueueItems().Single().RequestedRepeats);
+
+            Play.Lines("click QueueRow(Clone)/Cancel");
+            Assert.Equal(10, Services.InventoryManager.GetCount(Content.Berries));
+            Assert.Empty(Services.Crafting.GetQueueItems());
+
+            Play.Lines("click RecipeRow(Clone)");
+            Until(() => stored.Added(Content.BerryPie) > 0, 8f);
+            Assert.Equal(1, stored.Added(Content.BerryPie));
+            Assert.Empty(Services.Crafting.GetQueueItems());
+        }
+
+        [Fact]
+        public void J35_ACitizenStocksTheKilnAndCharcoalComesOut()
+        {
+            Game.Start(Level.SceneName);
+            Stored stored = Stored.Watch(Content.Charcoal);
+            int wood = Services.InventoryManager.GetCount(Content.Wood);
+            Until(() => stored.Added(Content.Charcoal) + Placed(Content.Charcoal).Count() >= 2, 12f);
+
+            Assert.True(stored.Added(Content.Charcoal) + Placed(Content.Charcoal).Count() >= 2);
+            Assert.True(Services.InventoryManager.GetCount(Content.Wood) <= wood - 2);
+        }
+
+        [Fact]
+        public void J36_TheFarmPlotIsPlantedGrowsAndIsHarvested()
+        {
+            Game.Start(Level.SceneName);
+            Stored stored = Stored.Watch(Content.Carrots);
+            FarmComponent farm = Placed(Content.FarmPlot).Single().GetComponent<FarmComponent>();
+            HashSet<GrowthPhaseType> phases = new HashSet<GrowthPhaseType>();
+            Play.Lines("hours 0.2", "left Leandra(1)", "right Bed1", "hours 1.5", "right Bed2");
+            Until(() => phases.Add(farm.GetCurrentGrowthPhaseType()) && farm.GetCurrentGrowthPhaseType() == GrowthPhaseType.HARVESTABLE, 12f);
+            Assert.Contains(GrowthPhaseType.GROWING, phases);
+            Assert.Contains(GrowthPhaseType.HARVESTABLE, phases);
+
+            // Tending ripe carrots harvests them: a stack of two carrots per bed, which citizens carry to storage.
+            System.Func<int> harvested = () => stored.Added(Content.Carrots) + Placed(Content.Carrots).Sum(c => c.GetComponent<StackedGatherableComponent>().CurrentStacks);
+            Play.Lines("right Bed1", "hours 1.5", "right Bed2");
+            Until(() => harvested() >= 2, 8f);
+            Assert.True(harvested() >= 2);
+        }
+
+        [Fact]
+        public void J37_ACitizenFishesAtTheSpot()
+        {
+            Game.Start(Level.SceneName);
+            Stored stored = Stored.Watch(Content.Fish);
+            Play.Lines("hours 0.2", "left Leandra(1)", "right FishingSpot");
+            Until(() => stored.Added(Content.Fish) > 0, 8f);
+
+            Assert.True(stored.Added(Content.Fish) > 0);
+            Assert.True(Placed(Content.FishingSpot).Single().GetComponent<StackedGatherableComponent>().CurrentStacks < 3);
+        }
+
+        // Rule: a ripe crop that nobody harvests withers when its time is up (a plot far from the citizens, planted as by a farmer).
+        [Fact]
+        public void ARipeCropNobodyTendsWithers()
+        {
+            GameObject far = null;
+            Game.Start(Level.SceneName, () =>
+            {
+                Transform parent = Object.FindObjectsOfType<Assets.Scripts.Service.Persistence.PersistableObjectParent>()
+                    .First(p => p.ParentType == Assets.Scripts.Service.Persistence.PersistableParentType.DECORATIONS).transform;
+                far = Object.Instantiate(Content.FarmPlot.CanonicalInstance, new Vector3(45f, 0f, -45f), Quaternion.identity, parent);
+                far.AddComponent<CatalogReferenceComponent>().CatalogInfo = Content.FarmPlot;
+                far.AddComponent<ObjectIdComponent>().Set("m_Id", -100L);
+            });
+            FarmComponent farm = far.GetComponent<FarmComponent>();
+            foreach (FarmDirtPlotComponent bed in farm.DirtPlots)
+            {
+                bed.Tend(far);
+            }
+            Play.Lines("hours 3.1");
+            Assert.Equal(GrowthPhaseType.HARVESTABLE, farm.GetCurrentGrowthPhaseType());
+
+            Play.Lines("hours 6");
+            Assert.Equal(GrowthPhaseType.WITHERED, farm.GetCurrentGrowthPhaseType());
+            Assert.All(farm.DirtPlots, bed => Assert.True(bed.CanBeTended));
+        }
+
+        // Lets game time pass, half an hour at a time, until the town is done or the hours are up.
+        private static void Until(System.Func<bool> done, float maxHours)
+        {
+            for (float h = 0f; h < maxHours && !done(); h += 0.5f)
+            {
+                Play.Lines("hours 0.5");
+            }
+        }
+
+        private static IEnumerable<GameObject> Placed(CatalogInfo catalog)
+        {
+            return Object.FindObjectsOfType<CatalogReferenceComponent>().Where(c => c.CatalogInfo == catalog).Select(c => c.gameObject);
+        }
+
+        private static GameObject Citizen(string name)
+        {
+            return Services.CharacterManager.GetAllCharacters().First(c => c.name.StartsWith(name));
+        }
+
+        private static string Screen(params string[] lines)
+        {
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines(lines);
+            Play.Output = System.Console.Out;
+            return screen.ToString();
+        }
+
+        // The lines the screen shows for the row of a panel that names an item.
+        private static string Row(string screen, string panel, string name)
+        {
+            string[] lines = screen.Split('\n');
+            string nameLine = lines.First(l => l.Contains(panel + "/") && l.EndsWith("/Name  [text] " + name));
+            string prefix = nameLine.Trim().Substring(0, nameLine.Trim().IndexOf("/Name"));
+            return string.Join("\n", lines.Where(l => l.Trim().StartsWith(prefix + "/")));
+        }
+
+        // Counts what reaches the town's inventory, as the inventory panel hears of it.
+        private class Stored : MonoBehaviour, IGlobalEventHandler
+        {
+            private readonly Dictionary<CatalogInfo, int> mLast = new Dictionary<CatalogInfo, int>();
+            private readonly Dictionary<CatalogInfo, int> mAdded = new Dictionary<CatalogInfo, int>();
+
+            public static Stored Watch(params CatalogInfo[] items)
+            {
+                Stored stored = new GameObject("Stored").AddComponent<Stored>();
+                foreach (CatalogInfo item in items)
+                {
+                    stored.mLast[item] = Services.InventoryManager.GetCount(item);
+                    stored.mAdded[item] = 0;
+                }
+                Services.EventsManager.AddListener(GlobalEventType.kGatherableChangedInInventory, stored.gameObject);
+                return stored;
+            }
+
+            public int Added(CatalogInfo item)
+            {
+                return mAdded[item];
+            }
+
+            public void OnEvent(GlobalEventType eventType, BaseEventData eventData)
+            {
+                foreach (CatalogInfo item in mLast.Keys.ToList())
+                {
+                    int count = Services.InventoryManager.GetCount(item);
+                    mAdded[item] += Mathf.Max(0, count - mLast[item]);
+                    mLast[item] = count;
+                }
+            }
         }
     }
 }
