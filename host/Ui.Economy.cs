@@ -35,6 +35,11 @@ namespace Catizens.Host
             storage.Container = Node(storage.gameObject, "Rows").transform;
             storage.RowPrefab = row;
             TownCrafting(root);
+
+            // The market's buy/sell dialog closes as a whole.
+            Button close = Button(manager.BuySellPrefab.gameObject, "Close");
+            Caption(close, "Close");
+            UnityEventTools.AddPersistentListener(close.onClick, manager.BuySellPrefab.Close);
         }
 
         // The town's crafting panel: the recipes the town knows (click one to request it, its cost is paid) and the queue of
