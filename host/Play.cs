@@ -155,9 +155,16 @@ namespace Catizens.Host
             Frames(1);
         }
 
-        // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there.
+        // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there;
+        // Shift+ / Ctrl+ / Alt+ before it holds that key during the click.
         private static void World(string arg, int button)
         {
+            List<KeyCode> modifiers = new List<KeyCode>();
+            for (int plus = arg.IndexOf('+'); plus > 0 && Modifier(arg.Substring(0, plus)) != KeyCode.None; plus = arg.IndexOf('+'))
+            {
+                modifiers.Add(Modifier(arg.Substring(0, plus)));
+                arg = arg.Substring(plus + 1);
+            }
             string[] xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Vector3 point;
             if (xz.Length == 2 && float.TryParse(xz[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
@@ -191,11 +198,18 @@ namespace Catizens.Host
             }
             Devices.PointerTarget = null;
             Devices.MousePosition = camera.WorldToScreenPoint(point);
+            modifiers.ForEach(Devices.PressKey);
             Frames(1);
             Devices.PressButton(button);
             Frames(1);
             Devices.ReleaseButton(button);
             Frames(1);
+            modifiers.ForEach(Devices.ReleaseKey);
+        }
+
+        private static KeyCode Modifier(string name)
+        {
+            return name == "Shift" ? KeyCode.LeftShift : name == "Ctrl" ? KeyCode.LeftControl : name == "Alt" ? KeyCode.LeftAlt : KeyCode.None;
         }
 
         // The active root canvases, each with its objects' paths.
@@ -302,11 +316,15 @@ namespace Catizens.Host
             return null;
         }
 
-        // The texts a button or toggle shows, joined.
+        // The texts a button or toggle shows, joined; a button without text shows its pictures (their sprites' names).
         private static string Captions(GameObject go)
         {
             IEnumerable<string> texts = go.GetComponentsInChildren<TMP_Text>().Select(t => t.text)
-                .Concat(go.GetComponentsInChildren<Text>().Select(t => t.text));
+                .Concat(go.GetComponentsInChildren<Text>().Select(t => t.text)).Where(t => !string.IsNullOrEmpty(t));
+            if (!texts.Any())
+            {
+                texts = go.GetComponentsInChildren<Image>().Where(i => i.enabled && i.sprite != null).Select(i => i.sprite.name);
+            }
             return string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t)));
         }
 

@@ -11,6 +11,7 @@ using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.UI.Widgets.Objectives;
 using ModelShark;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -176,8 +177,12 @@ namespace Catizens.Host
             dialog.TitleText = Text(go, "Title");
             dialog.DescriptionText = Text(go, "Description");
             dialog.InputTextField = Node(go, "Input", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-            dialog.AcceptButtonText = Caption(Button(go, "Accept"), "OK");
+            Button accept = Button(go, "Accept");
+            UnityEventTools.AddPersistentListener(accept.onClick, dialog.OnAcceptButtonClicked);
+            dialog.AcceptButtonText = Caption(accept, "OK");
             dialog.CancelButton = Button(go, "Cancel");
+            Caption(dialog.CancelButton, "Cancel");
+            UnityEventTools.AddPersistentListener(dialog.CancelButton.onClick, dialog.OnCancelButtonClicked);
             return dialog;
         }
 
@@ -284,10 +289,15 @@ namespace Catizens.Host
                 menuItem.TooltipTrigger = item.GetComponent<TooltipTrigger>();
                 menuItem.Icon = Image(item, "Icon");
                 menuItem.Label = Text(item, "Label");
+                UnityEventTools.AddPersistentListener(menuItem.Button.onClick, menuItem.OnClick);
                 menu.MenuButtons[i] = menuItem;
             }
-            menu.BackMenuButton = Button(go, "Back").gameObject;
-            menu.MoreMenuButton = Button(go, "More").gameObject;
+            Button back = Button(go, "Back");
+            UnityEventTools.AddPersistentListener(back.onClick, menu.OnBack);
+            menu.BackMenuButton = back.gameObject;
+            Button more = Button(go, "More");
+            UnityEventTools.AddPersistentListener(more.onClick, menu.OnShowMore);
+            menu.MoreMenuButton = more.gameObject;
             menu.MiddlePanel = Node(go, "Middle");
             menu.MiddleIcon = Image(menu.MiddlePanel, "Icon");
             menu.MiddleText = Text(menu.MiddlePanel, "Name");

@@ -1,5 +1,8 @@
-// Stand-in for ModelShark.Tooltip (ProTips; a plain class, not an attribute): the tooltip of one style, its RectTransform and the trigger showing it; nothing is drawn.
+// Stand-in for ModelShark.Tooltip (ProTips; a plain class, not an attribute): the tooltip of one style, its RectTransform and the trigger showing it;
+// shown on the manager's GUI canvas with a text per section the trigger set (TitleText, BodyText...), as its style's text fields show them.
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace ModelShark
 {
@@ -28,9 +31,34 @@ namespace ModelShark
         {
             TooltipTrigger = trigger;
             mVisible = true;
-            if (RectTransform != null)
+            Canvas canvas = TooltipManager.Instance.DefaultGuiCanvas;
+            if (canvas != null && RectTransform.parent != canvas.transform)
             {
-                RectTransform.gameObject.SetActive(true);
+                RectTransform.SetParent(canvas.transform, false);
+            }
+            ShowTexts(trigger.Texts);
+            RectTransform.gameObject.SetActive(true);
+        }
+
+        internal void ShowTexts(Dictionary<string, string> texts)
+        {
+            foreach (Transform child in RectTransform)
+            {
+                child.GetComponent<Text>().text = "";
+            }
+            if (texts == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, string> section in texts)
+            {
+                Transform field = RectTransform.Find(section.Key);
+                if (field == null)
+                {
+                    field = new GameObject(section.Key, typeof(RectTransform), typeof(Text)).transform;
+                    field.SetParent(RectTransform, false);
+                }
+                field.GetComponent<Text>().text = section.Value;
             }
         }
 

@@ -39,7 +39,17 @@ namespace ModelShark
             if (section != null)
             {
                 mTexts[section] = text;
+                Tooltip shown = TooltipManager.Existing != null ? TooltipManager.Existing.GetTooltip(tooltipStyle) : null;
+                if (shown != null && shown.mVisible && ReferenceEquals(shown.TooltipTrigger, this))
+                {
+                    shown.ShowTexts(mTexts);
+                }
             }
+        }
+
+        internal Dictionary<string, string> Texts
+        {
+            get { return mTexts; }
         }
 
         public void SetImage(string section, Sprite sprite)

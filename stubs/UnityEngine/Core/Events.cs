@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls a scene or prefab
+// saves (UnityEditor.Events.UnityEventTools adds them, as the editor's inspector does).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -12,12 +14,49 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        // Saved with the object (so Instantiate copies them and points them at the copy's targets), invoked before run-time listeners.
+        [SerializeField]
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return m_PersistentCalls.Count;
         }
+
+        internal void AddPersistentCall(Delegate call, bool withInt, int argument)
+        {
+            m_PersistentCalls.Add(new PersistentCall { m_Target = (Object)call.Target, m_MethodName = call.Method.Name, m_WithInt = withInt, m_IntArgument = argument });
+        }
+
+        protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.m_Target != null)
+                {
+                    MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName, call.m_WithInt ? new[] { typeof(int) } : Type.EmptyTypes);
+                    try
+                    {
+                        method.Invoke(call.m_Target, call.m_WithInt ? new object[] { call.m_IntArgument } : null);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    }
+                }
+            }
+        }
+    }
+
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object m_Target;
+        public string m_MethodName;
+        public bool m_WithInt;
+        public int m_IntArgument;
     }
 
     [Serializable]
@@ -43,6 +82,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (UnityAction a in Listeners.ToArray())
             {
                 a();
@@ -78,6 +118,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);
@@ -113,6 +154,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0, T1> a in Listeners.ToArray())
             {
                 a(arg0, arg1);
@@ -122,6 +164,25 @@ namespace UnityEngine.Events
         private List<UnityAction<T0, T1>> Listeners
         {
             get { return mListeners ?? (mListeners = new List<UnityAction<T0, T1>>()); }
+        }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    // The editor's way to save a call on a UnityEvent with the scene or prefab (a button's On Click list in the inspector).
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistentCall(call, false, 0);
+        }
+
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+        {
+            unityEvent.AddPersistentCall(call, true, argument);
         }
     }
 }
