@@ -9,8 +9,8 @@ using Assets.Scripts.UI.Widgets.Abilities;
 using Assets.Scripts.UI.Widgets.Details;
 using Assets.Scripts.UI.Widgets.Dialog;
 using ModelShark;
-using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Headless;
 using UnityEngine.UI;
 using static Catizens.Host.Content;
 

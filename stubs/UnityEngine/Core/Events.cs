@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls a scene or prefab
-// saves (UnityEditor.Events.UnityEventTools adds them, as the editor's inspector does).
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets (without
+// parameters, or with an int saved with them).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,49 +14,53 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        // Saved with the object (so Instantiate copies them and points them at the copy's targets), invoked before run-time listeners.
-        [SerializeField]
-        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+        // The listeners set in the editor: an object and the name of its method without parameters. They are kept with the event, so
+        // Instantiate's copy calls the copied object, and they run before the listeners added at run time.
+        private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
 
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return m_PersistentCalls.Count;
+            return mPersistentCalls.Count;
         }
 
-        internal void AddPersistentCall(Delegate call, bool withInt, int argument)
+        internal void AddPersistentCall(Object target, string method)
         {
-            m_PersistentCalls.Add(new PersistentCall { m_Target = (Object)call.Target, m_MethodName = call.Method.Name, m_WithInt = withInt, m_IntArgument = argument });
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method });
+        }
+
+        // A listener whose method takes an int the editor saved with it (a button's click calling Choose(2)).
+        internal void AddPersistentCall(Object target, string method, int argument)
+        {
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, WithInt = true, IntArgument = argument });
         }
 
         protected void InvokePersistentCalls()
         {
-            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            foreach (PersistentCall call in mPersistentCalls.ToArray())
             {
-                if (call.m_Target != null)
+                if (call.Target != null && call.WithInt)
                 {
-                    MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName, call.m_WithInt ? new[] { typeof(int) } : Type.EmptyTypes);
-                    try
-                    {
-                        method.Invoke(call.m_Target, call.m_WithInt ? new object[] { call.m_IntArgument } : null);
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                    }
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(int) }, null);
+                    ((UnityAction<int>)Delegate.CreateDelegate(typeof(UnityAction<int>), call.Target, method))(call.IntArgument);
+                }
+                else if (call.Target != null)
+                {
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
                 }
             }
         }
-    }
 
-    [Serializable]
-    internal class PersistentCall
-    {
-        public Object m_Target;
-        public string m_MethodName;
-        public bool m_WithInt;
-        public int m_IntArgument;
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object Target;
+            public string Method;
+            public bool WithInt;
+            public int IntArgument;
+        }
     }
 
     [Serializable]
@@ -164,25 +168,6 @@ namespace UnityEngine.Events
         private List<UnityAction<T0, T1>> Listeners
         {
             get { return mListeners ?? (mListeners = new List<UnityAction<T0, T1>>()); }
-        }
-    }
-}
-
-namespace UnityEditor.Events
-{
-    using UnityEngine.Events;
-
-    // The editor's way to save a call on a UnityEvent with the scene or prefab (a button's On Click list in the inspector).
-    public static class UnityEventTools
-    {
-        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
-        {
-            unityEvent.AddPersistentCall(call, false, 0);
-        }
-
-        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
-        {
-            unityEvent.AddPersistentCall(call, true, argument);
         }
     }
 }
