@@ -47,7 +47,12 @@ namespace Catizens.Tests
             Game.Start(Level.SceneName);
             Assert.Contains("[text] Select a citizen first", Screen("hours 0.2", "right FoodBowl", "screen"));
 
-            string menu = Screen("left Leandra(1)", "right Toy", "screen");
+            Play.Lines("left Leandra(1)", "right FoodBowl", "wait 1");
+            Interaction single = Cat("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
+            Assert.Equal("Eat From Bowl", single.GetLocalizedName());
+            Assert.Equal(Interaction.InteractionPriority.USER_DIRECTED, single.Priority);
+
+            string menu = Screen("right Toy", "screen");
             Assert.Contains("InteractionMenu(Clone)/Item0  [button] Bat At Toy", menu);
             Assert.Contains("InteractionMenu(Clone)/Item1  [button] Nap", menu);
             Play.Lines("click Item0", "wait 1");
