@@ -1,5 +1,6 @@
 // The player's controls' content: the citizens' abilities (a solo one with a cooldown, one with a target, a buff), the town sign
 // with the name-town ability, a toy that offers two interactions, and the play need the town directive changes.
+using System.Linq;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
@@ -34,7 +35,7 @@ namespace Catizens.Host
             play.IntensityMultiplierTakeShelter = 0f;
             play.IntensityMultiplierRelax = 1f;
             MotiveComponent motives = CatInstance.CanonicalInstance.GetComponent<MotiveComponent>();
-            motives.InitialMotives = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(motives.InitialMotives, play));
+            motives.InitialMotives = motives.InitialMotives.Append(play).ToArray();
 
             // The toy: batting at it answers play; a cat can nap by it too, so a right click on it offers both.
             LoopingMotiveRestore bat = Add("Tuning/Interactions/BatAtToy", Restore("Bat At Toy", Motive.PLAY, 20f, LoopingAnimState.GroomSelf));
