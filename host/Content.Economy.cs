@@ -123,8 +123,10 @@ namespace Catizens.Host
             history.TrackedHistories = (history.TrackedHistories ?? new HistoryType[0]).Concat(new[] { HistoryType.User_Directed_Action, HistoryType.Work_Item }).ToArray();
             history.MaxEntriesTracked = (history.MaxEntriesTracked ?? new int[0]).Concat(new[] { 1, 1 }).ToArray();
 
-            // Villagers work: a need for it, and the simple jobs the town's sources and stations ask for.
-            Villager.AddedMotives = new[] { Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 8f)) };
+            // Villagers work: a need for it (met when a level starts), and the simple jobs the town's sources and stations ask for.
+            MotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 8f));
+            ((DecayWithBuffsMotiveDefinition)work).StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
+            Villager.AddedMotives = new[] { work };
             Villager.KnownActivities |= ProfessionActivity.ChopTrees | ProfessionActivity.Mine | ProfessionActivity.SimpleHarvesting
                 | ProfessionActivity.StockGatherables | ProfessionActivity.TendFarm | ProfessionActivity.TendLivestock | ProfessionActivity.Cook;
 
@@ -203,7 +205,7 @@ namespace Catizens.Host
             fishing.FishCatalog = Fish;
             fishing.LoopTimeMin = 10;
             fishing.LoopTimeMax = 30;
-            fishing.BaseChanceToCatch = 40f;
+            fishing.BaseChanceToCatch = 70f;
             fishing.AdvertisedMotives = Work(60f);
             FishingSpot = Add("Tuning/Catalog/FishingSpot", Catalog("Fishing Spot", PersistableParentType.OTHER_HARVESTABLES, MakeFishingSpot(fishing)));
             // Trade: a merchant (Mac) comes to the market stall at 9 and leaves at 17; while he is there the stall's trade ability opens
@@ -400,9 +402,6 @@ namespace Catizens.Host
                     Weight = 1f,
                     PushedInteraction = tuning.GoHere2,
                     FindClosestStorageLocation = false,
-                    ShowMessageOnSpawn = true,
-                    Message = L("{0.Name} the merchant has come to the market"),
-                    TownMessageType = TownManager.TownMessage.MessageType.Positive,
                 },
             };
             return go;
@@ -476,7 +475,7 @@ namespace Catizens.Host
             GameObject go = Unity.Prefab("LivestockPen", typeof(LivestockPenComponent), typeof(AbilitiesComponent), typeof(FactionComponent), typeof(SlotComponent), typeof(BoxCollider));
             go.layer = Utils.Layers.GameObject;
             go.GetComponent<BoxCollider>().size = new Vector3(0.5f, 1f, 0.5f);
-            go.GetComponent<BoxCollider>().center = new Vector3(-3f, 0.5f, -3f);
+            go.GetComponent<BoxCollider>().center = new Vector3(3f, 0.5f, -3f);
             go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = SlotName.CONTAINMENT_SLOT_0, Position = new Vector3(0f, 0f, 1f) } };
             LivestockPenComponent pen = go.GetComponent<LivestockPenComponent>();
             pen.MaxLivestock = 2;

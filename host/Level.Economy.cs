@@ -30,16 +30,16 @@ namespace Catizens.Host
                 new CatalogDataIntPair(Content.Potion, 1),
             };
             Place(Content.StorageChest, new Vector3(4f, 0f, -4f));
-            Place(Content.Tree, new Vector3(-6f, 0f, -5f));
-            Place(Content.Rock, new Vector3(8f, 0f, -7f));
-            Place(Content.CookingPot, new Vector3(-3f, 0f, -6f));
-            Place(Content.Kiln, new Vector3(0f, 0f, -8f));
-            Place(Content.FarmPlot, new Vector3(-6f, 0f, 2f));
+            Place(Content.Tree, new Vector3(-1f, 0f, -9f));
+            Place(Content.Rock, new Vector3(10f, 0f, -7f));
+            Place(Content.CookingPot, new Vector3(2f, 0f, -7f));
+            Place(Content.Kiln, new Vector3(6f, 0f, -9f));
+            Place(Content.FarmPlot, new Vector3(-7f, 0f, 0f));
             // The meadow's pond has a fishing spot, and Leandra knows how to fish.
             tuning.AvailableActivites = LevelSpecificTuning.LevelActivities.Fishing | LevelSpecificTuning.LevelActivities.ChoppingTrees;
             Place(Content.FishingSpot, new Vector3(6f, 0f, 2f));
             Place(Content.MarketStall, new Vector3(10f, 0f, -2f));
-            Place(Content.LivestockPen, new Vector3(-12f, 0f, 8f));
+            Place(Content.LivestockPen, new Vector3(-14f, 0f, 4f));
             // The merchant is a neutral cat of the level's road; the cows the pen buys are the level's livestock.
             CharacterManager characters = services.GetComponent<CharacterManager>();
             characters.PredefinedCharacters = characters.PredefinedCharacters.Concat(new[] { new CharacterManager.FactionCharacterDefPair

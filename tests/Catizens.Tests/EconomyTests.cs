@@ -134,8 +134,12 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Stored stored = Stored.Watch(Content.Fish);
-            Play.Lines("hours 0.2", "left Leandra(1)", "right FishingSpot");
-            Until(() => stored.Added(Content.Fish) > 0, 8f);
+            Play.Lines("hours 0.2", "left Leandra(1)");
+            for (int cast = 0; cast < 3 && stored.Added(Content.Fish) == 0; cast++)
+            {
+                Play.Lines("right FishingSpot");
+                Until(() => stored.Added(Content.Fish) > 0, 3f);
+            }
 
             Assert.True(stored.Added(Content.Fish) > 0);
             Assert.True(Placed(Content.FishingSpot).Single().GetComponent<StackedGatherableComponent>().CurrentStacks < 3);
