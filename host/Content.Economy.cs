@@ -230,7 +230,7 @@ namespace Catizens.Host
                 p.Title = L("Merchant");
             }));
             MarketStall = Add("Tuning/Catalog/MarketStall", Catalog("Market Stall", PersistableParentType.BUILDINGS, MakeMarketStall(tuning)));
-            // Livestock: the pen's ability buys a cow (50 gold). She eats at the pen's trough, goes back into the pen when she strays, and
+            // Livestock: the pen's ability buys a cow (60 gold). She eats at the pen's trough, goes back into the pen when she strays, and
             // when she is ready to be milked a citizen milks her (milk).
             Milk = Add("Tuning/Catalog/Milk", Item("Milk", InventoryItemType.FOOD, 3));
             Milk.CanonicalInstance.AddComponent<FoodDefinitionComponent>().Flags = FoodDefinitionComponent.FoodFlags.Raw;
@@ -487,7 +487,7 @@ namespace Catizens.Host
             spawner.PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.Livestock_Cow;
             spawner.MasterPremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
             BuyCow = Add("Tuning/Abilities/BuyCow", Ability<BuyLivestockAbility>("Buy Cow"));
-            BuyCow.Cost = new AbilityCostTuning { CatalogCosts = new[] { new CatalogDataIntPair(Gold, 50) } };
+            BuyCow.Cost = new AbilityCostTuning { CatalogCosts = new[] { new CatalogDataIntPair(Gold, 60) } };
             BuyCow.LivestockSpawner = spawner;
             BuyCow.PremadeIds = new[] { BuyLivestockAbility.LiveStockIds.Livestock_Cow_Brown };
             go.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { BuyCow };

@@ -29,7 +29,7 @@ namespace Catizens.Host
                 new CatalogDataIntPair(Content.Stone, 10),
                 new CatalogDataIntPair(Content.Potion, 1),
             };
-            Place(Content.StorageChest, new Vector3(4f, 0f, -4f));
+            Place(Content.StorageChest, new Vector3(7f, 0f, -4f));
             Place(Content.Tree, new Vector3(-1f, 0f, -9f));
             Place(Content.Rock, new Vector3(10f, 0f, -7f));
             Place(Content.CookingPot, new Vector3(2f, 0f, -7f));
