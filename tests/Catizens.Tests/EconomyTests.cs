@@ -6,6 +6,7 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Farm;
 using Assets.Scripts.Components.Postures;
+using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Catizens.Host;
@@ -63,20 +64,58 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J32_ThePanelsListTheTownsItems()
+        public void J32_ThePanelsAndTheChestListTheTownsItemsAndAnItemsActionIsQueued()
         {
             Game.Start(Level.SceneName);
-            string screen = Screen("hours 0.1", "screen");
+            string screen = Screen("hours 0.1", "left StorageChest", "click ObjectDetails/Abilities/AbilityButton(Clone)", "screen");
 
             foreach (InventoryItemType type in System.Enum.GetValues(typeof(InventoryItemType)))
             {
                 foreach (KeyValuePair<CatalogInfo, int> item in Services.InventoryManager.GetCanonicalsInInventory(type))
                 {
-                    string row = Row(screen, "StoragePanel", Assets.Scripts.Service.Localization.LocalizeString(item.Key.Name));
-                    Assert.Contains("/Count  [text] " + item.Value, row);
+                    string name = Assets.Scripts.Service.Localization.LocalizeString(item.Key.Name);
+                    Assert.Contains("/Count  [text] " + item.Value, Row(screen, "StoragePanel", name));
+                    Assert.Contains("SelectItemDialog(Clone)/Content/ItemDialogRow(Clone)" , PathOf(screen, "[button] " + name + " | " + name + " | " + item.Value));
                 }
             }
             Assert.Contains("/Count  [text] 100", Row(screen, "InventoryPanel", "Gold"));
+
+            // The potion's action: the selected citizen takes it out of storage and drinks it.
+            screen = Screen("click SelectItemDialog(Clone)/ACCEPT", "left Leandra(1)", "screen");
+            string potion = Row(screen, "StoragePanel", "Witch Potion");
+            Play.Lines("click " + potion.Split('\n')[0].Trim().Split("  ")[0].Replace("/Icon", "/Use").Replace("/Name", "/Use"), "click InteractionMenu(Clone)/Item0");
+            Until(() => Citizen("Leandra").GetComponent<BuffComponent>().Buffs.Any(b => b.Definition.name == "Queasy"), 4f);
+            Assert.Equal(0, Services.InventoryManager.GetCount(Content.Potion));
+            Assert.Contains(Citizen("Leandra").GetComponent<BuffComponent>().Buffs, b => b.Definition.name == "Queasy");
+        }
+
+        [Fact]
+        public void J33_TheMerchantTradesAtTheStallWithinTheDailyLimit()
+        {
+            Game.Start(Level.SceneName);
+            MerchantScheduler merchant = Placed(Content.MarketStall).Single().GetComponent<MerchantScheduler>();
+            Assert.Contains("[button (disabled)] Trade", Screen("hours 0.2", "left MarketStall", "screen"));
+            Assert.False(merchant.HasActiveParticipants());
+
+            Until(() => merchant.HasActiveParticipants(), 2f);
+            string screen = Screen("left Leandra(1)", "left MarketStall", "click ObjectDetails/Abilities/AbilityButton(Clone)", "screen");
+            Assert.Contains("[button (disabled)] Buy 20 Stone", screen);
+            Play.Lines("click " + PathOf(screen, "] Buy 5 Berries"), "click Buy/ACCEPT");
+            Assert.Equal(90, Services.InventoryManager.GetCount(Content.Gold));
+            Assert.Equal(15, Services.InventoryManager.GetCount(Content.Berries));
+
+            Play.Lines("click " + PathOf(screen, "] Sell 5 Wood"), "click Sell/ACCEPT");
+            Assert.Equal(100, Services.InventoryManager.GetCount(Content.Gold));
+            Assert.Equal(15, Services.InventoryManager.GetCount(Content.Wood));
+            screen = Screen("click BuySellDialog(Clone)/Close", "click ObjectDetails/Abilities/AbilityButton(Clone)", "screen");
+            Assert.DoesNotContain("] Sell 5 Wood", screen);
+            Assert.Contains("] Sell 5 Stone", screen);
+
+            Play.Lines("click BuySellDialog(Clone)/Close");
+            Until(() => !merchant.HasActiveParticipants(), 9f);
+            Assert.True(Services.DateTime.GetHourOfDay() >= 17f);
+            Until(() => !Services.CharacterManager.GetAllCharacters().Any(c => c.name.StartsWith("Mac")), 3f);
+            Assert.DoesNotContain(Services.CharacterManager.GetAllCharacters(), c => c.name.StartsWith("Mac"));
         }
 
         [Fact]
@@ -145,6 +184,23 @@ namespace Catizens.Tests
             Assert.True(Placed(Content.FishingSpot).Single().GetComponent<StackedGatherableComponent>().CurrentStacks < 3);
         }
 
+        [Fact]
+        public void J38_ThePenBuysACowWhoEatsAtTheTroughInsideThePen()
+        {
+            Game.Start(Level.SceneName);
+            LivestockPenComponent pen = Placed(Content.LivestockPen).Single().GetComponent<LivestockPenComponent>();
+            string screen = Screen("hours 0.2", "left LivestockPen", "click ObjectDetails/Abilities/AbilityButton(Clone)", "screen");
+            GameObject cow = Citizen("Bessie");
+            Assert.True(pen.ContainsLivestock(cow.GetObjectId()));
+            Assert.Equal(40, Services.InventoryManager.GetCount(Content.Gold));
+            Assert.Contains("[button (disabled)] Buy Cow", screen);
+
+            StackedGatherableComponent trough = pen.GetComponentInChildren<StackedGatherableComponent>();
+            Until(() => trough.CurrentStacks < 10, 10f);
+            Assert.True(trough.CurrentStacks < 10);
+            Assert.True(cow.GetComponent<LeashComponent>().IsOwnerWithinLeash());
+        }
+
         // Rule: a ripe crop that nobody harvests withers when its time is up (a plot far from the citizens, planted as by a farmer).
         [Fact]
         public void ARipeCropNobodyTendsWithers()
@@ -197,6 +253,12 @@ namespace Catizens.Tests
             Play.Lines(lines);
             Play.Output = System.Console.Out;
             return screen.ToString();
+        }
+
+        // The path of the object whose line on the screen shows the text.
+        private static string PathOf(string screen, string text)
+        {
+            return screen.Split('\n').First(l => l.Contains(text)).Trim().Split("  ")[0];
         }
 
         // The lines the screen shows for the row of a panel that names an item.
