@@ -155,9 +155,16 @@ namespace Catizens.Host
             Frames(1);
         }
 
-        // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there.
+        // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there;
+        // a leading Shift+, Ctrl+ or Alt+ holds that key during the click.
         private static void World(string arg, int button)
         {
+            List<KeyCode> held = new List<KeyCode>();
+            for (int plus = arg.IndexOf('+'); plus > 0 && Modifier(arg.Substring(0, plus)) != KeyCode.None; plus = arg.IndexOf('+'))
+            {
+                held.Add(Modifier(arg.Substring(0, plus)));
+                arg = arg.Substring(plus + 1).Trim();
+            }
             string[] xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Vector3 point;
             if (xz.Length == 2 && float.TryParse(xz[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
@@ -191,11 +198,18 @@ namespace Catizens.Host
             }
             Devices.PointerTarget = null;
             Devices.MousePosition = camera.WorldToScreenPoint(point);
+            held.ForEach(Devices.PressKey);
             Frames(1);
             Devices.PressButton(button);
             Frames(1);
             Devices.ReleaseButton(button);
             Frames(1);
+            held.ForEach(Devices.ReleaseKey);
+        }
+
+        private static KeyCode Modifier(string name)
+        {
+            return name == "Shift" ? KeyCode.LeftShift : name == "Ctrl" ? KeyCode.LeftControl : name == "Alt" ? KeyCode.LeftAlt : KeyCode.None;
         }
 
         // The active root canvases, each with its objects' paths.

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.UI Slider, Scrollbar, Dropdown and InputField: values clamp and fire their events as in Unity; nothing draws.
+// A selected slider steps with the arrow keys, as the input module's move events make it do.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -65,6 +66,25 @@ namespace UnityEngine.UI
         public virtual void SetValueWithoutNotify(float input)
         {
             Set(input, false);
+        }
+
+        // A tenth of the range a press, right or up raising it.
+        private void Update()
+        {
+            EventSystem system = EventSystem.current;
+            if (system == null || system.currentSelectedGameObject != gameObject || !IsInteractable())
+            {
+                return;
+            }
+            float step = (m_MaxValue - m_MinValue) * 0.1f;
+            if (Input.GetKeyDown(KeyCode.RightArrow) || Input.GetKeyDown(KeyCode.UpArrow))
+            {
+                Set(m_Value + step, true);
+            }
+            else if (Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKeyDown(KeyCode.DownArrow))
+            {
+                Set(m_Value - step, true);
+            }
         }
 
         protected virtual void Set(float input, bool sendCallback)
