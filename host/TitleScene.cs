@@ -55,6 +55,10 @@ namespace Catizens.Host
             Button wishlist = Button(menu, "Wishlist");
             Caption(wishlist, "Wishlist on Steam");
             wishlist.onClick.AddListener(title.ShowWishlistBrowser);
+            GameObject options = OptionsScreen(canvas);
+            Button settings = Button(menu, "Settings");
+            Caption(settings, "Settings");
+            settings.onClick.AddListener(() => options.SetActive(true));
 
             // New Game opens the game mode panel; a mode opens the difficulty panel, whose buttons start the game.
             GameObject modes = Panel(canvas, "GameModePanel", "Choose a game mode");

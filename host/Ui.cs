@@ -38,6 +38,7 @@ namespace Catizens.Host
 
             GameObject debug = Unity.Prefab("DebugCanvas", typeof(RectTransform), typeof(Canvas));
             Text(debug, "MousePointDebugger");
+            UiHelpDebug(debug);
             GameObject overlay = Unity.Prefab("OverlayCanvas", typeof(RectTransform), typeof(Canvas));
             Instruction(Node(overlay, "InstructionDialog"));
 
@@ -423,5 +424,6 @@ namespace Catizens.Host
         static partial void UiPeople(GameObject root, DialogManager manager);
         static partial void UiThreats(GameObject root, DialogManager manager);
         static partial void UiHelp(GameObject root, DialogManager manager);
+        static partial void UiHelpDebug(GameObject debugCanvas);
     }
 }

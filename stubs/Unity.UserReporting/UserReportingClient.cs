@@ -1,6 +1,8 @@
-// Stand-in for Unity Cloud User Reporting's client and plugin: reports are made and accepted, nothing is captured or sent anywhere.
+// Stand-in for Unity Cloud User Reporting's client and plugin: reports are made and accepted, nothing is captured or sent anywhere;
+// a report handed over to be sent is kept, unsent.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Unity.Cloud.UserReporting.Plugin;
 using UnityEngine;
 
@@ -28,9 +30,13 @@ namespace Unity.Cloud.UserReporting
             callback?.Invoke(report);
         }
 
-        // Nothing leaves the machine: the result reports "not sent".
+        // The reports handed over to be sent, which stay here.
+        public List<UserReport> UnsentReports { get; } = new List<UserReport>();
+
+        // Nothing leaves the machine: the report is kept and the result reports "not sent".
         public void SendUserReport(UserReport userReport, Action<float, float> progressCallback, Action<bool, UserReport> callback)
         {
+            UnsentReports.Add(userReport);
             callback?.Invoke(false, userReport);
         }
 

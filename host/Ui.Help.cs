@@ -1,0 +1,204 @@
+// Help, settings and tools on the level's canvases, wired as their prefabs are: the tip dialog's close button, the debug console
+// (debug canvas, BackQuote opens and closes it), the options screen behind the escape menu's Settings button, the bug reporter.
+using System;
+using Assets.Scripts.HelperClasses;
+using Assets.Scripts.UI.DebugTools;
+using Assets.Scripts.UI.Helpers;
+using Assets.Scripts.UI.StateMachine;
+using Assets.Scripts.UI.Widgets;
+using Assets.Scripts.UI.Widgets.Dialog;
+using Assets.Scripts.UI.Widgets.Settings;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Headless;
+using UnityEngine.UI;
+using static Catizens.Host.Content;
+
+namespace Catizens.Host
+{
+    public static partial class Ui
+    {
+        static partial void UiHelp(GameObject root, DialogManager manager)
+        {
+            MiniTutorialDialog tip = manager.MiniTutorialPrefab;
+            Caption(tip.PreviousButton, "Back");
+            Caption(tip.NextButton, "Next");
+            PersistentListeners.Add(CaptionedButton(tip.gameObject, "Close", "Got it").onClick, (UnityAction)tip.Close);
+
+            GameObject options = OptionsScreen(root);
+            Button settings = manager.BlockingContainer.EscMenu.SettingsButton;
+            PersistentListeners.Add(settings.onClick, (UnityAction<bool>)options.SetActive, true);
+
+            BugReporter(root);
+
+            // The interaction menu's items run what they show (the cheats among them), unless its prefab already wires them.
+            foreach (InteractionMenuItem item in root.GetComponentInChildren<InWorldStateRTSControls>(true).InteractionMenuPrefab.MenuButtons)
+            {
+                if (item.Button.onClick.GetPersistentEventCount() == 0)
+                {
+                    PersistentListeners.Add(item.Button.onClick, (UnityAction)item.OnClick);
+                }
+            }
+        }
+
+        // The console, closed until its hotkey opens it; its input hands each entered line to the console.
+        static partial void UiHelpDebug(GameObject debugCanvas)
+        {
+            GameObject go = Node(debugCanvas, "DebugConsole", typeof(DebugConsole), typeof(ToggleableObject));
+            go.SetActive(false);
+            DebugConsole console = go.GetComponent<DebugConsole>();
+            console.ConsoleText = Text(go, "ConsoleText");
+            console.Input = Node(go, "Input", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+            PersistentListeners.Add(console.Input.onEndEdit, (UnityAction)console.OnConsoleTextEntered);
+            console.AdditionalDebugOptions = Node(go, "CheatOptions");
+            Text(console.AdditionalDebugOptions, "Hint").text = "Cheats on: Ctrl + right click for debug interactions";
+            console.AddedForTuna = TunaItem;
+            console.ItemsForYarn = YarnItems;
+
+            HotkeyListener hotkeys = debugCanvas.AddComponent<HotkeyListener>();
+            hotkeys.IgnoreKeyboardConsume = true;
+            HotkeyListener.HotKeyMapping toggle = new HotkeyListener.HotKeyMapping { KeyCode = KeyCode.BackQuote, Event = new HotkeyListener.HotKeyEvent() };
+            PersistentListeners.Add(toggle.Event, (UnityAction)go.GetComponent<ToggleableObject>().ToggleActive);
+            hotkeys.HotKeys = new[] { toggle };
+        }
+
+        // The options screen, closed until opened: a tab per settings page, Accept applies and saves, Cancel reverts.
+        internal static GameObject OptionsScreen(GameObject parent)
+        {
+            GameObject go = Node(parent, "OptionsScreen", typeof(OptionsScreen));
+            go.SetActive(false);
+            OptionsScreen screen = go.GetComponent<OptionsScreen>();
+
+            AudioSettingsPage audio = Node(go, "Audio", typeof(AudioSettingsPage)).GetComponent<AudioSettingsPage>();
+            audio.MusicSlider = Slider(audio.gameObject, "Music", screen);
+            audio.AmbienceSlider = Slider(audio.gameObject, "Ambience", screen);
+            audio.SoundEffectsSlider = Slider(audio.gameObject, "SoundEffects", screen);
+            audio.UISlider = Slider(audio.gameObject, "Interface", screen);
+
+            GameplaySettingsPage gameplay = Node(go, "Gameplay", typeof(GameplaySettingsPage)).GetComponent<GameplaySettingsPage>();
+            gameplay.LanguageDropdown = Node(gameplay.gameObject, "Language", typeof(Dropdown)).GetComponent<Dropdown>();
+            gameplay.RunInBackground = Toggle(gameplay.gameObject, "RunInBackground", "Run in background", screen);
+            gameplay.AutoSave = Toggle(gameplay.gameObject, "AutoSave", "Autosave", screen);
+            gameplay.CameraScreenEdgePan = Toggle(gameplay.gameObject, "EdgePan", "Pan at the screen's edge", screen);
+            PersistentListeners.Add(CaptionedButton(gameplay.gameObject, "ResetTutorial", "Replay the tutorial").onClick, (UnityAction)gameplay.OnResetTutorial);
+
+            GraphicsSettingsPage graphics = Node(go, "Graphics", typeof(GraphicsSettingsPage)).GetComponent<GraphicsSettingsPage>();
+            graphics.LocalizedQualityLevels = Array.ConvertAll(QualitySettings.names, L);
+            graphics.QualityDropdown = Node(graphics.gameObject, "Quality", typeof(Dropdown)).GetComponent<Dropdown>();
+            graphics.ScreenResDropDown = Node(graphics.gameObject, "Resolution", typeof(Dropdown)).GetComponent<Dropdown>();
+            graphics.WindowedModeToggle = Toggle(graphics.gameObject, "Windowed", "Windowed", screen);
+            graphics.DeviceInfoText = Text(graphics.gameObject, "DeviceInfo");
+            graphics.RecommendedQualityText = Text(graphics.gameObject, "Recommended");
+            graphics.RecommendedText = L("Recommended: {0.String}");
+            graphics.DefaultResText = Text(graphics.gameObject, "DefaultResolution");
+            graphics.DefaultText = L("Default: {0.String}");
+            PersistentListeners.Add(CaptionedButton(graphics.gameObject, "ResetGraphics", "Reset").onClick, (UnityAction)screen.OnResetGraphics);
+
+            KeybindSettingsWidget keys = Node(go, "Keys", typeof(KeybindSettingsWidget)).GetComponent<KeybindSettingsWidget>();
+            keys.ContentParent = Node(keys.gameObject, "Content").transform;
+            keys.RowPrefab = KeybindRow();
+            keys.CategoryLabelPrefab = Unity.Prefab("Category", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            keys.SpacerPrefab = Unity.Prefab("Spacer", typeof(RectTransform));
+            keys.CategoryKeyboardCamera = L("Camera (keyboard)");
+            keys.CategoryMouseCamera = L("Camera (mouse)");
+            keys.CategoryGameplay = L("Gameplay");
+            keys.CategoryBuildMenu = L("Build menu");
+
+            SettingsPage[] pages = { audio, gameplay, graphics, keys };
+            screen.Tabs = pages;
+            TabGroup tabs = Node(go, "Tabs", typeof(TabGroup)).GetComponent<TabGroup>();
+            tabs.TabChangeEvent = new UnityEvent();
+            PersistentListeners.Add(tabs.TabChangeEvent, (UnityAction)screen.OnTabsChanged);
+            tabs.Tabs = new ToggleButton[pages.Length];
+            for (int i = 0; i < pages.Length; i++)
+            {
+                Button tab = Button(tabs.gameObject, pages[i].name);
+                tabs.Tabs[i] = tab.gameObject.AddComponent<ToggleButton>();
+                TextMeshProUGUI label = Text(tab.gameObject, "Label");
+                pages[i].TabLabelText = label.gameObject.AddComponent<LocalizedUIText>();
+                pages[i].TabLabelText.Text = L(pages[i].name);
+                PersistentListeners.Add(tab.onClick, (UnityAction<int>)tabs.OpenTab, i);
+                foreach (SettingsPage page in pages)
+                {
+                    PersistentListeners.Add(tab.onClick, (UnityAction<bool>)page.gameObject.SetActive, page == pages[i]);
+                }
+                pages[i].gameObject.SetActive(i == 0);
+            }
+            PersistentListeners.Add(CaptionedButton(go, "Accept", "Accept").onClick, (UnityAction)screen.OnAccept);
+            PersistentListeners.Add(CaptionedButton(go, "Cancel", "Cancel").onClick, (UnityAction)screen.Close);
+            return go;
+        }
+
+        // A key binding: the hotkey's name and a button showing its key; click it, then press the new key. The click that starts
+        // a rebinding ends over the row, so the row takes keys only (a mouse button would bind to that very click).
+        private static KeybindRow KeybindRow()
+        {
+            GameObject go = Unity.Prefab("KeybindRow", typeof(RectTransform), typeof(KeybindRow));
+            KeybindRow row = go.GetComponent<KeybindRow>();
+            row.AllowMouseButtons = false;
+            row.KeyNameLabel = Text(go, "Name");
+            row.RebindButton = Node(go, "Key", typeof(Image), typeof(Button)).GetComponent<Button>();
+            row.ButtonText = Text(row.RebindButton.gameObject, "Text");
+            return row;
+        }
+
+        // The bug report button on the HUD and its form: summary, description, category, the save to attach, submit or cancel.
+        private static void BugReporter(GameObject root)
+        {
+            GameObject go = Node(root, "BugReporter", typeof(BugReporterPanel));
+            BugReporterPanel panel = go.GetComponent<BugReporterPanel>();
+            panel.UserReportButton = CaptionedButton(go, "ReportBug", "Report a bug");
+            GameObject form = Node(go, "ReportForm", typeof(Canvas));
+            form.SetActive(false);
+            panel.UserReportForm = form.GetComponent<Canvas>();
+            Text(form, "Title").text = "Report a bug";
+            panel.ThumbnailViewer = Image(form, "Screenshot");
+            panel.SummaryInput = Node(form, "Summary", typeof(InputField)).GetComponent<InputField>();
+            panel.DescriptionInput = Node(form, "Description", typeof(InputField)).GetComponent<InputField>();
+            panel.CategoryDropdown = Node(form, "Category", typeof(Dropdown)).GetComponent<Dropdown>();
+            panel.CategoryDropdown.AddOptions(new System.Collections.Generic.List<string> { "Bug", "Suggestion" });
+            panel.AttachSaveFileToggle = Toggle(form, "AttachSave", "Attach my save", null);
+            panel.AttachSaveFileToggle.isOn = true;
+            panel.ReportSubmitButton = CaptionedButton(form, "Submit", "Send");
+            PersistentListeners.Add(CaptionedButton(form, "Cancel", "Cancel").onClick, (UnityAction)panel.CancelUserReport);
+            panel.SubmittingPopup = Popup(go, "Submitting", "Sending the report...");
+            panel.ProgressText = Node(panel.SubmittingPopup.gameObject, "Progress", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+            panel.ErrorPopup = Popup(go, "NotSent", "The report could not be sent; it was kept.");
+        }
+
+        private static Canvas Popup(GameObject parent, string name, string message)
+        {
+            GameObject go = Node(parent, name, typeof(Canvas));
+            Text(go, "Message").text = message;
+            go.SetActive(false);
+            return go.GetComponent<Canvas>();
+        }
+
+        // A setting's slider; moving it marks its page as edited.
+        private static Slider Slider(GameObject parent, string name, OptionsScreen screen)
+        {
+            Slider slider = Node(parent, name, typeof(Slider)).GetComponent<Slider>();
+            PersistentListeners.Add(slider.onValueChanged, (UnityAction)screen.OnTabsChanged);
+            return slider;
+        }
+
+        private static Toggle Toggle(GameObject parent, string name, string caption, OptionsScreen screen)
+        {
+            Toggle toggle = Node(parent, name, typeof(Toggle)).GetComponent<Toggle>();
+            Text(toggle.gameObject, "Label").text = caption;
+            if (screen != null)
+            {
+                PersistentListeners.Add(toggle.onValueChanged, (UnityAction)screen.OnTabsChanged);
+            }
+            return toggle;
+        }
+
+        private static Button CaptionedButton(GameObject parent, string name, string caption)
+        {
+            Button button = Button(parent, name);
+            Caption(button, caption);
+            return button;
+        }
+    }
+}
