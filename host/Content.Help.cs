@@ -19,6 +19,9 @@ namespace Catizens.Host
         public static CatalogInfo TunaItem { get; private set; }
         public static CatalogInfo[] YarnItems { get; private set; } = new CatalogInfo[0];
 
+        // The buff the Add Buff cheat gives.
+        public static BuffAssetDefinition CheeredUp { get; private set; }
+
         // What a cheat's Ctrl + right click on the ground offers.
         public static ImmediateInteractionDefinition[] TerrainDebugInteractions { get; private set; }
 
@@ -28,12 +31,12 @@ namespace Catizens.Host
             Tip("Tip_LevelUps", "Level ups", "A citizen with a star can level up: click the star to raise its stats.");
             Tip("Tip_SolvingDebuffs", "Bad moods", "Right click a buff to see how to solve it.");
 
-            BuffAssetDefinition cheered = Add("Tuning/Buffs/CheeredUp", Buff("Cheered Up"));
+            CheeredUp = Add("Tuning/Buffs/CheeredUp", Buff("Cheered Up"));
             tuning.GlobalDebugInteractions = new ImmediateInteractionDefinition[]
             {
                 Add("Tuning/Interactions/Debug/LevelUp", Interaction<Debug_LevelUp>("Level Up")),
                 Add("Tuning/Interactions/Debug/AddExperience", Interaction<Debug_AddExperience>("Add Experience")),
-                Named(Add("Tuning/Interactions/Debug/AddBuff", Interaction<Debug_AddBuff>("Add Buff")), d => d.BuffToAdd = cheered),
+                Named(Add("Tuning/Interactions/Debug/AddBuff", Interaction<Debug_AddBuff>("Add Buff")), d => d.BuffToAdd = CheeredUp),
                 Add("Tuning/Interactions/Debug/AddTrait", Interaction<Debug_AddTrait>("Add Trait")),
                 Add("Tuning/Interactions/Debug/RemoveTrait", Interaction<Debug_RemoveTrait>("Remove Trait")),
                 Add("Tuning/Interactions/Debug/Kill", Interaction<Debug_Kill>("Kill")),

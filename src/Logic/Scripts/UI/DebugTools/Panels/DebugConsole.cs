@@ -174,7 +174,7 @@ namespace Assets.Scripts.UI.DebugTools
                     }
                     GlobalGameData.Options.SetAnalyticsEnabled(analyticsOn);
                 }
-                return "Analytics Enabled set to " + GlobalGameData.Options.CheatsEnabled;
+                return "Analytics Enabled set to " + GlobalGameData.Options.AnalyticsEnabled;
             }));
 
             RegisterCommand(new DebugCommand("fogOfWar", "Turns fog of war on or off. Usage: fogOfWar on", (string[] args) =>

@@ -1,0 +1,127 @@
+// Help, settings and tools (J49-J53), played with input lines from the start.
+using System.IO;
+using System.Linq;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Service;
+using Assets.Scripts.UI.Widgets;
+using Catizens.Host;
+using Unity.Cloud.UserReporting;
+using Unity.Cloud.UserReporting.Plugin;
+using UnityEngine;
+using Xunit;
+
+namespace Catizens.Tests
+{
+    public class HelpTests
+    {
+        private readonly StringWriter mScreen = new StringWriter();
+
+        public HelpTests()
+        {
+            Fresh.Player();
+            Play.Output = mScreen;
+        }
+
+        [Fact]
+        public void J49_ATipShowsOnceIsRememberedAndShowsAgainAfterResetTips()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 1", "key BackQuote", "type triggerTip Tip_Groups", "key BackQuote", "wait 1", "screen", "click Next", "screen", "click Close");
+            Assert.Contains("MiniTutorialDialog(Clone)/Page  [text] 2 / 2", mScreen.ToString());
+            Assert.Contains("Tip_Groups", PlayerPrefs.GetString(TutorialService.kPlayerPrefSeenTips));
+
+            Game.Start(Level.SceneName);
+            mScreen.GetStringBuilder().Clear();
+            Play.Lines("hours 1", "key BackQuote", "type triggerTip Tip_Groups", "key BackQuote", "wait 1", "screen");
+            Assert.DoesNotContain("MiniTutorialDialog", mScreen.ToString());
+
+            Play.Lines("key BackQuote", "type resetTips", "key BackQuote");
+            Assert.Equal("", PlayerPrefs.GetString(TutorialService.kPlayerPrefSeenTips));
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 1", "key BackQuote", "type triggerTip Tip_Groups", "key BackQuote", "wait 1", "screen");
+            Assert.Contains("MiniTutorialDialog(Clone)/Title  [text] Groups", mScreen.ToString());
+        }
+
+        [Fact]
+        public void J50_TheConsoleRunsTypedCommandsAndAnswersUnknownOnesAndBadArguments()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.5", "key BackQuote", "type help", "wait 0.2", "type setCustomSpeed 2", "wait 0.2", "type addToInventory Gold 2", "wait 0.2",
+                "type cheats on", "wait 0.2", "type fetch", "wait 0.2", "type yarn lots", "wait 0.2", "screen");
+
+            string shown = mScreen.ToString();
+            Assert.Contains("triggerTip - Triggers the specified tip.", shown);
+            Assert.Contains("setCustomSpeed 2 - Set game speed to 2", shown);
+            Assert.Equal(DateTimeService.GameSpeed.Custom, Services.DateTime.CurrentGameSpeed);
+            Assert.Equal(2, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            Assert.True(GlobalGameData.Options.CheatsEnabled);
+            Assert.Contains("CheatOptions/Hint  [text] Cheats on", shown);
+            Assert.Contains("fetch : unknown command", shown);
+            Assert.Contains("yarn lots - Exception ocurred while executing command: The input string 'lots' was not in a correct format.", shown);
+        }
+
+        [Fact]
+        public void J51_WithCheatsOnCtrlRightClickOffersTheDebugInteractionsAndTheyActAtOnce()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.2", "key BackQuote", "type cheats on", "key BackQuote");
+            GameObject leandra = Citizen("Leandra(1)");
+
+            Play.Lines("right Ctrl+Leandra(1)");
+            Play.Lines("click " + MenuItem("Add Buff"));
+            Assert.True(leandra.GetComponent<BuffComponent>().HasBuff(Content.CheeredUp));
+
+            Play.Lines("left Tommath(2)", "right Ctrl+-20 20");
+            Play.Lines("click " + MenuItem("Spawn Character"), "click ItemDialogRow(Clone)", "click ACCEPT");
+            Assert.Equal(3, Services.CharacterManager.GetAllCharacters().Count());
+
+            // Tommath naps in place by now, so nothing walks him back.
+            Play.Lines("hours 2", "right Ctrl+20 20");
+            Play.Lines("click " + MenuItem("Teleport Here"));
+            Assert.Equal(20f, Citizen("Tommath(2)").transform.position.x, 0);
+        }
+
+        [Fact]
+        public void J52_TheOptionsPagesSaveTheirSettingsAndARebindingTakesEffect()
+        {
+            Game.Start();
+            Play.Lines("click Settings", "click Music", "key LeftArrow", "key LeftArrow", "click Tabs/Gameplay", "click AutoSave", "click Tabs/Graphics",
+                "click Windowed", "click Tabs/Keys", "click KeybindRow(Clone)[14]/Key", "key K", "click KeybindRow(Clone)[15]/Key", "key K", "screen", "click Accept");
+
+            Assert.Contains("Tabs/Gameplay  [button] Gameplay*", mScreen.ToString());
+            Assert.Equal(-9.6f, PlayerPrefs.GetFloat("MusicVolume"), 3);
+            Assert.Equal(0, PlayerPrefs.GetInt("AutoSaveEnabled"));
+            Assert.False(GlobalGameData.Tuning.ShouldAutoSave);
+            Assert.False(Screen.fullScreen);
+            Assert.Equal((int)KeyCode.K, PlayerPrefs.GetInt("Hotkey_GameplaySpeedPause"));
+            Assert.Equal(KeyCode.K, GlobalGameData.Options.GetKeyCode(HotKeyType.GameplaySpeed1));
+        }
+
+        [Fact]
+        public void J53_ABugReportTakesItsTextAndTheZippedScratchSaveAndIsKeptUnsent()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 12", "click ReportBug", "click Summary", "type A cat is stuck", "click ReportForm/Description",
+                "type Leandra will not leave the bowl.", "click Submit", "screen");
+
+            UserReport report = UnityUserReporting.CurrentClient.UnsentReports.Last();
+            Assert.Equal("A cat is stuck", report.Summary);
+            Assert.Contains(report.Fields, f => f.Name == "Description" && f.Value == "Leandra will not leave the bowl.");
+            Assert.Contains(report.Attachments, a => a.ContentType == "application/zip");
+            Assert.Single(Directory.GetFiles(Utils.Constants.GetFullSaveGameDirectoryPath(), "UserReportSave*.zip"));
+            Assert.Contains("NotSent/Message  [text] The report could not be sent", mScreen.ToString());
+        }
+
+        private static GameObject Citizen(string name)
+        {
+            return Services.CharacterManager.GetAllCharacters().First(c => c.name == name);
+        }
+
+        // The interaction menu's item showing the label.
+        private static string MenuItem(string label)
+        {
+            return Object.FindObjectsOfType<InteractionMenuItem>().First(i => i.Label.text == label).name;
+        }
+    }
+}
