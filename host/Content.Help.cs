@@ -1,8 +1,7 @@
 // Help and tools content: the tips (MiniTutorial assets named as the game triggers them), the cheat (debug) interactions the
-// tuning, the citizens and the terrain offer, the items the console's tuna and yarn commands add, and the quality script.
+// tuning, the citizens and the terrain offer, and the quality script the graphics settings read.
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
-using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.InteractionProvider;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.DebugDefinitions;
@@ -15,10 +14,6 @@ namespace Catizens.Host
 {
     public static partial class Content
     {
-        // The fish the console's tuna adds and the building resources yarn adds.
-        public static CatalogInfo TunaItem { get; private set; }
-        public static CatalogInfo[] YarnItems { get; private set; } = new CatalogInfo[0];
-
         // The buff the Add Buff cheat gives.
         public static BuffAssetDefinition CheeredUp { get; private set; }
 

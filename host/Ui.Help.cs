@@ -1,5 +1,5 @@
 // Help, settings and tools on the level's canvases, wired as their prefabs are: the tip dialog's close button, the debug console
-// (debug canvas, BackQuote opens and closes it), the options screen behind the escape menu's Settings button, the bug reporter.
+// (debug canvas, BackQuote opens and closes it; tuna adds the town's food, yarn its building resources), the options screen behind the escape menu's Settings button, the bug reporter.
 using System;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.DebugTools;
@@ -24,11 +24,11 @@ namespace Catizens.Host
             MiniTutorialDialog tip = manager.MiniTutorialPrefab;
             Caption(tip.PreviousButton, "Back");
             Caption(tip.NextButton, "Next");
-            PersistentListeners.Add(CaptionedButton(tip.gameObject, "Close", "Got it").onClick, (UnityAction)tip.Close);
+            UnityEventTools.AddPersistentListener(CaptionedButton(tip.gameObject, "Close", "Got it").onClick, tip.Close);
 
             GameObject options = OptionsScreen(root);
             Button settings = manager.BlockingContainer.EscMenu.SettingsButton;
-            PersistentListeners.Add(settings.onClick, (UnityAction<bool>)options.SetActive, true);
+            UnityEventTools.AddBoolPersistentListener(settings.onClick, options.SetActive, true);
 
             BugReporter(root);
 
@@ -37,7 +37,7 @@ namespace Catizens.Host
             {
                 if (item.Button.onClick.GetPersistentEventCount() == 0)
                 {
-                    PersistentListeners.Add(item.Button.onClick, (UnityAction)item.OnClick);
+                    UnityEventTools.AddPersistentListener(item.Button.onClick, item.OnClick);
                 }
             }
         }
@@ -50,16 +50,16 @@ namespace Catizens.Host
             DebugConsole console = go.GetComponent<DebugConsole>();
             console.ConsoleText = Text(go, "ConsoleText");
             console.Input = Node(go, "Input", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-            PersistentListeners.Add(console.Input.onEndEdit, (UnityAction)console.OnConsoleTextEntered);
+            UnityEventTools.AddPersistentListener(console.Input.onEndEdit, console.OnConsoleTextEntered);
             console.AdditionalDebugOptions = Node(go, "CheatOptions");
             Text(console.AdditionalDebugOptions, "Hint").text = "Cheats on: Ctrl + right click for debug interactions";
-            console.AddedForTuna = TunaItem;
-            console.ItemsForYarn = YarnItems;
+            console.AddedForTuna = Berries;
+            console.ItemsForYarn = new[] { Wood, Stone };
 
             HotkeyListener hotkeys = debugCanvas.AddComponent<HotkeyListener>();
             hotkeys.IgnoreKeyboardConsume = true;
             HotkeyListener.HotKeyMapping toggle = new HotkeyListener.HotKeyMapping { KeyCode = KeyCode.BackQuote, Event = new HotkeyListener.HotKeyEvent() };
-            PersistentListeners.Add(toggle.Event, (UnityAction)go.GetComponent<ToggleableObject>().ToggleActive);
+            UnityEventTools.AddPersistentListener(toggle.Event, go.GetComponent<ToggleableObject>().ToggleActive);
             hotkeys.HotKeys = new[] { toggle };
         }
 
@@ -81,7 +81,7 @@ namespace Catizens.Host
             gameplay.RunInBackground = Toggle(gameplay.gameObject, "RunInBackground", "Run in background", screen);
             gameplay.AutoSave = Toggle(gameplay.gameObject, "AutoSave", "Autosave", screen);
             gameplay.CameraScreenEdgePan = Toggle(gameplay.gameObject, "EdgePan", "Pan at the screen's edge", screen);
-            PersistentListeners.Add(CaptionedButton(gameplay.gameObject, "ResetTutorial", "Replay the tutorial").onClick, (UnityAction)gameplay.OnResetTutorial);
+            UnityEventTools.AddPersistentListener(CaptionedButton(gameplay.gameObject, "ResetTutorial", "Replay the tutorial").onClick, gameplay.OnResetTutorial);
 
             GraphicsSettingsPage graphics = Node(go, "Graphics", typeof(GraphicsSettingsPage)).GetComponent<GraphicsSettingsPage>();
             graphics.LocalizedQualityLevels = Array.ConvertAll(QualitySettings.names, L);
@@ -93,7 +93,7 @@ namespace Catizens.Host
             graphics.RecommendedText = L("Recommended: {0.String}");
             graphics.DefaultResText = Text(graphics.gameObject, "DefaultResolution");
             graphics.DefaultText = L("Default: {0.String}");
-            PersistentListeners.Add(CaptionedButton(graphics.gameObject, "ResetGraphics", "Reset").onClick, (UnityAction)screen.OnResetGraphics);
+            UnityEventTools.AddPersistentListener(CaptionedButton(graphics.gameObject, "ResetGraphics", "Reset").onClick, screen.OnResetGraphics);
 
             KeybindSettingsWidget keys = Node(go, "Keys", typeof(KeybindSettingsWidget)).GetComponent<KeybindSettingsWidget>();
             keys.ContentParent = Node(keys.gameObject, "Content").transform;
@@ -109,7 +109,7 @@ namespace Catizens.Host
             screen.Tabs = pages;
             TabGroup tabs = Node(go, "Tabs", typeof(TabGroup)).GetComponent<TabGroup>();
             tabs.TabChangeEvent = new UnityEvent();
-            PersistentListeners.Add(tabs.TabChangeEvent, (UnityAction)screen.OnTabsChanged);
+            UnityEventTools.AddPersistentListener(tabs.TabChangeEvent, screen.OnTabsChanged);
             tabs.Tabs = new ToggleButton[pages.Length];
             for (int i = 0; i < pages.Length; i++)
             {
@@ -118,15 +118,15 @@ namespace Catizens.Host
                 TextMeshProUGUI label = Text(tab.gameObject, "Label");
                 pages[i].TabLabelText = label.gameObject.AddComponent<LocalizedUIText>();
                 pages[i].TabLabelText.Text = L(pages[i].name);
-                PersistentListeners.Add(tab.onClick, (UnityAction<int>)tabs.OpenTab, i);
+                UnityEventTools.AddIntPersistentListener(tab.onClick, tabs.OpenTab, i);
                 foreach (SettingsPage page in pages)
                 {
-                    PersistentListeners.Add(tab.onClick, (UnityAction<bool>)page.gameObject.SetActive, page == pages[i]);
+                    UnityEventTools.AddBoolPersistentListener(tab.onClick, page.gameObject.SetActive, page == pages[i]);
                 }
                 pages[i].gameObject.SetActive(i == 0);
             }
-            PersistentListeners.Add(CaptionedButton(go, "Accept", "Accept").onClick, (UnityAction)screen.OnAccept);
-            PersistentListeners.Add(CaptionedButton(go, "Cancel", "Cancel").onClick, (UnityAction)screen.Close);
+            UnityEventTools.AddPersistentListener(CaptionedButton(go, "Accept", "Accept").onClick, screen.OnAccept);
+            UnityEventTools.AddPersistentListener(CaptionedButton(go, "Cancel", "Cancel").onClick, screen.Close);
             return go;
         }
 
@@ -161,7 +161,7 @@ namespace Catizens.Host
             panel.AttachSaveFileToggle = Toggle(form, "AttachSave", "Attach my save", null);
             panel.AttachSaveFileToggle.isOn = true;
             panel.ReportSubmitButton = CaptionedButton(form, "Submit", "Send");
-            PersistentListeners.Add(CaptionedButton(form, "Cancel", "Cancel").onClick, (UnityAction)panel.CancelUserReport);
+            UnityEventTools.AddPersistentListener(CaptionedButton(form, "Cancel", "Cancel").onClick, panel.CancelUserReport);
             panel.SubmittingPopup = Popup(go, "Submitting", "Sending the report...");
             panel.ProgressText = Node(panel.SubmittingPopup.gameObject, "Progress", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
             panel.ErrorPopup = Popup(go, "NotSent", "The report could not be sent; it was kept.");
@@ -179,7 +179,7 @@ namespace Catizens.Host
         private static Slider Slider(GameObject parent, string name, OptionsScreen screen)
         {
             Slider slider = Node(parent, name, typeof(Slider)).GetComponent<Slider>();
-            PersistentListeners.Add(slider.onValueChanged, (UnityAction)screen.OnTabsChanged);
+            UnityEventTools.AddPersistentListener(slider.onValueChanged, screen.OnTabsChanged);
             return slider;
         }
 
@@ -189,7 +189,7 @@ namespace Catizens.Host
             Text(toggle.gameObject, "Label").text = caption;
             if (screen != null)
             {
-                PersistentListeners.Add(toggle.onValueChanged, (UnityAction)screen.OnTabsChanged);
+                UnityEventTools.AddPersistentListener(toggle.onValueChanged, screen.OnTabsChanged);
             }
             return toggle;
         }

@@ -2,7 +2,6 @@
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Components;
-using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Widgets;
 using Catizens.Host;
@@ -47,14 +46,19 @@ namespace Catizens.Tests
         public void J50_TheConsoleRunsTypedCommandsAndAnswersUnknownOnesAndBadArguments()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.5", "key BackQuote", "type help", "wait 0.2", "type setCustomSpeed 2", "wait 0.2", "type addToInventory Gold 2", "wait 0.2",
-                "type cheats on", "wait 0.2", "type fetch", "wait 0.2", "type yarn lots", "wait 0.2", "screen");
+            Play.Lines("hours 0.5");
+            int gold = Services.InventoryManager.GetCount(Content.Gold);
+            int wood = Services.InventoryManager.GetCount(Content.Wood);
+            Play.Lines("key BackQuote", "type help", "wait 0.2", "type setCustomSpeed 2", "wait 0.2", "type addToInventory Gold 2", "wait 0.2",
+                "type yarn 3", "wait 0.2", "type tuna 5", "wait 0.2", "type cheats on", "wait 0.2", "type fetch", "wait 0.2", "type yarn lots", "wait 0.2", "screen");
 
             string shown = mScreen.ToString();
             Assert.Contains("triggerTip - Triggers the specified tip.", shown);
             Assert.Contains("setCustomSpeed 2 - Set game speed to 2", shown);
             Assert.Equal(DateTimeService.GameSpeed.Custom, Services.DateTime.CurrentGameSpeed);
-            Assert.Equal(2, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            Assert.Equal(gold + 2, Services.InventoryManager.GetCount(Content.Gold));
+            Assert.Equal(wood + 3, Services.InventoryManager.GetCount(Content.Wood));
+            Assert.Contains("tuna 5 - Added 5 Berries to town inventory", shown);
             Assert.True(GlobalGameData.Options.CheatsEnabled);
             Assert.Contains("CheatOptions/Hint  [text] Cheats on", shown);
             Assert.Contains("fetch : unknown command", shown);

@@ -1,9 +1,7 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls a prefab or scene
-// saves (set up with UnityEngine.Headless.PersistentListeners, as the editor's event inspector does).
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
@@ -15,37 +13,36 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        // Serialized with the event, so Instantiate copies them pointing at the copied objects.
-        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+        // The listeners set in the editor: an object and the name of its method, without parameters or with the one fixed argument
+        // (an int, a bool...) set with it. They are kept with the event, so Instantiate's copy calls the copied object, and they run
+        // before the listeners added at run time.
+        private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
 
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return m_PersistentCalls.Count;
+            return mPersistentCalls.Count;
         }
 
-        internal void AddPersistentCall(Object target, MethodInfo method, object[] arguments)
+        internal void AddPersistentCall(Object target, string method, object argument = null)
         {
-            m_PersistentCalls.Add(new PersistentCall { Target = target, Method = method, Arguments = arguments });
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, Argument = argument });
         }
 
-        // The persistent calls run before the listeners added at runtime, each with its fixed argument or the event's.
-        protected void InvokePersistentCalls(params object[] eventArguments)
+        protected void InvokePersistentCalls()
         {
-            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            foreach (PersistentCall call in mPersistentCalls.ToArray())
             {
-                if (call.Target == null)
+                if (call.Target != null && call.Argument == null)
                 {
-                    continue;
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
                 }
-                try
+                else if (call.Target != null)
                 {
-                    call.Method.Invoke(call.Target, call.Arguments ?? eventArguments);
-                }
-                catch (TargetInvocationException e)
-                {
-                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, new[] { call.Argument.GetType() }, null);
+                    method.Invoke(call.Target, BindingFlags.DoNotWrapExceptions, null, new[] { call.Argument }, null);
                 }
             }
         }
@@ -54,8 +51,8 @@ namespace UnityEngine.Events
         private class PersistentCall
         {
             public Object Target;
-            public MethodInfo Method;
-            public object[] Arguments;
+            public string Method;
+            public object Argument;
         }
     }
 
@@ -118,7 +115,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            InvokePersistentCalls(arg0);
+            InvokePersistentCalls();
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);
@@ -154,7 +151,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            InvokePersistentCalls(arg0, arg1);
+            InvokePersistentCalls();
             foreach (UnityAction<T0, T1> a in Listeners.ToArray())
             {
                 a(arg0, arg1);
@@ -164,27 +161,6 @@ namespace UnityEngine.Events
         private List<UnityAction<T0, T1>> Listeners
         {
             get { return mListeners ?? (mListeners = new List<UnityAction<T0, T1>>()); }
-        }
-    }
-}
-
-namespace UnityEngine.Headless
-{
-    using UnityEngine.Events;
-
-    // What the editor's event inspector saves with a prefab or scene (UnityEventTools.AddPersistentListener and friends): a call of a
-    // method of an Object, with the fixed arguments given, none for a method that takes none, else the event's arguments.
-    public static class PersistentListeners
-    {
-        public static void Add(UnityEventBase unityEvent, Delegate call, params object[] arguments)
-        {
-            Object target = call.Target as Object;
-            if (target == null)
-            {
-                throw new ArgumentException("A persistent listener calls a method of a UnityEngine.Object, not " + call.Method.Name);
-            }
-            bool dynamic = arguments.Length == 0 && call.Method.GetParameters().Length > 0;
-            unityEvent.AddPersistentCall(target, call.Method, dynamic ? null : arguments);
         }
     }
 }
