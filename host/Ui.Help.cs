@@ -28,7 +28,7 @@ namespace Catizens.Host
 
             GameObject options = OptionsScreen(root);
             Button settings = manager.BlockingContainer.EscMenu.SettingsButton;
-            UnityEventTools.AddBoolPersistentListener(settings.onClick, options.SetActive, true);
+            UnityEventTools.AddPersistentListener(settings.onClick, options.GetComponent<ToggleableObject>().Expand);
 
             BugReporter(root);
 
@@ -66,24 +66,24 @@ namespace Catizens.Host
         // The options screen, closed until opened: a tab per settings page, Accept applies and saves, Cancel reverts.
         internal static GameObject OptionsScreen(GameObject parent)
         {
-            GameObject go = Node(parent, "OptionsScreen", typeof(OptionsScreen));
+            GameObject go = Node(parent, "OptionsScreen", typeof(OptionsScreen), typeof(ToggleableObject));
             go.SetActive(false);
             OptionsScreen screen = go.GetComponent<OptionsScreen>();
 
-            AudioSettingsPage audio = Node(go, "Audio", typeof(AudioSettingsPage)).GetComponent<AudioSettingsPage>();
+            AudioSettingsPage audio = Node(go, "Audio", typeof(AudioSettingsPage), typeof(ToggleableObject)).GetComponent<AudioSettingsPage>();
             audio.MusicSlider = Slider(audio.gameObject, "Music", screen);
             audio.AmbienceSlider = Slider(audio.gameObject, "Ambience", screen);
             audio.SoundEffectsSlider = Slider(audio.gameObject, "SoundEffects", screen);
             audio.UISlider = Slider(audio.gameObject, "Interface", screen);
 
-            GameplaySettingsPage gameplay = Node(go, "Gameplay", typeof(GameplaySettingsPage)).GetComponent<GameplaySettingsPage>();
+            GameplaySettingsPage gameplay = Node(go, "Gameplay", typeof(GameplaySettingsPage), typeof(ToggleableObject)).GetComponent<GameplaySettingsPage>();
             gameplay.LanguageDropdown = Node(gameplay.gameObject, "Language", typeof(Dropdown)).GetComponent<Dropdown>();
             gameplay.RunInBackground = Toggle(gameplay.gameObject, "RunInBackground", "Run in background", screen);
             gameplay.AutoSave = Toggle(gameplay.gameObject, "AutoSave", "Autosave", screen);
             gameplay.CameraScreenEdgePan = Toggle(gameplay.gameObject, "EdgePan", "Pan at the screen's edge", screen);
             UnityEventTools.AddPersistentListener(CaptionedButton(gameplay.gameObject, "ResetTutorial", "Replay the tutorial").onClick, gameplay.OnResetTutorial);
 
-            GraphicsSettingsPage graphics = Node(go, "Graphics", typeof(GraphicsSettingsPage)).GetComponent<GraphicsSettingsPage>();
+            GraphicsSettingsPage graphics = Node(go, "Graphics", typeof(GraphicsSettingsPage), typeof(ToggleableObject)).GetComponent<GraphicsSettingsPage>();
             graphics.LocalizedQualityLevels = Array.ConvertAll(QualitySettings.names, L);
             graphics.QualityDropdown = Node(graphics.gameObject, "Quality", typeof(Dropdown)).GetComponent<Dropdown>();
             graphics.ScreenResDropDown = Node(graphics.gameObject, "Resolution", typeof(Dropdown)).GetComponent<Dropdown>();
@@ -95,7 +95,7 @@ namespace Catizens.Host
             graphics.DefaultText = L("Default: {0.String}");
             UnityEventTools.AddPersistentListener(CaptionedButton(graphics.gameObject, "ResetGraphics", "Reset").onClick, screen.OnResetGraphics);
 
-            KeybindSettingsWidget keys = Node(go, "Keys", typeof(KeybindSettingsWidget)).GetComponent<KeybindSettingsWidget>();
+            KeybindSettingsWidget keys = Node(go, "Keys", typeof(KeybindSettingsWidget), typeof(ToggleableObject)).GetComponent<KeybindSettingsWidget>();
             keys.ContentParent = Node(keys.gameObject, "Content").transform;
             keys.RowPrefab = KeybindRow();
             keys.CategoryLabelPrefab = Unity.Prefab("Category", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
@@ -121,7 +121,8 @@ namespace Catizens.Host
                 UnityEventTools.AddIntPersistentListener(tab.onClick, tabs.OpenTab, i);
                 foreach (SettingsPage page in pages)
                 {
-                    UnityEventTools.AddBoolPersistentListener(tab.onClick, page.gameObject.SetActive, page == pages[i]);
+                    ToggleableObject shown = page.GetComponent<ToggleableObject>();
+                    UnityEventTools.AddPersistentListener(tab.onClick, page == pages[i] ? shown.Expand : shown.Collapse);
                 }
                 pages[i].gameObject.SetActive(i == 0);
             }

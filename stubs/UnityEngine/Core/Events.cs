@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets (without
+// parameters, or with an int saved with them).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,9 +14,8 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        // The listeners set in the editor: an object and the name of its method, without parameters or with the one fixed argument
-        // (an int, a bool...) set with it. They are kept with the event, so Instantiate's copy calls the copied object, and they run
-        // before the listeners added at run time.
+        // The listeners set in the editor: an object and the name of its method without parameters. They are kept with the event, so
+        // Instantiate's copy calls the copied object, and they run before the listeners added at run time.
         private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
 
         public abstract void RemoveAllListeners();
@@ -25,24 +25,30 @@ namespace UnityEngine.Events
             return mPersistentCalls.Count;
         }
 
-        internal void AddPersistentCall(Object target, string method, object argument = null)
+        internal void AddPersistentCall(Object target, string method)
         {
-            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, Argument = argument });
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method });
+        }
+
+        // A listener whose method takes an int the editor saved with it (a button's click calling Choose(2)).
+        internal void AddPersistentCall(Object target, string method, int argument)
+        {
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, WithInt = true, IntArgument = argument });
         }
 
         protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in mPersistentCalls.ToArray())
             {
-                if (call.Target != null && call.Argument == null)
+                if (call.Target != null && call.WithInt)
                 {
-                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(int) }, null);
+                    ((UnityAction<int>)Delegate.CreateDelegate(typeof(UnityAction<int>), call.Target, method))(call.IntArgument);
                 }
                 else if (call.Target != null)
                 {
-                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, new[] { call.Argument.GetType() }, null);
-                    method.Invoke(call.Target, BindingFlags.DoNotWrapExceptions, null, new[] { call.Argument }, null);
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
                 }
             }
         }
@@ -52,7 +58,8 @@ namespace UnityEngine.Events
         {
             public Object Target;
             public string Method;
-            public object Argument;
+            public bool WithInt;
+            public int IntArgument;
         }
     }
 

@@ -16,10 +16,5 @@ namespace UnityEngine.Headless
         {
             unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name, argument);
         }
-
-        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
-        {
-            unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name, argument);
-        }
     }
 }
