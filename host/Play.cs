@@ -156,14 +156,14 @@ namespace Catizens.Host
         }
 
         // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there;
-        // a leading Shift+, Ctrl+ or Alt+ holds that key during the click.
+        // Shift+ / Ctrl+ / Alt+ before it holds that key during the click.
         private static void World(string arg, int button)
         {
-            List<KeyCode> held = new List<KeyCode>();
+            List<KeyCode> modifiers = new List<KeyCode>();
             for (int plus = arg.IndexOf('+'); plus > 0 && Modifier(arg.Substring(0, plus)) != KeyCode.None; plus = arg.IndexOf('+'))
             {
-                held.Add(Modifier(arg.Substring(0, plus)));
-                arg = arg.Substring(plus + 1).Trim();
+                modifiers.Add(Modifier(arg.Substring(0, plus)));
+                arg = arg.Substring(plus + 1);
             }
             string[] xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Vector3 point;
@@ -198,13 +198,13 @@ namespace Catizens.Host
             }
             Devices.PointerTarget = null;
             Devices.MousePosition = camera.WorldToScreenPoint(point);
-            held.ForEach(Devices.PressKey);
+            modifiers.ForEach(Devices.PressKey);
             Frames(1);
             Devices.PressButton(button);
             Frames(1);
             Devices.ReleaseButton(button);
             Frames(1);
-            held.ForEach(Devices.ReleaseKey);
+            modifiers.ForEach(Devices.ReleaseKey);
         }
 
         private static KeyCode Modifier(string name)
