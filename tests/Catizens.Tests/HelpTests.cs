@@ -91,15 +91,26 @@ namespace Catizens.Tests
         {
             Game.Start();
             Play.Lines("click Settings", "click Music", "key LeftArrow", "key LeftArrow", "click Tabs/Gameplay", "click AutoSave", "click Tabs/Graphics",
-                "click Windowed", "click Tabs/Keys", "click KeybindRow(Clone)[14]/Key", "key K", "click KeybindRow(Clone)[15]/Key", "key K", "screen", "click Accept");
+                "click Windowed", "click Tabs/Keys", "click KeybindRow(Clone)/Key", "key K", "click KeybindRow(Clone)[14]/Key", "key P",
+                "click KeybindRow(Clone)[15]/Key", "key P", "screen", "click Accept");
 
             Assert.Contains("Tabs/Gameplay  [button] Gameplay*", mScreen.ToString());
             Assert.Equal(-9.6f, PlayerPrefs.GetFloat("MusicVolume"), 3);
             Assert.Equal(0, PlayerPrefs.GetInt("AutoSaveEnabled"));
             Assert.False(GlobalGameData.Tuning.ShouldAutoSave);
             Assert.False(Screen.fullScreen);
-            Assert.Equal((int)KeyCode.K, PlayerPrefs.GetInt("Hotkey_GameplaySpeedPause"));
-            Assert.Equal(KeyCode.K, GlobalGameData.Options.GetKeyCode(HotKeyType.GameplaySpeed1));
+            Assert.Equal((int)KeyCode.K, PlayerPrefs.GetInt("Hotkey_Keyboard_CameraRotateCW"));
+            // A key already bound to another hotkey is taken as it is: both hotkeys answer to it.
+            Assert.Equal(KeyCode.P, GlobalGameData.Options.GetKeyCode(HotKeyType.GameplaySpeedPause));
+            Assert.Equal(KeyCode.P, GlobalGameData.Options.GetKeyCode(HotKeyType.GameplaySpeed1));
+
+            Game.Start(Level.SceneName);
+            Transform camera = Services.UI.CameraMovementScript.transform;
+            float heading = camera.eulerAngles.y;
+            Play.Lines("key E");
+            Assert.Equal(heading, camera.eulerAngles.y);
+            Play.Lines("key K");
+            Assert.NotEqual(heading, camera.eulerAngles.y);
         }
 
         [Fact]
