@@ -50,7 +50,7 @@ namespace Catizens.Tests
             int gold = Services.InventoryManager.GetCount(Content.Gold);
             int wood = Services.InventoryManager.GetCount(Content.Wood);
             Play.Lines("key BackQuote", "type help", "wait 0.2", "type setCustomSpeed 2", "wait 0.2", "type addToInventory Gold 2", "wait 0.2",
-                "type yarn 3", "wait 0.2", "type tuna 5", "wait 0.2", "type cheats on", "wait 0.2", "type fetch", "wait 0.2", "type yarn lots", "wait 0.2", "screen");
+                "type yarn 3", "wait 0.2", "type tuna 5", "wait 0.2", "type cheats on", "wait 0.2", "type fetch", "wait 0.2", "type yarn lots", "wait 0.2", "screen", "key BackQuote");
 
             string shown = mScreen.ToString();
             Assert.Contains("triggerTip - Triggers the specified tip.", shown);
