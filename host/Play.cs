@@ -316,11 +316,15 @@ namespace Catizens.Host
             return null;
         }
 
-        // The texts a button or toggle shows, joined.
+        // The texts a button or toggle shows, joined; a button without text shows its pictures (their sprites' names).
         private static string Captions(GameObject go)
         {
             IEnumerable<string> texts = go.GetComponentsInChildren<TMP_Text>().Select(t => t.text)
-                .Concat(go.GetComponentsInChildren<Text>().Select(t => t.text));
+                .Concat(go.GetComponentsInChildren<Text>().Select(t => t.text)).Where(t => !string.IsNullOrEmpty(t));
+            if (!texts.Any())
+            {
+                texts = go.GetComponentsInChildren<Image>().Where(i => i.enabled && i.sprite != null).Select(i => i.sprite.name);
+            }
             return string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t)));
         }
 
