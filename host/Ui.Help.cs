@@ -4,7 +4,6 @@ using System;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.DebugTools;
 using Assets.Scripts.UI.Helpers;
-using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.UI.Widgets.Settings;
@@ -31,15 +30,6 @@ namespace Catizens.Host
             UnityEventTools.AddPersistentListener(settings.onClick, options.GetComponent<ToggleableObject>().Expand);
 
             BugReporter(root);
-
-            // The interaction menu's items run what they show (the cheats among them), unless its prefab already wires them.
-            foreach (InteractionMenuItem item in root.GetComponentInChildren<InWorldStateRTSControls>(true).InteractionMenuPrefab.MenuButtons)
-            {
-                if (item.Button.onClick.GetPersistentEventCount() == 0)
-                {
-                    UnityEventTools.AddPersistentListener(item.Button.onClick, item.OnClick);
-                }
-            }
         }
 
         // The console, closed until its hotkey opens it; its input hands each entered line to the console.
