@@ -25,20 +25,23 @@ namespace Catizens.Tests
         [Fact]
         public void J49_ATipShowsOnceIsRememberedAndShowsAgainAfterResetTips()
         {
+            // Selecting a second citizen with Ctrl triggers the groups tip.
+            string[] selectTwo = { "hours 1", "left Leandra(1)", "left Ctrl+Tommath(2)", "wait 1", "screen" };
             Game.Start(Level.SceneName);
-            Play.Lines("hours 1", "key BackQuote", "type triggerTip Tip_Groups", "key BackQuote", "wait 1", "screen", "click Next", "screen", "click Close");
+            Play.Lines(selectTwo);
+            Play.Lines("click Next", "screen", "click Close");
             Assert.Contains("MiniTutorialDialog(Clone)/Page  [text] 2 / 2", mScreen.ToString());
             Assert.Contains("Tip_Groups", PlayerPrefs.GetString(TutorialService.kPlayerPrefSeenTips));
 
             Game.Start(Level.SceneName);
             mScreen.GetStringBuilder().Clear();
-            Play.Lines("hours 1", "key BackQuote", "type triggerTip Tip_Groups", "key BackQuote", "wait 1", "screen");
+            Play.Lines(selectTwo);
             Assert.DoesNotContain("MiniTutorialDialog", mScreen.ToString());
 
             Play.Lines("key BackQuote", "type resetTips", "key BackQuote");
             Assert.Equal("", PlayerPrefs.GetString(TutorialService.kPlayerPrefSeenTips));
             Game.Start(Level.SceneName);
-            Play.Lines("hours 1", "key BackQuote", "type triggerTip Tip_Groups", "key BackQuote", "wait 1", "screen");
+            Play.Lines(selectTwo);
             Assert.Contains("MiniTutorialDialog(Clone)/Title  [text] Groups", mScreen.ToString());
         }
 
