@@ -22,9 +22,9 @@ namespace Catizens.Host
 
         static partial void RegisterHelp(TuningService tuning)
         {
-            Tip("Tip_Groups", "Groups", "Hold Ctrl and click citizens to select several at once.", "Press Ctrl and a number to keep a group; the number alone selects it again.");
-            Tip("Tip_LevelUps", "Level ups", "A citizen with a star can level up: click the star to raise its stats.");
-            Tip("Tip_SolvingDebuffs", "Bad moods", "Right click a buff to see how to solve it.");
+            MiniTip("Tip_Groups", "Groups", "Hold Ctrl and click citizens to select several at once.", "Press Ctrl and a number to keep a group; the number alone selects it again.");
+            MiniTip("Tip_LevelUps", "Level ups", "A citizen with a star can level up: click the star to raise its stats.");
+            MiniTip("Tip_SolvingDebuffs", "Bad moods", "Right click a buff to see how to solve it.");
 
             CheeredUp = Add("Tuning/Buffs/CheeredUp", Buff("Cheered Up"));
             tuning.GlobalDebugInteractions = new ImmediateInteractionDefinition[]
@@ -69,7 +69,7 @@ namespace Catizens.Host
             globalData.AutoQualityScript = tuning.gameObject.With(typeof(AutoQuality), typeof(eageramoeba.DeviceRating.DeviceRating)).GetComponent<AutoQuality>();
         }
 
-        private static void Tip(string name, string title, params string[] pages)
+        private static void MiniTip(string name, string title, params string[] pages)
         {
             Add("Tuning/Tips/" + name, Named(Unity.Asset<MiniTutorial>(name), tip =>
             {

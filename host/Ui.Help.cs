@@ -1,5 +1,6 @@
 // Help, settings and tools on the level's canvases, wired as their prefabs are: the tip dialog's close button, the debug console
-// (debug canvas, BackQuote opens and closes it; tuna adds the town's food, yarn its building resources), the options screen behind the escape menu's Settings button, the bug reporter.
+// (debug canvas, BackQuote opens and closes it; tuna adds the town's food, yarn its building resources), the options screen
+// behind the escape menu's Settings button (and the title's), the bug reporter.
 using System;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.DebugTools;
@@ -23,7 +24,7 @@ namespace Catizens.Host
             MiniTutorialDialog tip = manager.MiniTutorialPrefab;
             Caption(tip.PreviousButton, "Back");
             Caption(tip.NextButton, "Next");
-            UnityEventTools.AddPersistentListener(CaptionedButton(tip.gameObject, "Close", "Got it").onClick, tip.Close);
+            UnityEventTools.AddPersistentListener(HelpButton(tip.gameObject, "Close", "Got it").onClick, tip.Close);
 
             GameObject options = OptionsScreen(root);
             Button settings = manager.BlockingContainer.EscMenu.SettingsButton;
@@ -61,29 +62,29 @@ namespace Catizens.Host
             OptionsScreen screen = go.GetComponent<OptionsScreen>();
 
             AudioSettingsPage audio = Node(go, "Audio", typeof(AudioSettingsPage), typeof(ToggleableObject)).GetComponent<AudioSettingsPage>();
-            audio.MusicSlider = Slider(audio.gameObject, "Music", screen);
-            audio.AmbienceSlider = Slider(audio.gameObject, "Ambience", screen);
-            audio.SoundEffectsSlider = Slider(audio.gameObject, "SoundEffects", screen);
-            audio.UISlider = Slider(audio.gameObject, "Interface", screen);
+            audio.MusicSlider = SettingSlider(audio.gameObject, "Music", screen);
+            audio.AmbienceSlider = SettingSlider(audio.gameObject, "Ambience", screen);
+            audio.SoundEffectsSlider = SettingSlider(audio.gameObject, "SoundEffects", screen);
+            audio.UISlider = SettingSlider(audio.gameObject, "Interface", screen);
 
             GameplaySettingsPage gameplay = Node(go, "Gameplay", typeof(GameplaySettingsPage), typeof(ToggleableObject)).GetComponent<GameplaySettingsPage>();
             gameplay.LanguageDropdown = Node(gameplay.gameObject, "Language", typeof(Dropdown)).GetComponent<Dropdown>();
-            gameplay.RunInBackground = Toggle(gameplay.gameObject, "RunInBackground", "Run in background", screen);
-            gameplay.AutoSave = Toggle(gameplay.gameObject, "AutoSave", "Autosave", screen);
-            gameplay.CameraScreenEdgePan = Toggle(gameplay.gameObject, "EdgePan", "Pan at the screen's edge", screen);
-            UnityEventTools.AddPersistentListener(CaptionedButton(gameplay.gameObject, "ResetTutorial", "Replay the tutorial").onClick, gameplay.OnResetTutorial);
+            gameplay.RunInBackground = SettingToggle(gameplay.gameObject, "RunInBackground", "Run in background", screen);
+            gameplay.AutoSave = SettingToggle(gameplay.gameObject, "AutoSave", "Autosave", screen);
+            gameplay.CameraScreenEdgePan = SettingToggle(gameplay.gameObject, "EdgePan", "Pan at the screen's edge", screen);
+            UnityEventTools.AddPersistentListener(HelpButton(gameplay.gameObject, "ResetTutorial", "Replay the tutorial").onClick, gameplay.OnResetTutorial);
 
             GraphicsSettingsPage graphics = Node(go, "Graphics", typeof(GraphicsSettingsPage), typeof(ToggleableObject)).GetComponent<GraphicsSettingsPage>();
             graphics.LocalizedQualityLevels = Array.ConvertAll(QualitySettings.names, L);
             graphics.QualityDropdown = Node(graphics.gameObject, "Quality", typeof(Dropdown)).GetComponent<Dropdown>();
             graphics.ScreenResDropDown = Node(graphics.gameObject, "Resolution", typeof(Dropdown)).GetComponent<Dropdown>();
-            graphics.WindowedModeToggle = Toggle(graphics.gameObject, "Windowed", "Windowed", screen);
+            graphics.WindowedModeToggle = SettingToggle(graphics.gameObject, "Windowed", "Windowed", screen);
             graphics.DeviceInfoText = Text(graphics.gameObject, "DeviceInfo");
             graphics.RecommendedQualityText = Text(graphics.gameObject, "Recommended");
             graphics.RecommendedText = L("Recommended: {0.String}");
             graphics.DefaultResText = Text(graphics.gameObject, "DefaultResolution");
             graphics.DefaultText = L("Default: {0.String}");
-            UnityEventTools.AddPersistentListener(CaptionedButton(graphics.gameObject, "ResetGraphics", "Reset").onClick, screen.OnResetGraphics);
+            UnityEventTools.AddPersistentListener(HelpButton(graphics.gameObject, "ResetGraphics", "Reset").onClick, screen.OnResetGraphics);
 
             KeybindSettingsWidget keys = Node(go, "Keys", typeof(KeybindSettingsWidget), typeof(ToggleableObject)).GetComponent<KeybindSettingsWidget>();
             keys.ContentParent = Node(keys.gameObject, "Content").transform;
@@ -116,8 +117,8 @@ namespace Catizens.Host
                 }
                 pages[i].gameObject.SetActive(i == 0);
             }
-            UnityEventTools.AddPersistentListener(CaptionedButton(go, "Accept", "Accept").onClick, screen.OnAccept);
-            UnityEventTools.AddPersistentListener(CaptionedButton(go, "Cancel", "Cancel").onClick, screen.Close);
+            UnityEventTools.AddPersistentListener(HelpButton(go, "Accept", "Accept").onClick, screen.OnAccept);
+            UnityEventTools.AddPersistentListener(HelpButton(go, "Cancel", "Cancel").onClick, screen.Close);
             return go;
         }
 
@@ -139,7 +140,7 @@ namespace Catizens.Host
         {
             GameObject go = Node(root, "BugReporter", typeof(BugReporterPanel));
             BugReporterPanel panel = go.GetComponent<BugReporterPanel>();
-            panel.UserReportButton = CaptionedButton(go, "ReportBug", "Report a bug");
+            panel.UserReportButton = HelpButton(go, "ReportBug", "Report a bug");
             GameObject form = Node(go, "ReportForm", typeof(Canvas));
             form.SetActive(false);
             panel.UserReportForm = form.GetComponent<Canvas>();
@@ -149,16 +150,16 @@ namespace Catizens.Host
             panel.DescriptionInput = Node(form, "Description", typeof(InputField)).GetComponent<InputField>();
             panel.CategoryDropdown = Node(form, "Category", typeof(Dropdown)).GetComponent<Dropdown>();
             panel.CategoryDropdown.AddOptions(new System.Collections.Generic.List<string> { "Bug", "Suggestion" });
-            panel.AttachSaveFileToggle = Toggle(form, "AttachSave", "Attach my save", null);
+            panel.AttachSaveFileToggle = SettingToggle(form, "AttachSave", "Attach my save", null);
             panel.AttachSaveFileToggle.isOn = true;
-            panel.ReportSubmitButton = CaptionedButton(form, "Submit", "Send");
-            UnityEventTools.AddPersistentListener(CaptionedButton(form, "Cancel", "Cancel").onClick, panel.CancelUserReport);
-            panel.SubmittingPopup = Popup(go, "Submitting", "Sending the report...");
+            panel.ReportSubmitButton = HelpButton(form, "Submit", "Send");
+            UnityEventTools.AddPersistentListener(HelpButton(form, "Cancel", "Cancel").onClick, panel.CancelUserReport);
+            panel.SubmittingPopup = ReportPopup(go, "Submitting", "Sending the report...");
             panel.ProgressText = Node(panel.SubmittingPopup.gameObject, "Progress", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
-            panel.ErrorPopup = Popup(go, "NotSent", "The report could not be sent; it was kept.");
+            panel.ErrorPopup = ReportPopup(go, "NotSent", "The report could not be sent; it was kept.");
         }
 
-        private static Canvas Popup(GameObject parent, string name, string message)
+        private static Canvas ReportPopup(GameObject parent, string name, string message)
         {
             GameObject go = Node(parent, name, typeof(Canvas));
             Text(go, "Message").text = message;
@@ -167,14 +168,14 @@ namespace Catizens.Host
         }
 
         // A setting's slider; moving it marks its page as edited.
-        private static Slider Slider(GameObject parent, string name, OptionsScreen screen)
+        private static Slider SettingSlider(GameObject parent, string name, OptionsScreen screen)
         {
             Slider slider = Node(parent, name, typeof(Slider)).GetComponent<Slider>();
             UnityEventTools.AddPersistentListener(slider.onValueChanged, screen.OnTabsChanged);
             return slider;
         }
 
-        private static Toggle Toggle(GameObject parent, string name, string caption, OptionsScreen screen)
+        private static Toggle SettingToggle(GameObject parent, string name, string caption, OptionsScreen screen)
         {
             Toggle toggle = Node(parent, name, typeof(Toggle)).GetComponent<Toggle>();
             Text(toggle.gameObject, "Label").text = caption;
@@ -185,7 +186,7 @@ namespace Catizens.Host
             return toggle;
         }
 
-        private static Button CaptionedButton(GameObject parent, string name, string caption)
+        private static Button HelpButton(GameObject parent, string name, string caption)
         {
             Button button = Button(parent, name);
             Caption(button, caption);
