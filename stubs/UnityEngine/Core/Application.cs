@@ -74,7 +74,7 @@ namespace UnityEngine
             {
                 if (sPersistentDataPath == null)
                 {
-                    sPersistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Catizens");
+                    sPersistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Catizens");
                 }
                 Directory.CreateDirectory(sPersistentDataPath);
                 return sPersistentDataPath;
