@@ -1,34 +1,35 @@
-// Economy's assets: the town's inventory items (food, wood, stone; gold is the shared content's) and the storage chest they
-// are kept in.
+// Economy's assets: the town's items (food, wood, stone, a potion; gold is the shared content's) and the storage chest with its
+// contents ability; carrying and storing; a tree and a rock to harvest; the crafting recipe and its cooking pot; a self-producing
+// kiln; a farm plot of carrots; a fishing spot; the market stall with its visiting merchant; the livestock pen and its cow.
 using System.Linq;
+using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
-using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Buff;
+using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.CharacterDescription;
-using Assets.Scripts.Components.Scenarios;
-using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.LevelInitialization;
-using static Assets.Scripts.Service.FactionManager;
 using Assets.Scripts.Components.Farm;
 using Assets.Scripts.Components.HistoryTracker;
-using Assets.Scripts.Animation;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Professions;
+using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Spawner;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
+using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
+using Assets.Scripts.UI.Widgets.Dialog;
 using UnityEngine;
 using static Assets.Scripts.Components.SlotComponent;
+using static Assets.Scripts.Service.FactionManager;
 
 namespace Catizens.Host
 {
@@ -126,7 +127,7 @@ namespace Catizens.Host
             // Villagers work: a need for it (met when a level starts), and the simple jobs the town's sources and stations ask for.
             MotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 8f));
             ((DecayWithBuffsMotiveDefinition)work).StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
-            Villager.AddedMotives = new[] { work };
+            Villager.AddedMotives = (Villager.AddedMotives ?? new MotiveDefinition[0]).Append(work).ToArray();
             Villager.KnownActivities |= ProfessionActivity.ChopTrees | ProfessionActivity.Mine | ProfessionActivity.SimpleHarvesting
                 | ProfessionActivity.StockGatherables | ProfessionActivity.TendFarm | ProfessionActivity.TendLivestock | ProfessionActivity.Cook;
 

@@ -1,9 +1,10 @@
-// Economy's scene objects in the Meadow: the storage chest and the town's starting stock.
+// Economy's scene objects in the Meadow: the town's starting stock, the storage chest, the sources, stations, plot, pond, stall and
+// pen, and the characters of the merchant's road and of the pen (a neutral merchant, the livestock).
+using System.Linq;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.LevelInitialization;
-using System.Linq;
 using Assets.Scripts.Service;
 using UnityEngine;
 
