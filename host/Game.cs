@@ -35,7 +35,7 @@ namespace Catizens.Host
             Settle();
         }
 
-        // Runs frames while a loading screen shows (a scene or a level is loading), as the player waits at it.
+        // Runs frames while a loading screen shows or a level is loading, as the player waits at it.
         public static void Settle(int maxFrames = 3000)
         {
             Player.Frame(FrameTime);
@@ -47,6 +47,10 @@ namespace Catizens.Host
 
         private static bool IsLoading()
         {
+            if (InLevel && Services.Persistence.IsLoading)
+            {
+                return true;
+            }
             foreach (AsyncSceneLoader loader in UnityEngine.Object.FindObjectsOfType<AsyncSceneLoader>())
             {
                 if (loader.IsLoadingScreenVisible())

@@ -138,12 +138,17 @@ namespace Catizens.Host
             go.SetActive(false);
             EscapeMenu menu = go.GetComponent<EscapeMenu>();
             menu.ResumeButton = Button(go, "Resume");
+            Caption(menu.ResumeButton, "Resume");
             menu.SaveAsButton = Button(go, "Save");
-            Text(menu.SaveAsButton.gameObject, "Text").gameObject.AddComponent<LocalizedUIText>().Text = L("Save");
+            Text(menu.SaveAsButton.gameObject, "Text").gameObject.AddComponent<LocalizedUIText>().Text = L("Save as New");
             menu.LoadSaveButton = Button(go, "Load");
+            Caption(menu.LoadSaveButton, "Load Game");
             menu.SettingsButton = Button(go, "Settings");
+            Caption(menu.SettingsButton, "Settings");
             menu.QuitButton = Button(go, "Quit");
+            Caption(menu.QuitButton, "Quit");
             menu.ReturnToMainMenu = Button(go, "MainMenu");
+            Caption(menu.ReturnToMainMenu, "Main Menu");
             menu.SaveComplete = L("Saved");
             return menu;
         }
