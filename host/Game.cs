@@ -3,6 +3,7 @@
 using System;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
+using Assets.Scripts.UI.StateMachine;
 using UnityEngine;
 using UnityEngine.Headless;
 
@@ -35,11 +36,12 @@ namespace Catizens.Host
             Settle();
         }
 
-        // Runs frames while a loading screen shows or a level is loading, as the player waits at it.
+        // Runs frames while a loading screen shows or a level is loading, as the player waits at it, until the loading waits for
+        // the player (the starting camp to place in build mode).
         public static void Settle(int maxFrames = 3000)
         {
             Player.Frame(FrameTime);
-            for (int i = 0; i < maxFrames && IsLoading() && !Player.QuitRequested; i++)
+            for (int i = 0; i < maxFrames && IsLoading() && !WaitsForPlayer() && !Player.QuitRequested; i++)
             {
                 Player.Frame(FrameTime);
             }
@@ -59,6 +61,11 @@ namespace Catizens.Host
                 }
             }
             return false;
+        }
+
+        private static bool WaitsForPlayer()
+        {
+            return InLevel && Services.UI.GetCurrentState() is InBuildState;
         }
 
         // True in a level scene whose services run.

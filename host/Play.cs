@@ -93,7 +93,7 @@ namespace Catizens.Host
                     Output.WriteLine("unknown input line: " + line);
                     return;
             }
-            Game.Settle(0);
+            Game.Settle();
         }
 
         private static float Number(string text)
