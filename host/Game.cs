@@ -20,6 +20,8 @@ namespace Catizens.Host
             NavMeshWorld.Reset();
             UnityEngine.Random.InitState(1);
             Services.IsRunDirectlyFromScene = false;
+            // A scene opened directly is played as the editor plays it; the build starts at the title screen.
+            Application.isEditor = scene != TitleScene.Name;
             Player.ScriptExecutionOrder[typeof(ServiceInitScript)] = -100;
             if (Content.GlobalGameDataPrefab == null)
             {
@@ -65,7 +67,7 @@ namespace Catizens.Host
 
         private static bool WaitsForPlayer()
         {
-            return InLevel && Services.UI.GetCurrentState() is InBuildState;
+            return InLevel && Services.UI.GetCurrentState() is InBuildState build && build.GetPlacingCatalog() != null;
         }
 
         // True in a level scene whose services run.

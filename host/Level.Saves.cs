@@ -1,4 +1,6 @@
-// The level's part in saving: the scene's hotkey listener that hands Escape to the UI service (the escape stack, then the escape menu).
+// The level's part in saving and starting a town: the scene's hotkey listener that hands Escape to the UI service (the escape
+// stack, then the escape menu), the starting camp's focus point (a new game waits in build mode until the player places the
+// camp; the point's marker sees the fog around it meanwhile), the town's placer for it.
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
@@ -14,6 +16,13 @@ namespace Catizens.Host
             HotkeyListener.HotKeyMapping escape = new HotkeyListener.HotKeyMapping { HotKey = HotKeyType.None, KeyCode = KeyCode.Escape, Event = new HotkeyListener.HotKeyEvent() };
             escape.Event.AddListener(services.GetComponent<UIService>().OnEscButtonPressed);
             hotkeys.HotKeys = new[] { escape };
+
+            services.GetComponent<TownManager>().StartingCampPlacer = Content.PlaceStartingCamp;
+            GameObject focus = new GameObject("StartingCampFocus");
+            focus.transform.position = new Vector3(-4f, 0f, -4f);
+            focus.AddComponent<FoW.FogOfWarUnit>().radius = 15f;
+            focus.SetActive(false);
+            tuning.StartingCampFocusPos = focus.transform;
         }
     }
 }

@@ -35,10 +35,8 @@ namespace UnityEngine
 
         public static event Action quitting;
 
-        public static bool isEditor
-        {
-            get { return false; }
-        }
+        // True while a host plays a scene as the editor's Play does (the scene opened directly instead of the build's first scene).
+        public static bool isEditor { get; set; }
 
         public static bool isPlaying { get; internal set; } = true;
 

@@ -1,0 +1,60 @@
+// Saves' assets: the game-over dialog's texts, and the starting camp a new game of a level begins with (its catalog and the
+// ability that places it, which TownManager hands to the build state while the level waits).
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Abilities.AssetDefinitions;
+using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.PlaceableObject;
+using Assets.Scripts.Service;
+using Assets.Scripts.Service.Persistence;
+using Assets.Scripts.UI.StateMachine;
+using UnityEngine;
+using UnityEngine.AI;
+
+namespace Catizens.Host
+{
+    public static partial class Content
+    {
+        public static CatalogInfo StartingCamp { get; private set; }
+        public static UserlessPlaceObjectAbility PlaceStartingCamp { get; private set; }
+
+        static partial void RegisterSaves(TuningService tuning)
+        {
+            tuning.GameOver = L("Game Over");
+            tuning.GameOverRestartButton = L("Restart Level");
+            tuning.GameOverReturnToMainMenu = L("Main Menu");
+            tuning.PlaceInstruction = L("Place the {0.String}");
+            tuning.BuildInstructionObjectPlacer = L("Left-click to place, right-click to turn");
+
+            StartingCamp = Add("Tuning/Catalog/StartingCamp", Catalog("Starting Camp", PersistableParentType.BUILDINGS, MakeStartingCamp()));
+            PlaceStartingCamp = Add("Tuning/Abilities/PlaceStartingCamp", Named(Unity.Asset<UserlessPlaceObjectAbility>("PlaceStartingCamp"), a =>
+            {
+                a.Name = L("Starting Camp");
+                a.Description = L("Where the town begins");
+                a.PlacedItemCatalog = StartingCamp;
+                a.PlacerToCreate = ObjectPlacer.PlacerType.StartingCamp;
+                a.Category = InBuildState.BuildCategory.Building;
+            }));
+        }
+
+        // A tent and a fire on a 4 m square that cats walk around; it sees the fog around it once the town has begun.
+        private static GameObject MakeStartingCamp()
+        {
+            GameObject go = Unity.Prefab("StartingCamp", typeof(PlaceableObjectComponent), typeof(BoxCollider), typeof(NavMeshObstacle), typeof(FoW.FogOfWarUnit));
+            go.layer = Utils.Layers.Building;
+            go.GetComponent<PlaceableObjectComponent>().PlacementBlockers = new[]
+            {
+                new PlaceableObjectComponent.PlacementBox { Center = new Vector3(0f, 1f, 0f), Size = new Vector3(4f, 2f, 4f) },
+            };
+            go.GetComponent<BoxCollider>().size = new Vector3(4f, 2f, 4f);
+            go.GetComponent<BoxCollider>().center = new Vector3(0f, 1f, 0f);
+            NavMeshObstacle obstacle = go.GetComponent<NavMeshObstacle>();
+            obstacle.shape = NavMeshObstacleShape.Box;
+            obstacle.size = new Vector3(4f, 2f, 4f);
+            obstacle.center = new Vector3(0f, 1f, 0f);
+            obstacle.carving = true;
+            go.GetComponent<FoW.FogOfWarUnit>().radius = 20f;
+            go.GetComponent<FoW.FogOfWarUnit>().enabled = false;
+            return go;
+        }
+    }
+}
