@@ -1,10 +1,14 @@
-// Saves' assets: the game-over dialog's texts, and the starting camp a new game of a level begins with (its catalog and the
-// ability that places it, which TownManager hands to the build state while the level waits).
+// Saves' assets: the game-over dialog's texts, the starting camp a new game of a level begins with (its catalog and the
+// ability that places it, which TownManager hands to the build state while the level waits), and the meadow's objectives
+// (wood in store, citizens in town).
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.PlaceableObject;
 using Assets.Scripts.Service;
+using Assets.Scripts.Service.Events;
+using Assets.Scripts.Service.Objectives;
+using Assets.Scripts.Service.Objectives.Definitions;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI.StateMachine;
 using UnityEngine;
@@ -16,6 +20,7 @@ namespace Catizens.Host
     {
         public static CatalogInfo StartingCamp { get; private set; }
         public static UserlessPlaceObjectAbility PlaceStartingCamp { get; private set; }
+        public static ObjectiveAssetDefinition[] MeadowObjectives { get; private set; }
 
         static partial void RegisterSaves(TuningService tuning)
         {
@@ -34,6 +39,27 @@ namespace Catizens.Host
                 a.PlacerToCreate = ObjectPlacer.PlacerType.StartingCamp;
                 a.Category = InBuildState.BuildCategory.Building;
             }));
+
+            MeadowObjectives = new ObjectiveAssetDefinition[]
+            {
+                Add("Tuning/Objectives/MeadowWood", Named(Unity.Asset<InventoryCountObjective>("MeadowWood"), o =>
+                {
+                    o.Name = L("Stock {0.Number} wood");
+                    o.Description = L("Keep {0.Number} wood in the town's storage");
+                    o.ItemType = InventoryItemType.WOOD;
+                    o.Count = 30;
+                    o.UpdateOnEvent = GlobalEventType.kGatherableChangedInInventory;
+                })),
+                Add("Tuning/Objectives/MeadowCitizens", Named(Unity.Asset<FactionCountObjective>("MeadowCitizens"), o =>
+                {
+                    o.Name = L("Have {0.Number} citizens");
+                    o.Description = L("{0.Number} of {1.Number} citizens live in the town");
+                    o.FactionsToCheck = new[] { FactionManager.FactionType.PLAYER };
+                    o.TotalCount = 3;
+                    o.Comparison = ComparisonType.GreaterThanOrEqual;
+                    o.UpdateOnEvent = GlobalEventType.kPlayerControllableCharacterAdded;
+                })),
+            };
         }
 
         // A tent and a fire on a 4 m square that cats walk around; it sees the fog around it once the town has begun.

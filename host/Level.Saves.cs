@@ -1,6 +1,7 @@
 // The level's part in saving and starting a town: the scene's hotkey listener that hands Escape to the UI service (the escape
 // stack, then the escape menu), the starting camp's focus point (a new game waits in build mode until the player places the
-// camp; the point's marker sees the fog around it meanwhile), the town's placer for it.
+// camp; the point's marker sees the fog around it meanwhile), the town's placer for it, the level's objectives and the dialog
+// shown when they are all met.
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
@@ -19,10 +20,17 @@ namespace Catizens.Host
 
             services.GetComponent<TownManager>().StartingCampPlacer = Content.PlaceStartingCamp;
             GameObject focus = new GameObject("StartingCampFocus");
-            focus.transform.position = new Vector3(-4f, 0f, -4f);
+            focus.transform.position = new Vector3(12f, 0f, 14f);
             focus.AddComponent<FoW.FogOfWarUnit>().radius = 15f;
             focus.SetActive(false);
             tuning.StartingCampFocusPos = focus.transform;
+
+            tuning.ObjectiveDefinitions = Content.MeadowObjectives;
+            ObjectiveManager objectives = services.GetComponent<ObjectiveManager>();
+            objectives.AllObjectivesCompletedDialogTitle = Content.L("Level complete!");
+            objectives.AllObjectivesCompletedDialogDescription = Content.L("Every objective of this level is met. The next level is open in level select.");
+            objectives.GoToLevelSelectText = Content.L("Level Select");
+            objectives.StayAndPlayText = Content.L("Keep Playing");
         }
     }
 }
