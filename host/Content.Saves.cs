@@ -62,7 +62,7 @@ namespace Catizens.Host
             };
         }
 
-        // A tent and a fire on a 4 m square that cats walk around; it sees the fog around it once the town has begun.
+        // A tent and a fire on a 4 m square that cats walk around; once the town has begun it sees 10 m of the fog around it.
         private static GameObject MakeStartingCamp()
         {
             GameObject go = Unity.Prefab("StartingCamp", typeof(PlaceableObjectComponent), typeof(BoxCollider), typeof(NavMeshObstacle), typeof(FoW.FogOfWarUnit));
@@ -78,7 +78,7 @@ namespace Catizens.Host
             obstacle.size = new Vector3(4f, 2f, 4f);
             obstacle.center = new Vector3(0f, 1f, 0f);
             obstacle.carving = true;
-            go.GetComponent<FoW.FogOfWarUnit>().radius = 20f;
+            go.GetComponent<FoW.FogOfWarUnit>().radius = 10f;
             go.GetComponent<FoW.FogOfWarUnit>().enabled = false;
             return go;
         }

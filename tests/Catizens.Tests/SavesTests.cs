@@ -1,8 +1,10 @@
-// Saving from the escape menu and loading from the title screen (J06, J07), played with input lines.
+// Saving from the escape menu and loading from the title screen (J06, J07), restarting and leaving a level (J08), the level's
+// objectives (J09) and the starting camp of a new game (J10), played with input lines.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Service;
+using Assets.Scripts.UI.StateMachine;
 using Catizens.Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,6 +22,21 @@ namespace Catizens.Tests
         private static string[] SaveFolders()
         {
             return Directory.GetDirectories(Utils.Constants.GetFullSaveGameDirectoryPath(), "save_*");
+        }
+
+        private static string Scratch(string file)
+        {
+            return Path.Combine(Utils.Constants.GetFullSaveGameDirectoryPath(), "scratch", file);
+        }
+
+        // A new campaign (its hero made), then on another start Continue to level select and the meadow with two citizens; the
+        // level waits for the starting camp.
+        private static void StartCampaignMeadow()
+        {
+            Game.Start();
+            Play.Lines("click NewGame", "click Campaign", "click Easy", "click Done");
+            Game.Start();
+            Play.Lines("click Continue", "click Meadow", "click CitizenRow(Clone)", "click CitizenRow(Clone)[5]", "click Start");
         }
 
         [Fact]
@@ -40,7 +57,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Play.Lines("hours 1", "key Escape", "click Save", "wait 1");
-            List<string> saved = Services.CharacterManager.GetAllCharacters().Select(c => c.name).OrderBy(n => n).ToList();
+            List<string> saved = Services.CharacterManager.GetAllCharacters().Select(c => c.name + c.transform.position).OrderBy(n => n).ToList();
             float hour = Services.DateTime.GetHourOfDay();
 
             Game.Start();
@@ -48,8 +65,42 @@ namespace Catizens.Tests
 
             Assert.Equal(Level.SceneName, SceneManager.GetActiveScene().name);
             Assert.True(Services.Persistence.IsRestore);
-            Assert.Equal(saved, Services.CharacterManager.GetAllCharacters().Select(c => c.name).OrderBy(n => n).ToList());
-            Assert.InRange(Services.DateTime.GetHourOfDay(), hour, hour + 1f);
+            Assert.Equal(saved, Services.CharacterManager.GetAllCharacters().Select(c => c.name + c.transform.position).OrderBy(n => n).ToList());
+            Assert.InRange(Services.DateTime.GetHourOfDay(), hour, hour + 0.1f);
+        }
+
+        [Fact]
+        public void J08_RestartingTheLevelRestoresTheCitizensAndReturnsToLevelSelect()
+        {
+            StartCampaignMeadow();
+            Play.Lines("left 12 14", "hours 1");
+            Assert.True(File.Exists(Scratch("restartCharacters.bin")));
+
+            Play.Lines("key Escape", "click SaveGame", "wait 1");
+            Assert.NotEmpty(GlobalGameData.Instance.CharactersData.GetCharactersSavedInLevel(Level.SceneName));
+
+            Play.Lines("click RestartLevel");
+
+            Assert.Equal(LevelSelectScene.Name, SceneManager.GetActiveScene().name);
+            Assert.False(File.Exists(Scratch("restartCharacters.bin")));
+            Assert.Empty(GlobalGameData.Instance.CharactersData.GetCharactersSavedInLevel(Level.SceneName));
+            Assert.Equal(0f, GlobalGameData.Instance.CurrentSaveMetaData.GetLevelMetaData(Level.SceneName, false).TotalPlayTime);
+        }
+
+        [Fact]
+        public void J10_TheStartingCampIsPlacedWhereThePlayerClicksAndTheFogFilled()
+        {
+            StartCampaignMeadow();
+            Assert.IsType<InBuildState>(Services.UI.GetCurrentState());
+            Play.Lines("left 60 60");
+            Assert.False(Services.Town.IsReadyToContinueSceneLoad);
+
+            Play.Lines("left 12 14");
+
+            Assert.False(Services.Persistence.IsLoading);
+            Assert.Equal(new Vector3(12f, 0f, 14f), Services.Town.StartingCampLocation);
+            Assert.True(Services.FogOfWar.IsInCompleteFog(new Vector3(12f, 0f, 27f)));
+            Assert.False(Services.FogOfWar.IsInFog(new Vector3(12f, 0f, 14f)));
         }
     }
 }
