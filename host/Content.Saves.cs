@@ -1,6 +1,6 @@
 // Saves' assets: the game-over dialog's texts, the starting camp a new game of a level begins with (its catalog and the
 // ability that places it, which TownManager hands to the build state while the level waits), and the meadow's objectives
-// (wood in store, citizens in town).
+// (citizens in town, a visit to the old oak).
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Catalog;
@@ -20,6 +20,8 @@ namespace Catizens.Host
     {
         public static CatalogInfo StartingCamp { get; private set; }
         public static UserlessPlaceObjectAbility PlaceStartingCamp { get; private set; }
+        public const string OldOakZone = "OldOak";
+
         public static ObjectiveAssetDefinition[] MeadowObjectives { get; private set; }
 
         static partial void RegisterSaves(TuningService tuning)
@@ -42,14 +44,6 @@ namespace Catizens.Host
 
             MeadowObjectives = new ObjectiveAssetDefinition[]
             {
-                Add("Tuning/Objectives/MeadowWood", Named(Unity.Asset<InventoryCountObjective>("MeadowWood"), o =>
-                {
-                    o.Name = L("Stock {0.Number} wood");
-                    o.Description = L("Keep {0.Number} wood in the town's storage");
-                    o.ItemType = InventoryItemType.WOOD;
-                    o.Count = 30;
-                    o.UpdateOnEvent = GlobalEventType.kGatherableChangedInInventory;
-                })),
                 Add("Tuning/Objectives/MeadowCitizens", Named(Unity.Asset<FactionCountObjective>("MeadowCitizens"), o =>
                 {
                     o.Name = L("Have {0.Number} citizens");
@@ -58,6 +52,14 @@ namespace Catizens.Host
                     o.TotalCount = 3;
                     o.Comparison = ComparisonType.GreaterThanOrEqual;
                     o.UpdateOnEvent = GlobalEventType.kPlayerControllableCharacterAdded;
+                })),
+                Add("Tuning/Objectives/MeadowOldOak", Named(Unity.Asset<EnterZoneObjective>("MeadowOldOak"), o =>
+                {
+                    o.Name = L("Visit the old oak");
+                    o.Description = L("Send a citizen to the old oak at the meadow's edge");
+                    o.ZoneName = OldOakZone;
+                    o.UseHasEverBeenMet = true;
+                    o.UpdateOnEvent = GlobalEventType.kZoneTriggered;
                 })),
             };
         }

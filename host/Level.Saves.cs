@@ -1,9 +1,10 @@
 // The level's part in saving and starting a town: the scene's hotkey listener that hands Escape to the UI service (the escape
 // stack, then the escape menu), the starting camp's focus point (a new game waits in build mode until the player places the
-// camp; the point's marker sees the fog around it meanwhile), the town's placer for it, the level's objectives and the dialog
-// shown when they are all met.
+// camp; the point's marker sees the fog around it meanwhile), the town's placer for it, the level's objectives with the old
+// oak's zone, and the dialog shown when they are all met.
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
+using Assets.Scripts.Service.Objectives;
 using Assets.Scripts.UI.Helpers;
 using UnityEngine;
 
@@ -26,6 +27,14 @@ namespace Catizens.Host
             tuning.StartingCampFocusPos = focus.transform;
 
             tuning.ObjectiveDefinitions = Content.MeadowObjectives;
+            GameObject oak = new GameObject("OldOak");
+            oak.transform.position = new Vector3(-12f, 0f, -14f);
+            BoxCollider zone = oak.AddComponent<BoxCollider>();
+            zone.isTrigger = true;
+            zone.size = new Vector3(4f, 2f, 4f);
+            EnterZoneTrigger trigger = oak.AddComponent<EnterZoneTrigger>();
+            trigger.ZoneName = Content.OldOakZone;
+            trigger.RequiredFaction = FactionManager.FactionType.PLAYER;
             ObjectiveManager objectives = services.GetComponent<ObjectiveManager>();
             objectives.AllObjectivesCompletedDialogTitle = Content.L("Level complete!");
             objectives.AllObjectivesCompletedDialogDescription = Content.L("Every objective of this level is met. The next level is open in level select.");

@@ -88,6 +88,21 @@ namespace Catizens.Tests
         }
 
         [Fact]
+        public void J09_MeetingTheObjectivesCompletesTheLevelAndOpensTheNextOne()
+        {
+            StartCampaignMeadow();
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines("left 12 14", "left Pip(3)", "right -12 -14", "hours 1.5", "wait 5", "screen", "click ACCEPT");
+
+            Assert.Contains("Objectives/List/ObjectiveListItem(Clone)[2]/Label  [text] <s>Visit the old oak</s>", screen.ToString());
+            Assert.Contains("ConfirmDialog(Clone)/Title  [text] Level complete!", screen.ToString());
+            Assert.Equal(LevelSelectScene.Name, SceneManager.GetActiveScene().name);
+            Assert.True(Content.Level.IsComplete(GlobalGameData.Instance.CurrentSaveMetaData));
+            Assert.True(Content.SecondLevel.ArePrereqsMet(GlobalGameData.Instance.CurrentSaveMetaData));
+        }
+
+        [Fact]
         public void J10_TheStartingCampIsPlacedWhereThePlayerClicksAndTheFogFilled()
         {
             StartCampaignMeadow();
