@@ -11,5 +11,10 @@ namespace UnityEngine.Headless
         {
             unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name);
         }
+
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+        {
+            unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name, argument);
+        }
     }
 }
