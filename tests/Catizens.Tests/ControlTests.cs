@@ -28,11 +28,11 @@ namespace Catizens.Tests
         public void J20_SelectsCitizensAndSelectionGroups()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2", "left Leandra(1)", "left Shift+Tommath(2)", "key Ctrl+Alpha1");
+            Play.Lines("hours 0.2", "left Leandra(2)", "left Shift+Tommath(3)", "key Ctrl+Alpha1");
             Assert.Equal(2, Services.CharacterManager.GetNumCharactersSelected());
             Assert.Equal(2, Services.CharacterManager.GetGroupSize(1));
 
-            Play.Lines("left Leandra(1)");
+            Play.Lines("left Leandra(2)");
             Assert.Equal(new[] { "Leandra" }, Selected());
 
             string screen = Screen("key Alpha1", "screen");
@@ -47,7 +47,7 @@ namespace Catizens.Tests
             Game.Start(Level.SceneName);
             Assert.Contains("[text] Select a citizen first", Screen("hours 0.2", "right FoodBowl", "screen"));
 
-            Play.Lines("left Leandra(1)", "right FoodBowl", "wait 1");
+            Play.Lines("left Leandra(2)", "right FoodBowl", "wait 1");
             Interaction single = Cat("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
             Assert.Equal("Eat From Bowl", single.GetLocalizedName());
             Assert.Equal(Interaction.InteractionPriority.USER_DIRECTED, single.Priority);
@@ -76,7 +76,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             GameObject leandra = Cat("Leandra");
-            string screen = Screen("hours 0.2", "left Leandra(1)", "click " + kLookAround, "wait 1", "screen");
+            string screen = Screen("hours 0.2", "left Leandra(2)", "click " + kLookAround, "wait 1", "screen");
             Assert.Contains("[button (disabled)] Look Around", screen);
             Assert.True(CooldownTrackerComponent.GetCooldownRemainingTicks(leandra, "Tuning/Abilities/LookAround") > 0);
             Assert.Equal("Look Around", leandra.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction.GetLocalizedName());
@@ -106,7 +106,7 @@ namespace Catizens.Tests
                 "click " + kFireUp, "screen", "click Cancel"));
             Assert.Equal("Catford", Services.Town.PlayerAssignedName);
 
-            Assert.Contains("TownMessage(Clone)/Text  [text] Leandra is fired up!", Screen("left Leandra(1)", "click " + kFireUp, "wait 1", "screen"));
+            Assert.Contains("TownMessage(Clone)/Text  [text] Leandra is fired up!", Screen("left Leandra(2)", "click " + kFireUp, "wait 1", "screen"));
             Play.Lines("click TownMessage(Clone)/Dismiss");
             Assert.Equal(0, Services.Town.GetMessageCount());
         }
