@@ -1,4 +1,4 @@
-// Saves' assets: the game-over dialog's texts, the starting camp a new game of a level begins with (its catalog and the
+// Saves' assets: the starting camp a new game of a level begins with (its catalog and the
 // ability that places it, which TownManager hands to the build state while the level waits), and the meadow's objectives
 // (citizens in town, a visit to the old oak).
 using Assets.Scripts.Components;
@@ -26,10 +26,8 @@ namespace Catizens.Host
 
         static partial void RegisterSaves(TuningService tuning)
         {
-            tuning.GameOver = L("Game Over");
-            tuning.GameOverRestartButton = L("Restart Level");
-            tuning.GameOverReturnToMainMenu = L("Main Menu");
-            tuning.PlaceInstruction = L("Place the {0.String}");
+            // The build state's placing texts (Building's build panel sets the same), which the camp's placement shows first.
+            tuning.PlaceInstruction = L("Place {0.String}");
             tuning.BuildInstructionObjectPlacer = L("Left-click to place, right-click to turn");
 
             StartingCamp = Add("Tuning/Catalog/StartingCamp", Catalog("Starting Camp", PersistableParentType.BUILDINGS, MakeStartingCamp()));

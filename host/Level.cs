@@ -24,19 +24,19 @@ namespace Catizens.Host
         // Scene objects carry the static (negative) ids the editor gave them; -1 is the terrain's.
         private static long sNextStaticId;
 
-        // Frames until the game hours have passed; the player stops waiting when game time stands still for ten seconds (paused).
         public static void RunGameHours(float hours)
         {
             long end = Services.DateTime.GameTicksElapsed + (long)(hours * 3600000);
+            // Game time stands still while the game is paused (the pause key, a dialog that pauses): a wait of ten seconds ends there.
             for (int still = 0; Services.DateTime.GameTicksElapsed < end && !Player.QuitRequested; )
             {
                 long before = Services.DateTime.GameTicksElapsed;
                 Player.Frame(Game.FrameTime);
                 still = Services.DateTime.GameTicksElapsed == before ? still + 1 : 0;
-                if (still > 10 / Game.FrameTime)
+                if (still >= 300)
                 {
                     Play.Output.WriteLine("hours: the game is paused");
-                    return;
+                    break;
                 }
             }
         }
