@@ -26,7 +26,7 @@ namespace Catizens.Tests
         public void J49_ATipShowsOnceIsRememberedAndShowsAgainAfterResetTips()
         {
             // Selecting a second citizen with Ctrl triggers the groups tip.
-            string[] selectTwo = { "hours 1", "left Leandra(1)", "left Ctrl+Tommath(2)", "wait 1", "screen" };
+            string[] selectTwo = { "hours 1", "left Leandra(2)", "left Ctrl+Tommath(3)", "wait 1", "screen" };
             Game.Start(Level.SceneName);
             Play.Lines(selectTwo);
             Play.Lines("click Next", "screen", "click Close");
@@ -73,20 +73,20 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Play.Lines("hours 0.2", "key BackQuote", "type cheats on", "key BackQuote");
-            GameObject leandra = Citizen("Leandra(1)");
+            GameObject leandra = Citizen("Leandra(2)");
 
-            Play.Lines("right Ctrl+Leandra(1)");
+            Play.Lines("right Ctrl+Leandra(2)");
             Play.Lines("click " + MenuItem("Add Buff"));
             Assert.True(leandra.GetComponent<BuffComponent>().HasBuff(Content.CheeredUp));
 
-            Play.Lines("left Tommath(2)", "right Ctrl+-20 20");
+            Play.Lines("left Tommath(3)", "right Ctrl+-20 20");
             Play.Lines("click " + MenuItem("Spawn Character"), "click ItemDialogRow(Clone)", "click ACCEPT");
             Assert.Equal(3, Services.CharacterManager.GetAllCharacters().Count());
 
             // Tommath naps in place by now, so nothing walks him back.
             Play.Lines("hours 2", "right Ctrl+20 20");
             Play.Lines("click " + MenuItem("Teleport Here"));
-            Assert.Equal(20f, Citizen("Tommath(2)").transform.position.x, 0);
+            Assert.Equal(20f, Citizen("Tommath(3)").transform.position.x, 0);
         }
 
         [Fact]
