@@ -93,7 +93,9 @@ namespace Catizens.Tests
             StartCampaignMeadow();
             StringWriter screen = new StringWriter();
             Play.Output = screen;
-            Play.Lines("left 12 14", "left Pip(3)", "right -12 -14", "hours 1.5", "wait 5", "screen", "click ACCEPT");
+            Play.Lines("left 12 14");
+            string pip = Services.CharacterManager.GetAllCharacters().First(c => c.name.StartsWith("Pip")).name;
+            Play.Lines("left " + pip, "right -12 -14", "hours 1.5", "wait 5", "screen", "click ACCEPT");
 
             Assert.Contains("Objectives/List/ObjectiveListItem(Clone)[2]/Label  [text] <s>Visit the old oak</s>", screen.ToString());
             Assert.Contains("ConfirmDialog(Clone)/Title  [text] Level complete!", screen.ToString());
