@@ -42,7 +42,7 @@ namespace Catizens.Tests
             Game.Start(Level.SceneName);
             Stored stored = Stored.Watch(Content.Stone);
             DurabilityComponent rock = Placed(Content.Rock).Single().GetComponent<DurabilityComponent>();
-            Play.Lines("hours 0.2", "left Leandra(1)", "right Rock");
+            Play.Lines("hours 0.2", "left " + Citizen("Leandra").name, "right Rock");
             Until(() => stored.Added(Content.Stone) > 0, 8f);
 
             Assert.True(rock.Durability < 4f);
@@ -54,7 +54,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Stored stored = Stored.Watch(Content.Wood);
-            Play.Lines("hours 0.2", "left Leandra(1)", "right Tree");
+            Play.Lines("hours 0.2", "left " + Citizen("Leandra").name, "right Tree");
             Until(() => stored.Added(Content.Wood) == 3 && !Placed(Content.Wood).Any(), 10f);
 
             Assert.Empty(Placed(Content.Tree));
@@ -81,7 +81,7 @@ namespace Catizens.Tests
             Assert.Contains("/Count  [text] 100", Row(screen, "InventoryPanel", "Gold"));
 
             // The potion's action: the selected citizen takes it out of storage and drinks it.
-            screen = Screen("click SelectItemDialog(Clone)/ACCEPT", "left Leandra(1)", "screen");
+            screen = Screen("click SelectItemDialog(Clone)/ACCEPT", "left " + Citizen("Leandra").name, "screen");
             string potion = Row(screen, "StoragePanel", "Witch Potion");
             Play.Lines("click " + potion.Split('\n')[0].Trim().Split("  ")[0].Replace("/Icon", "/Use").Replace("/Name", "/Use"), "click InteractionMenu(Clone)/Item0");
             Until(() => Citizen("Leandra").GetComponent<BuffComponent>().Buffs.Any(b => b.Definition.name == "Queasy"), 4f);
@@ -98,7 +98,7 @@ namespace Catizens.Tests
             Assert.False(merchant.HasActiveParticipants());
 
             Until(() => merchant.HasActiveParticipants(), 2f);
-            string screen = Screen("left Leandra(1)", "left MarketStall", "click ObjectDetails/Abilities/AbilityButton(Clone)", "screen");
+            string screen = Screen("left " + Citizen("Leandra").name, "left MarketStall", "click ObjectDetails/Abilities/AbilityButton(Clone)", "screen");
             Assert.Contains("[button (disabled)] Buy 20 Stone", screen);
             Play.Lines("click " + PathOf(screen, "] Buy 5 Berries"), "click Buy/ACCEPT");
             Assert.Equal(90, Services.InventoryManager.GetCount(Content.Gold));
@@ -156,7 +156,7 @@ namespace Catizens.Tests
             Stored stored = Stored.Watch(Content.Carrots);
             FarmComponent farm = Placed(Content.FarmPlot).Single().GetComponent<FarmComponent>();
             HashSet<GrowthPhaseType> phases = new HashSet<GrowthPhaseType>();
-            Play.Lines("hours 0.2", "left Leandra(1)", "right Bed1", "hours 1.5", "right Bed2");
+            Play.Lines("hours 0.2", "left " + Citizen("Leandra").name, "right Bed1", "hours 1.5", "right Bed2");
             Until(() => phases.Add(farm.GetCurrentGrowthPhaseType()) && farm.GetCurrentGrowthPhaseType() == GrowthPhaseType.HARVESTABLE, 12f);
             Assert.Contains(GrowthPhaseType.GROWING, phases);
             Assert.Contains(GrowthPhaseType.HARVESTABLE, phases);
@@ -173,7 +173,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Stored stored = Stored.Watch(Content.Fish);
-            Play.Lines("hours 0.2", "left Leandra(1)");
+            Play.Lines("hours 0.2", "left " + Citizen("Leandra").name);
             for (int cast = 0; cast < 3 && stored.Added(Content.Fish) == 0; cast++)
             {
                 Play.Lines("right FishingSpot");
