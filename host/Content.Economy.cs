@@ -115,8 +115,8 @@ namespace Catizens.Host
             {
                 stats.InitialStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.MOOD, BaseValue = 0 } };
                 MoodTrackerComponent mood = CatInstance.CanonicalInstance.GetComponent<MoodTrackerComponent>();
-                mood.PackingBagsBuff = Add("Tuning/Buffs/PackingBags", Buff("Packing Bags"));
-                mood.ThinkingOfPackingBagsBuff = Add("Tuning/Buffs/ThinkingOfPackingBags", Buff("Thinking Of Packing Bags"));
+                mood.PackingBagsBuff = Add("Tuning/Buffs/Economy/PackingBags", Buff("Packing Bags"));
+                mood.ThinkingOfPackingBagsBuff = Add("Tuning/Buffs/Economy/ThinkingOfPackingBags", Buff("Thinking Of Packing Bags"));
             }
 
             // A citizen remembers the work the player gave it (to go on with it) and its last piece of work (to finish its neighbours).
