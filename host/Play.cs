@@ -155,20 +155,17 @@ namespace Catizens.Host
             Frames(1);
         }
 
-        // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there.
+        // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there;
+        // with a second point (X Z X2 Z2) the button is held while the mouse drags to it (a road laid out), and released there.
         private static void World(string arg, int button)
         {
             string[] xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Vector3 point;
-            if (xz.Length == 2 && float.TryParse(xz[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-                && float.TryParse(xz[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float z))
+            Vector3? dragTo = null;
+            if ((xz.Length == 2 || xz.Length == 4) && Array.TrueForAll(xz, n => float.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
             {
-                point = new Vector3(x, 0f, z);
-                Terrain terrain = Terrain.activeTerrain;
-                if (terrain != null)
-                {
-                    point.y = terrain.SampleHeight(point) + terrain.transform.position.y;
-                }
+                point = Ground(Number(xz[0]), Number(xz[1]));
+                dragTo = xz.Length == 4 ? Ground(Number(xz[2]), Number(xz[3])) : (Vector3?)null;
             }
             else
             {
@@ -194,8 +191,24 @@ namespace Catizens.Host
             Frames(1);
             Devices.PressButton(button);
             Frames(1);
+            if (dragTo != null)
+            {
+                Devices.MousePosition = camera.WorldToScreenPoint(dragTo.Value);
+                Frames(1);
+            }
             Devices.ReleaseButton(button);
             Frames(1);
+        }
+
+        private static Vector3 Ground(float x, float z)
+        {
+            Vector3 point = new Vector3(x, 0f, z);
+            Terrain terrain = Terrain.activeTerrain;
+            if (terrain != null)
+            {
+                point.y = terrain.SampleHeight(point) + terrain.transform.position.y;
+            }
+            return point;
         }
 
         // The active root canvases, each with its objects' paths.
@@ -338,7 +351,9 @@ namespace Catizens.Host
             }
             foreach (CatalogReferenceComponent placed in UnityEngine.Object.FindObjectsOfType<CatalogReferenceComponent>())
             {
-                if (placed.GetComponent<CharacterInstanceComponent>() == null && placed.GetComponent<CharacterDescriptionComponent>() == null && placed.CatalogInfo != null)
+                // (not the see-through copy that follows the mouse while the player places an object)
+                if (placed.GetComponent<CharacterInstanceComponent>() == null && placed.GetComponent<CharacterDescriptionComponent>() == null && placed.CatalogInfo != null
+                    && placed.GetComponent<Assets.Scripts.Service.Persistence.NotPersistedComponent>() == null)
                 {
                     ObjectIdComponent id = placed.GetComponent<ObjectIdComponent>();
                     Output.WriteLine($"{placed.CatalogInfo.name} #{(id != null ? id.Id : 0)} at {Where(placed.gameObject)}");
