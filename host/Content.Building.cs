@@ -5,8 +5,10 @@ using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
+using Assets.Scripts.Components.Abilities.Definitions;
 using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.Headlines;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Inventory;
 using Assets.Scripts.Components.Motives;
@@ -16,9 +18,13 @@ using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
+using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.StateMachine;
+using Assets.Scripts.UI.Widgets.Dialog;
+using Assets.Scripts.UI.Widgets.Headlines;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.Localization;
 using static Assets.Scripts.Components.SlotComponent;
 
 namespace Catizens.Host
@@ -77,8 +83,66 @@ namespace Catizens.Host
                 m.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
                 m.IntensityCurve = AnimationCurve.Constant(0f, 1f, 0f);
             }));
-            StoneHouse = Add("Tuning/Catalog/StoneHouse", Catalog("Stone House", PersistableParentType.BUILDINGS, MakeHouse("StoneHouse", health, build, repair, scratch)));
-            House = Add("Tuning/Catalog/House", Catalog("House", PersistableParentType.BUILDINGS, MakeHouse("House", health, build, repair, scratch)));
+
+            // What a placed house offers: demolish it, paint its roof, add a porch, choose who lives in it; a wooden one can
+            // be rebuilt in stone.
+            DestroySelfAbility demolish = Add("Tuning/Abilities/Demolish", Named(Unity.Asset<DestroySelfAbility>("Demolish"), a =>
+            {
+                a.Name = L("Demolish");
+                a.Description = L("Pull the building down");
+                a.Icon = Art("demolish");
+                a.ConfirmDialog = new ConfirmDialog.Tuning
+                {
+                    Title = L("Demolish this building?"),
+                    Description = L("The work done on it is lost."),
+                    AcceptText = L("Demolish"),
+                    CancelText = new LocalizedString(),
+                };
+            }));
+            ColorSetTuning roofColors = Add("Tuning/Colors/Roof", Named(Unity.Asset<ColorSetTuning>("RoofColors"), c => c.ValidColors = new[]
+            {
+                new ColorSetTuning.ColorData { ColorName = "Red", Color = Color.red, DisplayName = L("Red") },
+                new ColorSetTuning.ColorData { ColorName = "Blue", Color = Color.blue, DisplayName = L("Blue") },
+            }));
+            SetPaintColorAbility paint = Add("Tuning/Abilities/PaintRoof", Named(Unity.Asset<SetPaintColorAbility>("PaintRoof"), a =>
+            {
+                a.Name = L("Paint the roof");
+                a.Description = L("Choose the roof's colour");
+                a.Icon = Art("paint");
+                a.PartType = PaintableComponent.PaintPartType.Roof;
+                a.ColorUISprite = Art("colour");
+                a.DialogTuning = new SelectItemDialog.Tuning { Title = L("Roof colour"), ItemColumnName = L("Colour"), CountColumnName = new LocalizedString(), AcceptText = L("Paint") };
+            }));
+            UpgradeBuildingAbility porch = Add("Tuning/Abilities/AddPorch", Named(Unity.Asset<UpgradeBuildingAbility>("AddPorch"), a =>
+            {
+                a.Name = L("Add a porch");
+                a.Description = L("Villagers build a porch onto the house");
+                a.Icon = Art("porch");
+                a.SaveKey = "Porch";
+                a.UpgradeMinutes = 60;
+                a.StamIncrease = 5;
+                a.Cost = Gold(5);
+                a.ConstructionRoutingSlots = new[] { SlotName.ROUTING_SLOT_0, SlotName.ROUTING_SLOT_1 };
+            }));
+            SelectOwnersAbility residents = Add("Tuning/Abilities/ChooseResidents", Named(Unity.Asset<SelectOwnersAbility>("ChooseResidents"), a =>
+            {
+                a.Name = L("Choose residents");
+                a.Description = L("Choose who lives here");
+                a.Icon = Art("residents");
+                a.DialogTitle = L("Choose up to {0.Number} residents");
+            }));
+            StoneHouse = Add("Tuning/Catalog/StoneHouse", Catalog("Stone House", PersistableParentType.BUILDINGS,
+                MakeHouse("StoneHouse", health, roofColors, porch, new InteractionAssetDefinition[] { build, repair, scratch }, demolish, paint, residents)));
+            ReplaceBuildingAbility rebuild = Add("Tuning/Abilities/RebuildInStone", Named(Unity.Asset<ReplaceBuildingAbility>("RebuildInStone"), a =>
+            {
+                a.Name = L("Rebuild in stone");
+                a.Description = L("Replace the house with a stone one");
+                a.Icon = Art("stone");
+                a.Replacement = StoneHouse;
+                a.Cost = Gold(10);
+            }));
+            House = Add("Tuning/Catalog/House", Catalog("House", PersistableParentType.BUILDINGS,
+                MakeHouse("House", health, roofColors, porch, new InteractionAssetDefinition[] { build, repair, scratch }, demolish, paint, porch, residents, rebuild)));
 
             // What the town's villagers can build.
             Villager.AddedTownAbilities = Append(Villager.AddedTownAbilities,
@@ -101,7 +165,7 @@ namespace Catizens.Host
         {
             T def = Interaction<T>(name);
             def.AllowAutonomousSetting = AutonomousAllowance.Always;
-            def.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.DO_WORK, AdvertisedValue = 30f, GrantedValue = 10f } };
+            def.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.DO_WORK, AdvertisedValue = 40f, GrantedValue = 10f } };
             return def;
         }
 
@@ -125,10 +189,12 @@ namespace Catizens.Host
 
         // A house: a building site the villagers build up (walls, then roof), with a bed inside, room for two residents, a
         // roof that can be painted, a porch it can be upgraded with, and health that scratching takes and repairs give back.
-        private static GameObject MakeHouse(string name, MotiveDefinition health, params InteractionAssetDefinition[] interactions)
+        private static GameObject MakeHouse(string name, MotiveDefinition health, ColorSetTuning roofColors, UpgradeBuildingAbility porch,
+            InteractionAssetDefinition[] interactions, params AbilityAssetDefinition[] abilities)
         {
             GameObject go = Unity.Prefab(name, typeof(PlaceableObjectComponent), typeof(BuildingComponent), typeof(SlotComponent), typeof(InteractionProviderComponent),
-                typeof(StatisticComponent), typeof(MotiveComponent), typeof(OwnableObjectComponent), typeof(BoxCollider));
+                typeof(StatisticComponent), typeof(MotiveComponent), typeof(OwnableObjectComponent), typeof(BoxCollider), typeof(AbilitiesComponent),
+                typeof(UpgradeableComponent), typeof(PaintableComponent));
             go.layer = Utils.Layers.Building;
             Box(go, new Vector3(4f, 3f, 4f));
             go.GetComponent<PlaceableObjectComponent>().PlacementBlockers = new[] { new PlaceableObjectComponent.PlacementBox { Center = new Vector3(0f, 1.5f, 0f), Size = new Vector3(4f, 3f, 4f) } };
@@ -145,6 +211,8 @@ namespace Catizens.Host
             OwnableObjectComponent ownable = go.GetComponent<OwnableObjectComponent>();
             ownable.Ownership = OwnableObjectComponent.OwnershipType.House;
             ownable.MaxOwners = 2;
+            go.AddComponent<HeadlineManagerComponent>().HeadlinePrefab = Headline();
+            go.GetComponent<HeadlineManagerComponent>().HealthDisplayHeight = 4f;
 
             // Inside, people walk; nothing else is built there.
             GameObject floor = go.Child("Floor", typeof(NavMeshModifierVolume), typeof(NavMeshSourceTag));
@@ -153,11 +221,36 @@ namespace Catizens.Host
             floor.GetComponent<NavMeshModifierVolume>().area = Utils.NavMeshAreas.Indoor;
 
             BuildingComponent building = go.GetComponent<BuildingComponent>();
-            building.MinutesToComplete = 120;
+            building.MinutesToComplete = 60;
             building.PopularityContribution = 10;
             building.ConstructionRoutingSlots = new[] { SlotName.ROUTING_SLOT_0, SlotName.ROUTING_SLOT_1 };
             building.MainEntranceSlot = SlotName.ROUTING_SLOT_0;
             building.BuildOrder = new System.Collections.Generic.List<GameObject> { go.Child("Walls", typeof(MeshRenderer)), go.Child("Roof", typeof(MeshRenderer)) };
+            GameObject porchModel = go.Child("Porch", typeof(MeshRenderer));
+            porchModel.SetActive(false);
+            building.Renovations = new[]
+            {
+                new BuildingComponent.Renovation
+                {
+                    Name = porch.SaveKey,
+                    MinutesToComplete = porch.UpgradeMinutes,
+                    ConstructionChanges = new[] { new GameObjectReplacement { Replacement = porchModel } },
+                    FurnitureChanges = new CatalogReplacement[0],
+                },
+            };
+            go.GetComponent<AbilitiesComponent>().Abilities = abilities;
+            go.GetComponent<UpgradeableComponent>().UpgradeAbilities = new UpgradeObjectAbility[] { porch };
+            go.GetComponent<PaintableComponent>().Paintables = new[]
+            {
+                new PaintableComponent.PaintablePart
+                {
+                    PartType = PaintableComponent.PaintPartType.Roof,
+                    AffectedRenderers = new[] { building.BuildOrder[1].GetComponent<MeshRenderer>() },
+                    ColorPropertyName = "_BaseColor",
+                    PossibleColors = roofColors,
+                    DefaultColorRefName = "Red",
+                },
+            };
             building.InstalledFurniture = new System.Collections.Generic.List<BuildingComponent.FurnitureLocationData>
             {
                 new BuildingComponent.FurnitureLocationData { CatalogInfo = Bed, Position = new Vector3(-1f, 0f, 1f), Rotation = Vector3.zero },
@@ -247,6 +340,26 @@ namespace Catizens.Host
             go.GetComponent<NavMeshLink>().startPoint = new Vector3(0f, 0f, groundZ);
             go.GetComponent<NavMeshLink>().endPoint = new Vector3(0f, 0f, groundZ);
             go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = slot, Position = new Vector3(1.5f, 0f, groundZ), Rotation = new Vector3(0f, 270f, 0f) } };
+            return go;
+        }
+
+        // What shows over a building when it is selected or in build mode: its outline and its health bar (which a building
+        // site fills as it is built).
+        private static GameObject Headline()
+        {
+            GameObject go = Unity.Prefab("BuildingHeadline", typeof(SelectionDisplayComponent));
+            SelectionDisplayComponent selection = go.GetComponent<SelectionDisplayComponent>();
+            selection.RootTransform = go.Child("Root").transform;
+            GameObject outline = Unity.Prefab("SelectionOutline", typeof(SpriteRenderer), typeof(SelectionSpriteRenderer));
+            outline.GetComponent<SelectionSpriteRenderer>().SelectionSprite = outline.GetComponent<SpriteRenderer>();
+            selection.SelectionPrefab = outline.GetComponent<SelectionSpriteRenderer>();
+            GameObject bar = Unity.Prefab("HealthBar", typeof(RectTransform), typeof(HealthDisplayWidget));
+            HealthDisplayWidget health = bar.GetComponent<HealthDisplayWidget>();
+            health.Background = Ui.Image(bar, "Background");
+            health.Foreground = Ui.Image(health.Background.gameObject, "Foreground");
+            health.Foreground.sprite = Art("health");
+            health.Foreground.type = UnityEngine.UI.Image.Type.Filled;
+            selection.HealthDisplayPrefab = health;
             return go;
         }
 

@@ -310,7 +310,9 @@ namespace Catizens.Host
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
             {
-                return ("[image] " + image.sprite.name).TrimEnd();
+                // A filled image is a bar (health, progress): how full it is.
+                string fill = image.type == UnityEngine.UI.Image.Type.Filled ? " " + Mathf.RoundToInt(image.fillAmount * 100f) + "%" : "";
+                return ("[image] " + image.sprite.name + fill).TrimEnd();
             }
             return null;
         }

@@ -1,10 +1,10 @@
 // Building's widgets on the level's UI canvas: the Build tab opens build mode (InBuildState), and the build panel gets the
-// button that builds the chosen row, its category tabs and its close button.
+// button that builds the chosen row and its close button.
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Dialog;
-using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Headless;
 using UnityEngine.UI;
 
 namespace Catizens.Host
@@ -17,12 +17,6 @@ namespace Catizens.Host
             UnityEventTools.AddPersistentListener(Clickable(build.BuildButtonTabGroup.Tabs[1].gameObject, "Build").onClick, build.ToggleBuildStateFromButton);
 
             BuildPanel panel = build.BuildPanelPrefab;
-            for (int i = 0; i < panel.Tabs.Tabs.Length; i++)
-            {
-                Button tab = Clickable(panel.Tabs.Tabs[i].gameObject, panel.Tabs.Tabs[i].name);
-                UnityEventTools.AddIntPersistentListener(tab.onClick, panel.Tabs.OpenTab, i);
-                UnityEventTools.AddIntPersistentListener(tab.onClick, panel.OnTabChanged, i);
-            }
             panel.BuildButton = Button(panel.gameObject, "BuildButton");
             Caption(panel.BuildButton, "Build");
             Button close = Button(panel.gameObject, "Close");

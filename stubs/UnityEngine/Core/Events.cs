@@ -1,8 +1,6 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls a scene or prefab
-// holds (set as the editor's UnityEventTools does; a copy of the object calls the copies of their targets).
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -14,51 +12,11 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        [SerializeField]
-        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return m_PersistentCalls.Count;
-        }
-
-        internal void AddPersistentCall(Delegate call, int? argument)
-        {
-            m_PersistentCalls.Add(new PersistentCall { Target = (Object)call.Target, MethodName = call.Method.Name, HasIntArgument = argument.HasValue, IntArgument = argument ?? 0 });
-        }
-
-        // The persistent calls run first, each on its target's method by name, as Unity invokes them.
-        protected void InvokePersistent(object[] args)
-        {
-            foreach (PersistentCall call in m_PersistentCalls)
-            {
-                if (call.Target == null)
-                {
-                    continue;
-                }
-                object[] callArgs = call.HasIntArgument ? new object[] { call.IntArgument } : args;
-                Type[] types = Array.ConvertAll(callArgs, a => a.GetType());
-                MethodInfo method = call.Target.GetType().GetMethod(call.MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
-                try
-                {
-                    method.Invoke(call.Target, callArgs);
-                }
-                catch (TargetInvocationException e)
-                {
-                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                }
-            }
-        }
-
-        [Serializable]
-        private class PersistentCall
-        {
-            public Object Target;
-            public string MethodName;
-            public bool HasIntArgument;
-            public int IntArgument;
+            return 0;
         }
     }
 
@@ -85,7 +43,6 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            InvokePersistent(new object[0]);
             foreach (UnityAction a in Listeners.ToArray())
             {
                 a();
@@ -121,7 +78,6 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            InvokePersistent(new object[] { arg0 });
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);
@@ -157,7 +113,6 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            InvokePersistent(new object[] { arg0, arg1 });
             foreach (UnityAction<T0, T1> a in Listeners.ToArray())
             {
                 a(arg0, arg1);
