@@ -121,7 +121,7 @@ namespace Catizens.Host
                 a.SaveKey = "Porch";
                 a.UpgradeMinutes = 60;
                 a.StamIncrease = 5;
-                a.Cost = Gold(5);
+                a.Cost = Cost(InventoryItemType.WOOD, 5);
                 a.ConstructionRoutingSlots = new[] { SlotName.ROUTING_SLOT_0, SlotName.ROUTING_SLOT_1 };
             }));
             SelectOwnersAbility residents = Add("Tuning/Abilities/ChooseResidents", Named(Unity.Asset<SelectOwnersAbility>("ChooseResidents"), a =>
@@ -139,17 +139,17 @@ namespace Catizens.Host
                 a.Description = L("Replace the house with a stone one");
                 a.Icon = Art("stone");
                 a.Replacement = StoneHouse;
-                a.Cost = Gold(10);
+                a.Cost = Cost(InventoryItemType.STONE, 5);
             }));
             House = Add("Tuning/Catalog/House", Catalog("House", PersistableParentType.BUILDINGS,
                 MakeHouse("House", health, roofColors, porch, new InteractionAssetDefinition[] { build, repair, scratch }, demolish, paint, porch, residents, rebuild)));
 
             // What the town's villagers can build.
             Villager.AddedTownAbilities = Append(Villager.AddedTownAbilities,
-                Add("Tuning/Abilities/PlaceHouse", Place(House, "Build a house", InBuildState.BuildCategory.Building, ObjectPlacer.PlacerType.Building, 20)),
-                Add("Tuning/Abilities/PlaceRoad", Place(DirtRoad, "Lay a dirt road", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Road, 2)),
-                Add("Tuning/Abilities/PlaceBridge", Place(Bridge, "Build a bridge", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Bridge, 10)),
-                Add("Tuning/Abilities/PlaceFlowerPot", Place(FlowerPot, "Place a flower pot", InBuildState.BuildCategory.Decoration, ObjectPlacer.PlacerType.Small_Decoration, 5)));
+                Add("Tuning/Abilities/PlaceHouse", Place(House, "Build a house", InBuildState.BuildCategory.Building, ObjectPlacer.PlacerType.Building, Cost(InventoryItemType.WOOD, 12))),
+                Add("Tuning/Abilities/PlaceRoad", Place(DirtRoad, "Lay a dirt road", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Road, Cost(InventoryItemType.STONE, 2))),
+                Add("Tuning/Abilities/PlaceBridge", Place(Bridge, "Build a bridge", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Bridge, Cost(InventoryItemType.WOOD, 6))),
+                Add("Tuning/Abilities/PlaceFlowerPot", Place(FlowerPot, "Place a flower pot", InBuildState.BuildCategory.Decoration, ObjectPlacer.PlacerType.Small_Decoration, Cost(InventoryItemType.GOLD, 5))));
         }
 
         internal static T[] Append<T>(T[] array, params T[] items)
@@ -169,7 +169,7 @@ namespace Catizens.Host
             return def;
         }
 
-        private static UserlessPlaceObjectAbility Place(CatalogInfo catalog, string description, InBuildState.BuildCategory category, ObjectPlacer.PlacerType placer, int gold)
+        private static UserlessPlaceObjectAbility Place(CatalogInfo catalog, string description, InBuildState.BuildCategory category, ObjectPlacer.PlacerType placer, AbilityCostTuning cost)
         {
             return Named(Unity.Asset<UserlessPlaceObjectAbility>("Place " + catalog.name), a =>
             {
@@ -178,13 +178,13 @@ namespace Catizens.Host
                 a.PlacedItemCatalog = catalog;
                 a.Category = category;
                 a.PlacerToCreate = placer;
-                a.Cost = Gold(gold);
+                a.Cost = cost;
             });
         }
 
-        private static AbilityCostTuning Gold(int gold)
+        private static AbilityCostTuning Cost(InventoryItemType item, int count)
         {
-            return new AbilityCostTuning { ItemCosts = new[] { new ItemCountPair { ItemType = InventoryItemType.GOLD, Count = gold } } };
+            return new AbilityCostTuning { ItemCosts = new[] { new ItemCountPair { ItemType = item, Count = count } } };
         }
 
         // A house: a building site the villagers build up (walls, then roof), with a bed inside, room for two residents, a
