@@ -37,6 +37,7 @@ namespace Catizens.Host
         public static CatalogInfo FlowerPot { get; private set; }
         public static CatalogInfo DirtRoad { get; private set; }
         public static CatalogInfo Bridge { get; private set; }
+        public static MoveOrSellTargetAbility MoveOrSellDecoration { get; private set; }
 
         static partial void RegisterBuilding(TuningService tuning)
         {
@@ -47,6 +48,7 @@ namespace Catizens.Host
             tuning.BuildInstructionRoad = L("Left-click and drag to lay the road");
             tuning.ProfReq = L("Needs {0.String}");
             tuning.ProfLevelReq = L("Needs {0.String} level {1.Number}");
+
 
             // Work: the villagers' wish to get things done, which building sites and repairs answer.
             DoWorkMotiveDefinition work = Add("Tuning/Motives/DoWork", Named(Unity.Asset<DoWorkMotiveDefinition>("DoWork"), m =>
@@ -62,7 +64,7 @@ namespace Catizens.Host
 
             ConstructBuilding build = Add("Tuning/Interactions/ConstructBuilding", Work<ConstructBuilding>("Build"));
             RepairObject repair = Add("Tuning/Interactions/RepairObject", Work<RepairObject>("Repair"));
-            ScratchObject scratch = Add("Tuning/Interactions/ScratchBuilding", Interaction<ScratchObject>("Scratch"));
+            ScratchObject scratch = Add("Tuning/Interactions/ScratchBuilding", Interaction<ScratchObject>("Scratch Walls"));
             scratch.AllowAutonomousSetting = AutonomousAllowance.Never;
             LoopingMotiveRestore sleep = Add("Tuning/Interactions/SleepInBed", Restore("Sleep In Bed", Motive.ENERGY, 50f, LoopingAnimState.SleepOnGround));
 
@@ -144,6 +146,19 @@ namespace Catizens.Host
             House = Add("Tuning/Catalog/House", Catalog("House", PersistableParentType.BUILDINGS,
                 MakeHouse("House", health, roofColors, porch, new InteractionAssetDefinition[] { build, repair, scratch }, demolish, paint, porch, residents, rebuild)));
 
+            // The build panel's tool that picks up a decoration to move it (click) or sell it (right-click).
+            MoveOrSellDecoration = Add("Tuning/Abilities/MoveOrSellDecoration", Named(Unity.Asset<MoveOrSellTargetAbility>("MoveOrSellDecoration"), a =>
+            {
+                a.Name = L("Move or sell a decoration");
+                a.Description = L("Click a decoration to move it, right-click it to sell it");
+                a.Icon = Art("move");
+                a.InstructionTitle = L("Move or sell");
+                a.InstructionDesc = L("Click a decoration to move it, right-click it to sell it");
+                a.SellConfirmTitle = L("Sell {0.Name}?");
+                a.SellConfirmDescription = L("Sell {0.Name} for {1.Number} gold?");
+                a.GoldPerDeco = 2;
+            }));
+
             // What the town's villagers can build.
             Villager.AddedTownAbilities = Append(Villager.AddedTownAbilities,
                 Add("Tuning/Abilities/PlaceHouse", Place(House, "Build a house", InBuildState.BuildCategory.Building, ObjectPlacer.PlacerType.Building, Cost(InventoryItemType.WOOD, 12))),
@@ -194,7 +209,7 @@ namespace Catizens.Host
         {
             GameObject go = Unity.Prefab(name, typeof(PlaceableObjectComponent), typeof(BuildingComponent), typeof(SlotComponent), typeof(InteractionProviderComponent),
                 typeof(StatisticComponent), typeof(MotiveComponent), typeof(OwnableObjectComponent), typeof(BoxCollider), typeof(AbilitiesComponent),
-                typeof(UpgradeableComponent), typeof(PaintableComponent));
+                typeof(UpgradeableComponent), typeof(PaintableComponent), typeof(LootComponent));
             go.layer = Utils.Layers.Building;
             Box(go, new Vector3(4f, 3f, 4f));
             go.GetComponent<PlaceableObjectComponent>().PlacementBlockers = new[] { new PlaceableObjectComponent.PlacementBox { Center = new Vector3(0f, 1.5f, 0f), Size = new Vector3(4f, 3f, 4f) } };
@@ -239,6 +254,8 @@ namespace Catizens.Host
                 },
             };
             go.GetComponent<AbilitiesComponent>().Abilities = abilities;
+            // Pulled down, a house leaves some of its wood behind.
+            go.GetComponent<LootComponent>().LootTable.LootSets.Add(new LootDropsSet { LootEntries = { new LootDropEntry { DroppedCatalog = Wood, MinCount = 4, MaxCount = 4 } } });
             go.GetComponent<UpgradeableComponent>().UpgradeAbilities = new UpgradeObjectAbility[] { porch };
             go.GetComponent<PaintableComponent>().Paintables = new[]
             {

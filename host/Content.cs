@@ -168,8 +168,8 @@ namespace Catizens.Host
             RegisterSaves(tuning);
             RegisterLife(tuning);
             RegisterControl(tuning);
-            RegisterBuilding(tuning);
             RegisterEconomy(tuning);
+            RegisterBuilding(tuning);
             RegisterPeople(tuning);
             RegisterThreats(tuning);
             RegisterHelp(tuning);

@@ -1,5 +1,5 @@
 // Building's widgets on the level's UI canvas: the Build tab opens build mode (InBuildState), and the build panel gets the
-// button that builds the chosen row and its close button.
+// button that builds the chosen row, the one that moves or sells a decoration, and its close button.
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Dialog;
@@ -19,6 +19,10 @@ namespace Catizens.Host
             BuildPanel panel = build.BuildPanelPrefab;
             panel.BuildButton = Button(panel.gameObject, "BuildButton");
             Caption(panel.BuildButton, "Build");
+            panel.MoveOrSellItemAbility = Content.MoveOrSellDecoration;
+            Button move = Button(panel.gameObject, "MoveDecoration");
+            Caption(move, "Move or sell");
+            UnityEventTools.AddPersistentListener(move.onClick, panel.OnMoveDecoButtonClicked);
             Button close = Button(panel.gameObject, "Close");
             Caption(close, "Close");
             UnityEventTools.AddPersistentListener(close.onClick, panel.OnCloseButtonClicked);
