@@ -1,7 +1,8 @@
-// Building's widgets on the level's UI canvas: the Build tab opens build mode (InBuildState), and the build panel gets the
-// button that builds the chosen row, the one that moves or sells a decoration, and its close button.
+// Building's widgets on the level's UI canvas: the town's population and housing, the Build tab that opens build mode
+// (InBuildState), and the build panel's buttons: build the chosen row, move or sell a decoration, close.
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets;
+using Assets.Scripts.UI.Widgets.Citizens;
 using Assets.Scripts.UI.Widgets.Dialog;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -15,6 +16,11 @@ namespace Catizens.Host
         {
             InBuildState build = root.GetComponentInChildren<InBuildState>(true);
             UnityEventTools.AddPersistentListener(Clickable(build.BuildButtonTabGroup.Tabs[1].gameObject, "Build").onClick, build.ToggleBuildStateFromButton);
+
+            // How many citizens the town has and houses.
+            PopulationDisplay population = Node(root, "Population", typeof(PopulationDisplay)).GetComponent<PopulationDisplay>();
+            population.Population = Content.L("Citizens {0.Number} / {1.Number}");
+            population.PopulationCount = Text(population.gameObject, "Count");
 
             BuildPanel panel = build.BuildPanelPrefab;
             panel.BuildButton = Button(panel.gameObject, "BuildButton");

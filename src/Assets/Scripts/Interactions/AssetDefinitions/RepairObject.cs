@@ -7,6 +7,7 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Routing;
 using Assets.Scripts.Service;
 using Assets.Scripts.Components.Stats;
+using Assets.Scripts.Components.Abilities.AssetDefinitions;
 
 namespace Assets.Scripts.Interactions.AssetDefinitions
 {
@@ -67,8 +68,21 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 				GrantActorExperience(repairAmount);
 				if(mBuilding != null)
                 {
-					int newHealthValue = Mathf.CeilToInt(mBuilding.GetHealthValue() + repairAmount);
-					mBuilding.SetHealthValue(newHealthValue);
+					// A requested upgrade is worked on the same way: its progress fills the health the upgrade added.
+					UpgradeableComponent upgradeable = Target.GetComponent<UpgradeableComponent>();
+					if(upgradeable != null && upgradeable.IncrementProgress(repairAmount))
+					{
+						UpgradeObjectAbility upgrade = upgradeable.GetRequestedUpgradeTuning();
+						if(upgradeable.UpgradeProgress >= upgrade.UpgradeMinutes)
+						{
+							upgrade.ApplyUpgrade(Target);
+						}
+					}
+					else
+					{
+						int newHealthValue = Mathf.CeilToInt(mBuilding.GetHealthValue() + repairAmount);
+						mBuilding.SetHealthValue(newHealthValue);
+					}
 					if(!mBuilding.HasBeenDamaged())
                     {
 						AddExitReason(ExitReason.SUCCESS);
