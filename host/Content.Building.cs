@@ -66,6 +66,7 @@ namespace Catizens.Host
             RepairObject repair = Add("Tuning/Interactions/RepairObject", Work<RepairObject>("Repair"));
             ScratchObject scratch = Add("Tuning/Interactions/ScratchBuilding", Interaction<ScratchObject>("Scratch Walls"));
             scratch.AllowAutonomousSetting = AutonomousAllowance.Never;
+            scratch.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.RELAX, AdvertisedValue = 0f, GrantedValue = 40f } };
             LoopingMotiveRestore sleep = Add("Tuning/Interactions/SleepInBed", Restore("Sleep In Bed", Motive.ENERGY, 50f, LoopingAnimState.SleepOnGround));
 
             Bed = Add("Tuning/Catalog/Bed", Catalog("Bed", PersistableParentType.DECORATIONS, MakeBed(sleep)));

@@ -23,6 +23,11 @@ namespace Catizens.Host
             population.PopulationCount = Text(population.gameObject, "Count");
 
             BuildPanel panel = build.BuildPanelPrefab;
+            BuildItemRow row = BuildRow();
+            foreach (BuildAbilityList list in panel.Lists)
+            {
+                list.ItemRowPrefab = row;
+            }
             panel.BuildButton = Button(panel.gameObject, "BuildButton");
             Caption(panel.BuildButton, "Build");
             panel.MoveOrSellItemAbility = Content.MoveOrSellDecoration;
@@ -32,6 +37,32 @@ namespace Catizens.Host
             Button close = Button(panel.gameObject, "Close");
             Caption(close, "Close");
             UnityEventTools.AddPersistentListener(close.onClick, panel.OnCloseButtonClicked);
+        }
+
+        // A row of the build panel: what the ability builds, its cost (red when the storage lacks it), build time, popularity and
+        // housing; greyed out and not clickable when the town can't pay for it.
+        private static BuildItemRow BuildRow()
+        {
+            GameObject go = Unity.Prefab("BuildItemRow", typeof(RectTransform), typeof(Image), typeof(Button), typeof(BuildItemRow));
+            BuildItemRow row = go.GetComponent<BuildItemRow>();
+            row.Button = go.GetComponent<Button>();
+            row.BackgroundImage = go.GetComponent<Image>();
+            row.Icon = Image(go, "Icon");
+            row.NameText = Text(go, "Name");
+            row.DescriptionText = Text(go, "Description");
+            GameObject cost = Node(go, "Cost");
+            row.CostImages = new[] { Image(cost, "Icon") };
+            row.CostTexts = new[] { Text(cost, "Count") };
+            row.LinkedProfessionImage = Image(go, "Profession");
+            row.TimeToBuildImage = Image(go, "BuildTime");
+            row.TimeToBuild = Text(row.TimeToBuildImage.gameObject, "Hours");
+            row.PopularityImage = Image(go, "Popularity");
+            row.Popularity = Text(row.PopularityImage.gameObject, "Value");
+            row.HousingImage = Image(go, "Housing");
+            row.HousingProvided = Text(row.HousingImage.gameObject, "Residents");
+            row.LockedIcon = Node(go, "Locked");
+            row.NewItemIcon = Node(go, "New");
+            return row;
         }
 
         // A tab that shows its caption and takes clicks.

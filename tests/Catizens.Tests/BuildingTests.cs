@@ -14,10 +14,10 @@ namespace Catizens.Tests
 {
     public class BuildingTests
     {
-        private const string HouseRow = "BuildingList/Rows/ItemDialogRow(Clone)";
-        private const string RoadRow = "InfrastructureList/Rows/ItemDialogRow(Clone)";
-        private const string BridgeRow = "InfrastructureList/Rows/ItemDialogRow(Clone)[2]";
-        private const string FlowerPotRow = "DecorationList/Rows/ItemDialogRow(Clone)";
+        private const string HouseRow = "BuildingList/Rows/BuildItemRow(Clone)";
+        private const string RoadRow = "InfrastructureList/Rows/BuildItemRow(Clone)";
+        private const string BridgeRow = "InfrastructureList/Rows/BuildItemRow(Clone)[2]";
+        private const string FlowerPotRow = "DecorationList/Rows/BuildItemRow(Clone)";
 
         public BuildingTests()
         {
@@ -31,7 +31,8 @@ namespace Catizens.Tests
             Heard placed = Heard.Listen(GlobalEventType.kObjectPlaced);
 
             Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 0 -5");
-            Play.Lines("click BuildButton", "left -7 -5");                                  // 8 wood left: not enough for a second
+            Play.Output = new StringWriter();
+            Play.Lines("screen", "click BuildButton", "left -7 -5");                        // 8 wood left: not enough for a second
             Play.Lines("click " + FlowerPotRow, "click BuildButton", "left 0 -5");         // on the house site: blocked
             Play.Lines("click BuildButton", "left 3 0");
             Play.Lines("click " + RoadRow, "click BuildButton", "left -4 0 -4 -4");
@@ -45,6 +46,7 @@ namespace Catizens.Tests
             Assert.Equal(4f, Assert.Single(Object.FindObjectsOfType<RoadComponent>()).GetLength());
             Assert.Equal(8, Services.InventoryManager.GetCount(InventoryItemType.STONE));
             Assert.Equal(8f, Assert.Single(Object.FindObjectsOfType<BridgeComponent>()).GetLength());
+            Assert.Contains("[button (disabled)] House", Play.Output.ToString());
             Assert.Equal(4, placed.Count);
             Assert.Equal(4f, Services.Town.Popularity);
         }
