@@ -92,6 +92,7 @@ namespace Catizens.Host
             DestroySelfAbility demolish = Add("Tuning/Abilities/Demolish", Named(Unity.Asset<DestroySelfAbility>("Demolish"), a =>
             {
                 a.Name = L("Demolish");
+                a.Ordinal = 10;
                 a.Description = L("Pull the building down");
                 a.Icon = Art("demolish");
                 a.ConfirmDialog = new ConfirmDialog.Tuning
@@ -110,6 +111,7 @@ namespace Catizens.Host
             SetPaintColorAbility paint = Add("Tuning/Abilities/PaintRoof", Named(Unity.Asset<SetPaintColorAbility>("PaintRoof"), a =>
             {
                 a.Name = L("Paint the roof");
+                a.Ordinal = 30;
                 a.Description = L("Choose the roof's colour");
                 a.Icon = Art("paint");
                 a.PartType = PaintableComponent.PaintPartType.Roof;
@@ -119,6 +121,7 @@ namespace Catizens.Host
             UpgradeBuildingAbility porch = Add("Tuning/Abilities/AddPorch", Named(Unity.Asset<UpgradeBuildingAbility>("AddPorch"), a =>
             {
                 a.Name = L("Add a porch");
+                a.Ordinal = 40;
                 a.Description = L("Villagers build a porch onto the house");
                 a.Icon = Art("porch");
                 a.SaveKey = "Porch";
@@ -130,6 +133,7 @@ namespace Catizens.Host
             SelectOwnersAbility residents = Add("Tuning/Abilities/ChooseResidents", Named(Unity.Asset<SelectOwnersAbility>("ChooseResidents"), a =>
             {
                 a.Name = L("Choose residents");
+                a.Ordinal = 50;
                 a.Description = L("Choose who lives here");
                 a.Icon = Art("residents");
                 a.DialogTitle = L("Choose up to {0.Number} residents");
@@ -139,6 +143,7 @@ namespace Catizens.Host
             ReplaceBuildingAbility rebuild = Add("Tuning/Abilities/RebuildInStone", Named(Unity.Asset<ReplaceBuildingAbility>("RebuildInStone"), a =>
             {
                 a.Name = L("Rebuild in stone");
+                a.Ordinal = 20;
                 a.Description = L("Replace the house with a stone one");
                 a.Icon = Art("stone");
                 a.Replacement = StoneHouse;
