@@ -157,8 +157,15 @@ namespace Catizens.Host
 
         // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there;
         // with a second point (X Z X2 Z2) the button is held while the mouse drags to it (a road laid out), and released there.
+        // Shift+ / Ctrl+ / Alt+ before it holds that key during the click.
         private static void World(string arg, int button)
         {
+            List<KeyCode> modifiers = new List<KeyCode>();
+            for (int plus = arg.IndexOf('+'); plus > 0 && Modifier(arg.Substring(0, plus)) != KeyCode.None; plus = arg.IndexOf('+'))
+            {
+                modifiers.Add(Modifier(arg.Substring(0, plus)));
+                arg = arg.Substring(plus + 1);
+            }
             string[] xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Vector3 point;
             Vector3? dragTo = null;
@@ -188,6 +195,7 @@ namespace Catizens.Host
             }
             Devices.PointerTarget = null;
             Devices.MousePosition = camera.WorldToScreenPoint(point);
+            modifiers.ForEach(Devices.PressKey);
             Frames(1);
             Devices.PressButton(button);
             Frames(1);
@@ -198,6 +206,12 @@ namespace Catizens.Host
             }
             Devices.ReleaseButton(button);
             Frames(1);
+            modifiers.ForEach(Devices.ReleaseKey);
+        }
+
+        private static KeyCode Modifier(string name)
+        {
+            return name == "Shift" ? KeyCode.LeftShift : name == "Ctrl" ? KeyCode.LeftControl : name == "Alt" ? KeyCode.LeftAlt : KeyCode.None;
         }
 
         private static Vector3 Ground(float x, float z)
@@ -317,11 +331,15 @@ namespace Catizens.Host
             return null;
         }
 
-        // The texts a button or toggle shows, joined.
+        // The texts a button or toggle shows, joined; a button without text shows its pictures (their sprites' names).
         private static string Captions(GameObject go)
         {
             IEnumerable<string> texts = go.GetComponentsInChildren<TMP_Text>().Select(t => t.text)
-                .Concat(go.GetComponentsInChildren<Text>().Select(t => t.text));
+                .Concat(go.GetComponentsInChildren<Text>().Select(t => t.text)).Where(t => !string.IsNullOrEmpty(t));
+            if (!texts.Any())
+            {
+                texts = go.GetComponentsInChildren<Image>().Where(i => i.enabled && i.sprite != null).Select(i => i.sprite.name);
+            }
             return string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t)));
         }
 
