@@ -122,7 +122,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName, () => BuiltHouse("House", -5f));
             BuildingComponent house = GameObject.Find("House").GetComponent<BuildingComponent>();
-            Play.Lines("hours 0.2", "left Leandra(1)", "right House");     // her one choice there: scratch its walls
+            Play.Lines("hours 0.2", "left Leandra(2)", "right House");     // her one choice there: scratch its walls
             int lowest = house.GetHealthValue();
             for (int i = 0; i < 40 && (lowest == 100 || house.HasBeenDamaged()); i++)
             {
