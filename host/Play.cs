@@ -156,6 +156,7 @@ namespace Catizens.Host
         }
 
         // The mouse moves over a world point (X Z, on the ground) or a named scene object through the main camera, and clicks there;
+        // with a second point (X Z X2 Z2) the button is held while the mouse drags to it (a road laid out), and released there.
         // Shift+ / Ctrl+ / Alt+ before it holds that key during the click.
         private static void World(string arg, int button)
         {
@@ -167,15 +168,11 @@ namespace Catizens.Host
             }
             string[] xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Vector3 point;
-            if (xz.Length == 2 && float.TryParse(xz[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-                && float.TryParse(xz[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float z))
+            Vector3? dragTo = null;
+            if ((xz.Length == 2 || xz.Length == 4) && Array.TrueForAll(xz, n => float.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
             {
-                point = new Vector3(x, 0f, z);
-                Terrain terrain = Terrain.activeTerrain;
-                if (terrain != null)
-                {
-                    point.y = terrain.SampleHeight(point) + terrain.transform.position.y;
-                }
+                point = Ground(Number(xz[0]), Number(xz[1]));
+                dragTo = xz.Length == 4 ? Ground(Number(xz[2]), Number(xz[3])) : (Vector3?)null;
             }
             else
             {
@@ -202,6 +199,11 @@ namespace Catizens.Host
             Frames(1);
             Devices.PressButton(button);
             Frames(1);
+            if (dragTo != null)
+            {
+                Devices.MousePosition = camera.WorldToScreenPoint(dragTo.Value);
+                Frames(1);
+            }
             Devices.ReleaseButton(button);
             Frames(1);
             modifiers.ForEach(Devices.ReleaseKey);
@@ -210,6 +212,17 @@ namespace Catizens.Host
         private static KeyCode Modifier(string name)
         {
             return name == "Shift" ? KeyCode.LeftShift : name == "Ctrl" ? KeyCode.LeftControl : name == "Alt" ? KeyCode.LeftAlt : KeyCode.None;
+        }
+
+        private static Vector3 Ground(float x, float z)
+        {
+            Vector3 point = new Vector3(x, 0f, z);
+            Terrain terrain = Terrain.activeTerrain;
+            if (terrain != null)
+            {
+                point.y = terrain.SampleHeight(point) + terrain.transform.position.y;
+            }
+            return point;
         }
 
         // The active root canvases that draw (a disabled canvas draws nothing), each with its objects' paths.
@@ -311,7 +324,9 @@ namespace Catizens.Host
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
             {
-                return ("[image] " + image.sprite.name).TrimEnd();
+                // A filled image is a bar (health, progress): how full it is.
+                string fill = image.type == UnityEngine.UI.Image.Type.Filled ? " " + Mathf.RoundToInt(image.fillAmount * 100f) + "%" : "";
+                return ("[image] " + image.sprite.name + fill).TrimEnd();
             }
             return null;
         }
@@ -356,7 +371,9 @@ namespace Catizens.Host
             }
             foreach (CatalogReferenceComponent placed in UnityEngine.Object.FindObjectsOfType<CatalogReferenceComponent>())
             {
-                if (placed.GetComponent<CharacterInstanceComponent>() == null && placed.GetComponent<CharacterDescriptionComponent>() == null && placed.CatalogInfo != null)
+                // (not the see-through copy that follows the mouse while the player places an object)
+                if (placed.GetComponent<CharacterInstanceComponent>() == null && placed.GetComponent<CharacterDescriptionComponent>() == null && placed.CatalogInfo != null
+                    && placed.GetComponent<Assets.Scripts.Service.Persistence.NotPersistedComponent>() == null)
                 {
                     ObjectIdComponent id = placed.GetComponent<ObjectIdComponent>();
                     Output.WriteLine($"{placed.CatalogInfo.name} #{(id != null ? id.Id : 0)} at {Where(placed.gameObject)}");
