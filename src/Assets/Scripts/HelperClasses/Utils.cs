@@ -275,8 +275,9 @@ public static class Utils
             return Guid.Empty;
         }
 
-        // A character's description component sits on the character object itself, beside its RelationshipComponent.
-        CharacterDescriptionComponent description = obj.GetComponent<CharacterDescriptionComponent>();
+        // A character in the world carries its description on another object; the description object (beside its RelationshipComponent) is its own.
+        CharacterInstanceComponent instance = obj.GetComponent<CharacterInstanceComponent>();
+        CharacterDescriptionComponent description = instance != null ? instance.Description : obj.GetComponent<CharacterDescriptionComponent>();
         return description != null ? description.GuidId : Guid.Empty;
     }
 

@@ -1,0 +1,298 @@
+// The citizens' life (J13-J19): relationships and socials on the cat, the socialising, carrying and lying postures, moods and
+// the buffs that move them (packing bags and deserting), traits with their buffs and town abilities, sleeping spots.
+using System.Reflection;
+using Assets.Scripts.Animation;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Abilities.AssetDefinitions;
+using Assets.Scripts.Components.Buff;
+using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.InteractionProvider;
+using Assets.Scripts.Components.Interactions;
+using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Postures;
+using Assets.Scripts.Components.Relationships;
+using Assets.Scripts.Components.Stats;
+using Assets.Scripts.Components.Trait;
+using Assets.Scripts.Interactions;
+using Assets.Scripts.Interactions.AssetDefinitions;
+using Assets.Scripts.Service;
+using Assets.Scripts.Service.Persistence;
+using Assets.Scripts.UI.StateMachine;
+using UnityEngine;
+using UnityEngine.Headless;
+using static Assets.Scripts.Components.SlotComponent;
+using RelType = Assets.Scripts.Components.Relationships.RelationshipTuning.RelationshipType;
+using RelChange = Assets.Scripts.Components.Relationships.RelationshipTuning.RelChangeType;
+
+namespace Catizens.Host
+{
+    public static partial class Content
+    {
+        public static CatalogInfo Campfire { get; private set; }
+        public static CatalogInfo HayPile { get; private set; }
+        public static ObjectLinkedPostureAssetDefinition LyingInBed { get; private set; }
+        public static GetInParentedObject LieDown { get; private set; }
+        public static BuffAssetDefinition Teased { get; private set; }
+        public static BuffAssetDefinition PackingBags { get; private set; }
+
+        static partial void RegisterLife(TuningService tuning)
+        {
+            GameObject cat = CatInstance.CanonicalInstance;
+            GameObject description = CatDescription.CanonicalInstance;
+
+            // Relationships: the types by value and the change each social outcome makes.
+            RelationshipTuning rel = tuning.RelationshipData;
+            rel.Thresholds = new[]
+            {
+                RelTypeData(RelType.Mortal_Enemy, "Mortal Enemy", -60), RelTypeData(RelType.Adversary, "Adversary", -30), RelTypeData(RelType.Dislike, "Dislike", -10),
+                RelTypeData(RelType.Acquaintance, "Acquaintance", 9), RelTypeData(RelType.Friend, "Friend", 29), RelTypeData(RelType.Good_Friend, "Good Friend", 49),
+                RelTypeData(RelType.Best_Friend, "Best Friend", 100),
+            };
+            rel.RelChanges = new[]
+            {
+                Change(RelChange.OverTimeDecay, -1), Change(RelChange.NegativeLarge, -20), Change(RelChange.NegativeSmall, -10),
+                Change(RelChange.NoChange, 0), Change(RelChange.PositiveSmall, 10), Change(RelChange.PositiveLarge, 20),
+            };
+
+            // Moods: the MOOD stat the buffs move, and the packing-bags buffs of a cat whose mood stays really bad.
+            description.GetComponent<StatisticComponent>().InitialStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.MOOD, BaseValue = 0 } };
+            DesertTown desert = Add("Tuning/Interactions/DesertTown", Interaction<DesertTown>("Desert Town"));
+            desert.AllowAutonomousSetting = AutonomousAllowance.Never;
+            desert.TownMessage = L("{0.Name} packed their bags and left town");
+            desert.GameOverDesertMessage = L("{0.Name} left town");
+            PackingBags = Add("Tuning/Buffs/PackingBags", MoodBuff("Packing Bags", 0, 0f));
+            PackingBags.CustomBuffClass = typeof(DesertTownBuffInstance).FullName;
+            PackingBags.InteractionPushed = desert;
+            PackingBags.InteractionPushType = BuffInteractionPushType.NONE;
+            PackingBags.ExclusiveWith = Add("Tuning/Buffs/AskedToStay", MoodBuff("Asked To Stay", 2, 24f));
+            PackingBags.TownMessageOnApply = L("{0.Name} is packing their bags");
+            BuffAssetDefinition thinking = Add("Tuning/Buffs/ThinkingOfPackingBags", MoodBuff("Thinking Of Leaving", 0, 2f));
+            thinking.ExclusiveWith = PackingBags;
+            thinking.AddExclusiveBuffOnExpire = true;
+            thinking.TownMessageOnApply = L("{0.Name} is so unhappy they are thinking of leaving town");
+            MoodTrackerComponent moods = cat.GetComponent<MoodTrackerComponent>();
+            moods.PackingBagsBuff = PackingBags;
+            moods.ThinkingOfPackingBagsBuff = thinking;
+            moods.TraitsThatPreventPackingBags = new[] { TraitType.Loyal };
+            cat.With(typeof(VariableBodyPartsComponent));
+
+            // Needs that show as buffs, and the buffs the tuning names given a mood.
+            BuffAssetDefinition hungry = Add("Tuning/Buffs/Hungry", MoodBuff("Hungry", -3, 0f));
+            BuffAssetDefinition tired = Add("Tuning/Buffs/Tired", MoodBuff("Tired", -2, 0f));
+            foreach (MotiveDefinition motive in CatMotives)
+            {
+                BuffAssetDefinition low = motive.DesireType == Motive.FOOD ? hungry : motive.DesireType == Motive.ENERGY ? tired : null;
+                if (low != null)
+                {
+                    ((DecayWithBuffsMotiveDefinition)motive).BuffTimes = new[] { new BuffIntPair { Value = 25 }, new BuffIntPair { Buff = low, Value = 0 } };
+                }
+            }
+            SetMood(tuning.BoringDietBuff, "Boring Diet", -2, 12f);
+            foreach (StatUIInfo stat in tuning.StatUIData)
+            {
+                stat.ModiferAmount = L("{0.String}{1.Number}");
+            }
+            tuning.MoodData.MoodNameWrapper = L("{0.String} ({1.Number})");
+            foreach (MoodTuning.MoodBand band in tuning.MoodData.Thresholds)
+            {
+                band.Icon = Art(band.MoodType.ToString());
+            }
+
+            // Socialising: the SOCIALIZE need, the posture two cats talk in, and the socials one cat offers another.
+            MotiveDefinition socialize = Add("Tuning/Motives/Socialize", MakeMotive(Motive.SOCIALIZE, 5f));
+            MotiveComponent motives = cat.GetComponent<MotiveComponent>();
+            motives.InitialMotives = Append(motives.InitialMotives, socialize);
+            GenericPopPosture stopTalking = Add("Tuning/Interactions/StopTalking", Interaction<GenericPopPosture>("Stop Talking"));
+            stopTalking.WaitForAnimCallback = false;
+            stopTalking.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.SOCIALIZING } };
+            ObjectLinkedPostureAssetDefinition talking = Add("Tuning/Postures/Socializing", Named(Unity.Asset<ObjectLinkedPostureAssetDefinition>("Socializing"), p =>
+            {
+                p.PostureType = PostureType.SOCIALIZING;
+                p.Name = L("Talking with {1.Name}");
+                p.TransitionToStandingInteraction = stopTalking;
+            }));
+            tuning.GenericSocialBDef = Add("Tuning/Interactions/Listen", Interaction<SocialB>("Listen"));
+
+            BuffAssetDefinition niceChat = Add("Tuning/Buffs/NiceChat", MoodBuff("Nice Chat", 2, 4f));
+            Teased = Add("Tuning/Buffs/Teased", MoodBuff("Teased", -4, 8f));
+            Teased.MaxStacks = 3;
+            Teased.ReAddAction = ReAddActionType.REFRESH_TIME;
+            BuffAssetDefinition comforted = Add("Tuning/Buffs/Comforted", MoodBuff("Comforted", 1, 4f));
+
+            BasicSocial introduce = Add("Tuning/Interactions/Introduce", Social<BasicSocial>("Introduce Yourself", RelChange.PositiveSmall));
+            introduce.RequiresHasMet = false;
+            Social_Chat chat = Add("Tuning/Interactions/Chat", Social<Social_Chat>("Chat", RelChange.PositiveLarge));
+            chat.NiceChatBuffAndChance = new BuffIntPair { Buff = niceChat, Value = 100 };
+            chat.InsultingChatBuffAndChance = new BuffIntPair { Buff = Teased, Value = 0 };
+            BasicSocial tease = Add("Tuning/Interactions/Tease", Social<BasicSocial>("Tease", RelChange.NegativeSmall));
+            tease.AdvertisedMotives = new MotiveAdvertisement[0];
+            tease.TargetSuccessBuffs = new[] { new BuffIntPair { Buff = Teased, Value = 100 } };
+            Social_AddRemoveBuff comfort = Add("Tuning/Interactions/Comfort", Social<Social_AddRemoveBuff>("Comfort", RelChange.PositiveSmall));
+            comfort.BuffToBeRemoved = Teased;
+            comfort.BuffAddedIfSuccess = comforted;
+            Social_CopyCatTrait copyFirst = Add("Tuning/Interactions/CopyCatTrait0", Social<Social_CopyCatTrait>("Learn {2.String}", RelChange.NoChange));
+            Social_CopyCatTrait copySecond = Add("Tuning/Interactions/CopyCatTrait1", Social<Social_CopyCatTrait>("Learn {2.String}", RelChange.NoChange));
+            copySecond.TraitIndex = 1;
+            copyFirst.AdvertisedMotives = copySecond.AdvertisedMotives = new MotiveAdvertisement[0];
+            tuning.ChangeTraitsInteraction = Add("Tuning/Interactions/ChangeTraits", Interaction<ChangeTraits>("Change Traits"));
+
+            CharacterInteractionProviderComponent socials = cat.With(typeof(CharacterInteractionProviderComponent)).GetComponent<CharacterInteractionProviderComponent>();
+            socials.Socials = new SocialA[] { introduce, chat, tease, comfort, copyFirst, copySecond };
+
+            // Lying down at a sleeping spot (a bed, a hay pile, by the campfire) and getting up again.
+            GetOutOfParentedObject getUp = Add("Tuning/Interactions/GetUp", Interaction<GetOutOfParentedObject>("Get Up"));
+            getUp.AllowUserDirected = false;
+            getUp.ExitSlots = new[] { SlotName.ROUTING_SLOT_0 };
+            getUp.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.LYING_IN_BED } };
+            LyingInBed = Add("Tuning/Postures/LyingDown", Named(Unity.Asset<ObjectLinkedPostureAssetDefinition>("LyingDown"), p =>
+            {
+                p.PostureType = PostureType.LYING_IN_BED;
+                p.Name = L("Lying down");
+                p.TransitionToStandingInteraction = getUp;
+                p.AttachmentSlotName = SlotName.CONTAINMENT_SLOT_0;
+            }));
+            LieDown = Add("Tuning/Interactions/LieDown", Interaction<GetInParentedObject>("Lie Down"));
+            LieDown.RoutingSlots = new[] { SlotName.ROUTING_SLOT_0 };
+            LieDown.AllowUserDirected = false;
+            LieDown.ProvidedPosture = new AllowedPosture { PostureType = PostureType.LYING_IN_BED, Stipulation = PostureStipulation.IS_TARGET };
+
+            PostureComponent postures = cat.GetComponent<PostureComponent>();
+            postures.SupportedPostures = Append(postures.SupportedPostures, talking, LyingInBed);
+            LifeAnimations(cat.GetComponent<Animator>().runtimeAnimatorController);
+
+            BuffAssetDefinition sleptOnGround = Add("Tuning/Buffs/SleptOnGround", MoodBuff("Slept On The Ground", -1, 8f));
+            SleepNextToCampFire sleepByFire = Add("Tuning/Interactions/SleepByCampfire", Sleeping<SleepNextToCampFire>("Sleep By The Campfire"));
+            sleepByFire.NonFeralDebuff = new BuffIntPair { Buff = sleptOnGround, Value = 100 };
+            Campfire = Add("Tuning/Catalog/Campfire", Catalog("Campfire", PersistableParentType.DECORATIONS, SleepingSpot("Campfire", sleepByFire)));
+            SleepInHayPile sleepInHay = Add("Tuning/Interactions/SleepInHayPile", Sleeping<SleepInHayPile>("Sleep In The Hay"));
+            sleepInHay.RoutingSlots = new[] { SlotName.ROUTING_SLOT_0 };
+            sleepInHay.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.STANDING } };
+            HayPile = Add("Tuning/Catalog/HayPile", Catalog("Hay Pile", PersistableParentType.DECORATIONS, SleepingSpot("HayPile", sleepInHay)));
+
+            // Traits: their always-on buffs, the town abilities they bring, and the buffs the game gives for them.
+            GlobalTraitTuning traitTuning = Resources.Load<GlobalTraitTuning>("Tuning/GlobalTraitTuning");
+            foreach (FieldInfo field in typeof(GlobalTraitTuning).GetFields())
+            {
+                if (field.FieldType == typeof(BuffAssetDefinition) && field.GetValue(traitTuning) == null)
+                {
+                    string name = field.Name.Substring("Buff_".Length).Replace('_', ' ');
+                    field.SetValue(traitTuning, Add("Tuning/Buffs/Traits/" + field.Name, MoodBuff(name, field.Name.Contains("Slept") || field.Name.Contains("Ate") ? -2 : 1, 8f)));
+                }
+            }
+            UserlessPlaceObjectAbility placeHayPile = Add("Tuning/Abilities/PlaceHayPile", Named(Unity.Asset<UserlessPlaceObjectAbility>("PlaceHayPile"), a =>
+            {
+                a.Name = L("Hay Pile");
+                a.Description = L("A soft pile of hay to sleep in");
+                a.PlacedItemCatalog = HayPile;
+                a.Category = InBuildState.BuildCategory.Decoration;
+            }));
+            tuning.UnlocksDecoration = L("Unlocks {0.Name}");
+            BuffAssetDefinition outgoing = Add("Tuning/Buffs/Outgoing", MoodBuff("Outgoing", 1, 0f));
+            Add("Tuning/Traits/Domestic", MakeTrait(TraitType.Domestic, "Domestic", "Loves a proper bed and cooked food", t => t.AddedTownAbilities = new[] { placeHayPile }));
+            Add("Tuning/Traits/Socialite", MakeTrait(TraitType.Socialite, "Socialite", "Can't get enough of other cats", t => t.AlwaysOnBuffs = new[] { outgoing }));
+        }
+
+        // The cat's animator: lying down while in that posture, back to the main state on standing, and the spin that equips or changes.
+        private static void LifeAnimations(RuntimeAnimatorController controller)
+        {
+            AnimatorStates.AddState(controller, "LyingDown", 1f, true);
+            AnimatorStates.AddTransition(controller, null, "LyingDown", false, new AnimatorCondition("Posture", AnimatorConditionMode.Equals, (int)PostureType.LYING_IN_BED));
+            AnimatorStates.AddTransition(controller, null, Animation.Idle, false, new AnimatorCondition("Posture", AnimatorConditionMode.Equals, (int)PostureType.STANDING));
+            AnimatorStates.AddState(controller, OneShotAnimState.Spin.ToString(), 1f, false);
+            AnimEventTrigger midSpin = ScriptableObject.CreateInstance<AnimEventTrigger>();
+            midSpin.EnumEventId = AnimationEventId.MID_SPIN;
+            midSpin.PlaybackTimeToTriggerEvent = 0.5f;
+            AnimatorStates.AddBehaviour(controller, OneShotAnimState.Spin.ToString(), midSpin);
+        }
+
+        private static RelationshipTuning.RelationshipTypeData RelTypeData(RelType type, string name, int threshold)
+        {
+            return new RelationshipTuning.RelationshipTypeData { RelType = type, Name = L(name), Threshold = threshold, MessageOnChange = L("{0.Name} and {1.Name} are now: " + name), Emote = name };
+        }
+
+        private static RelationshipTuning.RelChangeTypeData Change(RelChange change, int value)
+        {
+            return new RelationshipTuning.RelChangeTypeData { RelChange = change, ChangeValue = value };
+        }
+
+        private static T[] Append<T>(T[] items, params T[] more)
+        {
+            T[] all = new T[(items?.Length ?? 0) + more.Length];
+            items?.CopyTo(all, 0);
+            more.CopyTo(all, all.Length - more.Length);
+            return all;
+        }
+
+        // A buff the player sees, moving the mood by the given amount, lasting the given hours (0: until removed).
+        private static BuffAssetDefinition MoodBuff(string name, int mood, float hours)
+        {
+            BuffAssetDefinition buff = Buff(name);
+            SetMood(buff, name, mood, hours);
+            return buff;
+        }
+
+        private static void SetMood(BuffAssetDefinition buff, string name, int mood, float hours)
+        {
+            buff.IsHiddenInUI = false;
+            buff.Icon = Art(name);
+            buff.ExpireTimeInHours = hours;
+            buff.AppliedStats = mood == 0 ? new StatisticComponent.StatValuePair[0] : new[] { new StatisticComponent.StatValuePair { Type = StatType.MOOD, BaseValue = mood } };
+        }
+
+        // A social one cat starts with another, raising SOCIALIZE for both; its outcome changes their relationship.
+        private static T Social<T>(string name, RelChange change) where T : SocialA
+        {
+            T social = Interaction<T>(name);
+            social.AllowAutonomousSetting = AutonomousAllowance.Always;
+            social.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.STANDING }, new AllowedPosture { PostureType = PostureType.SOCIALIZING } };
+            social.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.SOCIALIZE, AdvertisedValue = 40f, GrantedValue = 30f } };
+            social.DefaultRelChange = change;
+            social.SocialBName = L("Listen to {1.Name}");
+            social.Outcomes = new SocialA.SocialOutcomeWeightPair[0];
+            return social;
+        }
+
+        // Sleeping: ENERGY comes back by the hour; asleep at night, a nap by day.
+        private static T Sleeping<T>(string name) where T : Sleep
+        {
+            T sleep = Interaction<T>(name);
+            sleep.AllowAutonomousSetting = AutonomousAllowance.Always;
+            sleep.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.LYING_IN_BED, Stipulation = PostureStipulation.IS_TARGET } };
+            sleep.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.ENERGY, AdvertisedValue = 45f, GrantedValue = 0f } };
+            sleep.NapLocalizedName = L("Nap");
+            sleep.EnergyGainPerHourSleep = 25;
+            sleep.EnergyGainPerHourNap = 15;
+            sleep.MaxSleepHours = 4;
+            sleep.MinEnergyDeficitBeforeAutonomousSleep = 30;
+            return sleep;
+        }
+
+        // A place to sleep: lie down at its slot, sleep there, get up at the same slot.
+        private static GameObject SleepingSpot(string name, Sleep sleep)
+        {
+            GameObject go = Provider(name, sleep);
+            go.GetComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { sleep, LieDown };
+            go.GetComponent<SlotComponent>().Slots = new[]
+            {
+                go.GetComponent<SlotComponent>().Slots[0],
+                new Slot { Name = SlotName.CONTAINMENT_SLOT_0, Position = new Vector3(0f, 0f, 1f) },
+            };
+            return go;
+        }
+
+        private static TraitDefinition MakeTrait(TraitType type, string name, string description, System.Action<TraitDefinition> set)
+        {
+            TraitDefinition trait = Unity.Asset<TraitDefinition>(name);
+            trait.Trait = type;
+            trait.Alignment = TraitAlignment.Positive;
+            trait.Name = L(name);
+            trait.Description = L(description);
+            trait.Icon = Art(name);
+            trait.MessageOnAcquire = L("{0.Name} is now " + name);
+            trait.Availability = TraitUnlockRequirement.AlwaysAvailable;
+            trait.AddedTownAbilities = new UserlessPlaceObjectAbility[0];
+            set(trait);
+            return trait;
+        }
+    }
+}
