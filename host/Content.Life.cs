@@ -6,6 +6,7 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.HistoryTracker;
 using Assets.Scripts.Components.InteractionProvider;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
@@ -169,13 +170,35 @@ namespace Catizens.Host
             sleepInHay.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.STANDING } };
             HayPile = Add("Tuning/Catalog/HayPile", Catalog("Hay Pile", PersistableParentType.DECORATIONS, SleepingSpot("HayPile", sleepInHay)));
 
+            // Eating: a hungry cat takes food out of storage and eats it (the player picks the food from the storage's menu); the same
+            // food again and again gets boring.
+            Eat eat = Add("Tuning/Interactions/Eat", Interaction<Eat>("Eat {1.Name}"));
+            eat.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT, Stipulation = PostureStipulation.IS_TARGET } };
+            eat.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.FOOD, AdvertisedValue = 80f, GrantedValue = 40f } };
+            EatEdibleFromStorage eatFromStorage = Add("Tuning/Interactions/EatFromStorage", Interaction<EatEdibleFromStorage>("Get Food"));
+            eatFromStorage.AllowAutonomousSetting = AutonomousAllowance.Always;
+            eatFromStorage.AdvertisedMotives = eat.AdvertisedMotives;
+            eatFromStorage.EatContinuation = eat;
+            PickEatTarget pickFood = Add("Tuning/Interactions/PickFood", Interaction<PickEatTarget>("Eat..."));
+            pickFood.Continuation = eatFromStorage;
+            pickFood.DialogTitle = L("What should {0.Name} eat?");
+            pickFood.DialogItemColumnTitleLabel = L("Food");
+            pickFood.DialogCountColumnTitleLabel = L("In storage");
+            pickFood.DialogAcceptButtonText = L("Eat");
+            Berries.CanonicalInstance.With(typeof(CatalogReferenceComponent)).GetComponent<CatalogReferenceComponent>().CatalogInfo = Berries;
+            cat.GetComponent<HistoryTrackerComponent>().TrackedHistories = new[] { HistoryType.Food };
+            cat.GetComponent<HistoryTrackerComponent>().MaxEntriesTracked = new[] { 5 };
+            GameObject storage = StorageChest.CanonicalInstance.With(typeof(InteractionProviderComponent));
+            InteractionProviderComponent storageMenu = storage.GetComponent<InteractionProviderComponent>();
+            storageMenu.TargetInteractions = Append(storageMenu.TargetInteractions, eatFromStorage, pickFood);
+
             // Traits: their always-on buffs, the town abilities they bring, and the buffs the game gives for them.
             GlobalTraitTuning traitTuning = Resources.Load<GlobalTraitTuning>("Tuning/GlobalTraitTuning");
             foreach (FieldInfo field in typeof(GlobalTraitTuning).GetFields())
             {
                 if (field.FieldType == typeof(BuffAssetDefinition) && field.GetValue(traitTuning) == null)
                 {
-                    string name = field.Name.Substring("Buff_".Length).Replace('_', ' ');
+                    string name = System.Text.RegularExpressions.Regex.Replace(field.Name.Substring("Buff_".Length).Replace('_', ' '), "([a-z])([A-Z])", "$1 $2");
                     field.SetValue(traitTuning, Add("Tuning/Buffs/Traits/" + field.Name, MoodBuff(name, field.Name.Contains("Slept") || field.Name.Contains("Ate") ? -2 : 1, 8f)));
                 }
             }

@@ -166,10 +166,10 @@ namespace Catizens.Host
             // Each area's assets, in its own file (Content.<Area>.cs).
             RegisterCampaign(tuning);
             RegisterSaves(tuning);
-            RegisterLife(tuning);
             RegisterControl(tuning);
             RegisterBuilding(tuning);
             RegisterEconomy(tuning);
+            RegisterLife(tuning);
             RegisterPeople(tuning);
             RegisterThreats(tuning);
             RegisterHelp(tuning);

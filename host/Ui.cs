@@ -121,10 +121,10 @@ namespace Catizens.Host
             blocking.GetComponent<BlockingDialogContainer>().EscMenu = EscapeMenu(blocking);
             // Each area's widgets and dialogs, in its own file (Ui.<Area>.cs).
             UiSaves(root, manager);
-            UiLife(root, manager);
             UiControl(root, manager);
             UiBuilding(root, manager);
             UiEconomy(root, manager);
+            UiLife(root, manager);
             UiPeople(root, manager);
             UiThreats(root, manager);
             UiHelp(root, manager);
