@@ -10,6 +10,7 @@ using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.UI.Widgets.InteractionQueue;
 using ModelShark;
 using UnityEngine;
+using UnityEngine.Headless;
 using UnityEngine.UI;
 using static Catizens.Host.Content;
 
@@ -97,7 +98,7 @@ namespace Catizens.Host
 
             widget.AccessoryButton = Button(go, "Accessory");
             Caption(widget.AccessoryButton, "Unequip");
-            widget.AccessoryButton.onClick.AddListener(widget.OnAccessoryButtonClicked);
+            UnityEventTools.AddPersistentListener(widget.AccessoryButton.onClick, widget.OnAccessoryButtonClicked);
             widget.AccessoryIcon = Image(widget.AccessoryButton.gameObject, "Icon");
             widget.AccessoryTooltip = widget.AccessoryButton.gameObject.AddComponent<TooltipTrigger>();
             widget.AccessoryDescription = L("Click to unequip");
