@@ -5,7 +5,9 @@ using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Buff;
+using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.Equipment;
 using Assets.Scripts.Components.HistoryTracker;
 using Assets.Scripts.Components.InteractionProvider;
 using Assets.Scripts.Components.Interactions;
@@ -35,6 +37,8 @@ namespace Catizens.Host
         public static GetInParentedObject LieDown { get; private set; }
         public static BuffAssetDefinition Teased { get; private set; }
         public static BuffAssetDefinition PackingBags { get; private set; }
+        public static EquipmentCatalogInfo BellCollar { get; private set; }
+        public static CatalogInfo GiftShop { get; private set; }
 
         static partial void RegisterLife(TuningService tuning)
         {
@@ -115,7 +119,7 @@ namespace Catizens.Host
             tuning.GenericSocialBDef = Add("Tuning/Interactions/Listen", Interaction<SocialB>("Listen"));
 
             BuffAssetDefinition niceChat = Add("Tuning/Buffs/NiceChat", MoodBuff("Nice Chat", 2, 4f));
-            Teased = Add("Tuning/Buffs/Teased", MoodBuff("Teased", -4, 8f));
+            Teased = Add("Tuning/Buffs/Teased", MoodBuff("Teased", -5, 8f));
             Teased.MaxStacks = 3;
             Teased.ReAddAction = ReAddActionType.REFRESH_TIME;
             BuffAssetDefinition comforted = Add("Tuning/Buffs/Comforted", MoodBuff("Comforted", 1, 4f));
@@ -131,6 +135,7 @@ namespace Catizens.Host
             Social_AddRemoveBuff comfort = Add("Tuning/Interactions/Comfort", Social<Social_AddRemoveBuff>("Comfort", RelChange.PositiveSmall));
             comfort.BuffToBeRemoved = Teased;
             comfort.BuffAddedIfSuccess = comforted;
+            comfort.AdvertisedMotives = tease.AdvertisedMotives;
             Social_CopyCatTrait copyFirst = Add("Tuning/Interactions/CopyCatTrait0", Social<Social_CopyCatTrait>("Learn {2.String}", RelChange.NoChange));
             Social_CopyCatTrait copySecond = Add("Tuning/Interactions/CopyCatTrait1", Social<Social_CopyCatTrait>("Learn {2.String}", RelChange.NoChange));
             copySecond.TraitIndex = 1;
@@ -181,16 +186,66 @@ namespace Catizens.Host
             eatFromStorage.EatContinuation = eat;
             PickEatTarget pickFood = Add("Tuning/Interactions/PickFood", Interaction<PickEatTarget>("Eat..."));
             pickFood.Continuation = eatFromStorage;
-            pickFood.DialogTitle = L("What should {0.Name} eat?");
+            pickFood.DialogTitle = L("Choose food");
             pickFood.DialogItemColumnTitleLabel = L("Food");
             pickFood.DialogCountColumnTitleLabel = L("In storage");
             pickFood.DialogAcceptButtonText = L("Eat");
             Berries.CanonicalInstance.With(typeof(CatalogReferenceComponent)).GetComponent<CatalogReferenceComponent>().CatalogInfo = Berries;
             cat.GetComponent<HistoryTrackerComponent>().TrackedHistories = new[] { HistoryType.Food };
             cat.GetComponent<HistoryTrackerComponent>().MaxEntriesTracked = new[] { 5 };
+
+            // Equipment: a collar kept in storage; the player has a cat take it out and put it on (its stats apply), and takes it off
+            // again from the cat's details (the cat carries it back out).
+            BellCollar = Add("Tuning/Catalog/BellCollar", EquipmentItem("Bell Collar", "A collar with a little bell; brings luck", StatType.LUCK, 2));
+            EquipCarriedItem equipCarried = Add("Tuning/Interactions/PutOn", Interaction<EquipCarriedItem>("Put On {1.Name}"));
+            equipCarried.AllowedPostures = eat.AllowedPostures;
+            EquipItemFromStorage equipFromStorage = Add("Tuning/Interactions/EquipFromStorage", Interaction<EquipItemFromStorage>("Get Equipment"));
+            equipFromStorage.AllowAutonomousSetting = AutonomousAllowance.Never;
+            equipFromStorage.EquipContinuation = equipCarried;
+            PickEquipTarget pickEquipment = Add("Tuning/Interactions/PickEquipment", Interaction<PickEquipTarget>("Equip..."));
+            pickEquipment.Continuation = equipFromStorage;
+            pickEquipment.DialogTitle = L("Choose equipment");
+            pickEquipment.DialogItemColumnTitleLabel = L("Equipment");
+            pickEquipment.DialogCountColumnTitleLabel = L("In storage");
+            pickEquipment.DialogAcceptButtonText = L("Equip");
+            tuning.UnequipInteraction = Add("Tuning/Interactions/Unequip", Interaction<UnequipItem>("Take Off"));
+            EquipmentRendererComponent worn = cat.With(typeof(EquipmentRendererComponent)).GetComponent<EquipmentRendererComponent>();
+            worn.NeckSlot = cat.Child("Bone_Neck").transform;
+
             GameObject storage = StorageChest.CanonicalInstance.With(typeof(InteractionProviderComponent));
             InteractionProviderComponent storageMenu = storage.GetComponent<InteractionProviderComponent>();
-            storageMenu.TargetInteractions = Append(storageMenu.TargetInteractions, eatFromStorage, pickFood);
+            storageMenu.TargetInteractions = Append(storageMenu.TargetInteractions, eatFromStorage, pickFood, pickEquipment);
+
+            // Gifts: at the gift shop the player has a cat buy a gift (gold) for a cat it knows; the cat leaves the box there and the
+            // receiver comes to open it and uses what is inside, liking the giver more.
+            OpenAndUseGift open = Add("Tuning/Interactions/OpenGift", Interaction<OpenAndUseGift>("Open Gift"));
+            open.AllowAutonomousSetting = AutonomousAllowance.Always;
+            open.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.RELAX, AdvertisedValue = 100f, GrantedValue = 20f } };
+            open.OpenEffect = Unity.Prefab("GiftOpenEffect", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            open.EatContinuation = eat;
+            open.EquipContinuation = equipCarried;
+            PutDownCarriedObject leaveGift = Add("Tuning/Interactions/LeaveGift", Interaction<PutDownCarriedObject>("Leave The Gift"));
+            leaveGift.AllowedPostures = eat.AllowedPostures;
+            open.StockContinuation = leaveGift;
+            GameObject box = Provider("GiftBox", open);
+            box.AddComponent<GiftComponent>();
+            CatalogInfo giftBox = Add("Tuning/Catalog/GiftBox", Catalog("Gift Box", PersistableParentType.DECORATIONS, box));
+            GiveGift give = Add("Tuning/Interactions/GiveGift", Interaction<GiveGift>("Buy A Gift"));
+            give.GoldCost = 20;
+            give.GiftCatalogInfo = giftBox;
+            give.PossibleGifts = new[] { new CatalogDataIntPair(BellCollar, 1) };
+            give.Continuation = leaveGift;
+            PickGiftTarget pickReceiver = Add("Tuning/Interactions/PickGiftReceiver", Interaction<PickGiftTarget>("Give A Gift..."));
+            pickReceiver.Continuation = give;
+            pickReceiver.NoPlacedItemTooltip = L("There is no {0.Name} in town");
+            pickReceiver.NoRelationshipsTooltip = L("{0.Name} doesn't know anyone to give a gift to");
+            pickReceiver.DialogTitle = L("Who gets the gift?");
+            pickReceiver.DialogItemColumnTitleLabel = L("Citizen");
+            pickReceiver.DialogCountColumnTitleLabel = L("Relationship");
+            pickReceiver.DialogAcceptButtonText = L("Buy for {0.Number} gold");
+            GameObject shop = Decoration(Provider("GiftShop", pickReceiver));
+            GiftShop = Add("Tuning/Catalog/GiftShop", Catalog("Gift Shop", PersistableParentType.DECORATIONS, shop));
+            pickReceiver.RequiredPlacedItem = give.RequiredPlacedItem = GiftShop;
 
             // Traits: their always-on buffs, the town abilities they bring, and the buffs the game gives for them.
             GlobalTraitTuning traitTuning = Resources.Load<GlobalTraitTuning>("Tuning/GlobalTraitTuning");
@@ -238,7 +293,7 @@ namespace Catizens.Host
             return new RelationshipTuning.RelChangeTypeData { RelChange = change, ChangeValue = value };
         }
 
-        private static T[] Append<T>(T[] items, params T[] more)
+        internal static T[] Append<T>(T[] items, params T[] more)
         {
             T[] all = new T[(items?.Length ?? 0) + more.Length];
             items?.CopyTo(all, 0);
@@ -293,7 +348,7 @@ namespace Catizens.Host
         // A place to sleep: lie down at its slot, sleep there, get up at the same slot.
         private static GameObject SleepingSpot(string name, Sleep sleep)
         {
-            GameObject go = Provider(name, sleep);
+            GameObject go = Decoration(Provider(name, sleep));
             go.GetComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { sleep, LieDown };
             go.GetComponent<SlotComponent>().Slots = new[]
             {
@@ -301,6 +356,38 @@ namespace Catizens.Host
                 new Slot { Name = SlotName.CONTAINMENT_SLOT_0, Position = new Vector3(0f, 0f, 1f) },
             };
             return go;
+        }
+
+        // Something the town places as a decoration, taking up its collider's ground.
+        private static GameObject Decoration(GameObject go)
+        {
+            go.With(typeof(PlaceableObjectComponent), typeof(DecorationComponent));
+            BoxCollider box = go.GetComponent<BoxCollider>();
+            go.GetComponent<PlaceableObjectComponent>().PlacementBlockers = new[] { new PlaceableObjectComponent.PlacementBox { Center = box.center, Size = box.size } };
+            return go;
+        }
+
+        // A piece of equipment worn as an accessory, adding to a stat; it is kept in storage and dropped when taken off.
+        private static EquipmentCatalogInfo EquipmentItem(string name, string description, StatType stat, int value)
+        {
+            GameObject go = Unity.Prefab(name.Replace(" ", ""), typeof(EquipmentComponent), typeof(BoxCollider));
+            go.layer = Utils.Layers.GameObject;
+            EquipmentComponent equipment = go.GetComponent<EquipmentComponent>();
+            equipment.Slot = EquipmentSlot.ACCESSORY;
+            equipment.VisualSlot = EquipmentVisualSlot.Neck;
+            equipment.DropIfUnequipped = true;
+            equipment.AppliedStats = new[] { new StatisticComponent.StatValuePair { Type = stat, BaseValue = value } };
+            EquipmentCatalogInfo item = Unity.Asset<EquipmentCatalogInfo>(name);
+            item.Name = L(name);
+            item.Description = L(description);
+            item.Icon = Art(name);
+            item.DefaultParentType = PersistableParentType.GATHERABLES;
+            item.CanonicalInstance = go;
+            item.IsInventoryItem = true;
+            item.ItemType = InventoryItemType.EQUIPMENT;
+            item.CanBePickedUp = true;
+            item.SellPricePerUnit = 10;
+            return item;
         }
 
         private static TraitDefinition MakeTrait(TraitType type, string name, string description, System.Action<TraitDefinition> set)

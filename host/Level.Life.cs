@@ -1,4 +1,5 @@
-// Life's scene objects in the Meadow: a campfire and a hay pile to sleep at.
+// Life's scene objects in the Meadow: a campfire and a hay pile to sleep at, a gift shop, and a collar in the town's stock.
+using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Tuning;
 using UnityEngine;
 
@@ -8,8 +9,10 @@ namespace Catizens.Host
     {
         static partial void BuildLife(GameObject services, LevelSpecificTuning tuning)
         {
-            Place(Content.Campfire, new Vector3(-12f, 0f, -6f));
-            Place(Content.HayPile, new Vector3(12f, 0f, -6f));
+            Place(Content.Campfire, new Vector3(-10f, 0f, -2f));
+            Place(Content.HayPile, new Vector3(10f, 0f, -2f));
+            Place(Content.GiftShop, new Vector3(-6f, 0f, -4f));
+            tuning.InitialInventoryItems = Content.Append(tuning.InitialInventoryItems, new CatalogDataIntPair(Content.BellCollar, 1));
         }
     }
 }

@@ -83,10 +83,10 @@ namespace Catizens.Host
             Place(Content.ScratchingPost, new Vector3(0f, 0f, 12f));
             // Each area's scene objects, in its own file (Level.<Area>.cs).
             BuildSaves(services, tuning);
-            BuildLife(services, tuning);
             BuildControl(services, tuning);
             BuildBuilding(services, tuning);
             BuildEconomy(services, tuning);
+            BuildLife(services, tuning);
             BuildPeople(services, tuning);
             BuildThreats(services, tuning);
             BuildHelp(services, tuning);

@@ -14,6 +14,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.Headless;
 using UnityEngine.UI;
 using static Catizens.Host.Content;
 using Object = UnityEngine.Object;
@@ -284,6 +285,7 @@ namespace Catizens.Host
                 menuItem.TooltipTrigger = item.GetComponent<TooltipTrigger>();
                 menuItem.Icon = Image(item, "Icon");
                 menuItem.Label = Text(item, "Label");
+                UnityEventTools.AddPersistentListener(menuItem.Button.onClick, menuItem.OnClick);
                 menu.MenuButtons[i] = menuItem;
             }
             menu.BackMenuButton = Button(go, "Back").gameObject;

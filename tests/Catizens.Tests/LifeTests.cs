@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Relationships;
+using Assets.Scripts.Components.Stats;
+using Assets.Scripts.Components.Trait;
+using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.Service;
 using Catizens.Host;
 using UnityEngine;
@@ -41,6 +45,37 @@ namespace Catizens.Tests
             return false;
         }
 
+        // What the player reads on the screen, and a click on the button it shows with the given caption.
+        private static string Screen()
+        {
+            StringWriter screen = new StringWriter();
+            TextWriter output = Play.Output;
+            Play.Output = screen;
+            Play.Lines("screen");
+            Play.Output = output;
+            return screen.ToString();
+        }
+
+        private static void Click(string caption)
+        {
+            string screen = Screen();
+            foreach (string line in screen.Split('\n'))
+            {
+                int at = line.IndexOf("  [button] " + caption);
+                if (at > 0)
+                {
+                    Play.Lines("click " + line.Substring(0, at).Trim());
+                    return;
+                }
+            }
+            Assert.Fail("no button " + caption + " on the screen:\n" + screen);
+        }
+
+        private static int Relationship(GameObject a, GameObject b)
+        {
+            return a.GetComponent<CharacterInstanceComponent>().Relationships.GetRelationshipValue(b.GetComponent<CharacterInstanceComponent>().Description.GuidId);
+        }
+
         [Fact]
         public void J13_HungryCitizensEatFoodFromStorage()
         {
@@ -64,6 +99,121 @@ namespace Catizens.Tests
 
             Assert.True(HasBuff(leandra, "Slept On The Ground"));
             Assert.True(leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value > energy);
+        }
+    
+        [Fact]
+        public void J15_ATeasedCitizenWhoseMoodStaysLowDesertsTheTown()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.2", "left Leandra(1)", "right Tommath(2)", "hours 1");
+            GameObject tommath = Citizen("Tommath");
+            for (int i = 0; i < 3; i++)
+            {
+                Play.Lines("right Tommath(2)");
+                Click("Tease");
+                Play.Lines("hours 1");
+            }
+
+            Assert.Equal(3, tommath.GetComponent<BuffComponent>().GetBuffStacks(Content.Teased));
+            Assert.Equal(MoodTuning.MoodName.ReallyBad, tommath.GetComponent<MoodTrackerComponent>().CurrentMoodName);
+
+            Play.Lines("hours 4");
+
+            Assert.Null(Citizen("Tommath"));
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Tommath packed their bags and left town");
+        }
+
+        [Fact]
+        public void J16_TraitsApplyAndACitizenLearnsOneFromItsBestFriend()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.2");
+            GameObject leandra = Citizen("Leandra");
+            GameObject tommath = Citizen("Tommath");
+            Assert.Equal(new[] { TraitType.Domestic }, leandra.GetComponent<CharacterInstanceComponent>().Traits.GetAllTraits());
+            Assert.True(HasBuff(tommath, "Outgoing"));
+            Assert.Contains(Services.Town.GetBuildAbilities(InBuildState.BuildCategory.Decoration), a => a.PlacedItemCatalog == Content.HayPile);
+
+            Play.Lines("left Leandra(1)", "right Tommath(2)", "hours 1");
+            while (RelationshipComponent.GetRelationshipType(leandra, tommath) != RelationshipTuning.RelationshipType.Best_Friend)
+            {
+                Play.Lines("right Tommath(2)");
+                Click("Chat");
+                Play.Lines("hours 1");
+            }
+            Play.Lines("right Tommath(2)");
+            Click("Learn Socialite");
+            Play.Lines("hours 1");
+            Click("Domestic");
+            Click("OK");
+            Play.Lines("hours 1");
+
+            Assert.Equal(new[] { TraitType.Socialite }, leandra.GetComponent<CharacterInstanceComponent>().Traits.GetAllTraits());
+            Assert.True(HasBuff(leandra, "Outgoing"));
+        }
+
+        [Fact]
+        public void J17_CitizensGetToKnowEachOtherAndChat()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.2", "left Leandra(1)", "right Tommath(2)", "hours 1");
+            GameObject leandra = Citizen("Leandra");
+            GameObject tommath = Citizen("Tommath");
+            int met = Relationship(leandra, tommath);
+            Assert.True(met > 0);
+
+            Play.Lines("right Tommath(2)");
+            Click("Chat");
+            Play.Lines("hours 1", "click ShowRelationships");
+
+            Assert.True(Relationship(leandra, tommath) > met);
+            Assert.Equal(Relationship(leandra, tommath), Relationship(tommath, leandra));
+            string type = RelationshipComponent.GetRelationshipTuning(leandra, tommath).Name.GetLocalizedString();
+            Assert.Contains("Relationships/CharacterButton_0/Status  [text] " + type, Screen());
+        }
+
+        [Fact]
+        public void J18_ACitizenBuysAGiftThatTheReceiverOpensAndUses()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.2", "left Leandra(1)", "right Tommath(2)", "hours 1");
+            GameObject leandra = Citizen("Leandra");
+            GameObject tommath = Citizen("Tommath");
+            int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
+            int liked = Relationship(tommath, leandra);
+
+            Play.Lines("right GiftShop");
+            Click("Tommath");
+            Click("Buy for 20 gold");
+            Play.Lines("hours 6");
+
+            Assert.Equal(gold - 20, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            Assert.NotNull(tommath.GetComponent<EquipmentRendererComponent>().GetEquippedInSlot(EquipmentSlot.ACCESSORY));
+            Assert.True(Relationship(tommath, leandra) >= liked + 20);
+        }
+
+        [Fact]
+        public void J19_ACitizenPutsOnACollarFromStorageAndTakesItOff()
+        {
+            Game.Start(Level.SceneName);
+            GameObject leandra = Citizen("Leandra");
+            StatisticComponent stats = leandra.GetComponent<CharacterInstanceComponent>().Stats;
+            float luck = stats.GetStatValue(StatType.LUCK);
+
+            Play.Lines("hours 0.2", "left Leandra(1)", "right StorageChest");
+            Click("Equip...");
+            Click("Bell Collar");
+            Click("Equip");
+            Play.Lines("hours 2");
+
+            Assert.Equal(luck + 2, stats.GetStatValue(StatType.LUCK));
+            Assert.Equal(0, Services.InventoryManager.GetCount(Content.BellCollar));
+
+            Click("Unequip");
+            Play.Lines("hours 3");
+
+            Assert.Equal(luck, stats.GetStatValue(StatType.LUCK));
+            Assert.Null(leandra.GetComponent<EquipmentRendererComponent>().GetEquippedInSlot(EquipmentSlot.ACCESSORY));
         }
     }
 }
