@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.HistoryTracker;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Components.Stats;
@@ -62,7 +63,8 @@ namespace Catizens.Tests
             foreach (string line in screen.Split('\n'))
             {
                 int at = line.IndexOf("  [button] " + caption);
-                if (at > 0)
+                string rest = at > 0 ? line.Substring(at + 11 + caption.Length).TrimEnd() : null;
+                if (rest == "" || rest != null && rest.StartsWith(" | "))
                 {
                     Play.Lines("click " + line.Substring(0, at).Trim());
                     return;
@@ -77,14 +79,28 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J13_HungryCitizensEatFoodFromStorage()
+        public void J13_CitizensEatFoodFromStorageAndTheSameFoodGetsBoring()
         {
             Game.Start(Level.SceneName);
             int berries = Services.InventoryManager.GetCount(Content.Berries);
+            GameObject leandra = Citizen("Leandra");
+            Play.Lines("hours 0.2", "left Leandra(1)");
+            for (int i = 0; i < 3; i++)
+            {
+                Play.Lines("right StorageChest");
+                Click("Eat...");
+                Click("Berries");
+                Click("Eat");
+                Play.Lines("hours 2");
+            }
 
-            Play.Lines("hours 12");
+            Assert.True(Services.InventoryManager.GetCount(Content.Berries) <= berries - 3);
+            Assert.True(HasBuff(leandra, "Boring Diet"));
+            Assert.True(leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.FOOD).Value > 80f);
 
-            Assert.True(Services.InventoryManager.GetCount(Content.Berries) < berries);
+            Play.Lines("hours 6");
+
+            Assert.NotEmpty(Citizen("Tommath").GetComponent<HistoryTrackerComponent>().GetHistory(HistoryType.Food));
         }
 
         [Fact]
@@ -156,15 +172,15 @@ namespace Catizens.Tests
         public void J17_CitizensGetToKnowEachOtherAndChat()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2", "left Leandra(1)", "right Tommath(2)", "hours 1");
+            Play.Lines("hours 1");
             GameObject leandra = Citizen("Leandra");
             GameObject tommath = Citizen("Tommath");
             int met = Relationship(leandra, tommath);
-            Assert.True(met > 0);
+            Assert.True(RelationshipComponent.HasMet(leandra, tommath, out _));
 
-            Play.Lines("right Tommath(2)");
+            Play.Lines("left Leandra(1)", "right Tommath(2)");
             Click("Chat");
-            Play.Lines("hours 1", "click ShowRelationships");
+            Play.Lines("hours 2", "click ShowRelationships");
 
             Assert.True(Relationship(leandra, tommath) > met);
             Assert.Equal(Relationship(leandra, tommath), Relationship(tommath, leandra));
