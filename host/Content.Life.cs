@@ -1,5 +1,5 @@
-// The citizens' life (J13-J19): relationships and socials on the cat, the socialising, carrying and lying postures, moods and
-// the buffs that move them (packing bags and deserting), traits with their buffs and town abilities, sleeping spots.
+// The citizens' life (J13-J19): eating from storage, sleeping spots and going home, moods and the buffs that move them (packing
+// bags and deserting), traits with their buffs and town abilities, relationships and the socials on the cat, gifts, equipment.
 using System.Reflection;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
@@ -81,7 +81,7 @@ namespace Catizens.Host
             moods.TraitsThatPreventPackingBags = new[] { TraitType.Loyal };
             cat.With(typeof(VariableBodyPartsComponent));
 
-            // Needs that show as buffs, and the buffs the tuning names given a mood.
+            // Low needs show as buffs; the buffs the tuning names get a mood; the mood's name and picture.
             BuffAssetDefinition hungry = Add("Tuning/Buffs/Hungry", MoodBuff("Hungry", -3, 0f));
             BuffAssetDefinition tired = Add("Tuning/Buffs/Tired", MoodBuff("Tired", -2, 0f));
             foreach (MotiveDefinition motive in CatMotives)
@@ -161,6 +161,12 @@ namespace Catizens.Host
             LieDown.RoutingSlots = new[] { SlotName.ROUTING_SLOT_0 };
             LieDown.AllowUserDirected = false;
             LieDown.ProvidedPosture = new AllowedPosture { PostureType = PostureType.LYING_IN_BED, Stipulation = PostureStipulation.IS_TARGET };
+
+            // Going home: a cat with a house heads back to it when tired and far away (or when the player clicks it and picks Go Home).
+            GoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<GoHome>("Go Home"));
+            goHome.AllowAutonomousSetting = AutonomousAllowance.Always;
+            goHome.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.ENERGY, AdvertisedValue = 20f, GrantedValue = 0f } };
+            socials.SoloInteractions = Append(socials.SoloInteractions, goHome);
 
             PostureComponent postures = cat.GetComponent<PostureComponent>();
             postures.SupportedPostures = Append(postures.SupportedPostures, talking, LyingInBed);
