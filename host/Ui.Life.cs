@@ -1,6 +1,7 @@
 // The citizen details widget as the level's UI prefab holds it: who the selected cat is (name, traits, mood, stats, profession),
 // its buffs, its interaction queue, its relationships (each opens the interaction menu on that cat) and its accessory (unequip).
 using System;
+using System.Collections.Generic;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Abilities;
@@ -20,10 +21,18 @@ namespace Catizens.Host
     {
         static partial void UiLife(GameObject root, DialogManager manager)
         {
-            GameObject details = Node(root, "Details", typeof(DetailsWidgetManager));
-            GameObject go = Node(details, "CharacterDetails", typeof(CharacterDetailsWidget));
+            // One of the details of the selection: a citizen's come before a plain object's (which every object passes).
+            DetailsWidgetManager details = root.GetComponentInChildren<DetailsWidgetManager>(true);
+            if (details == null)
+            {
+                details = Node(root, "Details", typeof(DetailsWidgetManager)).GetComponent<DetailsWidgetManager>();
+            }
+            GameObject go = Node(details.gameObject, "CharacterDetails", typeof(CharacterDetailsWidget));
             CharacterDetailsWidget widget = go.GetComponent<CharacterDetailsWidget>();
-            details.GetComponent<DetailsWidgetManager>().DetailWidgets = new BaseDetailsWidget[] { widget };
+            List<BaseDetailsWidget> widgets = new List<BaseDetailsWidget>(details.DetailWidgets ?? new BaseDetailsWidget[0]);
+            int objects = widgets.FindIndex(w => w.GetType() == typeof(BaseDetailsWidget));
+            widgets.Insert(objects < 0 ? widgets.Count : objects, widget);
+            details.DetailWidgets = widgets.ToArray();
 
             widget.Name = Text(go, "Name");
             widget.Description = Text(go, "Description");
