@@ -9,9 +9,9 @@ namespace Catizens.Host
     {
         static partial void BuildLife(GameObject services, LevelSpecificTuning tuning)
         {
-            Place(Content.Campfire, new Vector3(-10f, 0f, -2f));
-            Place(Content.HayPile, new Vector3(10f, 0f, -2f));
-            Place(Content.GiftShop, new Vector3(-6f, 0f, -4f));
+            Place(Content.Campfire, new Vector3(12f, 0f, 3f));
+            Place(Content.HayPile, new Vector3(12f, 0f, 10f));
+            Place(Content.GiftShop, new Vector3(-10f, 0f, -4f));
             tuning.InitialInventoryItems = Content.Append(tuning.InitialInventoryItems, new CatalogDataIntPair(Content.BellCollar, 1));
         }
     }

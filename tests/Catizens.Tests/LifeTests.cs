@@ -4,6 +4,8 @@ using System.IO;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.HistoryTracker;
 using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Postures;
+using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
@@ -107,16 +109,25 @@ namespace Catizens.Tests
         public void J14_ACitizenSleepsByTheCampfireAndFeelsIt()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2");
+            Play.Lines("hours 0.2", "left Leandra(1)", "right Campfire");
             GameObject leandra = Citizen("Leandra");
+            InteractionQueueComponent queue = leandra.GetComponent<InteractionQueueComponent>();
+            for (int i = 0; i < 20 && !(queue.RunningInteraction?.Definition is SleepNextToCampFire); i++)
+            {
+                Play.Lines("hours 0.25");
+            }
             float energy = leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value;
 
-            Play.Lines("left Leandra(1)", "right Campfire", "hours 5");
+            Play.Lines("hours 0.5");
+
+            Assert.Equal(PostureType.LYING_IN_BED, leandra.GetComponent<PostureComponent>().CurrentPostureType);
+            Assert.True(leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value > energy);
+
+            Play.Lines("hours 4");
 
             Assert.True(HasBuff(leandra, "Slept On The Ground"));
-            Assert.True(leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value > energy);
         }
-    
+
         [Fact]
         public void J15_ATeasedCitizenWhoseMoodStaysLowDesertsTheTown()
         {
