@@ -136,6 +136,10 @@ namespace Catizens.Host
             comfort.BuffToBeRemoved = Teased;
             comfort.BuffAddedIfSuccess = comforted;
             comfort.AdvertisedMotives = tease.AdvertisedMotives;
+            Social_AskToLeave askToLeave = Add("Tuning/Interactions/AskToLeave", Social<Social_AskToLeave>("Ask To Leave Town", RelChange.NegativeLarge));
+            askToLeave.AdvertisedMotives = tease.AdvertisedMotives;
+            askToLeave.PackingBagsBuff = PackingBags;
+            askToLeave.AskedToStayBuff = PackingBags.ExclusiveWith;
             Social_CopyCatTrait copyFirst = Add("Tuning/Interactions/CopyCatTrait0", Social<Social_CopyCatTrait>("Learn {2.String}", RelChange.NoChange));
             Social_CopyCatTrait copySecond = Add("Tuning/Interactions/CopyCatTrait1", Social<Social_CopyCatTrait>("Learn {2.String}", RelChange.NoChange));
             copySecond.TraitIndex = 1;
@@ -143,7 +147,7 @@ namespace Catizens.Host
             tuning.ChangeTraitsInteraction = Add("Tuning/Interactions/ChangeTraits", Interaction<ChangeTraits>("Change Traits"));
 
             CharacterInteractionProviderComponent socials = cat.With(typeof(CharacterInteractionProviderComponent)).GetComponent<CharacterInteractionProviderComponent>();
-            socials.Socials = new SocialA[] { introduce, chat, tease, comfort, copyFirst, copySecond };
+            socials.Socials = new SocialA[] { introduce, chat, tease, comfort, copyFirst, copySecond, askToLeave };
 
             // Lying down at a sleeping spot (a bed, a hay pile, by the campfire) and getting up again.
             GetOutOfParentedObject getUp = Add("Tuning/Interactions/GetUp", Interaction<GetOutOfParentedObject>("Get Up"));
