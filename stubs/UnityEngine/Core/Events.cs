@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets (without
+// parameters, or with an int saved with them).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -29,11 +30,22 @@ namespace UnityEngine.Events
             mPersistentCalls.Add(new PersistentCall { Target = target, Method = method });
         }
 
+        // A listener whose method takes an int the editor saved with it (a button's click calling Choose(2)).
+        internal void AddPersistentCall(Object target, string method, int argument)
+        {
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, WithInt = true, IntArgument = argument });
+        }
+
         protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in mPersistentCalls.ToArray())
             {
-                if (call.Target != null)
+                if (call.Target != null && call.WithInt)
+                {
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(int) }, null);
+                    ((UnityAction<int>)Delegate.CreateDelegate(typeof(UnityAction<int>), call.Target, method))(call.IntArgument);
+                }
+                else if (call.Target != null)
                 {
                     MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
                     ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
@@ -46,6 +58,8 @@ namespace UnityEngine.Events
         {
             public Object Target;
             public string Method;
+            public bool WithInt;
+            public int IntArgument;
         }
     }
 
