@@ -9,7 +9,7 @@ namespace Catizens.Host
     {
         static partial void BuildControl(GameObject services, LevelSpecificTuning tuning)
         {
-            Place(Content.TownSign, new Vector3(4f, 0f, -4f));
+            Place(Content.TownSign, new Vector3(-8f, 0f, -9f));
             Place(Content.Toy, new Vector3(-6f, 0f, -6f));
             services.GetComponent<TownManager>().TownMessageTypeIcons = System.Array.ConvertAll(
                 System.Enum.GetNames(typeof(TownManager.TownMessage.MessageType)), Content.Art);

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.UI.Widgets;
-using Assets.Scripts.UI.Widgets.Abilities;
 using Assets.Scripts.UI.Widgets.Citizens;
 using Assets.Scripts.UI.Widgets.Details;
 using Assets.Scripts.UI.Widgets.Dialog;
@@ -112,9 +111,7 @@ namespace Catizens.Host
             widget.AccessoryTooltip = widget.AccessoryButton.gameObject.AddComponent<TooltipTrigger>();
             widget.AccessoryDescription = L("Click to unequip");
 
-            widget.AbilitiesPanel = Node(go, "Abilities", typeof(AbilitiesGrid)).GetComponent<AbilitiesGrid>();
-            widget.AbilitiesPanel.ButtonContainer = widget.AbilitiesPanel.transform;
-            widget.AbilitiesPanel.ButtonPrefab = AbilityButton();
+            widget.AbilitiesPanel = AbilityBar(go);
         }
 
         // A cat's portrait button: its thumbnail, profession and tooltip.
@@ -172,19 +169,6 @@ namespace Catizens.Host
             button.Tooltip = go.AddComponent<TooltipTrigger>();
             button.CanceledOverlay = Node(go, "Cancelled");
             button.InteractionTooltip = L("{0.Name}: {1.Name}");
-            return button;
-        }
-
-        private static AbilityButton AbilityButton()
-        {
-            GameObject go = Unity.Prefab("AbilityButton", typeof(RectTransform), typeof(Button), typeof(TooltipTrigger), typeof(AbilityButton));
-            AbilityButton button = go.GetComponent<AbilityButton>();
-            button.ButtonComponent = go.GetComponent<Button>();
-            button.BackgroundImage = go.AddComponent<Image>();
-            button.Icon = Image(go, "Icon");
-            button.Overlay = Image(go, "Overlay");
-            button.BackgroundColorLearned = Color.white;
-            button.BackgroundColorNotYetLearned = Color.grey;
             return button;
         }
     }

@@ -15,9 +15,9 @@ namespace Catizens.Tests
 {
     public class ControlTests
     {
-        private const string kLookAround = "ObjectDetails/Abilities/AbilityButton(Clone)[3]";
-        private const string kDash = "ObjectDetails/Abilities/AbilityButton(Clone)[2]";
-        private const string kFireUp = "ObjectDetails/Abilities/AbilityButton(Clone)";
+        private const string kLookAround = "Abilities/AbilityButton(Clone)[3]";
+        private const string kDash = "Abilities/AbilityButton(Clone)[2]";
+        private const string kFireUp = "Abilities/AbilityButton(Clone)";
 
         public ControlTests()
         {
@@ -76,7 +76,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             GameObject leandra = Cat("Leandra");
-            string screen = Screen("hours 0.2", "left Leandra(1)", "click " + kLookAround, "wait 1", "screen");
+            string screen = Screen("hours 0.2", "left Leandra(1)", "click " + kLookAround, "wait 0.5", "screen");
             Assert.Contains("[button (disabled)] Look Around", screen);
             Assert.True(CooldownTrackerComponent.GetCooldownRemainingTicks(leandra, "Tuning/Abilities/LookAround") > 0);
             Assert.Equal("Look Around", leandra.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction.GetLocalizedName());
