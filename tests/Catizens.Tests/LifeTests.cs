@@ -203,7 +203,10 @@ namespace Catizens.Tests
         public void J18_ACitizenBuysAGiftThatTheReceiverOpensAndUses()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2", "left Leandra(1)", "right Tommath(2)", "hours 1");
+            Play.Lines("wait 0.1", "left Leandra(1)", "right GiftShop");
+            Assert.Contains("[text] Leandra doesn't know anyone to give a gift to", Screen());
+
+            Play.Lines("right Tommath(2)", "hours 1");
             GameObject leandra = Citizen("Leandra");
             GameObject tommath = Citizen("Tommath");
             int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
