@@ -602,9 +602,15 @@ namespace UnityEngine.Headless
             {
                 DestroyGameObject(child.mGameObject);
             }
-            foreach (Component c in go.mComponents.ToArray())
+            // As in Unity, each component hears OnDisable/OnDestroy while its siblings are still there; then they all go.
+            Component[] components = go.mComponents.ToArray();
+            foreach (Component c in components)
             {
-                DestroyComponent(c);
+                DestroyComponent(c, false);
+            }
+            foreach (Component c in components)
+            {
+                c.mDestroyed = true;
             }
             Scheduler.StopAllOn(go);
             go.mDestroyed = true;
@@ -615,7 +621,7 @@ namespace UnityEngine.Headless
             sObjects.Remove(go);
         }
 
-        private static void DestroyComponent(Component c)
+        private static void DestroyComponent(Component c, bool gone = true)
         {
             if (c.mDestroyed)
             {
@@ -635,7 +641,7 @@ namespace UnityEngine.Headless
                 }
             }
             c.OnEngineDestroy();
-            c.mDestroyed = true;
+            c.mDestroyed = gone;
             sAwakeSequence.Remove(c);
         }
 
