@@ -83,8 +83,13 @@ namespace Catizens.Tests
             Play.Lines("click " + MenuItem("Spawn Character"), "click ItemDialogRow(Clone)", "click ACCEPT");
             Assert.Equal(3, Services.CharacterManager.GetAllCharacters().Count());
 
-            // Tommath naps in place by now, so nothing walks him back.
-            Play.Lines("hours 2", "right Ctrl+20 20");
+            // Tommath naps in place at the nap spot he is sent to, so nothing walks him back.
+            Play.Lines("hours 2", "right NapSpot");
+            for (int i = 0; i < 60 && Vector3.Distance(Citizen("Tommath(2)").transform.position, new Vector3(-8f, 0f, 7.5f)) > 0.5f; i++)
+            {
+                Play.Lines("hours 0.05");
+            }
+            Play.Lines("right Ctrl+20 20");
             Play.Lines("click " + MenuItem("Teleport Here"));
             Assert.Equal(20f, Citizen("Tommath(2)").transform.position.x, 0);
         }
