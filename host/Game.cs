@@ -3,6 +3,7 @@
 using System;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
+using Assets.Scripts.UI.StateMachine;
 using UnityEngine;
 using UnityEngine.Headless;
 
@@ -19,6 +20,8 @@ namespace Catizens.Host
             NavMeshWorld.Reset();
             UnityEngine.Random.InitState(1);
             Services.IsRunDirectlyFromScene = false;
+            // A scene opened directly is played as the editor plays it; the build starts at the title screen.
+            Application.isEditor = scene != TitleScene.Name;
             Player.ScriptExecutionOrder[typeof(ServiceInitScript)] = -100;
             if (Content.GlobalGameDataPrefab == null)
             {
@@ -35,11 +38,12 @@ namespace Catizens.Host
             Settle();
         }
 
-        // Runs frames while a loading screen shows (a scene or a level is loading), as the player waits at it.
+        // Runs frames while a loading screen shows or a level is loading, as the player waits at it, until the loading waits for
+        // the player (the starting camp to place in build mode).
         public static void Settle(int maxFrames = 3000)
         {
             Player.Frame(FrameTime);
-            for (int i = 0; i < maxFrames && IsLoading() && !Player.QuitRequested; i++)
+            for (int i = 0; i < maxFrames && IsLoading() && !WaitsForPlayer() && !Player.QuitRequested; i++)
             {
                 Player.Frame(FrameTime);
             }
@@ -47,6 +51,10 @@ namespace Catizens.Host
 
         private static bool IsLoading()
         {
+            if (InLevel && Services.Persistence.IsLoading)
+            {
+                return true;
+            }
             foreach (AsyncSceneLoader loader in UnityEngine.Object.FindObjectsOfType<AsyncSceneLoader>())
             {
                 if (loader.IsLoadingScreenVisible())
@@ -55,6 +63,11 @@ namespace Catizens.Host
                 }
             }
             return false;
+        }
+
+        private static bool WaitsForPlayer()
+        {
+            return InLevel && Services.UI.GetCurrentState() is InBuildState build && build.GetPlacingCatalog() != null;
         }
 
         // True in a level scene whose services run.

@@ -36,6 +36,12 @@ namespace Catizens.Tests
             return null;
         }
 
+        // A citizen's name as the town prints it and the mouse finds it (name and id).
+        private static string Name(string name)
+        {
+            return Citizen(name).name;
+        }
+
         private static bool HasBuff(GameObject citizen, string name)
         {
             foreach (Assets.Scripts.Components.Buff.BuffInstance buff in citizen.GetComponent<BuffComponent>().Buffs)
@@ -86,7 +92,7 @@ namespace Catizens.Tests
             Game.Start(Level.SceneName);
             int berries = Services.InventoryManager.GetCount(Content.Berries);
             GameObject leandra = Citizen("Leandra");
-            Play.Lines("hours 0.2", "left Leandra(1)");
+            Play.Lines("hours 0.2", "left " + Name("Leandra"));
             for (int i = 0; i < 3; i++)
             {
                 Play.Lines("right StorageChest");
@@ -109,7 +115,7 @@ namespace Catizens.Tests
         public void J14_ACitizenSleepsByTheCampfireAndFeelsIt()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2", "left Leandra(1)", "right Campfire");
+            Play.Lines("hours 0.2", "left " + Name("Leandra"), "right Campfire");
             GameObject leandra = Citizen("Leandra");
             InteractionQueueComponent queue = leandra.GetComponent<InteractionQueueComponent>();
             for (int i = 0; i < 20 && !(queue.RunningInteraction?.Definition is SleepNextToCampFire); i++)
@@ -132,11 +138,11 @@ namespace Catizens.Tests
         public void J15_ATeasedCitizenWhoseMoodStaysLowDesertsTheTown()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2", "left Leandra(1)", "right Tommath(2)", "hours 1");
+            Play.Lines("hours 0.2", "left " + Name("Leandra"), "right " + Name("Tommath"), "hours 1");
             GameObject tommath = Citizen("Tommath");
             for (int i = 0; i < 3; i++)
             {
-                Play.Lines("right Tommath(2)");
+                Play.Lines("right " + Name("Tommath"));
                 Click("Tease");
                 Play.Lines("hours 1");
             }
@@ -161,14 +167,14 @@ namespace Catizens.Tests
             Assert.True(HasBuff(tommath, "Outgoing"));
             Assert.Contains(Services.Town.GetBuildAbilities(InBuildState.BuildCategory.Decoration), a => a.PlacedItemCatalog == Content.HayPile);
 
-            Play.Lines("left Leandra(1)", "right Tommath(2)", "hours 1");
+            Play.Lines("left " + Name("Leandra"), "right " + Name("Tommath"), "hours 1");
             while (RelationshipComponent.GetRelationshipType(leandra, tommath) != RelationshipTuning.RelationshipType.Best_Friend)
             {
-                Play.Lines("right Tommath(2)");
+                Play.Lines("right " + Name("Tommath"));
                 Click("Chat");
                 Play.Lines("hours 1");
             }
-            Play.Lines("right Tommath(2)");
+            Play.Lines("right " + Name("Tommath"));
             Click("Learn Socialite");
             Play.Lines("hours 1");
             Click("Domestic");
@@ -189,7 +195,7 @@ namespace Catizens.Tests
             int met = Relationship(leandra, tommath);
             Assert.True(RelationshipComponent.HasMet(leandra, tommath, out _));
 
-            Play.Lines("left Leandra(1)", "right Tommath(2)");
+            Play.Lines("left " + Name("Leandra"), "right " + Name("Tommath"));
             Click("Chat");
             Play.Lines("hours 2", "click ShowRelationships");
 
@@ -203,10 +209,10 @@ namespace Catizens.Tests
         public void J18_ACitizenBuysAGiftThatTheReceiverOpensAndUses()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("wait 0.1", "left Leandra(1)", "right GiftShop");
+            Play.Lines("wait 0.1", "left " + Name("Leandra"), "right GiftShop");
             Assert.Contains("[text] Leandra doesn't know anyone to give a gift to", Screen());
 
-            Play.Lines("right Tommath(2)", "hours 1");
+            Play.Lines("right " + Name("Tommath"), "hours 1");
             GameObject leandra = Citizen("Leandra");
             GameObject tommath = Citizen("Tommath");
             int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
@@ -230,7 +236,7 @@ namespace Catizens.Tests
             StatisticComponent stats = leandra.GetComponent<CharacterInstanceComponent>().Stats;
             float luck = stats.GetStatValue(StatType.LUCK);
 
-            Play.Lines("hours 0.2", "left Leandra(1)", "right StorageChest");
+            Play.Lines("hours 0.2", "left " + Name("Leandra"), "right StorageChest");
             Click("Equip...");
             Click("Bell Collar");
             Click("Equip");
