@@ -12,11 +12,48 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        // The listeners saved with the event (set in the editor): a method of an object, kept by Instantiate with the object
+        // remapped into the copy, as Unity's persistent calls are. RemoveAllListeners leaves them, as in Unity.
+        private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
+
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return mPersistentCalls.Count;
+        }
+
+        internal void AddPersistentCall(Object target, string method)
+        {
+            mPersistentCalls.Add(new PersistentCall { Target = target, MethodName = method });
+        }
+
+        // Each saved listener whose object still exists: its method with the event's arguments, or with none.
+        protected void InvokePersistentCalls(params object[] args)
+        {
+            foreach (PersistentCall call in mPersistentCalls.ToArray())
+            {
+                if (call.Target == null)
+                {
+                    continue;
+                }
+                System.Reflection.MethodInfo method = null;
+                foreach (System.Reflection.MethodInfo m in call.Target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    if (m.Name == call.MethodName && (m.GetParameters().Length == args.Length || (method == null && m.GetParameters().Length == 0)))
+                    {
+                        method = m;
+                    }
+                }
+                method?.Invoke(call.Target, method.GetParameters().Length == 0 ? null : args);
+            }
+        }
+
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object Target;
+            public string MethodName;
         }
     }
 
@@ -43,6 +80,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (UnityAction a in Listeners.ToArray())
             {
                 a();
@@ -78,6 +116,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls(arg0);
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);

@@ -264,7 +264,9 @@ public static class Utils
             return false;
         }
 
-        ProfessionComponent profession = obj.GetComponent<ProfessionComponent>();
+        // A citizen in the world holds its profession on its description.
+        CharacterInstanceComponent instance = obj.GetComponent<CharacterInstanceComponent>();
+        ProfessionComponent profession = instance != null ? instance.Profession : obj.GetComponent<ProfessionComponent>();
         return profession != null && profession.CanPerformActivity(activity);
     }
 
@@ -275,8 +277,10 @@ public static class Utils
             return Guid.Empty;
         }
 
-        // A character's description component sits on the character object itself, beside its RelationshipComponent.
-        CharacterDescriptionComponent description = obj.GetComponent<CharacterDescriptionComponent>();
+        // A character's description component sits on the character object itself, beside its RelationshipComponent; a citizen
+        // in the world reaches it through its instance.
+        CharacterInstanceComponent instance = obj.GetComponent<CharacterInstanceComponent>();
+        CharacterDescriptionComponent description = instance != null ? instance.Description : obj.GetComponent<CharacterDescriptionComponent>();
         return description != null ? description.GuidId : Guid.Empty;
     }
 

@@ -405,6 +405,12 @@ namespace Assets.Scripts.Components.Professions
             mAspiredLevel += 1;
             UpdateHasTalentPointsAvailable();
 
+            var desc = profComp.GetComponent<CharacterDescriptionComponent>();
+            if (desc.Instantiated != null)
+            {
+                desc.Instantiated.GetComponent<BuffComponent>().AddBuff(GlobalGameData.Tuning.LevelUpAvailableBuff);
+            }
+
             if (Services.Tips != null)
             {
                 Services.Tips.TryTriggerTip("Tip_LevelUps");

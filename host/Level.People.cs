@@ -1,0 +1,22 @@
+// People's part of Meadow: the drafting table where Architects work, the notice board that brings new citizens, and when the
+// citizens start making requests.
+using Assets.Scripts.Components.Tuning;
+using Assets.Scripts.Service;
+using UnityEngine;
+
+namespace Catizens.Host
+{
+    public static partial class Level
+    {
+        static partial void BuildPeople(GameObject services, LevelSpecificTuning tuning)
+        {
+            Place(Content.DraftingTable, new Vector3(-4f, 0f, 3f));
+            Place(Content.NoticeBoard, new Vector3(5f, 0f, -4f));
+
+            ObjectiveManager objectives = services.GetComponent<ObjectiveManager>();
+            objectives.HoursBeforeFirstRequest = 3f;
+            objectives.QueueCountMultiplierForNumToProcess = 1f;
+            objectives.ExpireHoursBasedOnDifficulty = new[] { 12, 18, 24 };
+        }
+    }
+}
