@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -12,8 +13,8 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        // The listeners saved with the event (set in the editor): a method of an object, kept by Instantiate with the object
-        // remapped into the copy, as Unity's persistent calls are. RemoveAllListeners leaves them, as in Unity.
+        // The listeners set in the editor: an object and the name of its method without parameters. They are kept with the event, so
+        // Instantiate's copy calls the copied object, and they run before the listeners added at run time.
         private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
 
         public abstract void RemoveAllListeners();
@@ -25,27 +26,18 @@ namespace UnityEngine.Events
 
         internal void AddPersistentCall(Object target, string method)
         {
-            mPersistentCalls.Add(new PersistentCall { Target = target, MethodName = method });
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method });
         }
 
-        // Each saved listener whose object still exists: its method with the event's arguments, or with none.
-        protected void InvokePersistentCalls(params object[] args)
+        protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in mPersistentCalls.ToArray())
             {
-                if (call.Target == null)
+                if (call.Target != null)
                 {
-                    continue;
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
                 }
-                System.Reflection.MethodInfo method = null;
-                foreach (System.Reflection.MethodInfo m in call.Target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-                {
-                    if (m.Name == call.MethodName && (m.GetParameters().Length == args.Length || (method == null && m.GetParameters().Length == 0)))
-                    {
-                        method = m;
-                    }
-                }
-                method?.Invoke(call.Target, method.GetParameters().Length == 0 ? null : args);
             }
         }
 
@@ -53,7 +45,7 @@ namespace UnityEngine.Events
         private class PersistentCall
         {
             public Object Target;
-            public string MethodName;
+            public string Method;
         }
     }
 
@@ -116,7 +108,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            InvokePersistentCalls(arg0);
+            InvokePersistentCalls();
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);
@@ -152,6 +144,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0, T1> a in Listeners.ToArray())
             {
                 a(arg0, arg1);
