@@ -15,6 +15,7 @@ using Assets.Scripts.Components.Stats;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
+using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Objectives;
@@ -38,6 +39,7 @@ namespace Catizens.Host
         public static TalentDefinition MasterTeacher { get; private set; }
         public static CatalogInfo DraftingTable { get; private set; }
         public static CatalogInfo NoticeBoard { get; private set; }
+        public static CharacterSpawnPoint CitizenSpawner { get; private set; }
 
         static partial void RegisterPeople(TuningService tuning)
         {
@@ -190,6 +192,10 @@ namespace Catizens.Host
             board.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { hire, invite };
             board.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
             NoticeBoard = Add("Tuning/Catalog/NoticeBoard", Catalog("Notice Board", PersistableParentType.DECORATIONS, board));
+
+            // What brings a new citizen of the town into the level.
+            CitizenSpawner = Unity.Prefab("CitizenSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
+            CitizenSpawner.DescriptionCatalog = CatDescription;
 
             // Citizens' requests: scratch the scratching post, become an Architect.
             CharacterObjectivesComponent requests = CatInstance.CanonicalInstance.GetComponent<CharacterObjectivesComponent>();

@@ -11,7 +11,8 @@ namespace Catizens.Host
         static partial void BuildPeople(GameObject services, LevelSpecificTuning tuning)
         {
             Place(Content.DraftingTable, new Vector3(-4f, 0f, 3f));
-            Place(Content.NoticeBoard, new Vector3(5f, 0f, -4f));
+            Place(Content.NoticeBoard, new Vector3(-4f, 0f, -4f));
+            services.GetComponent<CharacterManager>().Set("m_DefaultCharacterSpawner", Content.CitizenSpawner);
 
             ObjectiveManager objectives = services.GetComponent<ObjectiveManager>();
             objectives.HoursBeforeFirstRequest = 3f;

@@ -45,7 +45,7 @@ namespace Catizens.Host
 
             Content.SetUpCharacters(services.GetComponent<CharacterManager>());
             TownManager town = services.GetComponent<TownManager>();
-            town.CharacterJoinedTownMessage = Content.L("{NameCompName} joined the town");
+            town.CharacterJoinedTownMessage = Content.L("{0.NameCompName} joined the town");
             town.NewTownApplicantsMessage = Content.L("New cats want to join the town");
             town.NotEnoughHousing = Content.L("Not enough housing");
             town.MaxPopReached = Content.L("The town is full");

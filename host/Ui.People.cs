@@ -33,7 +33,7 @@ namespace Catizens.Host
             balloon.ObjectiveBalloonBackground.sprite = Art("request");
             Button open = balloon.ObjectiveBalloonBackground.gameObject.AddComponent<Button>();
             Caption(open, "Request");
-            PersistentListeners.Add(open.onClick, balloon.TogglePanel);
+            UnityEventTools.AddPersistentListener(open.onClick, balloon.TogglePanel);
 
             GameObject go = Node(card.gameObject, "RequestPanel", typeof(CharacterRequestInfoPanel));
             CharacterRequestInfoPanel panel = go.GetComponent<CharacterRequestInfoPanel>();
@@ -45,10 +45,10 @@ namespace Catizens.Host
             panel.NewRequestIndicator = Node(go, "New");
             panel.AcceptButton = Button(go, "Accept");
             Caption(panel.AcceptButton, "Accept");
-            PersistentListeners.Add(panel.AcceptButton.onClick, panel.OnAcceptButtonClicked);
+            UnityEventTools.AddPersistentListener(panel.AcceptButton.onClick, panel.OnAcceptButtonClicked);
             Button decline = Button(go, "Decline");
             Caption(decline, "Decline");
-            PersistentListeners.Add(decline.onClick, panel.OnDeclineObjective);
+            UnityEventTools.AddPersistentListener(decline.onClick, panel.OnDeclineObjective);
             panel.ErrorTooltip = panel.AcceptButton.gameObject.AddComponent<TooltipTrigger>();
             panel.ObjectiveTitle = L("Request: {0.String}");
             panel.ObjectiveDescription = L("{0.Name}: \"{1.String}\"");
@@ -68,7 +68,7 @@ namespace Catizens.Host
             status.AddCharacterDialogPrefab = AddCitizenDialog();
             Button applicants = Button(go, "Applicants");
             Caption(applicants, "Applicants");
-            PersistentListeners.Add(applicants.onClick, status.ViewTownApplicants);
+            UnityEventTools.AddPersistentListener(applicants.onClick, status.ViewTownApplicants);
             status.TownApplicantsButton = applicants.gameObject;
             status.NewApplicantsAvailableVisual = Node(applicants.gameObject, "New", typeof(Image));
             status.NewApplicantsAvailableVisual.GetComponent<Image>().sprite = Art("new applicants");
@@ -110,10 +110,10 @@ namespace Catizens.Host
             dialog.ApplicantCardPrefab = ApplicantCard(Unity.Prefab("ApplicantCard", typeof(RectTransform)));
             dialog.AcceptButton = Button(go, "Accept");
             Caption(dialog.AcceptButton, "Accept");
-            PersistentListeners.Add(dialog.AcceptButton.onClick, dialog.OnAcceptButtonClicked);
+            UnityEventTools.AddPersistentListener(dialog.AcceptButton.onClick, dialog.OnAcceptButtonClicked);
             Button close = Button(go, "Close");
             Caption(close, "Close");
-            PersistentListeners.Add(close.onClick, dialog.Close);
+            UnityEventTools.AddPersistentListener(close.onClick, dialog.Close);
             return dialog;
         }
 
@@ -122,10 +122,10 @@ namespace Catizens.Host
             SimpleCharacterDefinitionPanel card = go.AddComponent<SimpleCharacterDefinitionPanel>();
             Button select = Button(go, "Choose");
             Caption(select, "Choose");
-            PersistentListeners.Add(select.onClick, card.OnSelectButtonClicked);
+            UnityEventTools.AddPersistentListener(select.onClick, card.OnSelectButtonClicked);
             card.AcceptButton = Button(go, "TakeIn");
             Caption(card.AcceptButton, "Take in");
-            PersistentListeners.Add(card.AcceptButton.onClick, card.AcceptApplicant);
+            UnityEventTools.AddPersistentListener(card.AcceptButton.onClick, card.AcceptApplicant);
             card.Name = Text(go, "Name");
             card.Description = Text(go, "Profession");
             card.Requirements = Text(go, "Requirements");
