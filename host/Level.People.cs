@@ -14,6 +14,10 @@ namespace Catizens.Host
             Place(Content.NoticeBoard, new Vector3(-4f, 0f, -4f));
             services.GetComponent<CharacterManager>().Set("m_DefaultCharacterSpawner", Content.CitizenSpawner);
 
+            // Applicants come at ten, two a day.
+            services.GetComponent<TownManager>().NewApplicantHour = 10;
+            tuning.ApplicationsPerPopularityLevel = new[] { 2, 2, 3 };
+
             ObjectiveManager objectives = services.GetComponent<ObjectiveManager>();
             objectives.HoursBeforeFirstRequest = 3f;
             objectives.QueueCountMultiplierForNumToProcess = 1f;

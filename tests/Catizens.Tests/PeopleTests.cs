@@ -1,0 +1,76 @@
+// People and progression (J39-J42) through the host's input lines: professions, level-ups and talents, apprentices, new citizens
+// and the citizens' requests.
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Abilities;
+using Assets.Scripts.Service;
+using Assets.Scripts.UI.StateMachine;
+using Catizens.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Catizens.Tests
+{
+    public class PeopleTests
+    {
+        public PeopleTests()
+        {
+            Fresh.Player();
+        }
+
+        [Fact]
+        public void J39_WorkEarnsALevelUpThatThePlayerAppliesAndSpendsOnATalent()
+        {
+            Game.Start(Level.SceneName);
+            CharacterInstanceComponent tommath = Citizen("Tommath");
+            BuffComponent buffs = tommath.GetComponent<BuffComponent>();
+
+            Play.Lines("hours 5");
+            Assert.True(tommath.Profession.AspiredLevel >= 2);
+            Assert.True(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
+            Assert.DoesNotContain(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
+
+            Play.Lines("click CitizenCard(Clone)/LevelUp", "click SturdyPaws/Learn", "click LevelUpPanel(Clone)/Close");
+
+            Assert.Equal(tommath.Profession.AspiredLevel, tommath.Profession.Level);
+            Assert.Equal(1, tommath.Profession.GetTalentRank(Content.SturdyPaws));
+            Assert.False(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
+            Assert.Contains(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
+        }
+
+        [Fact]
+        public void J41_AnApplicantJoinsForGoldAndTheNextIsRefusedForWantOfHousing()
+        {
+            Game.Start(Level.SceneName);
+            int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
+
+            Play.Lines("hours 2.2", "click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn");
+
+            Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
+            Assert.Equal(gold - Services.Town.ApplicantGoldCost, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText.EndsWith("joined the town"));
+
+            Play.Output = new System.IO.StringWriter();
+            Play.Lines("click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn", "screen");
+            string screen = Play.Output.ToString();
+            Play.Output = System.Console.Out;
+
+            Assert.Contains("ApplicantCard(Clone)/TakeIn  [button (disabled)]", screen);
+            Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
+            Assert.False(Services.Town.CanTownAcceptApplicants(out string refusal));
+            Assert.StartsWith("Not enough housing", refusal);
+        }
+
+        private static CharacterInstanceComponent Citizen(string name)
+        {
+            return Services.CharacterManager.GetAllCharacters().Select(c => c.GetComponent<CharacterInstanceComponent>()).First(c => c.name.StartsWith(name));
+        }
+
+        private static IEnumerable<AbilityAssetDefinition> LearnedTownAbilities()
+        {
+            return (Services.Town.GetAbilities((int)InBuildState.BuildCategory.Decoration) ?? Enumerable.Empty<AbilityAssetDefinition>())
+                .Where(a => a.HasBeenLearned(null)).Cast<AbilityAssetDefinition>();
+        }
+    }
+}
