@@ -197,7 +197,7 @@ namespace Catizens.Host
             CitizenSpawner = Unity.Prefab("CitizenSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
             CitizenSpawner.DescriptionCatalog = CatDescription;
 
-            // Citizens' requests: scratch the scratching post, become an Architect.
+            // Citizens' requests: scratch the scratching post; an Architect wants an apprentice.
             CharacterObjectivesComponent requests = CatInstance.CanonicalInstance.GetComponent<CharacterObjectivesComponent>();
             requests.HoursBeforeObjectiveExpire = 6f;
             requests.BuffForFulfilled = tuning.PermanentResidentBuff;
@@ -214,12 +214,11 @@ namespace Catizens.Host
                     o.RequiredInteraction = ScratchingPost.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions[0];
                     o.RequiredTargetType = ScratchingPost;
                 })),
-                Add("Tuning/Objectives/BecomeArchitect", Named(Unity.Asset<HaveProfessionObjective>("BecomeArchitect"), o =>
+                Add("Tuning/Objectives/TakeAnApprentice", Named(Unity.Asset<HaveApprenticeObjective>("TakeAnApprentice"), o =>
                 {
-                    o.Name = L("Become an Architect");
-                    o.Description = L("I want to learn to plan buildings");
+                    o.Name = L("Take an apprentice");
+                    o.Description = L("I want to teach someone my trade");
                     o.UpdateOnEvent = GlobalEventType.kProfessionInfoChanged;
-                    o.ProfType = ProfessionType.Architect;
                 })),
             };
         }
