@@ -1,12 +1,16 @@
 // People's assets: the Architect and Farmer professions (levels, a talent tree, their abilities and town ability), the apprentice
 // Architect, the work that earns Architects experience, the abilities that bring new citizens, and the citizens' requests.
+using System.Linq;
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.InteractionProvider;
 using Assets.Scripts.Components.Interactions;
+using Assets.Scripts.Components.Postures;
+using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Objectives.Definitions;
 using Assets.Scripts.Components.Professions;
@@ -143,6 +147,20 @@ namespace Catizens.Host
                 p.KnownActivities = ProfessionActivity.TendFarm;
             }));
 
+            // Apprentices: a master offers an apprenticeship, or a villager asks for one (socials, after which the apprentice changes
+            // profession); the apprentice follows its master when it wanders off.
+            tuning.ChaseTargetInteraction2 = Add("Tuning/Interactions/Follow", Interaction<ChaseCharacter>("Follow"));
+            ApprenticeHelpMaster help = Add("Tuning/Interactions/HelpMaster", Interaction<ApprenticeHelpMaster>("Help Master"));
+            help.AllowAutonomousSetting = AutonomousAllowance.Always;
+            help.MinDistanceAwayBeforeStartFollowing = 10f;
+            help.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.DO_WORK, AdvertisedValue = 30f, GrantedValue = 0f } };
+            ApprenticeArchitect.AddedSoloInteractions = new InteractionAssetDefinition[] { help };
+            Social_OfferApprenticeship offer = Add("Tuning/Interactions/OfferApprenticeship", ApprenticeshipSocial<Social_OfferApprenticeship>("Offer Apprenticeship"));
+            Social_AskToBeApprentice ask = Add("Tuning/Interactions/AskToBeApprentice", ApprenticeshipSocial<Social_AskToBeApprentice>("Ask To Be Apprentice"));
+            tuning.OfferApprenticeshipInteraction = offer;
+            CharacterInteractionProviderComponent socials = CatInstance.CanonicalInstance.With(typeof(CharacterInteractionProviderComponent)).GetComponent<CharacterInteractionProviderComponent>();
+            socials.Socials = (socials.Socials ?? new SocialA[0]).Concat(new SocialA[] { offer, ask }).ToArray();
+
             ChangeProfession change = Add("Tuning/Interactions/ChangeProfession", Interaction<ChangeProfession>("Change Profession"));
             ChangeToProfessional certified = Add("Tuning/Interactions/ChangeToProfessional", Interaction<ChangeToProfessional>("Become Professional"));
             tuning.ChangeProfession2 = change;
@@ -221,6 +239,17 @@ namespace Catizens.Host
                     o.UpdateOnEvent = GlobalEventType.kProfessionInfoChanged;
                 })),
             };
+        }
+
+        // A social the player asks for: the other cat listens, then the apprentice changes profession.
+        private static T ApprenticeshipSocial<T>(string name) where T : SocialA
+        {
+            T social = Interaction<T>(name);
+            social.AllowAutonomousSetting = AutonomousAllowance.Never;
+            social.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.STANDING }, new AllowedPosture { PostureType = PostureType.SOCIALIZING } };
+            social.DefaultRelChange = RelationshipTuning.RelChangeType.PositiveSmall;
+            social.SocialBName = L("Listen to {1.Name}");
+            return social;
         }
 
         // The talent tree prefab the level-up panel shows: a node a talent, a button that spends a point on it.
