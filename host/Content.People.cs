@@ -51,7 +51,7 @@ namespace Catizens.Host
 
             // Work: Architects and their apprentices draft plans at the drafting table when their work need runs low, and earn experience.
             MotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 15f));
-            LoopingMotiveRestore draft = Add("Tuning/Interactions/DraftPlans", Restore("Draft Plans", Motive.DO_WORK, 60f, LoopingAnimState.Hammer));
+            LoopingMotiveRestore draft = Add("Tuning/Interactions/DraftPlans", Restore("Draft Plans", Motive.DO_WORK, 120f, LoopingAnimState.Hammer));
             draft.RequireActorKnowsActivity = ProfessionActivity.Build;
             draft.ExperienceGains = new[]
             {
