@@ -85,6 +85,7 @@ namespace Catizens.Host
                 a.Description = L("Choose who stays an apprentice");
                 a.Icon = Art("ManageApprentices");
                 a.NoApprenticesYet = L("No apprentices yet");
+                a.RepeatedlyUpdateAvailability = true;
             }));
             CertifyProfessionAbility certify = Add("Tuning/Abilities/Certify", Named(Unity.Asset<CertifyProfessionAbility>("Certify"), a =>
             {
@@ -92,6 +93,7 @@ namespace Catizens.Host
                 a.Description = L("Become a full Architect");
                 a.Icon = Art("Certify");
                 a.TrainingHeader = L("Training {0.Number}/{1.Number}");
+                a.RepeatedlyUpdateAvailability = true;
             }));
             UserlessPlaceObjectAbility buildPost = Add("Tuning/Abilities/BuildScratchingPost", Named(Unity.Asset<UserlessPlaceObjectAbility>("BuildScratchingPost"), a =>
             {
@@ -165,6 +167,7 @@ namespace Catizens.Host
             ChangeToProfessional certified = Add("Tuning/Interactions/ChangeToProfessional", Interaction<ChangeToProfessional>("Become Professional"));
             tuning.ChangeProfession2 = change;
             tuning.ChangeToProfessionalDef = certified;
+            tuning.ApprenticeHourlyExperienceMultiplier = 10f;
             tuning.LevelUpAvailableMessage = L("{0.Name} can level up");
             tuning.ApprenticeCanPromoteMessage = L("{0.Name} is ready to be certified");
             tuning.DefaultProfessionString = L("{0.String} level {1.Number}");
@@ -205,17 +208,18 @@ namespace Catizens.Host
                 a.DialogTitle = L("Invite a citizen");
                 a.AcceptButtonText = L("Invite");
             }));
-            GameObject board = Unity.Prefab("NoticeBoard", typeof(AbilitiesComponent), typeof(BoxCollider));
-            board.layer = Utils.Layers.GameObject;
+            // A cat reads the notices only when the player asks.
+            LoopingMotiveRestore read = Add("Tuning/Interactions/ReadNotices", Restore("Read Notices", Motive.RELAX, 100f, LoopingAnimState.None));
+            read.AllowAutonomousSetting = AutonomousAllowance.Never;
+            GameObject board = Provider("NoticeBoard", read).With(typeof(AbilitiesComponent), typeof(FactionComponent));
             board.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { hire, invite };
-            board.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
             NoticeBoard = Add("Tuning/Catalog/NoticeBoard", Catalog("Notice Board", PersistableParentType.DECORATIONS, board));
 
             // What brings a new citizen of the town into the level.
             CitizenSpawner = Unity.Prefab("CitizenSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
             CitizenSpawner.DescriptionCatalog = CatDescription;
 
-            // Citizens' requests: scratch the scratching post; an Architect wants an apprentice.
+            // Citizens' requests: read the notice board; an Architect wants an apprentice.
             CharacterObjectivesComponent requests = CatInstance.CanonicalInstance.GetComponent<CharacterObjectivesComponent>();
             requests.HoursBeforeObjectiveExpire = 6f;
             requests.BuffForFulfilled = tuning.PermanentResidentBuff;
@@ -224,13 +228,13 @@ namespace Catizens.Host
             tuning.RequestFulfilledBuff.IsHiddenInUI = false;
             tuning.DefaultCharacterObjectives = new ObjectiveAssetDefinition[]
             {
-                Add("Tuning/Objectives/ScratchThePost", Named(Unity.Asset<PerformInteractionObjective>("ScratchThePost"), o =>
+                Add("Tuning/Objectives/ReadTheNotices", Named(Unity.Asset<PerformInteractionObjective>("ReadTheNotices"), o =>
                 {
-                    o.Name = L("Scratch the post");
-                    o.Description = L("I want to scratch the scratching post");
+                    o.Name = L("Read the notices");
+                    o.Description = L("I want to know what the notice board says");
                     o.UpdateOnEvent = GlobalEventType.kInteractionSuccess;
-                    o.RequiredInteraction = ScratchingPost.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions[0];
-                    o.RequiredTargetType = ScratchingPost;
+                    o.RequiredInteraction = read;
+                    o.RequiredTargetType = NoticeBoard;
                 })),
                 Add("Tuning/Objectives/TakeAnApprentice", Named(Unity.Asset<HaveApprenticeObjective>("TakeAnApprentice"), o =>
                 {

@@ -26,7 +26,7 @@ namespace Catizens.Tests
             CharacterInstanceComponent tommath = Citizen("Tommath");
             BuffComponent buffs = tommath.GetComponent<BuffComponent>();
 
-            Play.Lines("hours 5");
+            Play.Lines("left Tommath(2)", "right DraftingTable", "hours 2");
             Assert.True(tommath.Profession.AspiredLevel >= 2);
             Assert.True(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
             Assert.DoesNotContain(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
@@ -60,6 +60,23 @@ namespace Catizens.Tests
             Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
             Assert.False(Services.Town.CanTownAcceptApplicants(out string refusal));
             Assert.StartsWith("Not enough housing", refusal);
+        }
+
+        // The path of a citizen's card in the citizens list, as `screen` shows it.
+        private static string CardOf(string name)
+        {
+            string path = PathOf("/Name  [text] " + name);
+            return path.Substring(0, path.LastIndexOf("/Name"));
+        }
+
+        // The path `screen` shows for the first object that ends with what is shown (after the given input lines).
+        private static string PathOf(string shown, params string[] lines)
+        {
+            Play.Output = new System.IO.StringWriter();
+            Play.Lines(lines.Append("screen").ToArray());
+            string line = Play.Output.ToString().Split('\n').Select(l => l.Trim()).First(l => l.EndsWith(shown));
+            Play.Output = System.Console.Out;
+            return line.Substring(0, line.IndexOf("  ["));
         }
 
         private static CharacterInstanceComponent Citizen(string name)

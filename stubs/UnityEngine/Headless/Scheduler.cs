@@ -120,6 +120,10 @@ namespace UnityEngine.Headless
             {
                 return op.isDone;
             }
+            if (wait is CustomYieldInstruction custom)
+            {
+                return !custom.keepWaiting;
+            }
             return true;
         }
 
@@ -155,7 +159,8 @@ namespace UnityEngine.Headless
                     continue;
                 }
                 object current = top.Current;
-                if (current is IEnumerator nested)
+                // A custom yield instruction is asked from the next frame on, as Unity does, even one that is already done.
+                if (current is IEnumerator nested && !(current is CustomYieldInstruction))
                 {
                     co.mStack.Push(nested);
                     continue;
