@@ -50,9 +50,10 @@ namespace Catizens.Host
             CatalogInfo gold = Resources.Load<CatalogInfo>("Tuning/Catalog/Gold");
 
             // Work: Architects and their apprentices draft plans at the drafting table when their work need runs low, and earn experience.
-            MotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 15f));
+            MotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 4f));
             LoopingMotiveRestore draft = Add("Tuning/Interactions/DraftPlans", Restore("Draft Plans", Motive.DO_WORK, 120f, LoopingAnimState.Hammer));
             draft.RequireActorKnowsActivity = ProfessionActivity.Build;
+            draft.AdvertisedMotives[0].AdvertisedValue = 20f;
             draft.ExperienceGains = new[]
             {
                 new ProfessionFloatPair { Profession = ProfessionType.Architect, Value = 500f },
@@ -85,6 +86,7 @@ namespace Catizens.Host
                 a.Description = L("Choose who stays an apprentice");
                 a.Icon = Art("ManageApprentices");
                 a.NoApprenticesYet = L("No apprentices yet");
+                a.Ordinal = 0;
                 a.RepeatedlyUpdateAvailability = true;
             }));
             CertifyProfessionAbility certify = Add("Tuning/Abilities/Certify", Named(Unity.Asset<CertifyProfessionAbility>("Certify"), a =>
@@ -93,6 +95,7 @@ namespace Catizens.Host
                 a.Description = L("Become a full Architect");
                 a.Icon = Art("Certify");
                 a.TrainingHeader = L("Training {0.Number}/{1.Number}");
+                a.Ordinal = 0;
                 a.RepeatedlyUpdateAvailability = true;
             }));
             UserlessPlaceObjectAbility buildPost = Add("Tuning/Abilities/BuildScratchingPost", Named(Unity.Asset<UserlessPlaceObjectAbility>("BuildScratchingPost"), a =>

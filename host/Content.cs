@@ -50,7 +50,7 @@ namespace Catizens.Host
         private const string kCharacters =
             "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
             "1,Leandra,F,V,,,,,,,,,1,Villager,,3,3,2,3,3\n" +
-            "2,Tommath,M,V,,,,,,,,,1,Architect,,3,2,3,2,3\n" +
+            "2,Tommath,M,V,,,,,,,,,1,Villager,,3,2,3,2,3\n" +
             "3,Pip,F,V,,,,,,,,,1,,,2,3,3,3,2\n" +
             "4,Mira,F,V,,,,,,,,,0,,,3,3,2,4,2\n" +
             "5,Rusty,M,V,,,,,,,,,0,,,2,3,3,3,3\n" +

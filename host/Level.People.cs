@@ -1,5 +1,6 @@
 // People's part of Meadow: the drafting table where Architects work, the notice board that brings new citizens, and when the
 // citizens start making requests.
+using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
 using UnityEngine;
@@ -14,9 +15,9 @@ namespace Catizens.Host
             Place(Content.NoticeBoard, new Vector3(-4f, 0f, -4f));
             services.GetComponent<CharacterManager>().Set("m_DefaultCharacterSpawner", Content.CitizenSpawner);
 
-            // Applicants come at ten, two a day.
-            services.GetComponent<TownManager>().NewApplicantHour = 10;
+            // Two applicants a day; the Architect can be hired before any citizen has been one.
             tuning.ApplicationsPerPopularityLevel = new[] { 2, 2, 3 };
+            tuning.ForcedKnownProfessions = new[] { ProfessionType.Architect };
 
             ObjectiveManager objectives = services.GetComponent<ObjectiveManager>();
             objectives.HoursBeforeFirstRequest = 3f;

@@ -20,21 +20,21 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J39_WorkEarnsALevelUpThatThePlayerAppliesAndSpendsOnATalent()
+        public void J39_AHiredArchitectsWorkEarnsALevelUpThatThePlayerAppliesAndSpendsOnATalent()
         {
             Game.Start(Level.SceneName);
-            CharacterInstanceComponent tommath = Citizen("Tommath");
-            BuffComponent buffs = tommath.GetComponent<BuffComponent>();
+            CharacterInstanceComponent bram = HireAnArchitect();
+            BuffComponent buffs = bram.GetComponent<BuffComponent>();
 
-            Play.Lines("left Tommath(2)", "right DraftingTable", "hours 2");
-            Assert.True(tommath.Profession.AspiredLevel >= 2);
+            Play.Lines("left " + bram.name, "right DraftingTable", "hours 4");
+            Assert.True(bram.Profession.AspiredLevel >= 2);
             Assert.True(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
             Assert.DoesNotContain(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
 
-            Play.Lines("click CitizenCard(Clone)/LevelUp", "click SturdyPaws/Learn", "click LevelUpPanel(Clone)/Close");
+            Play.Lines("click " + CardOf("Bram") + "/LevelUp", "click SturdyPaws/Learn", "click LevelUpPanel(Clone)/Close");
 
-            Assert.Equal(tommath.Profession.AspiredLevel, tommath.Profession.Level);
-            Assert.Equal(1, tommath.Profession.GetTalentRank(Content.SturdyPaws));
+            Assert.Equal(bram.Profession.AspiredLevel, bram.Profession.Level);
+            Assert.Equal(1, bram.Profession.GetTalentRank(Content.SturdyPaws));
             Assert.False(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
             Assert.Contains(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
         }
@@ -45,7 +45,7 @@ namespace Catizens.Tests
             Game.Start(Level.SceneName);
             int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
 
-            Play.Lines("hours 2.2", "click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn");
+            Play.Lines("hours 8.2", "click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn");
 
             Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
             Assert.Equal(gold - Services.Town.ApplicantGoldCost, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
@@ -77,6 +77,15 @@ namespace Catizens.Tests
             string line = Play.Output.ToString().Split('\n').Select(l => l.Trim()).First(l => l.EndsWith(shown));
             Play.Output = System.Console.Out;
             return line.Substring(0, line.IndexOf("  ["));
+        }
+
+        // The notice board's hire ability: its dialog offers the Architect first, for gold.
+        private static CharacterInstanceComponent HireAnArchitect()
+        {
+            int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
+            Play.Lines("hours 0.2", "click " + PathOf("[button] Hire", "left NoticeBoard"), "click SelectItemDialog(Clone)/ACCEPT");
+            Assert.Equal(gold - 20, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            return Citizen("Bram");
         }
 
         private static CharacterInstanceComponent Citizen(string name)
