@@ -1,0 +1,102 @@
+// People and progression (J39-J42) through the host's input lines: professions, level-ups and talents, apprentices, new citizens
+// and the citizens' requests.
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Abilities;
+using Assets.Scripts.Service;
+using Assets.Scripts.UI.StateMachine;
+using Catizens.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Catizens.Tests
+{
+    public class PeopleTests
+    {
+        public PeopleTests()
+        {
+            Fresh.Player();
+        }
+
+        [Fact]
+        public void J39_AHiredArchitectsWorkEarnsALevelUpThatThePlayerAppliesAndSpendsOnATalent()
+        {
+            Game.Start(Level.SceneName);
+            CharacterInstanceComponent bram = HireAnArchitect();
+            BuffComponent buffs = bram.GetComponent<BuffComponent>();
+
+            Play.Lines("left " + bram.name, "right DraftingTable", "hours 4");
+            Assert.True(bram.Profession.AspiredLevel >= 2);
+            Assert.True(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
+            Assert.DoesNotContain(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
+
+            Play.Lines("click " + CardOf("Bram") + "/LevelUp", "click SturdyPaws/Learn", "click LevelUpPanel(Clone)/Close");
+
+            Assert.Equal(bram.Profession.AspiredLevel, bram.Profession.Level);
+            Assert.Equal(1, bram.Profession.GetTalentRank(Content.SturdyPaws));
+            Assert.False(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
+            Assert.Contains(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
+        }
+
+        [Fact]
+        public void J41_AnApplicantJoinsForGoldAndTheNextIsRefusedForWantOfHousing()
+        {
+            Game.Start(Level.SceneName);
+            int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
+
+            Play.Lines("hours 8.2", "click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn");
+
+            Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
+            Assert.Equal(gold - Services.Town.ApplicantGoldCost, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText.EndsWith("joined the town"));
+
+            Play.Output = new System.IO.StringWriter();
+            Play.Lines("click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn", "screen");
+            string screen = Play.Output.ToString();
+            Play.Output = System.Console.Out;
+
+            Assert.Contains("ApplicantCard(Clone)/TakeIn  [button (disabled)]", screen);
+            Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
+            Assert.False(Services.Town.CanTownAcceptApplicants(out string refusal));
+            Assert.StartsWith("Not enough housing", refusal);
+        }
+
+        // The path of a citizen's card in the citizens list, as `screen` shows it.
+        private static string CardOf(string name)
+        {
+            string path = PathOf("/Name  [text] " + name);
+            return path.Substring(0, path.LastIndexOf("/Name"));
+        }
+
+        // The path `screen` shows for the first object that ends with what is shown (after the given input lines).
+        private static string PathOf(string shown, params string[] lines)
+        {
+            Play.Output = new System.IO.StringWriter();
+            Play.Lines(lines.Append("screen").ToArray());
+            string line = Play.Output.ToString().Split('\n').Select(l => l.Trim()).First(l => l.EndsWith(shown));
+            Play.Output = System.Console.Out;
+            return line.Substring(0, line.IndexOf("  ["));
+        }
+
+        // The notice board's hire ability: its dialog offers the Architect first, for gold.
+        private static CharacterInstanceComponent HireAnArchitect()
+        {
+            int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
+            Play.Lines("hours 0.2", "click " + PathOf("[button] Hire", "left NoticeBoard"), "click SelectItemDialog(Clone)/ACCEPT");
+            Assert.Equal(gold - 20, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            return Citizen("Bram");
+        }
+
+        private static CharacterInstanceComponent Citizen(string name)
+        {
+            return Services.CharacterManager.GetAllCharacters().Select(c => c.GetComponent<CharacterInstanceComponent>()).First(c => c.name.StartsWith(name));
+        }
+
+        private static IEnumerable<AbilityAssetDefinition> LearnedTownAbilities()
+        {
+            return (Services.Town.GetAbilities((int)InBuildState.BuildCategory.Decoration) ?? Enumerable.Empty<AbilityAssetDefinition>())
+                .Where(a => a.HasBeenLearned(null)).Cast<AbilityAssetDefinition>();
+        }
+    }
+}
