@@ -12,11 +12,40 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        // The calls the editor saves with the event in a scene or prefab (target object, method name, optional static argument):
+        // Instantiate copies them with their targets remapped onto the clone; Invoke makes them before the runtime listeners.
+        private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
+
         public abstract void RemoveAllListeners();
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return mPersistentCalls.Count;
+        }
+
+        internal void AddPersistentCall(Object target, string method, object argument)
+        {
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, Argument = argument });
+        }
+
+        protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in mPersistentCalls.ToArray())
+            {
+                if (call.Target != null)
+                {
+                    object[] args = call.Argument != null ? new[] { call.Argument } : new object[0];
+                    call.Target.GetType().GetMethod(call.Method, Array.ConvertAll(args, a => a.GetType())).Invoke(call.Target, args);
+                }
+            }
+        }
+
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object Target;
+            public string Method;
+            public object Argument;
         }
     }
 
@@ -43,6 +72,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (UnityAction a in Listeners.ToArray())
             {
                 a();
