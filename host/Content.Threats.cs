@@ -1,4 +1,4 @@
-// Threats' assets: the weather kinds and the cats' wetness and warmth, the shelter they seek from rain and snow.
+// Threats' assets: the weather kinds and the cats' wetness and warmth, the shelter they seek from rain and snow; a rock out in the fog of war.
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Catalog;
@@ -17,6 +17,7 @@ namespace Catizens.Host
     {
         public static WeatherService.WeatherTuning[] Weathers { get; private set; }
         public static CatalogInfo Shelter { get; private set; }
+        public static CatalogInfo SunnyRock { get; private set; }
 
         static partial void RegisterThreats(TuningService tuning)
         {
@@ -43,6 +44,11 @@ namespace Catizens.Host
                 new MotiveAdvertisement { Motive = Motive.TEMPERATURE, AdvertisedValue = 60f, GrantedValue = 60f },
             };
             Shelter = Add("Tuning/Catalog/Shelter", Catalog("Shelter", PersistableParentType.DECORATIONS, Provider("Shelter", shelter)));
+
+            // A warm rock out in the meadow: the best place to relax, but the cats only go there on their own once they have seen it.
+            LoopingMotiveRestore sunbathe = Add("Tuning/Interactions/Sunbathe", Restore("Sunbathe", Motive.RELAX, 90f, LoopingAnimState.SleepOnGround));
+            sunbathe.AllowAutonomousSetting = AutonomousAllowance.OnlyIfNotInCompleteFog;
+            SunnyRock = Add("Tuning/Catalog/SunnyRock", Catalog("Sunny Rock", PersistableParentType.DECORATIONS, Provider("SunnyRock", sunbathe)));
 
             MotiveComponent catMotives = CatInstance.CanonicalInstance.GetComponent<MotiveComponent>();
             catMotives.InitialMotives = Join(catMotives.InitialMotives, weatherMotives);

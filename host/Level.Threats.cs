@@ -1,4 +1,4 @@
-// Threats' part of the Meadow scene: the sun and moon with their day/night controller, the weather (on), the shelter.
+// Threats' part of the Meadow scene: the sun and moon with their day/night controller, the weather (on), the shelter, a rock out in the fog.
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Service;
@@ -17,6 +17,7 @@ namespace Catizens.Host
             weather.SnowTerrainOpacityCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             weather.SunScript = BuildSun();
             Place(Content.Shelter, new Vector3(-4f, 0f, 8f));
+            Place(Content.SunnyRock, new Vector3(28f, 0f, 28f));
         }
 
         // The directional sun and moon lights, the stars and the sky the day/night controller turns through the day.

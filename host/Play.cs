@@ -310,7 +310,8 @@ namespace Catizens.Host
             return string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t)));
         }
 
-        // The town: game day, hour, speed and weather; each citizen with position, current interaction and needs; each placed object.
+        // The town: game day, hour, speed and weather; each citizen with position, current interaction and needs; each placed object
+        // (and whether the fog of war hides it).
         public static void PrintTown()
         {
             if (!Game.InLevel)
@@ -341,7 +342,9 @@ namespace Catizens.Host
                 if (placed.GetComponent<CharacterInstanceComponent>() == null && placed.GetComponent<CharacterDescriptionComponent>() == null && placed.CatalogInfo != null)
                 {
                     ObjectIdComponent id = placed.GetComponent<ObjectIdComponent>();
-                    Output.WriteLine($"{placed.CatalogInfo.name} #{(id != null ? id.Id : 0)} at {Where(placed.gameObject)}");
+                    Vector3 p = placed.transform.position;
+                    string fog = Services.FogOfWar.IsInCompleteFog(p) ? ", in complete fog" : Services.FogOfWar.IsInFog(p) ? ", in fog" : "";
+                    Output.WriteLine($"{placed.CatalogInfo.name} #{(id != null ? id.Id : 0)} at {Where(placed.gameObject)}{fog}");
                 }
             }
         }
