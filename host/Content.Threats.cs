@@ -1,15 +1,27 @@
 // Threats' assets: the weather kinds and the cats' wetness and warmth, the shelter they seek from rain and snow; a rock out in the fog of war.
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.Combat;
+using Assets.Scripts.Components.CharacterDescription;
+using Assets.Scripts.Components.Postures;
+using Assets.Scripts.Components.Professions;
+using Assets.Scripts.Components.Scenarios;
+using Assets.Scripts.Components.Stats;
+using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
+using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
 using Assets.Scripts.Service.Persistence;
+using Assets.Scripts.UI.Helpers;
 using UnityEngine;
+using UnityEngine.Headless;
+using static Assets.Scripts.Service.FactionManager;
 
 namespace Catizens.Host
 {
@@ -18,6 +30,15 @@ namespace Catizens.Host
         public static WeatherService.WeatherTuning[] Weathers { get; private set; }
         public static CatalogInfo Shelter { get; private set; }
         public static CatalogInfo SunnyRock { get; private set; }
+        public static PostureAssetDefinition InCombat { get; private set; }
+        public static PostureAssetDefinition KnockedOut { get; private set; }
+        public static MotiveDefinition Health { get; private set; }
+        public static ProfessionAssetDefinition Knight { get; private set; }
+        public static ProfessionAssetDefinition Marauder { get; private set; }
+        public static CatalogInfo RaiderDescription { get; private set; }
+        public static CatalogInfo BoarDescription { get; private set; }
+        public static ScenarioDefinition Raid { get; private set; }
+        public static ScenarioDefinition BoarHunt { get; private set; }
 
         static partial void RegisterThreats(TuningService tuning)
         {
@@ -52,6 +73,241 @@ namespace Catizens.Host
 
             MotiveComponent catMotives = CatInstance.CanonicalInstance.GetComponent<MotiveComponent>();
             catMotives.InitialMotives = Join(catMotives.InitialMotives, weatherMotives);
+            RegisterCombat(tuning);
+        }
+
+        // Fighting: health and what happens when it runs out, the fighting posture, attacks and their responses, the Knight who
+        // fights for the town, and the hostile faction's raiders and wild boars.
+        private static void RegisterCombat(TuningService tuning)
+        {
+            GenericPopPosture standDown = Add("Tuning/Interactions/StandDown", Interaction<GenericPopPosture>("Stand Down"));
+            standDown.WaitForAnimCallback = false;
+            InCombat = Add("Tuning/Postures/InCombat", Named(Unity.Asset<PostureAssetDefinition>("In Combat"), p =>
+            {
+                p.PostureType = PostureType.IN_COMBAT;
+                p.Name = L("In Combat");
+                p.AllowRouting = true;
+                p.TransitionToStandingInteraction = standDown;
+            }));
+            KnockedOut = Add("Tuning/Postures/KnockedOut", Named(Unity.Asset<PostureAssetDefinition>("Knocked Out"), p =>
+            {
+                p.PostureType = PostureType.DYING_ON_GROUND;
+                p.Name = L("Knocked Out");
+            }));
+
+            // Death: a player's cat leaves a tombstone and a message; the main character's death ends the game.
+            Die die = Add("Tuning/Interactions/Die", Interaction<Die>("Die"));
+            die.AllowedPostures = null;
+            die.LieOnFloorMinutes = 30;
+            die.PlayerCharacterDeathMessage = L("{0.Name} has died");
+            die.GameOverDeathMessage = L("{0.Name} has died. The town cannot go on without them.");
+            die.DeathOfFriendBuff = Add("Tuning/Buffs/DeathOfFriend", Buff("Lost a Friend"));
+            die.DeathOfBestFriendBuff = Add("Tuning/Buffs/DeathOfBestFriend", Buff("Lost a Best Friend"));
+            die.DeathOfEnemyBuff = Add("Tuning/Buffs/DeathOfEnemy", Buff("Enemy Gone"));
+            die.DeathPoofEffect = Unity.Prefab("DeathPoof", typeof(ParticleSystem));
+            GameObject tombstone = Unity.Prefab("Tombstone", typeof(NameComponent), typeof(OwnableObjectComponent), typeof(BoxCollider));
+            tombstone.layer = Utils.Layers.GameObject;
+            die.TombstoneCatalog = Add("Tuning/Catalog/Tombstone", Catalog("Tombstone", PersistableParentType.DECORATIONS, tombstone));
+
+            // Knocked out at no health: a cat lies there until revived, losing a life; out of lives (or not a player's cat) it dies.
+            BeKnockedOut knockedOut = Add("Tuning/Interactions/KnockedOut", Interaction<BeKnockedOut>("Knocked Out"));
+            knockedOut.AllowedPostures = null;
+            knockedOut.DeathInteraction = die;
+            knockedOut.LivesBuff = Add("Tuning/Buffs/LostALife", Buff("Lost a Life"));
+            knockedOut.LivesBuff.AppliedStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = -1 } };
+            ReviveKnockedOut revive = Add("Tuning/Interactions/Revive", Interaction<ReviveKnockedOut>("Revive"));
+            revive.AllowAutonomousSetting = AutonomousAllowance.Never;
+            revive.ReviveTimeInMinutes = 30;
+            revive.HealthAddedAfterRevive = 10f;
+            revive.AutonomousReviveTraits = new TraitType[0];
+
+            DecayWithBuffsMotiveDefinition health = (DecayWithBuffsMotiveDefinition)MakeMotive(Motive.HEALTH, 0f);
+            health.MaxValue = 30;
+            health.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
+            health.DistressInteractionDef = knockedOut;
+            Health = Add("Tuning/Motives/Health", health);
+            DecayWithBuffsMotiveDefinition fight = (DecayWithBuffsMotiveDefinition)MakeMotive(Motive.FIGHT, 0f);
+            fight.IntensityCurve = AnimationCurve.Constant(0f, 1f, 1f);
+            MotiveDefinition fightMotive = Add("Tuning/Motives/Fight", fight);
+
+            // Attacks: the attacker's swing, the target's dodge or flinch, running away for those who don't fight.
+            CombatInteractionB beAttacked = Add("Tuning/Interactions/BeAttacked", Interaction<CombatInteractionB>("Defend"));
+            beAttacked.AllowedPostures = Fighting();
+            RunAway runAway = Add("Tuning/Interactions/RunAway", Interaction<RunAway>("Run Away"));
+            Combat_Attack attack = Add("Tuning/Interactions/Attack", Interaction<Combat_Attack>("Attack"));
+            attack.AllowedPostures = Fighting();
+            attack.CombatBDefinition = beAttacked;
+            attack.RunAwayInteraction = runAway;
+            attack.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.FIGHT, AdvertisedValue = 50f } };
+            attack.AnimalLoverAttackAnimalDebuff = Add("Tuning/Buffs/HurtAnAnimal", Buff("Hurt an Animal"));
+
+            // What CombatManager makes and shows: the fight itself, the "recently in combat" buff, the damage numbers.
+            CombatSituation situation = Unity.Prefab("CombatSituation", typeof(CombatSituation)).GetComponent<CombatSituation>();
+            situation.CombatStartMessage = L("{0.Name} is in a fight!");
+            sCombatSituation = Add("Tuning/Catalog/CombatSituation", Catalog("Combat", PersistableParentType.NEVER_IN_WORLD, situation.gameObject));
+            sRecentlyInCombat = Add("Tuning/Buffs/RecentlyInCombat", Buff("Recently in Combat"));
+            sDamageHeadline = Unity.Prefab("DamageHeadline", typeof(RectTransform), typeof(DamageAnimator));
+            sDamageHeadline.GetComponent<DamageAnimator>().DamageText = sDamageHeadline.Child("Damage", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+
+            // The Knight fights for the town; the marauders (raiders and wild animals) fight and steal for themselves.
+            Knight = Add("Tuning/Professions/Knight", Profession(ProfessionType.Knight, "Knight", ProfessionActivity.Fight, fightMotive));
+            Marauder = Add("Tuning/Professions/Marauder", Profession(ProfessionType.GenericEnemy, "Marauder", ProfessionActivity.Fight | ProfessionActivity.Steal, fightMotive));
+
+            // Every character can be attacked, and revived where it lies; cats have health, lives and fighting postures.
+            GameObject cat = CatInstance.CanonicalInstance;
+            CombatReady(cat, attack, revive);
+            CatDescription.CanonicalInstance.GetComponent<StatisticComponent>().InitialStats = Join(CatDescription.CanonicalInstance.GetComponent<StatisticComponent>().InitialStats,
+                new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = 2 });
+
+            RaiderDescription = Add("Tuning/Catalog/RaiderDescription", Hostile("Raider", FactionType.GOBLINS, AgeSpeciesFlags.Adult_Goblin, attack, revive));
+            BoarDescription = Add("Tuning/Catalog/BoarDescription", Hostile("Wild Boar", FactionType.FOREST_HOSTILE, AgeSpeciesFlags.Adult_Boar, attack, revive));
+            RegisterRaids();
+        }
+
+        // The night raids: raiders come out of the fog, steal from the town's storage and run home with it (or fight whoever
+        // stops them); on another night a wild boar comes to guard a spot near the town. At dawn whoever is left goes home.
+        private static void RegisterRaids()
+        {
+            NPCGoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<NPCGoHome>("Go Home"));
+            StealFromClosestStorage steal = Add("Tuning/Interactions/Steal", Interaction<StealFromClosestStorage>("Steal"));
+            steal.Continuation = goHome;
+            steal.PriorityOfStealing = new[] { InventoryItemType.FOOD, InventoryItemType.WOOD, InventoryItemType.STONE };
+            Raid = Add("Tuning/Scenarios/Raid", Scenario("Raid", RaiderDescription, steal, goHome, 2));
+            Raid.Message = L("{0.Name} and the raiders are stealing from the town's storage!");
+
+            DefendLocation guard = Add("Tuning/Interactions/GuardSpot", Interaction<DefendLocation>("Guard"));
+            guard.LineOfSight = 30;
+            guard.DefendLoopAnims = new[] { OneShotAnimState.Idle_Breathe };
+            BoarHunt = Add("Tuning/Scenarios/Boar", Scenario("Boar", BoarDescription, guard, goHome, 1));
+            BoarHunt.FindClosestStorageLocation = false;
+            BoarHunt.Message = L("A wild boar has come near the town!");
+            BoarHunt.ShowMessageOnSpawn = true;
+        }
+
+        // The hostile factions' premade characters: raiders and wild boars.
+        public static void SetUpHostiles(CharacterManager characters)
+        {
+            const string header = "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n";
+            characters.PredefinedCharacters = Join(characters.PredefinedCharacters,
+                new CharacterManager.FactionCharacterDefPair { Faction = FactionType.GOBLINS, Characters = new TextAsset(header +
+                    "A1,Grub,M,V,,,,,,,,,1,,,3,2,2,1,3\nA2,Snag,F,V,,,,,,,,,1,,,2,2,3,1,3\nA3,Mott,M,V,,,,,,,,,1,,,3,3,1,1,2\n" +
+                    "A4,Nib,F,V,,,,,,,,,1,,,2,3,2,1,3\nA5,Rook,M,V,,,,,,,,,1,,,3,2,2,2,2\nA6,Scab,M,V,,,,,,,,,1,,,3,3,2,1,2\n") },
+                new CharacterManager.FactionCharacterDefPair { Faction = FactionType.FOREST_HOSTILE, Characters = new TextAsset(header +
+                    "B1,Wild Boar,M,V,,,,,,,,,1,,,4,3,1,1,2\nB2,Old Tusk,M,V,,,,,,,,,1,,,4,3,1,1,2\n") });
+        }
+
+        private static ScenarioDefinition Scenario(string name, CatalogInfo who, InteractionAssetDefinition pushed, InteractionAssetDefinition leave, int count)
+        {
+            ScenarioDefinition scenario = Unity.Asset<ScenarioDefinition>(name);
+            scenario.TrackerName = name;
+            CharacterSpawnPoint spawner = Unity.Prefab(name + "Spawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
+            spawner.DescriptionCatalog = who;
+            spawner.PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
+            spawner.HexPreMadeIdOverride = "0";
+            scenario.PossibleSpawners = new BaseSpawnPoint[] { spawner };
+            scenario.RequireSpawnPointsInFog = true;
+            scenario.RequireRouteToPlayerTown = true;
+            scenario.PushedInteraction = pushed;
+            scenario.AddedMotives = new MotiveDefinition[0];
+            scenario.TownMessageType = TownManager.TownMessage.MessageType.Negative;
+            scenario.EndCondition = ScenarioDefinition.EndConditionType.OnDayNightTransition;
+            scenario.EndBehavior = ScenarioDefinition.EndBehaviorType.PushEndInteractionOnAllSpawns;
+            scenario.EndInteraction = leave;
+            scenario.MinNumToSpawn = count;
+            scenario.MaxNumToSpawn = count;
+            return scenario;
+        }
+
+        private static CatalogInfo sCombatSituation;
+        private static BuffAssetDefinition sRecentlyInCombat;
+        private static GameObject sDamageHeadline;
+
+        public static void SetUpCombat(CombatManager combat)
+        {
+            combat.CombatSituationCatalog = sCombatSituation;
+            combat.RecentlyInCombatBuff = sRecentlyInCombat;
+            combat.DamageHeadlinePrefab = sDamageHeadline;
+        }
+
+        // What makes a character fight and fall: health, the fighting and knocked-out postures, the interactions others have
+        // on it (attack it, revive it), the attack and fall animations.
+        private static void CombatReady(GameObject instance, params InteractionAssetDefinition[] onIt)
+        {
+            MotiveComponent motives = instance.GetComponent<MotiveComponent>();
+            motives.InitialMotives = Join(motives.InitialMotives, Health);
+            PostureComponent postures = instance.GetComponent<PostureComponent>();
+            postures.SupportedPostures = Join(postures.SupportedPostures, InCombat, KnockedOut);
+            InteractionProviderComponent provider = instance.With(typeof(InteractionProviderComponent)).GetComponent<InteractionProviderComponent>();
+            provider.TargetInteractions = Join(provider.TargetInteractions, onIt);
+            AddCombatStates(instance.GetComponent<Animator>().runtimeAnimatorController);
+        }
+
+        // A hostile character: its description (faction, stats, lives) and its instance, which fights but has no town needs or moods.
+        private static CatalogInfo Hostile(string name, FactionType faction, AgeSpeciesFlags species, params InteractionAssetDefinition[] onIt)
+        {
+            GameObject instance = MakeCatInstance();
+            instance.name = name;
+            instance.GetComponent<CharacterInstanceComponent>().AgeSpecies = species;
+            instance.GetComponent<MotiveComponent>().InitialMotives = new MotiveDefinition[0];
+            instance.GetComponent<FactionComponent>().IsHumanoidMember = species == AgeSpeciesFlags.Adult_Goblin;
+            Object.DestroyImmediate(instance.GetComponent<MoodTrackerComponent>());
+            CombatReady(instance, onIt);
+            CatalogInfo instanceCatalog = Add("Tuning/Catalog/" + name.Replace(" ", "") + "Instance", Catalog(name, PersistableParentType.NPC_CHARACTERS, instance));
+
+            GameObject description = MakeCatDescription();
+            description.name = name + "Description";
+            description.GetComponent<ProfessionComponent>().DefaultProfession = Marauder;
+            description.GetComponent<CharacterDescriptionComponent>().Set("m_Faction", faction).InstanceCatalog = instanceCatalog;
+            description.GetComponent<StatisticComponent>().InitialStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = 1 } };
+            return Catalog(name + " Description", PersistableParentType.NEVER_IN_WORLD, description);
+        }
+
+        // The clips a fight plays: the swing (its start and hit events), falling down and lying there, getting up, dying.
+        private static void AddCombatStates(RuntimeAnimatorController controller)
+        {
+            AnimatorStates.AddState(controller, OneShotAnimState.Attack_OneShot.ToString(), 1f);
+            AnimatorStates.AddBehaviour(controller, OneShotAnimState.Attack_OneShot.ToString(), AnimEvent(AnimationEventId.WEAPON_MELEE_ATTACK_START, 0.2f));
+            AnimatorStates.AddBehaviour(controller, OneShotAnimState.Attack_OneShot.ToString(), AnimEvent(AnimationEventId.WEAPON_MELEE_ATTACK_HIT, 0.5f));
+            const string fall = nameof(OneShotAnimState.Posture_EnterFromStanding), lie = "KnockedOut", dead = "Dead", getUp = "GetUp";
+            AnimatorStates.AddState(controller, fall, 1f);
+            AnimatorStates.AddState(controller, lie, 1f, true);
+            AnimatorStates.AddState(controller, dead, 1f, true);
+            AnimatorStates.AddState(controller, getUp, 1f);
+            AnimatorStates.AddBehaviour(controller, lie, AnimEvent(AnimationEventId.POSTURE_ENTER_DYING_ON_GROUND, 0f));
+            AnimatorStates.AddBehaviour(controller, dead, AnimEvent(AnimationEventId.POSTURE_EXIT_DYING_ON_GROUND, 0f));
+            AnimatorStates.AddBehaviour(controller, getUp, AnimEvent(AnimationEventId.POSTURE_GENERIC_EXIT, 0.5f));
+            AnimatorCondition dying = new AnimatorCondition("Posture", AnimatorConditionMode.Equals, (int)PostureType.DYING_ON_GROUND);
+            AnimatorStates.AddTransition(controller, fall, lie, true, dying);
+            AnimatorStates.AddTransition(controller, null, lie, false, dying);
+            AnimatorStates.AddTransition(controller, null, dead, false, new AnimatorCondition("IsDead", AnimatorConditionMode.If));
+            AnimatorStates.AddTransition(controller, lie, getUp, false, new AnimatorCondition("Posture", AnimatorConditionMode.Equals, (int)PostureType.STANDING));
+        }
+
+        private static AnimEventTrigger AnimEvent(AnimationEventId id, float time)
+        {
+            AnimEventTrigger trigger = ScriptableObject.CreateInstance<AnimEventTrigger>();
+            trigger.EnumEventId = id;
+            trigger.PlaybackTimeToTriggerEvent = time;
+            return trigger;
+        }
+
+        private static AllowedPosture[] Fighting()
+        {
+            return new[] { new AllowedPosture { PostureType = PostureType.STANDING }, new AllowedPosture { PostureType = PostureType.IN_COMBAT } };
+        }
+
+        private static ProfessionAssetDefinition Profession(ProfessionType type, string name, ProfessionActivity activities, params MotiveDefinition[] motives)
+        {
+            ProfessionAssetDefinition p = Unity.Asset<ProfessionAssetDefinition>(name);
+            p.ProfType = type;
+            p.Name = L(name);
+            p.IndefiniteArticleName = L("a " + name);
+            p.Description = L("A " + name.ToLowerInvariant());
+            p.Title = L(name);
+            p.MaxLevel = 10;
+            p.KnownActivities = activities;
+            p.AddedMotives = motives;
+            return p;
         }
 
         private static WeatherDefinition Weather(WeatherDefinition.WeatherTypes type, string name, params MotiveFloatPair[] perHour)

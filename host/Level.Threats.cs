@@ -1,7 +1,12 @@
-// Threats' part of the Meadow scene: the sun and moon with their day/night controller, the weather (on), the shelter, a rock out in the fog.
+// Threats' part of the Meadow scene: the sun and moon with their day/night controller, the weather (on), the shelter, a rock out in
+// the fog; combat's services, the Knight (Tommath), the hostile characters and the night raids' scheduler.
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Combat;
+using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Tuning;
+using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
+using Assets.Scripts.Service.Persistence;
 using UnityEngine;
 using VolumetricFogAndMist2;
 
@@ -18,6 +23,37 @@ namespace Catizens.Host
             weather.SunScript = BuildSun();
             Place(Content.Shelter, new Vector3(-4f, 0f, 8f));
             Place(Content.SunnyRock, new Vector3(28f, 0f, 28f));
+
+            Content.SetUpCombat(services.GetComponent<CombatManager>());
+            foreach (CharacterSpawnPoint point in Parent(PersistableParentType.PLAYER_CHARACTERS).GetComponentsInChildren<CharacterSpawnPoint>())
+            {
+                if (point.PremadeId == CharacterSpawnPoint.KnownCharacterPremadeId.Tommath)
+                {
+                    point.ProfOverride = Content.Knight;
+                }
+            }
+            Content.SetUpHostiles(services.GetComponent<CharacterManager>());
+            Scheduler("Raiders", new Vector3(24f, 0f, -16f), Content.BoarHunt, Content.Raid);
+        }
+
+        // Night raids out of the far corner of the meadow (in the fog), toward the town around the origin: a raid first, then a boar.
+        private static void Scheduler(string name, Vector3 from, params ScenarioDefinition[] scenarios)
+        {
+            Transform spawn = new GameObject(name + "Spawn").transform;
+            spawn.position = from;
+            Transform town = new GameObject("TownCentre").transform;
+            town.position = new Vector3(0f, 0f, 5f);
+            GameObject go = new GameObject(name);
+            go.transform.position = town.position;
+            LevelAttackScheduler scheduler = go.AddComponent<LevelAttackScheduler>();
+            scheduler.ScenarioWeights = System.Array.ConvertAll(scenarios, s => new LevelEventScheduler.ScenarioWeightPair(s, 1f));
+            scheduler.ChooseOption = LevelAttackScheduler.ScenarioChooseOption.IncrementalThenRandom;
+            scheduler.ScenarioSpawnTestType = LevelEventScheduler.TestPositionListType.UseListOfTransforms;
+            scheduler.ScenarioSpawnPoints = new[] { spawn };
+            scheduler.FirstSpawnLocations = new[] { spawn };
+            scheduler.TownRoutableTestType = LevelEventScheduler.TestPositionListType.UseListOfTransforms;
+            scheduler.TestPathPoints = new[] { town };
+            go.AddComponent<ObjectIdComponent>().Set("m_Id", sNextStaticId--);
         }
 
         // The directional sun and moon lights, the stars and the sky the day/night controller turns through the day.

@@ -264,7 +264,13 @@ public static class Utils
             return false;
         }
 
+        // A character in the world has its profession on its description.
         ProfessionComponent profession = obj.GetComponent<ProfessionComponent>();
+        CharacterInstanceComponent character = obj.GetComponent<CharacterInstanceComponent>();
+        if (profession == null && character != null && character.Description != null)
+        {
+            profession = character.Profession;
+        }
         return profession != null && profession.CanPerformActivity(activity);
     }
 
