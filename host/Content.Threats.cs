@@ -34,6 +34,7 @@ namespace Catizens.Host
         public static PostureAssetDefinition KnockedOut { get; private set; }
         public static MotiveDefinition Health { get; private set; }
         public static ProfessionAssetDefinition Knight { get; private set; }
+        public static BuffAssetDefinition CombatUnit { get; private set; }
         public static ProfessionAssetDefinition Marauder { get; private set; }
         public static CatalogInfo RaiderDescription { get; private set; }
         public static CatalogInfo BoarDescription { get; private set; }
@@ -97,7 +98,7 @@ namespace Catizens.Host
 
             // Death: a player's cat leaves a tombstone and a message; the main character's death ends the game.
             Die die = Add("Tuning/Interactions/Die", Interaction<Die>("Die"));
-            die.AllowedPostures = null;
+            die.AllowedPostures = Fallen();
             die.LieOnFloorMinutes = 30;
             die.PlayerCharacterDeathMessage = L("{0.Name} has died");
             die.GameOverDeathMessage = L("{0.Name} has died. The town cannot go on without them.");
@@ -111,7 +112,7 @@ namespace Catizens.Host
 
             // Knocked out at no health: a cat lies there until revived, losing a life; out of lives (or not a player's cat) it dies.
             BeKnockedOut knockedOut = Add("Tuning/Interactions/KnockedOut", Interaction<BeKnockedOut>("Knocked Out"));
-            knockedOut.AllowedPostures = null;
+            knockedOut.AllowedPostures = Fallen();
             knockedOut.DeathInteraction = die;
             knockedOut.LivesBuff = Add("Tuning/Buffs/LostALife", Buff("Lost a Life"));
             knockedOut.LivesBuff.AppliedStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = -1 } };
@@ -126,6 +127,10 @@ namespace Catizens.Host
             health.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
             health.DistressInteractionDef = knockedOut;
             Health = Add("Tuning/Motives/Health", health);
+            DecayWithBuffsMotiveDefinition hostileHealth = Object.Instantiate(health);
+            hostileHealth.name = "HostileHealth";
+            hostileHealth.MaxValue = 15;
+            sHostileHealth = Add("Tuning/Motives/HostileHealth", hostileHealth);
             DecayWithBuffsMotiveDefinition fight = (DecayWithBuffsMotiveDefinition)MakeMotive(Motive.FIGHT, 0f);
             fight.IntensityCurve = AnimationCurve.Constant(0f, 1f, 1f);
             MotiveDefinition fightMotive = Add("Tuning/Motives/Fight", fight);
@@ -140,6 +145,14 @@ namespace Catizens.Host
             attack.RunAwayInteraction = runAway;
             attack.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.FIGHT, AdvertisedValue = 50f } };
             attack.AnimalLoverAttackAnimalDebuff = Add("Tuning/Buffs/HurtAnAnimal", Buff("Hurt an Animal"));
+
+            // A fighter reacts to a fight nearby or a hostile coming close: it looks for the enemy and attacks.
+            CheckForEnemies check = Add("Tuning/Interactions/CheckForEnemies", Interaction<CheckForEnemies>("Check For Enemies"));
+            check.AllowedPostures = Fighting();
+            CombatUnit = Add("Tuning/Buffs/CombatUnit", Buff("Combat Unit"));
+            CombatUnit.CustomBuffClass = typeof(CombatUnitBuffInstance).FullName;
+            CombatUnit.InteractionPushed = check;
+            CombatUnit.InteractionPushPriority = Assets.Scripts.Interactions.Interaction.InteractionPriority.COMBAT_NONCRITICAL;
 
             // What CombatManager makes and shows: the fight itself, the "recently in combat" buff, the damage numbers.
             CombatSituation situation = Unity.Prefab("CombatSituation", typeof(CombatSituation)).GetComponent<CombatSituation>();
@@ -193,7 +206,7 @@ namespace Catizens.Host
                     "A1,Grub,M,V,,,,,,,,,1,,,3,2,2,1,3\nA2,Snag,F,V,,,,,,,,,1,,,2,2,3,1,3\nA3,Mott,M,V,,,,,,,,,1,,,3,3,1,1,2\n" +
                     "A4,Nib,F,V,,,,,,,,,1,,,2,3,2,1,3\nA5,Rook,M,V,,,,,,,,,1,,,3,2,2,2,2\nA6,Scab,M,V,,,,,,,,,1,,,3,3,2,1,2\n") },
                 new CharacterManager.FactionCharacterDefPair { Faction = FactionType.FOREST_HOSTILE, Characters = new TextAsset(header +
-                    "B1,Wild Boar,M,V,,,,,,,,,1,,,4,3,1,1,2\nB2,Old Tusk,M,V,,,,,,,,,1,,,4,3,1,1,2\n") });
+                    "B1,Wild Boar,M,V,,,,,,,,,1,,,8,3,1,1,2\nB2,Old Tusk,M,V,,,,,,,,,1,,,8,3,1,1,2\n") });
         }
 
         private static ScenarioDefinition Scenario(string name, CatalogInfo who, InteractionAssetDefinition pushed, InteractionAssetDefinition leave, int count)
@@ -204,6 +217,7 @@ namespace Catizens.Host
             spawner.DescriptionCatalog = who;
             spawner.PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
             spawner.HexPreMadeIdOverride = "0";
+            spawner.Buffs = new[] { CombatUnit };
             scenario.PossibleSpawners = new BaseSpawnPoint[] { spawner };
             scenario.RequireSpawnPointsInFog = true;
             scenario.RequireRouteToPlayerTown = true;
@@ -218,6 +232,7 @@ namespace Catizens.Host
             return scenario;
         }
 
+        private static MotiveDefinition sHostileHealth;
         private static CatalogInfo sCombatSituation;
         private static BuffAssetDefinition sRecentlyInCombat;
         private static GameObject sDamageHeadline;
@@ -248,10 +263,10 @@ namespace Catizens.Host
             GameObject instance = MakeCatInstance();
             instance.name = name;
             instance.GetComponent<CharacterInstanceComponent>().AgeSpecies = species;
-            instance.GetComponent<MotiveComponent>().InitialMotives = new MotiveDefinition[0];
             instance.GetComponent<FactionComponent>().IsHumanoidMember = species == AgeSpeciesFlags.Adult_Goblin;
             Object.DestroyImmediate(instance.GetComponent<MoodTrackerComponent>());
             CombatReady(instance, onIt);
+            instance.GetComponent<MotiveComponent>().InitialMotives = new[] { sHostileHealth };
             CatalogInfo instanceCatalog = Add("Tuning/Catalog/" + name.Replace(" ", "") + "Instance", Catalog(name, PersistableParentType.NPC_CHARACTERS, instance));
 
             GameObject description = MakeCatDescription();
@@ -289,6 +304,11 @@ namespace Catizens.Host
             trigger.EnumEventId = id;
             trigger.PlaybackTimeToTriggerEvent = time;
             return trigger;
+        }
+
+        private static AllowedPosture[] Fallen()
+        {
+            return new[] { new AllowedPosture { PostureType = PostureType.STANDING }, new AllowedPosture { PostureType = PostureType.IN_COMBAT }, new AllowedPosture { PostureType = PostureType.DYING_ON_GROUND } };
         }
 
         private static AllowedPosture[] Fighting()

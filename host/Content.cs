@@ -49,7 +49,7 @@ namespace Catizens.Host
         // The premade citizens: id (hex), name, gender, flags (V = valid for initial villager), rarity, profession, traits, stats.
         private const string kCharacters =
             "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
-            "1,Leandra,F,V,,,,,,,,,1,Villager,,3,3,2,3,3\n" +
+            "1,Leandra,F,VM,,,,,,,,,1,Villager,,3,3,2,3,3\n" +
             "2,Tommath,M,V,,,,,,,,,1,Villager,,3,2,3,2,3\n" +
             "3,Pip,F,V,,,,,,,,,1,,,2,3,3,3,2\n";
 

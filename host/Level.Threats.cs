@@ -30,6 +30,7 @@ namespace Catizens.Host
                 if (point.PremadeId == CharacterSpawnPoint.KnownCharacterPremadeId.Tommath)
                 {
                     point.ProfOverride = Content.Knight;
+                    point.Buffs = new[] { Content.CombatUnit };
                 }
             }
             Content.SetUpHostiles(services.GetComponent<CharacterManager>());
