@@ -47,19 +47,19 @@ namespace Catizens.Host
             HotkeyListener hotkeys = go.GetComponent<HotkeyListener>();
             hotkeys.HotKeys = new[]
             {
-                SpeedKey(HotKeyType.GameplaySpeedPause, control, nameof(TimeControlWidget.OnTimeButtonClicked), (int)DateTimeService.GameSpeed.Paused),
-                SpeedKey(HotKeyType.GameplaySpeed1, control, nameof(TimeControlWidget.OnTimeButtonClicked), (int)DateTimeService.GameSpeed.Normal),
-                SpeedKey(HotKeyType.GameplaySpeed2, control, nameof(TimeControlWidget.OnTimeButtonClicked), (int)DateTimeService.GameSpeed.Faster),
-                SpeedKey(HotKeyType.GameplaySpeed3, control, nameof(TimeControlWidget.OnTimeButtonClicked), (int)DateTimeService.GameSpeed.Fastest),
-                SpeedKey(HotKeyType.GameplayTogglePause, control, nameof(TimeControlWidget.TimeControlPauseUnpause), null),
+                SpeedKey(HotKeyType.GameplaySpeedPause, e => UnityEventTools.AddIntPersistentListener(e, control.OnTimeButtonClicked, (int)DateTimeService.GameSpeed.Paused)),
+                SpeedKey(HotKeyType.GameplaySpeed1, e => UnityEventTools.AddIntPersistentListener(e, control.OnTimeButtonClicked, (int)DateTimeService.GameSpeed.Normal)),
+                SpeedKey(HotKeyType.GameplaySpeed2, e => UnityEventTools.AddIntPersistentListener(e, control.OnTimeButtonClicked, (int)DateTimeService.GameSpeed.Faster)),
+                SpeedKey(HotKeyType.GameplaySpeed3, e => UnityEventTools.AddIntPersistentListener(e, control.OnTimeButtonClicked, (int)DateTimeService.GameSpeed.Fastest)),
+                SpeedKey(HotKeyType.GameplayTogglePause, e => UnityEventTools.AddPersistentListener(e, control.TimeControlPauseUnpause)),
             };
         }
 
-        // A hotkey whose event calls the widget's handler (a persistent call, as the prefab's inspector sets it).
-        private static HotkeyListener.HotKeyMapping SpeedKey(HotKeyType key, Object target, string method, object argument)
+        // A hotkey whose event calls the widget's handler (a persistent listener, as the prefab's inspector sets it).
+        private static HotkeyListener.HotKeyMapping SpeedKey(HotKeyType key, System.Action<HotkeyListener.HotKeyEvent> listen)
         {
             HotkeyListener.HotKeyMapping mapping = new HotkeyListener.HotKeyMapping { HotKey = key, Event = new HotkeyListener.HotKeyEvent() };
-            PersistentCalls.Add(mapping.Event, target, method, argument);
+            listen(mapping.Event);
             return mapping;
         }
     }

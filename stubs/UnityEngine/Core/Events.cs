@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists, with the persistent calls the editor sets (without
+// parameters, or with an int saved with them).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -12,8 +14,8 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        // The calls the editor saves with the event in a scene or prefab (target object, method name, optional static argument):
-        // Instantiate copies them with their targets remapped onto the clone; Invoke makes them before the runtime listeners.
+        // The listeners set in the editor: an object and the name of its method without parameters. They are kept with the event, so
+        // Instantiate's copy calls the copied object, and they run before the listeners added at run time.
         private List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
 
         public abstract void RemoveAllListeners();
@@ -23,19 +25,30 @@ namespace UnityEngine.Events
             return mPersistentCalls.Count;
         }
 
-        internal void AddPersistentCall(Object target, string method, object argument)
+        internal void AddPersistentCall(Object target, string method)
         {
-            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, Argument = argument });
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method });
+        }
+
+        // A listener whose method takes an int the editor saved with it (a button's click calling Choose(2)).
+        internal void AddPersistentCall(Object target, string method, int argument)
+        {
+            mPersistentCalls.Add(new PersistentCall { Target = target, Method = method, WithInt = true, IntArgument = argument });
         }
 
         protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in mPersistentCalls.ToArray())
             {
-                if (call.Target != null)
+                if (call.Target != null && call.WithInt)
                 {
-                    object[] args = call.Argument != null ? new[] { call.Argument } : new object[0];
-                    call.Target.GetType().GetMethod(call.Method, Array.ConvertAll(args, a => a.GetType())).Invoke(call.Target, args);
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(int) }, null);
+                    ((UnityAction<int>)Delegate.CreateDelegate(typeof(UnityAction<int>), call.Target, method))(call.IntArgument);
+                }
+                else if (call.Target != null)
+                {
+                    MethodInfo method = call.Target.GetType().GetMethod(call.Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, method))();
                 }
             }
         }
@@ -45,7 +58,8 @@ namespace UnityEngine.Events
         {
             public Object Target;
             public string Method;
-            public object Argument;
+            public bool WithInt;
+            public int IntArgument;
         }
     }
 
@@ -108,6 +122,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0> a in Listeners.ToArray())
             {
                 a(arg0);
@@ -143,6 +158,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0, T1> a in Listeners.ToArray())
             {
                 a(arg0, arg1);
