@@ -57,6 +57,10 @@ namespace Catizens.Host
                 Add("Tuning/Motives/Dryness", MakeMotive(Motive.DRYNESS, 0f)),
                 Add("Tuning/Motives/Temperature", MakeMotive(Motive.TEMPERATURE, 0f)),
             };
+            foreach (MotiveDefinition motive in weatherMotives)
+            {
+                ((DecayWithBuffsMotiveDefinition)motive).StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
+            }
 
             // The shelter: the cats dry off and warm up under it.
             LoopingMotiveRestore shelter = Add("Tuning/Interactions/TakeShelter", Restore("Take Shelter", Motive.DRYNESS, 60f, LoopingAnimState.SleepOnGround));
@@ -177,16 +181,18 @@ namespace Catizens.Host
             RegisterRaids();
         }
 
-        // The night raids: raiders come out of the fog, steal from the town's storage and run home with it (or fight whoever
-        // stops them); on another night a wild boar comes to guard a spot near the town. At dawn whoever is left goes home.
+        // The night's visitors: raiders come out of the fog, steal from the town's storage and run home with it; a wild boar
+        // comes to guard a spot near the town and attacks cats who come close. At dawn whoever is left goes home.
         private static void RegisterRaids()
         {
             NPCGoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<NPCGoHome>("Go Home"));
+            goHome.AllowedPostures = Join(Fighting(), new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT });
             StealFromClosestStorage steal = Add("Tuning/Interactions/Steal", Interaction<StealFromClosestStorage>("Steal"));
             steal.Continuation = goHome;
             steal.PriorityOfStealing = new[] { InventoryItemType.FOOD, InventoryItemType.WOOD, InventoryItemType.STONE };
             Raid = Add("Tuning/Scenarios/Raid", Scenario("Raid", RaiderDescription, steal, goHome, 2));
             Raid.Message = L("{0.Name} and the raiders are stealing from the town's storage!");
+            Raid.BlocksOtherScenarios = false;
 
             DefendLocation guard = Add("Tuning/Interactions/GuardSpot", Interaction<DefendLocation>("Guard"));
             guard.LineOfSight = 30;
@@ -267,6 +273,10 @@ namespace Catizens.Host
             Object.DestroyImmediate(instance.GetComponent<MoodTrackerComponent>());
             CombatReady(instance, onIt);
             instance.GetComponent<MotiveComponent>().InitialMotives = new[] { sHostileHealth };
+            // Raiders carry off what they steal as the cats carry things.
+            PostureComponent postures = instance.GetComponent<PostureComponent>();
+            postures.SupportedPostures = Join(postures.SupportedPostures, Carrying);
+            instance.Child("Bone_Carry").transform.localPosition = new Vector3(0f, 0.6f, 0.4f);
             CatalogInfo instanceCatalog = Add("Tuning/Catalog/" + name.Replace(" ", "") + "Instance", Catalog(name, PersistableParentType.NPC_CHARACTERS, instance));
 
             GameObject description = MakeCatDescription();

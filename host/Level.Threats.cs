@@ -34,15 +34,16 @@ namespace Catizens.Host
                 }
             }
             Content.SetUpHostiles(services.GetComponent<CharacterManager>());
-            Scheduler("Raiders", new Vector3(24f, 0f, -16f), Content.BoarHunt, Content.Raid);
+            Scheduler("Raiders", new Vector3(24f, 0f, -16f), Content.Raid);
+            Scheduler("WildAnimals", new Vector3(-22f, 0f, -18f), Content.BoarHunt);
         }
 
-        // Night raids out of the far corner of the meadow (in the fog), toward the town around the origin: a raid first, then a boar.
+        // Night visitors out of a corner of the meadow (in the fog), toward the town around the origin.
         private static void Scheduler(string name, Vector3 from, params ScenarioDefinition[] scenarios)
         {
             Transform spawn = new GameObject(name + "Spawn").transform;
             spawn.position = from;
-            Transform town = new GameObject("TownCentre").transform;
+            Transform town = new GameObject(name + "Target").transform;
             town.position = new Vector3(0f, 0f, 5f);
             GameObject go = new GameObject(name);
             go.transform.position = town.position;

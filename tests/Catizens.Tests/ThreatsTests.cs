@@ -1,0 +1,149 @@
+// Threats and the world (J43-J48) through the host: fights, night raids, weather, time and speed, the fog of war.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Tuning;
+using Assets.Scripts.Interactions;
+using Assets.Scripts.Service;
+using Catizens.Host;
+using UnityEngine;
+using Xunit;
+using static Assets.Scripts.Service.FactionManager;
+
+namespace Catizens.Tests
+{
+    public class ThreatsTests
+    {
+        public ThreatsTests()
+        {
+            Fresh.Player();
+            Game.Start(Level.SceneName);
+        }
+
+        private static GameObject Citizen(string name)
+        {
+            return Services.CharacterManager.GetAllCharacters().First(c => c.name.StartsWith(name));
+        }
+
+        private static IEnumerable<GameObject> Hostiles()
+        {
+            return Services.CharacterManager.GetAllCharacters().Where(c => Services.Factions.GetFaction(c) != FactionType.PLAYER).ToList();
+        }
+
+        private static float Need(GameObject character, Motive motive)
+        {
+            return character.GetComponent<MotiveComponent>().GetMotiveValue(motive, 0f);
+        }
+
+        // The night's raiders come in, the Knight fights them: health goes down on both sides.
+        [Fact]
+        public void J43_FightersFightHostiles()
+        {
+
+            GameObject knight = Citizen("Tommath");
+            bool fought = false;
+            float lowestHostileHealth = float.MaxValue;
+            Play.Lines("key F3", "hours 15");
+            for (int hour = 0; hour < 6 && lowestHostileHealth > 12f; hour++)
+            {
+                Play.Lines("hours 1");
+                fought |= Services.Combat.IsInCombat(knight);
+                foreach (GameObject hostile in Hostiles())
+                {
+                    lowestHostileHealth = Mathf.Min(lowestHostileHealth, Need(hostile, Motive.HEALTH));
+                }
+            }
+
+            Assert.True(fought);
+            Assert.True(lowestHostileHealth <= 12f);
+        }
+
+        // At night raiders come out of the fog, steal from the storage (the town's message says so) and leave with it.
+        [Fact]
+        public void J44_RaidersStealAtNight()
+        {
+            int stock = Stock();
+            Play.Lines("key F3", "hours 14.5");
+            Assert.Equal(2, Hostiles().Count());
+            Assert.All(Hostiles(), raider => Assert.Equal(FactionType.GOBLINS, Services.Factions.GetFaction(raider)));
+
+            Play.Lines("hours 6");
+            Assert.True(Stock() < stock);
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText.Contains("stealing from the town's storage"));
+            Assert.DoesNotContain(Hostiles(), hostile => Services.Factions.GetFaction(hostile) == FactionType.GOBLINS);
+        }
+
+        private static int Stock()
+        {
+            return Services.InventoryManager.GetCount(InventoryItemType.FOOD) + Services.InventoryManager.GetCount(InventoryItemType.WOOD)
+                + Services.InventoryManager.GetCount(InventoryItemType.STONE);
+        }
+
+        // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
+        [Fact]
+        public void J46_WeatherChangesAndCatsTakeShelter()
+        {
+            HashSet<WeatherDefinition.WeatherTypes> seen = new HashSet<WeatherDefinition.WeatherTypes> { Services.Weather.CurrentWeatherType };
+            float lowest = 100f;
+            bool sheltered = false;
+            Play.Lines("key F3");
+            for (int hour = 0; hour < 20 && !sheltered; hour++)
+            {
+                Play.Lines("hours 1");
+                seen.Add(Services.Weather.CurrentWeatherType);
+                foreach (GameObject cat in new[] { Citizen("Leandra"), Citizen("Tommath") })
+                {
+                    lowest = Mathf.Min(lowest, Need(cat, Motive.DRYNESS), Need(cat, Motive.TEMPERATURE));
+                    Interaction doing = cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
+                    sheltered |= doing != null && doing.Definition.name == "Take Shelter";
+                }
+            }
+
+            Assert.True(seen.Count > 1);
+            Assert.True(lowest < 60f);
+            Assert.True(sheltered);
+        }
+
+        // The time widget's buttons and the hotkeys pause, play and change the speed; day turns to night, and a new day comes.
+        [Fact]
+        public void J47_TimeAndSpeed()
+        {
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines("key F3");
+            Assert.Equal(DateTimeService.GameSpeed.Fastest, Services.DateTime.CurrentGameSpeed);
+            Assert.Equal(4f, Time.timeScale);
+            Play.Lines("key Space", "screen");
+            Assert.Equal(DateTimeService.GameSpeed.Paused, Services.DateTime.CurrentGameSpeed);
+            Assert.Contains("TimeWidget/Paused  [image] Paused", screen.ToString());
+            Play.Lines("click TimeWidget/Slow");
+            Assert.Equal(DateTimeService.GameSpeed.Custom, Services.DateTime.CurrentGameSpeed);
+            Play.Lines("key Space", "key Space");
+            Assert.Equal(DateTimeService.GameSpeed.Custom, Services.DateTime.CurrentGameSpeed);
+
+            Play.Lines("key F3", "hours 15", "screen");
+            Assert.False(Services.DateTime.IsDayTime());
+            Assert.Contains("TimeWidget/SunMoon  [image] Moon", screen.ToString());
+            Play.Lines("hours 2");
+            Assert.Equal(1, Services.DateTime.Days);
+        }
+
+        // A cat sent out reveals the fog where it goes; what was in complete fog becomes something the cats do on their own.
+        [Fact]
+        public void J48_CitizensRevealTheFog()
+        {
+            GameObject rock = Object.FindObjectsOfType<CatalogReferenceComponent>().First(c => c.CatalogInfo == Content.SunnyRock).gameObject;
+            InteractionAssetDefinition sunbathe = rock.GetComponent<InteractionProviderComponent>().TargetInteractions[0];
+            Play.Lines("hours 0.5");
+            Assert.True(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
+            Assert.False(sunbathe.ComprehensiveTest(new InteractionData(Citizen("Tommath"), rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
+
+            Play.Lines("left Leandra(1)", "right 27 25", "key F3", "hours 5");
+            Assert.False(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
+            Assert.Contains(new[] { Citizen("Leandra"), Citizen("Tommath") }, cat => cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition == sunbathe
+                || sunbathe.ComprehensiveTest(new InteractionData(cat, rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
+        }
+    }
+}
