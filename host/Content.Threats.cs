@@ -17,8 +17,11 @@ using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
+using Assets.Scripts.Service.Events;
+using Assets.Scripts.Service.Objectives.Definitions;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI.Helpers;
+using Assets.Scripts.UI.Widgets.Dialog;
 using UnityEngine;
 using UnityEngine.Headless;
 using static Assets.Scripts.Service.FactionManager;
@@ -40,6 +43,7 @@ namespace Catizens.Host
         public static CatalogInfo BoarDescription { get; private set; }
         public static ScenarioDefinition Raid { get; private set; }
         public static ScenarioDefinition BoarHunt { get; private set; }
+        public static CatalogInfo WitchHut { get; private set; }
 
         static partial void RegisterThreats(TuningService tuning)
         {
@@ -179,6 +183,55 @@ namespace Catizens.Host
             RaiderDescription = Add("Tuning/Catalog/RaiderDescription", Hostile("Raider", FactionType.GOBLINS, AgeSpeciesFlags.Adult_Goblin, attack, revive));
             BoarDescription = Add("Tuning/Catalog/BoarDescription", Hostile("Wild Boar", FactionType.FOREST_HOSTILE, AgeSpeciesFlags.Adult_Boar, attack, revive));
             RegisterRaids();
+            RegisterWitch(revive);
+        }
+
+        // The witch of the meadow: her hut starts her story when the level loads; the player talks to her (right-click on the hut),
+        // she asks for wood for her fire and pays in gold.
+        private static void RegisterWitch(params InteractionAssetDefinition[] onHer)
+        {
+            CatalogInfo witch = Add("Tuning/Catalog/WitchDescription", Hostile("Witch", FactionType.NEUTRAL, AgeSpeciesFlags.Adult_Cat, onHer));
+            TalkToScenarioMember talk = Add("Tuning/Interactions/TalkToWitch", Unity.Asset<TalkToScenarioMember>("Talk to the Witch"));
+            talk.Name = L("Talk to the Witch");
+            InventoryCountObjective wood = Add("Tuning/Objectives/WoodForTheWitch", Unity.Asset<InventoryCountObjective>("Wood for the Witch"));
+            wood.Name = L("Bring the witch {0.Number} wood");
+            wood.Description = L("The witch of the meadow needs {0.Number} wood for her fire.");
+            wood.Catalog = Wood;
+            wood.Count = 25;
+            wood.UpdateOnEvent = GlobalEventType.kGatherableChangedInInventory;
+
+            GameObject go = Unity.Prefab("WitchHut", typeof(WitchHutController), typeof(InteractionProviderComponent), typeof(BoxCollider));
+            go.layer = Utils.Layers.Building;
+            go.tag = "Building";
+            go.GetComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { talk };
+            go.GetComponent<BoxCollider>().size = new Vector3(3f, 3f, 3f);
+            go.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);
+            WitchHutController hut = go.GetComponent<WitchHutController>();
+            CharacterSpawnPoint spawner = Unity.Prefab("WitchSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
+            spawner.DescriptionCatalog = witch;
+            spawner.PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
+            spawner.HexPreMadeIdOverride = "C1";
+            hut.WitchSpawner = spawner;
+            hut.WitchThumbnail = Art("Witch");
+            hut.CollectionObjective = wood;
+            hut.RewardCatalog = Gold;
+            hut.RewardCount = 50;
+            hut.IntroductionSpeech = Speech("Welcome, little cats. I am the witch of this meadow.", "Hello!", "Goodbye");
+            hut.TalkAboutSelfSpeech = Speech("I brew potions from what the meadow gives. I could use some help.", "How can we help?", "Not now");
+            hut.ObjectiveRequestSpeech = Speech("Bring me 25 wood for my cauldron's fire, and I will pay you well.", "We'll do it", "Not now");
+            hut.WaitingForObjectiveComplete = Speech("Is the wood ready? I need 25.", "Soon", null);
+            hut.ObjectiveTimedOut = Speech("Too slow! Never mind the wood.", "Sorry", null);
+            hut.ObjectiveComplete = Speech("You have the wood! Will you give it to me?", "Here it is", "Keep it");
+            hut.ObjectiveItemsWithheld = Speech("Keep your wood, then.", "Goodbye", null);
+            hut.GiveReward = Speech("Thank you! Take this gold for your trouble.", "Thank you", null);
+            hut.Killed = Speech("You will regret this!", "...", null);
+            hut.AfterRewardGiven = Speech("Come back any time, little cats.", "Goodbye", null);
+            WitchHut = Add("Tuning/Catalog/WitchHut", Catalog("Witch Hut", PersistableParentType.BUILDINGS, go));
+        }
+
+        private static CharacterSpeechDialog.Tuning Speech(string speech, string accept, string cancel)
+        {
+            return new CharacterSpeechDialog.Tuning { Speech = L(speech), AcceptText = L(accept), CancelText = cancel != null ? L(cancel) : new UnityEngine.Localization.LocalizedString() };
         }
 
         // The night's visitors: raiders come out of the fog, steal from the town's storage and run home with it; a wild boar
@@ -203,7 +256,7 @@ namespace Catizens.Host
             BoarHunt.ShowMessageOnSpawn = true;
         }
 
-        // The hostile factions' premade characters: raiders and wild boars.
+        // The other factions' premade characters: the witch, raiders and wild boars.
         public static void SetUpHostiles(CharacterManager characters)
         {
             const string header = "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n";
@@ -211,6 +264,7 @@ namespace Catizens.Host
                 new CharacterManager.FactionCharacterDefPair { Faction = FactionType.GOBLINS, Characters = new TextAsset(header +
                     "A1,Grub,M,V,,,,,,,,,1,,,3,2,2,1,3\nA2,Snag,F,V,,,,,,,,,1,,,2,2,3,1,3\nA3,Mott,M,V,,,,,,,,,1,,,3,3,1,1,2\n" +
                     "A4,Nib,F,V,,,,,,,,,1,,,2,3,2,1,3\nA5,Rook,M,V,,,,,,,,,1,,,3,2,2,2,2\nA6,Scab,M,V,,,,,,,,,1,,,3,3,2,1,2\n") },
+                new CharacterManager.FactionCharacterDefPair { Faction = FactionType.NEUTRAL, Characters = new TextAsset(header + "C1,Morwen,F,,,,,,,,,,1,,,2,2,3,5,2\n") },
                 new CharacterManager.FactionCharacterDefPair { Faction = FactionType.FOREST_HOSTILE, Characters = new TextAsset(header +
                     "B1,Wild Boar,M,V,,,,,,,,,1,,,8,3,1,1,2\nB2,Old Tusk,M,V,,,,,,,,,1,,,8,3,1,1,2\n") });
         }

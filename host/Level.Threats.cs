@@ -36,6 +36,7 @@ namespace Catizens.Host
             Content.SetUpHostiles(services.GetComponent<CharacterManager>());
             Scheduler("Raiders", new Vector3(24f, 0f, -16f), Content.Raid);
             Scheduler("WildAnimals", new Vector3(-22f, 0f, -18f), Content.BoarHunt);
+            Place(Content.WitchHut, new Vector3(-12f, 0f, 12f));
         }
 
         // Night visitors out of a corner of the meadow (in the fog), toward the town around the origin.
