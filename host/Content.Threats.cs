@@ -110,6 +110,9 @@ namespace Catizens.Host
             die.LieOnFloorMinutes = 30;
             die.PlayerCharacterDeathMessage = L("{0.Name} has died");
             die.GameOverDeathMessage = L("{0.Name} has died. The town cannot go on without them.");
+            tuning.GameOver = L("Game Over");
+            tuning.GameOverRestartButton = L("Restart the level");
+            tuning.GameOverReturnToMainMenu = L("Main menu");
             die.DeathOfFriendBuff = Add("Tuning/Buffs/DeathOfFriend", Buff("Lost a Friend"));
             die.DeathOfBestFriendBuff = Add("Tuning/Buffs/DeathOfBestFriend", Buff("Lost a Best Friend"));
             die.DeathOfEnemyBuff = Add("Tuning/Buffs/DeathOfEnemy", Buff("Enemy Gone"));

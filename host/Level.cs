@@ -27,9 +27,17 @@ namespace Catizens.Host
         public static void RunGameHours(float hours)
         {
             long end = Services.DateTime.GameTicksElapsed + (long)(hours * 3600000);
-            while (Services.DateTime.GameTicksElapsed < end && !Player.QuitRequested)
+            // Game time stands still while the game is paused (the pause key, a dialog that pauses): a wait of ten seconds ends there.
+            for (int still = 0; Services.DateTime.GameTicksElapsed < end && !Player.QuitRequested; )
             {
+                long before = Services.DateTime.GameTicksElapsed;
                 Player.Frame(Game.FrameTime);
+                still = Services.DateTime.GameTicksElapsed == before ? still + 1 : 0;
+                if (still >= 300)
+                {
+                    Play.Output.WriteLine("hours: the game is paused");
+                    break;
+                }
             }
         }
 

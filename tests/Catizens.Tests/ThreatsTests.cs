@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Service;
+using Assets.Scripts.UI.Widgets.Objectives;
 using Catizens.Host;
 using UnityEngine;
 using Xunit;
@@ -60,6 +63,25 @@ namespace Catizens.Tests
             Assert.True(lowestHostileHealth <= 12f);
         }
 
+        // A cat at no health is knocked out and loses a life; out of lives it dies: the death message, and for the main character
+        // the game is over (its dialog shows and the game pauses).
+        [Fact]
+        public void MainCharacterOutOfLivesDiesAndTheGameIsOver()
+        {
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            GameObject leandra = Citizen("Leandra");
+            StatData lives = leandra.GetComponent<CharacterInstanceComponent>().Stats.GetStatData(StatType.LIVES);
+            lives.AddStaticChange(1 - lives.Value);
+            leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH).SetValue(0f);
+            Play.Lines("hours 1", "screen");
+
+            Assert.True(leandra.GetComponent<CharacterInstanceComponent>().HasFlag(SimpleCharacterDescription.CharacterFlags.DEAD));
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Leandra has died");
+            Assert.Contains("ConfirmDialog(Clone)/Description  [text] Leandra has died. The town cannot go on without them.", screen.ToString());
+            Assert.Equal(DateTimeService.GameSpeed.Paused, Services.DateTime.CurrentGameSpeed);
+        }
+
         // At night raiders come out of the fog, steal from the storage (the town's message says so) and leave with it.
         [Fact]
         public void J44_RaidersStealAtNight()
@@ -79,6 +101,24 @@ namespace Catizens.Tests
         {
             return Services.InventoryManager.GetCount(InventoryItemType.FOOD) + Services.InventoryManager.GetCount(InventoryItemType.WOOD)
                 + Services.InventoryManager.GetCount(InventoryItemType.STONE);
+        }
+
+        // The witch's hut starts her story when the level loads: the player talks to her, she asks for wood, and her request is
+        // a quest objective.
+        [Fact]
+        public void J45_TalkToTheWitch()
+        {
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines("hours 0.5", "right WitchHut", "screen");
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] Welcome, little cats. I am the witch of this meadow.", screen.ToString());
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "screen");
+            Assert.Contains("Speech  [text] Bring me 25 wood for my cauldron's fire, and I will pay you well.", screen.ToString());
+            Assert.Null(Services.Objectives.GetQuestObjectives());
+
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
+            IObjectiveOwner quest = Assert.Single(Services.Objectives.GetQuestObjectives());
+            Assert.Equal("Bring the witch 25 wood", quest.CurrentlyAvailableObjective.GetLocalizedName());
         }
 
         // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
