@@ -1,10 +1,13 @@
 // Threats' assets: the weather kinds and the cats' wetness and warmth, the shelter they seek from rain and snow; a rock out in the fog of war.
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Abilities;
+using Assets.Scripts.Components.Abilities.AssetDefinitions;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.CharacterDescription;
+using Assets.Scripts.Components.Equipment;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Scenarios;
@@ -175,6 +178,18 @@ namespace Catizens.Host
 
             // The Knight fights for the town; the marauders (raiders and wild animals) fight and steal for themselves.
             Knight = Add("Tuning/Professions/Knight", Profession(ProfessionType.Knight, "Knight", ProfessionActivity.Fight, fightMotive));
+            // The Knight's special attack on the enemy last attacked: a heavy blow that often lands a critical hit.
+            Combat_SpecialAttack strike = Add("Tuning/Interactions/PowerStrike", Interaction<Combat_SpecialAttack>("Power Strike"));
+            strike.AllowedPostures = Fighting();
+            strike.CombatBDefinition = beAttacked;
+            CombatSpecialAbility powerStrike = Add("Tuning/Abilities/PowerStrike", Unity.Asset<CombatSpecialAbility>("Power Strike"));
+            powerStrike.Name = L("Power Strike");
+            powerStrike.Description = L("A heavy blow at the enemy last attacked");
+            powerStrike.Icon = Art("Power Strike");
+            powerStrike.InteractionToQueue = strike;
+            powerStrike.CooldownInHours = 2f;
+            powerStrike.AttackWeaponTuning = new WeaponComponent.WeaponTuning { BaseCritChance = 50f };
+            Knight.DefaultAbilities = new AbilityAssetDefinition[] { powerStrike };
             Marauder = Add("Tuning/Professions/Marauder", Profession(ProfessionType.GenericEnemy, "Marauder", ProfessionActivity.Fight | ProfessionActivity.Steal, fightMotive));
 
             // Every character can be attacked, and revived where it lies; cats have health, lives and fighting postures.

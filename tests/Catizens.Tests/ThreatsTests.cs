@@ -170,7 +170,8 @@ namespace Catizens.Tests
             Assert.Equal(1, Services.DateTime.Days);
         }
 
-        // A cat sent out reveals the fog where it goes; what was in complete fog becomes something the cats do on their own.
+        // A cat sent out reveals the fog where it goes; what was in complete fog becomes something the cats do on their own; the fog is
+        // saved with the level and restored on load.
         [Fact]
         public void J48_CitizensRevealTheFog()
         {
@@ -184,6 +185,33 @@ namespace Catizens.Tests
             Assert.False(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
             Assert.Contains(new[] { Citizen("Leandra"), Citizen("Tommath") }, cat => cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition == sunbathe
                 || sunbathe.ComprehensiveTest(new InteractionData(cat, rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
+
+            // Just after the evening's autosave: what the cats have seen and are not near now was seen before the save.
+            Play.Lines("hours " + (20.1f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            List<Vector3> seenBefore = SeenAwayFromCats(13f);
+            Assert.NotEmpty(seenBefore);
+            // Continuing the game from the title screen loads the save: the fog there is as it was.
+            Game.Start();
+            Play.Lines("click Continue", "wait 5");
+            Assert.Equal(Level.SceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.All(seenBefore.Intersect(Grid().Where(AwayFromCats(12.6f))), p => Assert.False(Services.FogOfWar.IsInCompleteFog(p)));
+            Assert.True(Services.FogOfWar.IsInCompleteFog(new Vector3(-40f, 0f, -40f)));
+        }
+
+        private static IEnumerable<Vector3> Grid()
+        {
+            return Enumerable.Range(-15, 31).SelectMany(x => Enumerable.Range(-15, 31).Select(z => new Vector3(x * 3f, 0f, z * 3f)));
+        }
+
+        private static System.Func<Vector3, bool> AwayFromCats(float distance)
+        {
+            List<Vector3> cats = Services.CharacterManager.GetAllCharacters().Select(c => c.transform.position).ToList();
+            return p => cats.All(c => Vector3.Distance(c, p) > distance);
+        }
+
+        private static List<Vector3> SeenAwayFromCats(float distance)
+        {
+            return Grid().Where(AwayFromCats(distance)).Where(p => !Services.FogOfWar.IsInCompleteFog(p)).ToList();
         }
     }
 }
