@@ -258,10 +258,23 @@ namespace Catizens.Host
         {
             NPCGoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<NPCGoHome>("Go Home"));
             goHome.AllowedPostures = Join(Fighting(), new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT });
+            // The raiders' weapon: a club that hits harder than bare paws.
+            GameObject club = Unity.Prefab("Club", typeof(EquipmentComponent), typeof(WeaponComponent));
+            club.GetComponent<EquipmentComponent>().Slot = EquipmentSlot.MAIN_HAND;
+            club.GetComponent<EquipmentComponent>().VisualSlot = EquipmentVisualSlot.RightHand;
+            club.GetComponent<EquipmentComponent>().AppliedStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.PHYSICAL_DAMAGE_BONUS, BaseValue = 2 } };
+            club.GetComponent<WeaponComponent>().Tuning = new WeaponComponent.WeaponTuning { BaseCritChance = 10f };
+            EquipmentCatalogInfo clubCatalog = Add("Tuning/Catalog/Club", Unity.Asset<EquipmentCatalogInfo>("Club"));
+            clubCatalog.Name = L("Club");
+            clubCatalog.Description = L("A raider's club");
+            clubCatalog.DefaultParentType = PersistableParentType.NEVER_IN_WORLD;
+            clubCatalog.CanonicalInstance = club;
+
             StealFromClosestStorage steal = Add("Tuning/Interactions/Steal", Interaction<StealFromClosestStorage>("Steal"));
             steal.Continuation = goHome;
             steal.PriorityOfStealing = new[] { InventoryItemType.FOOD, InventoryItemType.WOOD, InventoryItemType.STONE };
             Raid = Add("Tuning/Scenarios/Raid", Scenario("Raid", RaiderDescription, steal, goHome, 2));
+            ((CharacterSpawnPoint)Raid.PossibleSpawners[0]).Equipment = new[] { clubCatalog };
             Raid.Message = L("{0.Name} and the raiders are stealing from the town's storage!");
             Raid.BlocksOtherScenarios = false;
 
@@ -349,13 +362,18 @@ namespace Catizens.Host
             PostureComponent postures = instance.GetComponent<PostureComponent>();
             postures.SupportedPostures = Join(postures.SupportedPostures, Carrying);
             instance.Child("Bone_Carry").transform.localPosition = new Vector3(0f, 0.6f, 0.4f);
+            instance.AddComponent<EquipmentRendererComponent>().MainHandSlot = instance.Child("Bone_MainHand").transform;
             CatalogInfo instanceCatalog = Add("Tuning/Catalog/" + name.Replace(" ", "") + "Instance", Catalog(name, PersistableParentType.NPC_CHARACTERS, instance));
 
             GameObject description = MakeCatDescription();
             description.name = name + "Description";
             description.GetComponent<ProfessionComponent>().DefaultProfession = Marauder;
             description.GetComponent<CharacterDescriptionComponent>().Set("m_Faction", faction).InstanceCatalog = instanceCatalog;
-            description.GetComponent<StatisticComponent>().InitialStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = 1 } };
+            description.GetComponent<StatisticComponent>().InitialStats = new[]
+            {
+                new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = 1 },
+                new StatisticComponent.StatValuePair { Type = StatType.PHYSICAL_DAMAGE_BONUS, BaseValue = 0 },
+            };
             return Catalog(name + " Description", PersistableParentType.NEVER_IN_WORLD, description);
         }
 
