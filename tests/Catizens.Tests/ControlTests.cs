@@ -98,9 +98,9 @@ namespace Catizens.Tests
         public void J23_TownDirectiveNameAndMessages()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2", "click TownDirectives/Current", "click Choices/Relax", "hours 3");
+            Play.Lines("hours 0.2", "click TownDirectives/Current", "click Choices/Relax");
             Assert.Equal(TownManager.WorkDirective.Relax, Services.Town.CurrentWorkDirective);
-            Assert.Contains("Bat At Toy", Screen("town"));
+            Assert.Contains("Bat At Toy", Screen("hours 1", "town", "hours 1", "town", "hours 1", "town"));
 
             Assert.Contains("[input] \"Catford\"", Screen("left TownSign", "click " + kFireUp, "click Input", "type Catford", "click Accept",
                 "click " + kFireUp, "screen", "click Cancel"));
