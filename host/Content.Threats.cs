@@ -8,6 +8,7 @@ using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Equipment;
+using Assets.Scripts.Components.HistoryTracker;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Scenarios;
@@ -188,6 +189,7 @@ namespace Catizens.Host
             powerStrike.Icon = Art("Power Strike");
             powerStrike.InteractionToQueue = strike;
             powerStrike.CooldownInHours = 2f;
+            powerStrike.RepeatedlyUpdateAvailability = true;
             powerStrike.AttackWeaponTuning = new WeaponComponent.WeaponTuning { BaseCritChance = 50f };
             Knight.DefaultAbilities = new AbilityAssetDefinition[] { powerStrike };
             Marauder = Add("Tuning/Professions/Marauder", Profession(ProfessionType.GenericEnemy, "Marauder", ProfessionActivity.Fight | ProfessionActivity.Steal, fightMotive));
@@ -335,14 +337,17 @@ namespace Catizens.Host
             combat.DamageHeadlinePrefab = sDamageHeadline;
         }
 
-        // What makes a character fight and fall: health, the fighting and knocked-out postures, the interactions others have
-        // on it (attack it, revive it), the attack and fall animations.
+        // What makes a character fight and fall: health, the fighting and knocked-out postures, the memory of whom it attacked last,
+        // the interactions others have on it (attack it, revive it), the attack and fall animations.
         private static void CombatReady(GameObject instance, params InteractionAssetDefinition[] onIt)
         {
             MotiveComponent motives = instance.GetComponent<MotiveComponent>();
             motives.InitialMotives = Join(motives.InitialMotives, Health);
             PostureComponent postures = instance.GetComponent<PostureComponent>();
             postures.SupportedPostures = Join(postures.SupportedPostures, InCombat, KnockedOut);
+            HistoryTrackerComponent history = instance.GetComponent<HistoryTrackerComponent>();
+            history.TrackedHistories = Join(history.TrackedHistories, HistoryType.Attack_Target);
+            history.MaxEntriesTracked = Join(history.MaxEntriesTracked, 1);
             InteractionProviderComponent provider = instance.With(typeof(InteractionProviderComponent)).GetComponent<InteractionProviderComponent>();
             provider.TargetInteractions = Join(provider.TargetInteractions, onIt);
             AddCombatStates(instance.GetComponent<Animator>().runtimeAnimatorController);

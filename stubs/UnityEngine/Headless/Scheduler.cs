@@ -120,6 +120,11 @@ namespace UnityEngine.Headless
             {
                 return op.isDone;
             }
+            // A custom yield instruction is asked from the next frame on, every frame until it stops waiting.
+            if (wait is CustomYieldInstruction custom)
+            {
+                return !custom.keepWaiting;
+            }
             return true;
         }
 
@@ -155,7 +160,7 @@ namespace UnityEngine.Headless
                     continue;
                 }
                 object current = top.Current;
-                if (current is IEnumerator nested)
+                if (current is IEnumerator nested && !(current is CustomYieldInstruction))
                 {
                     co.mStack.Push(nested);
                     continue;
