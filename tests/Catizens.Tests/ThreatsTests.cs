@@ -8,6 +8,7 @@ using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
+using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Widgets.Objectives;
 using Catizens.Host;
@@ -40,27 +41,25 @@ namespace Catizens.Tests
             return character.GetComponent<MotiveComponent>().GetMotiveValue(motive, 0f);
         }
 
-        // The night's raiders come in, the Knight fights them: health goes down on both sides.
+        // The night's visitors come, the Knight fights them on his own (health goes down); in the fight the player has him use his
+        // Power Strike from the ability bar.
         [Fact]
         public void J43_FightersFightHostiles()
         {
-
             GameObject knight = Citizen("Tommath");
-            bool fought = false;
-            float lowestHostileHealth = float.MaxValue;
-            Play.Lines("key F3", "hours 15");
-            for (int hour = 0; hour < 6 && lowestHostileHealth > 12f; hour++)
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines("left Tommath(2)", "key Ctrl+Alpha1", "key F3", "hours 15", "key F1", "key Alpha1");
+            for (int step = 0; step < 80 && !screen.ToString().Contains("[button] Power Strike"); step++)
             {
-                Play.Lines("hours 1");
-                fought |= Services.Combat.IsInCombat(knight);
-                foreach (GameObject hostile in Hostiles())
-                {
-                    lowestHostileHealth = Mathf.Min(lowestHostileHealth, Need(hostile, Motive.HEALTH));
-                }
+                Play.Lines("hours 0.1", "screen");
             }
+            Assert.True(Services.Combat.IsInCombat(knight));
 
-            Assert.True(fought);
-            Assert.True(lowestHostileHealth <= 12f);
+            Play.Lines("click Abilities/AbilityButton(Clone)");
+            Assert.True(knight.GetComponent<InteractionQueueComponent>().HasInteractionWithDefinitionOfType(typeof(Combat_SpecialAttack)));
+            Play.Lines("hours 1");
+            Assert.Contains(Hostiles(), hostile => Need(hostile, Motive.HEALTH) <= 12f);
         }
 
         // A cat at no health is knocked out and loses a life; out of lives it dies: the death message, and for the main character
