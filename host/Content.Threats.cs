@@ -1,4 +1,6 @@
-// Threats' assets: the weather kinds and the cats' wetness and warmth, the shelter they seek from rain and snow; a rock out in the fog of war.
+// Threats' assets: the weather kinds and the cats' wetness and warmth, the shelter they seek from rain and snow; a rock out in the fog of
+// war; fighting (health, lives, knock-out, death, the Knight and his Power Strike), the raiders with their club and the wild boars who
+// come at night; the witch of the meadow and her request.
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;

@@ -1,5 +1,6 @@
 // Threats' part of the Meadow scene: the sun and moon with their day/night controller, the weather (on), the shelter, a rock out in
-// the fog; combat's services, the Knight (Tommath), the hostile characters and the night raids' scheduler.
+// the fog; combat's services, the Knight (Tommath, played directly), the hostile characters, the schedulers of the night's visitors
+// (raiders, a wild boar) and the witch's hut.
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Scenarios;
