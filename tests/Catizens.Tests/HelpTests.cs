@@ -25,8 +25,8 @@ namespace Catizens.Tests
         [Fact]
         public void J49_ATipShowsOnceIsRememberedAndShowsAgainAfterResetTips()
         {
-            // Selecting a second citizen with Ctrl triggers the groups tip.
-            string[] selectTwo = { "hours 1", "left Leandra(1)", "left Ctrl+Tommath(2)", "wait 1", "screen" };
+            // Selecting a second citizen with Shift triggers the groups tip.
+            string[] selectTwo = { "hours 1.5", "left Leandra(1)", "left Shift+Tommath(2)", "wait 1", "screen" };
             Game.Start(Level.SceneName);
             Play.Lines(selectTwo);
             Play.Lines("click Next", "screen", "click Close");
