@@ -49,7 +49,7 @@ namespace Catizens.Tests
             GameObject knight = Citizen("Tommath");
             StringWriter screen = new StringWriter();
             Play.Output = screen;
-            Play.Lines("left Tommath(2)", "key Ctrl+Alpha1", "key F3", "hours 15", "key F1", "key Alpha1");
+            Play.Lines("left Tommath(3)", "key Ctrl+Alpha1", "key F3", "hours 15", "key F1", "key Alpha1");
             for (int step = 0; step < 80 && !screen.ToString().Contains("[button] Power Strike"); step++)
             {
                 Play.Lines("hours 0.1", "screen");
@@ -180,7 +180,7 @@ namespace Catizens.Tests
             Assert.True(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
             Assert.False(sunbathe.ComprehensiveTest(new InteractionData(Citizen("Tommath"), rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
 
-            Play.Lines("left Leandra(1)", "right 27 25", "key F3", "hours 5");
+            Play.Lines("left Leandra(2)", "right 27 25", "key F3", "hours 5");
             Assert.False(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
             Assert.Contains(new[] { Citizen("Leandra"), Citizen("Tommath") }, cat => cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition == sunbathe
                 || sunbathe.ComprehensiveTest(new InteractionData(cat, rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
