@@ -180,7 +180,9 @@ namespace Catizens.Host
             sDamageHeadline.GetComponent<DamageAnimator>().DamageText = sDamageHeadline.Child("Damage", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
 
             // The Knight fights for the town; the marauders (raiders and wild animals) fight and steal for themselves.
-            Knight = Add("Tuning/Professions/Knight", Profession(ProfessionType.Knight, "Knight", ProfessionActivity.Fight, fightMotive));
+            // The Knight does what a villager does, and fights.
+            Knight = Add("Tuning/Professions/Knight", Profession(ProfessionType.Knight, "Knight", Villager.KnownActivities | ProfessionActivity.Fight,
+                Join(Villager.AddedMotives, fightMotive)));
             // The Knight's special attack on the enemy last attacked: a heavy blow that often lands a critical hit.
             Combat_SpecialAttack strike = Add("Tuning/Interactions/PowerStrike", Interaction<Combat_SpecialAttack>("Power Strike"));
             strike.AllowedPostures = Fighting();
