@@ -1,0 +1,216 @@
+// Threats and the world (J43-J48) through the host: fights, night raids, weather, time and speed, the fog of war.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.CharacterDescription;
+using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Stats;
+using Assets.Scripts.Components.Tuning;
+using Assets.Scripts.Interactions;
+using Assets.Scripts.Interactions.AssetDefinitions;
+using Assets.Scripts.Service;
+using Assets.Scripts.UI.Widgets.Objectives;
+using Catizens.Host;
+using UnityEngine;
+using Xunit;
+using static Assets.Scripts.Service.FactionManager;
+
+namespace Catizens.Tests
+{
+    public class ThreatsTests
+    {
+        public ThreatsTests()
+        {
+            Fresh.Player();
+            Game.Start(Level.SceneName);
+        }
+
+        private static GameObject Citizen(string name)
+        {
+            return Services.CharacterManager.GetAllCharacters().First(c => c.name.StartsWith(name));
+        }
+
+        private static IEnumerable<GameObject> Hostiles()
+        {
+            return Services.CharacterManager.GetAllCharacters().Where(c => Services.Factions.GetFaction(c) != FactionType.PLAYER).ToList();
+        }
+
+        private static float Need(GameObject character, Motive motive)
+        {
+            return character.GetComponent<MotiveComponent>().GetMotiveValue(motive, 0f);
+        }
+
+        // The night's visitors come, the Knight fights them on his own (health goes down); in the fight the player has him use his
+        // Power Strike from the ability bar.
+        [Fact]
+        public void J43_FightersFightHostiles()
+        {
+            GameObject knight = Citizen("Tommath");
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines("left Tommath(3)", "key Ctrl+Alpha1", "key F3", "hours 15", "key F1", "key Alpha1");
+            for (int step = 0; step < 80 && !screen.ToString().Contains("[button] Power Strike"); step++)
+            {
+                Play.Lines("hours 0.1", "screen");
+            }
+            Assert.True(Services.Combat.IsInCombat(knight));
+
+            Play.Lines("click Abilities/AbilityButton(Clone)");
+            Assert.True(knight.GetComponent<InteractionQueueComponent>().HasInteractionWithDefinitionOfType(typeof(Combat_SpecialAttack)));
+            Play.Lines("hours 1");
+            Assert.Contains(Hostiles(), hostile => Need(hostile, Motive.HEALTH) <= 12f);
+        }
+
+        // A cat at no health is knocked out and loses a life; out of lives it dies: the death message, and for the main character
+        // the game is over (its dialog shows and the game pauses).
+        [Fact]
+        public void MainCharacterOutOfLivesDiesAndTheGameIsOver()
+        {
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            GameObject leandra = Citizen("Leandra");
+            StatData lives = leandra.GetComponent<CharacterInstanceComponent>().Stats.GetStatData(StatType.LIVES);
+            lives.AddStaticChange(1 - lives.Value);
+            leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH).SetValue(0f);
+            Play.Lines("hours 1", "screen");
+
+            Assert.True(leandra.GetComponent<CharacterInstanceComponent>().HasFlag(SimpleCharacterDescription.CharacterFlags.DEAD));
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Leandra has died");
+            Assert.Contains("ConfirmDialog(Clone)/Description  [text] Leandra has died. The town cannot go on without them.", screen.ToString());
+            Assert.Equal(DateTimeService.GameSpeed.Paused, Services.DateTime.CurrentGameSpeed);
+        }
+
+        // At night raiders come out of the fog, steal from the storage (the town's message says so) and leave with it.
+        [Fact]
+        public void J44_RaidersStealAtNight()
+        {
+            int stock = Stock();
+            Play.Lines("key F3", "hours 14.5");
+            Assert.Equal(2, Hostiles().Count());
+            Assert.All(Hostiles(), raider => Assert.Equal(FactionType.GOBLINS, Services.Factions.GetFaction(raider)));
+
+            Play.Lines("hours 6");
+            Assert.True(Stock() < stock);
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText.Contains("stealing from the town's storage"));
+            Assert.DoesNotContain(Hostiles(), hostile => Services.Factions.GetFaction(hostile) == FactionType.GOBLINS);
+        }
+
+        private static int Stock()
+        {
+            return Services.InventoryManager.GetCount(InventoryItemType.FOOD) + Services.InventoryManager.GetCount(InventoryItemType.WOOD)
+                + Services.InventoryManager.GetCount(InventoryItemType.STONE);
+        }
+
+        // The witch's hut starts her story when the level loads: the player talks to her, she asks for wood, and her request is
+        // a quest objective.
+        [Fact]
+        public void J45_TalkToTheWitch()
+        {
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines("hours 0.5", "right WitchHut", "screen");
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] Welcome, little cats. I am the witch of this meadow.", screen.ToString());
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "screen");
+            Assert.Contains("Speech  [text] Bring me 25 wood for my cauldron's fire, and I will pay you well.", screen.ToString());
+            Assert.Null(Services.Objectives.GetQuestObjectives());
+
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
+            IObjectiveOwner quest = Assert.Single(Services.Objectives.GetQuestObjectives());
+            Assert.Equal("Bring the witch 25 wood", quest.CurrentlyAvailableObjective.GetLocalizedName());
+        }
+
+        // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
+        [Fact]
+        public void J46_WeatherChangesAndCatsTakeShelter()
+        {
+            HashSet<WeatherDefinition.WeatherTypes> seen = new HashSet<WeatherDefinition.WeatherTypes> { Services.Weather.CurrentWeatherType };
+            float lowest = 100f;
+            bool sheltered = false;
+            Play.Lines("key F3");
+            for (int hour = 0; hour < 20 && !sheltered; hour++)
+            {
+                Play.Lines("hours 1");
+                seen.Add(Services.Weather.CurrentWeatherType);
+                foreach (GameObject cat in new[] { Citizen("Leandra"), Citizen("Tommath") })
+                {
+                    lowest = Mathf.Min(lowest, Need(cat, Motive.DRYNESS), Need(cat, Motive.TEMPERATURE));
+                    Interaction doing = cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
+                    sheltered |= doing != null && doing.Definition.name == "Take Shelter";
+                }
+            }
+
+            Assert.True(seen.Count > 1);
+            Assert.True(lowest < 60f);
+            Assert.True(sheltered);
+        }
+
+        // The time widget's buttons and the hotkeys pause, play and change the speed; day turns to night, and a new day comes.
+        [Fact]
+        public void J47_TimeAndSpeed()
+        {
+            StringWriter screen = new StringWriter();
+            Play.Output = screen;
+            Play.Lines("key F3");
+            Assert.Equal(DateTimeService.GameSpeed.Fastest, Services.DateTime.CurrentGameSpeed);
+            Assert.Equal(4f, Time.timeScale);
+            Play.Lines("key Space", "screen");
+            Assert.Equal(DateTimeService.GameSpeed.Paused, Services.DateTime.CurrentGameSpeed);
+            Assert.Contains("TimeWidget/Paused  [image] Paused", screen.ToString());
+            Play.Lines("click TimeWidget/Slow");
+            Assert.Equal(DateTimeService.GameSpeed.Custom, Services.DateTime.CurrentGameSpeed);
+            Play.Lines("key Space", "key Space");
+            Assert.Equal(DateTimeService.GameSpeed.Custom, Services.DateTime.CurrentGameSpeed);
+
+            Play.Lines("key F3", "hours 15", "screen");
+            Assert.False(Services.DateTime.IsDayTime());
+            Assert.Contains("TimeWidget/SunMoon  [image] Moon", screen.ToString());
+            Play.Lines("hours 2");
+            Assert.Equal(1, Services.DateTime.Days);
+        }
+
+        // A cat sent out reveals the fog where it goes; what was in complete fog becomes something the cats do on their own; the fog is
+        // saved with the level and restored on load.
+        [Fact]
+        public void J48_CitizensRevealTheFog()
+        {
+            GameObject rock = Object.FindObjectsOfType<CatalogReferenceComponent>().First(c => c.CatalogInfo == Content.SunnyRock).gameObject;
+            InteractionAssetDefinition sunbathe = rock.GetComponent<InteractionProviderComponent>().TargetInteractions[0];
+            Play.Lines("hours 0.5");
+            Assert.True(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
+            Assert.False(sunbathe.ComprehensiveTest(new InteractionData(Citizen("Tommath"), rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
+
+            Play.Lines("left Leandra(2)", "right 27 25", "key F3", "hours 5");
+            Assert.False(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
+            Assert.Contains(new[] { Citizen("Leandra"), Citizen("Tommath") }, cat => cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition == sunbathe
+                || sunbathe.ComprehensiveTest(new InteractionData(cat, rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
+
+            // Just after the evening's autosave: what the cats have seen and are not near now was seen before the save.
+            Play.Lines("hours " + (20.1f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            List<Vector3> seenBefore = SeenAwayFromCats(13f);
+            Assert.NotEmpty(seenBefore);
+            // Continuing the game from the title screen loads the save: the fog there is as it was.
+            Game.Start();
+            Play.Lines("click Continue", "wait 5");
+            Assert.Equal(Level.SceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.All(seenBefore.Intersect(Grid().Where(AwayFromCats(12.6f))), p => Assert.False(Services.FogOfWar.IsInCompleteFog(p)));
+            Assert.True(Services.FogOfWar.IsInCompleteFog(new Vector3(-40f, 0f, -40f)));
+        }
+
+        private static IEnumerable<Vector3> Grid()
+        {
+            return Enumerable.Range(-15, 31).SelectMany(x => Enumerable.Range(-15, 31).Select(z => new Vector3(x * 3f, 0f, z * 3f)));
+        }
+
+        private static System.Func<Vector3, bool> AwayFromCats(float distance)
+        {
+            List<Vector3> cats = Services.CharacterManager.GetAllCharacters().Select(c => c.transform.position).ToList();
+            return p => cats.All(c => Vector3.Distance(c, p) > distance);
+        }
+
+        private static List<Vector3> SeenAwayFromCats(float distance)
+        {
+            return Grid().Where(AwayFromCats(distance)).Where(p => !Services.FogOfWar.IsInCompleteFog(p)).ToList();
+        }
+    }
+}
