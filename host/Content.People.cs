@@ -50,7 +50,7 @@ namespace Catizens.Host
             CatalogInfo gold = Resources.Load<CatalogInfo>("Tuning/Catalog/Gold");
 
             // Work: Architects and their apprentices draft plans at the drafting table when their work need runs low, and earn experience.
-            MotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 4f));
+            MotiveDefinition work = System.Array.Find(Villager.AddedMotives, d => d.DesireType == Motive.DO_WORK);
             LoopingMotiveRestore draft = Add("Tuning/Interactions/DraftPlans", Restore("Draft Plans", Motive.DO_WORK, 120f, LoopingAnimState.Hammer));
             draft.RequireActorKnowsActivity = ProfessionActivity.Build;
             draft.AdvertisedMotives[0].AdvertisedValue = 20f;

@@ -87,7 +87,7 @@ namespace Catizens.Host
             SunnyRock = Add("Tuning/Catalog/SunnyRock", Catalog("Sunny Rock", PersistableParentType.DECORATIONS, Provider("SunnyRock", sunbathe)));
 
             MotiveComponent catMotives = CatInstance.CanonicalInstance.GetComponent<MotiveComponent>();
-            catMotives.InitialMotives = Join(catMotives.InitialMotives, weatherMotives);
+            catMotives.InitialMotives = Append(catMotives.InitialMotives, weatherMotives);
             RegisterCombat(tuning);
         }
 
@@ -182,7 +182,7 @@ namespace Catizens.Host
             // The Knight fights for the town; the marauders (raiders and wild animals) fight and steal for themselves.
             // The Knight does what a villager does, and fights.
             Knight = Add("Tuning/Professions/Knight", Profession(ProfessionType.Knight, "Knight", Villager.KnownActivities | ProfessionActivity.Fight,
-                Join(Villager.AddedMotives, fightMotive)));
+                Append(Villager.AddedMotives, fightMotive)));
             // The Knight's special attack on the enemy last attacked: a heavy blow that often lands a critical hit.
             Combat_SpecialAttack strike = Add("Tuning/Interactions/PowerStrike", Interaction<Combat_SpecialAttack>("Power Strike"));
             strike.AllowedPostures = Fighting();
@@ -201,7 +201,7 @@ namespace Catizens.Host
             // Every character can be attacked, and revived where it lies; cats have health, lives and fighting postures.
             GameObject cat = CatInstance.CanonicalInstance;
             CombatReady(cat, attack, revive);
-            CatDescription.CanonicalInstance.GetComponent<StatisticComponent>().InitialStats = Join(CatDescription.CanonicalInstance.GetComponent<StatisticComponent>().InitialStats,
+            CatDescription.CanonicalInstance.GetComponent<StatisticComponent>().InitialStats = Append(CatDescription.CanonicalInstance.GetComponent<StatisticComponent>().InitialStats,
                 new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = 2 });
 
             RaiderDescription = Add("Tuning/Catalog/RaiderDescription", Hostile("Raider", FactionType.GOBLINS, AgeSpeciesFlags.Adult_Goblin, attack, revive));
@@ -263,7 +263,7 @@ namespace Catizens.Host
         private static void RegisterRaids()
         {
             NPCGoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<NPCGoHome>("Go Home"));
-            goHome.AllowedPostures = Join(Fighting(), new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT });
+            goHome.AllowedPostures = Append(Fighting(), new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT });
             // The raiders' weapon: a club that hits harder than bare paws.
             GameObject club = Unity.Prefab("Club", typeof(EquipmentComponent), typeof(WeaponComponent));
             club.GetComponent<EquipmentComponent>().Slot = EquipmentSlot.MAIN_HAND;
@@ -296,14 +296,10 @@ namespace Catizens.Host
         // The other factions' premade characters: the witch, raiders and wild boars.
         public static void SetUpHostiles(CharacterManager characters)
         {
-            const string header = "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n";
-            characters.PredefinedCharacters = Join(characters.PredefinedCharacters,
-                new CharacterManager.FactionCharacterDefPair { Faction = FactionType.GOBLINS, Characters = new TextAsset(header +
-                    "A1,Grub,M,V,,,,,,,,,1,,,3,2,2,1,3\nA2,Snag,F,V,,,,,,,,,1,,,2,2,3,1,3\nA3,Mott,M,V,,,,,,,,,1,,,3,3,1,1,2\n" +
-                    "A4,Nib,F,V,,,,,,,,,1,,,2,3,2,1,3\nA5,Rook,M,V,,,,,,,,,1,,,3,2,2,2,2\nA6,Scab,M,V,,,,,,,,,1,,,3,3,2,1,2\n") },
-                new CharacterManager.FactionCharacterDefPair { Faction = FactionType.NEUTRAL, Characters = new TextAsset(header + "C1,Morwen,F,,,,,,,,,,1,,,2,2,3,5,2\n") },
-                new CharacterManager.FactionCharacterDefPair { Faction = FactionType.FOREST_HOSTILE, Characters = new TextAsset(header +
-                    "B1,Wild Boar,M,V,,,,,,,,,1,,,8,3,1,1,2\nB2,Old Tusk,M,V,,,,,,,,,1,,,8,3,1,1,2\n") });
+            AddPremades(characters, FactionType.GOBLINS, "A1,Grub,M,V,,,,,,,,,1,,,3,2,2,1,3\nA2,Snag,F,V,,,,,,,,,1,,,2,2,3,1,3\nA3,Mott,M,V,,,,,,,,,1,,,3,3,1,1,2\n" +
+                "A4,Nib,F,V,,,,,,,,,1,,,2,3,2,1,3\nA5,Rook,M,V,,,,,,,,,1,,,3,2,2,2,2\nA6,Scab,M,V,,,,,,,,,1,,,3,3,2,1,2\n");
+            AddPremades(characters, FactionType.NEUTRAL, "C1,Morwen,F,,,,,,,,,,1,,,2,2,3,5,2\n");
+            AddPremades(characters, FactionType.FOREST_HOSTILE, "B1,Wild Boar,M,V,,,,,,,,,1,,,8,3,1,1,2\nB2,Old Tusk,M,V,,,,,,,,,1,,,8,3,1,1,2\n");
         }
 
         private static ScenarioDefinition Scenario(string name, CatalogInfo who, InteractionAssetDefinition pushed, InteractionAssetDefinition leave, int count)
@@ -346,14 +342,14 @@ namespace Catizens.Host
         private static void CombatReady(GameObject instance, params InteractionAssetDefinition[] onIt)
         {
             MotiveComponent motives = instance.GetComponent<MotiveComponent>();
-            motives.InitialMotives = Join(motives.InitialMotives, Health);
+            motives.InitialMotives = Append(motives.InitialMotives, Health);
             PostureComponent postures = instance.GetComponent<PostureComponent>();
-            postures.SupportedPostures = Join(postures.SupportedPostures, InCombat, KnockedOut);
+            postures.SupportedPostures = Append(postures.SupportedPostures, InCombat, KnockedOut);
             HistoryTrackerComponent history = instance.GetComponent<HistoryTrackerComponent>();
-            history.TrackedHistories = Join(history.TrackedHistories, HistoryType.Attack_Target);
-            history.MaxEntriesTracked = Join(history.MaxEntriesTracked, 1);
+            history.TrackedHistories = Append(history.TrackedHistories, HistoryType.Attack_Target);
+            history.MaxEntriesTracked = Append(history.MaxEntriesTracked, 1);
             InteractionProviderComponent provider = instance.With(typeof(InteractionProviderComponent)).GetComponent<InteractionProviderComponent>();
-            provider.TargetInteractions = Join(provider.TargetInteractions, onIt);
+            provider.TargetInteractions = Append(provider.TargetInteractions, onIt);
             AddCombatStates(instance.GetComponent<Animator>().runtimeAnimatorController);
         }
 
@@ -369,7 +365,7 @@ namespace Catizens.Host
             instance.GetComponent<MotiveComponent>().InitialMotives = new[] { sHostileHealth };
             // Raiders carry off what they steal as the cats carry things.
             PostureComponent postures = instance.GetComponent<PostureComponent>();
-            postures.SupportedPostures = Join(postures.SupportedPostures, Carrying);
+            postures.SupportedPostures = Append(postures.SupportedPostures, Carrying);
             instance.Child("Bone_Carry").transform.localPosition = new Vector3(0f, 0.6f, 0.4f);
             instance.AddComponent<EquipmentRendererComponent>().MainHandSlot = instance.Child("Bone_MainHand").transform;
             CatalogInfo instanceCatalog = Add("Tuning/Catalog/" + name.Replace(" ", "") + "Instance", Catalog(name, PersistableParentType.NPC_CHARACTERS, instance));
@@ -448,15 +444,6 @@ namespace Catizens.Host
             def.AmbientLightColorCurve = new Gradient();
             def.MotiveChangePerHour = perHour;
             return def;
-        }
-
-        // An array with more items after those another area put there.
-        private static T[] Join<T>(T[] first, params T[] more)
-        {
-            T[] all = new T[(first?.Length ?? 0) + more.Length];
-            first?.CopyTo(all, 0);
-            more.CopyTo(all, all.Length - more.Length);
-            return all;
         }
     }
 }

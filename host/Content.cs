@@ -47,8 +47,10 @@ namespace Catizens.Host
         public static MotiveDefinition[] CatMotives { get; private set; }
 
         // The premade citizens: id (hex), name, gender, flags (V = valid for initial villager), rarity, profession, traits, stats.
-        private const string kCharacters =
-            "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
+        private const string kCharactersHeader =
+            "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n";
+
+        private const string kCharacters = kCharactersHeader +
             "1,Leandra,F,VM,,,,,,,,,1,Villager,Domestic,3,3,2,3,3\n" +
             "2,Tommath,M,V,,,,,,,,,1,Villager,Socialite,3,2,3,2,3\n" +
             "3,Pip,F,V,,,,,,,,,1,,,2,3,3,3,2\n" +
@@ -218,6 +220,21 @@ namespace Catizens.Host
             {
                 new CharacterManager.FactionCharacterDefPair { Faction = FactionType.PLAYER, Characters = new TextAsset(kCharacters) },
             };
+        }
+
+        // Premade characters of another faction (rows of the characters file): CharacterManager keeps one set a faction.
+        public static void AddPremades(CharacterManager characters, FactionType faction, string rows)
+        {
+            foreach (CharacterManager.FactionCharacterDefPair pair in characters.PredefinedCharacters)
+            {
+                if (pair.Faction == faction)
+                {
+                    pair.Characters = new TextAsset(pair.Characters.text + rows);
+                    return;
+                }
+            }
+            characters.PredefinedCharacters = Append(characters.PredefinedCharacters,
+                new CharacterManager.FactionCharacterDefPair { Faction = faction, Characters = new TextAsset(kCharactersHeader + rows) });
         }
 
         // Missing art: a blank placeholder sprite named for what it shows.

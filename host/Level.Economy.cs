@@ -12,14 +12,6 @@ namespace Catizens.Host
 {
     public static partial class Level
     {
-        private const string kNeutralCharacters =
-            "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
-            "962678B,Mac,M,,,,,,,,,,1,Merchant,,3,3,3,3,3\n";
-
-        private const string kLivestock =
-            "PremadeId,Name,Gender,Flags,HeadShape,EyeTexture,MouthTexture,BodyTexture,PatternTexture,EyeColor,BodyColor,PatternColor,Rarity,Profession,Traits,#STRENGTH,#STAMINA,#LUCK,#INTELLECT,#SPEED\n" +
-            "3FD12473,Bessie,F,,,,,,,,,,1,GenericLivestock,,2,2,2,2,2\n";
-
         static partial void BuildEconomy(GameObject services, LevelSpecificTuning tuning)
         {
             tuning.InitialInventoryItems = new[]
@@ -43,15 +35,8 @@ namespace Catizens.Host
             Place(Content.LivestockPen, new Vector3(-14f, 0f, 4f));
             // The merchant is a neutral cat of the level's road; the cows the pen buys are the level's livestock.
             CharacterManager characters = services.GetComponent<CharacterManager>();
-            characters.PredefinedCharacters = characters.PredefinedCharacters.Concat(new[] { new CharacterManager.FactionCharacterDefPair
-            {
-                Faction = FactionManager.FactionType.NEUTRAL,
-                Characters = new TextAsset(kNeutralCharacters),
-            }, new CharacterManager.FactionCharacterDefPair
-            {
-                Faction = FactionManager.FactionType.LIVESTOCK,
-                Characters = new TextAsset(kLivestock),
-            } }).ToArray();
+            Content.AddPremades(characters, FactionManager.FactionType.NEUTRAL, "962678B,Mac,M,,,,,,,,,,1,Merchant,,3,3,3,3,3\n");
+            Content.AddPremades(characters, FactionManager.FactionType.LIVESTOCK, "3FD12473,Bessie,F,,,,,,,,,,1,GenericLivestock,,2,2,2,2,2\n");
             GameObject.Find("Character1").GetComponent<CharacterSpawnPoint>().Traits = new[] { TraitType.Fisher };
         }
     }
