@@ -126,12 +126,13 @@ namespace Catizens.Host
         }
 
         // A catalog object placed in the scene by the level designer.
-        private static void Place(CatalogInfo catalog, Vector3 position)
+        private static GameObject Place(CatalogInfo catalog, Vector3 position)
         {
             GameObject go = UnityEngine.Object.Instantiate(catalog.CanonicalInstance, position, Quaternion.identity, Parent(catalog.DefaultParentType));
             go.name = catalog.CanonicalInstance.name;
             go.AddComponent<CatalogReferenceComponent>().CatalogInfo = catalog;
             go.AddComponent<ObjectIdComponent>().Set("m_Id", sNextStaticId--);
+            return go;
         }
 
         static partial void BuildSaves(GameObject services, LevelSpecificTuning tuning);
