@@ -303,14 +303,6 @@ namespace Catizens.Host
             return new RelationshipTuning.RelChangeTypeData { RelChange = change, ChangeValue = value };
         }
 
-        internal static T[] Append<T>(T[] items, params T[] more)
-        {
-            T[] all = new T[(items?.Length ?? 0) + more.Length];
-            items?.CopyTo(all, 0);
-            more.CopyTo(all, all.Length - more.Length);
-            return all;
-        }
-
         // A buff the player sees, moving the mood by the given amount, lasting the given hours (0: until removed).
         private static BuffAssetDefinition MoodBuff(string name, int mood, float hours)
         {
