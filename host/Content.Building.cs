@@ -50,18 +50,6 @@ namespace Catizens.Host
             tuning.ProfLevelReq = L("Needs {0.String} level {1.Number}");
 
 
-            // Work: the villagers' wish to get things done, which building sites and repairs answer.
-            DoWorkMotiveDefinition work = Add("Tuning/Motives/DoWork", Named(Unity.Asset<DoWorkMotiveDefinition>("DoWork"), m =>
-            {
-                m.DesireType = Motive.DO_WORK;
-                m.BaseIntensity = 10;
-                m.IntensityCurve = AnimationCurve.Constant(0f, 1f, 0.5f);
-            }));
-            if (Villager.AddedMotives == null || System.Array.Find(Villager.AddedMotives, d => d.DesireType == Motive.DO_WORK) == null)
-            {
-                Villager.AddedMotives = Append(Villager.AddedMotives, work);
-            }
-
             ConstructBuilding build = Add("Tuning/Interactions/ConstructBuilding", Work<ConstructBuilding>("Build"));
             RepairObject repair = Add("Tuning/Interactions/RepairObject", Work<RepairObject>("Repair"));
             ScratchObject scratch = Add("Tuning/Interactions/ScratchBuilding", Interaction<ScratchObject>("Scratch Walls"));
@@ -171,14 +159,6 @@ namespace Catizens.Host
                 Add("Tuning/Abilities/PlaceRoad", Place(DirtRoad, "Lay a dirt road", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Road, Cost(InventoryItemType.STONE, 2))),
                 Add("Tuning/Abilities/PlaceBridge", Place(Bridge, "Build a bridge", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Bridge, Cost(InventoryItemType.WOOD, 6))),
                 Add("Tuning/Abilities/PlaceFlowerPot", Place(FlowerPot, "Place a flower pot", InBuildState.BuildCategory.Decoration, ObjectPlacer.PlacerType.Small_Decoration, Cost(InventoryItemType.GOLD, 5))));
-        }
-
-        internal static T[] Append<T>(T[] array, params T[] items)
-        {
-            T[] result = new T[(array?.Length ?? 0) + items.Length];
-            array?.CopyTo(result, 0);
-            items.CopyTo(result, result.Length - items.Length);
-            return result;
         }
 
         // Work a villager does on a building when in the mood for work.
