@@ -201,7 +201,7 @@ namespace Catizens.Host
             go.GetComponent<PlaceableObjectComponent>().PlacementBlockers = new[] { new PlaceableObjectComponent.PlacementBox { Center = new Vector3(0f, 1.5f, 0f), Size = new Vector3(4f, 3f, 4f) } };
             go.GetComponent<SlotComponent>().Slots = new[]
             {
-                new Slot { Name = SlotName.ROUTING_SLOT_0, Position = new Vector3(0f, 0f, -3f), Rotation = Vector3.zero },
+                new Slot { Name = SlotName.ROUTING_SLOT_0, Position = new Vector3(-3f, 0f, 0f), Rotation = new Vector3(0f, 90f, 0f) },
                 new Slot { Name = SlotName.ROUTING_SLOT_1, Position = new Vector3(3f, 0f, 0f), Rotation = new Vector3(0f, 270f, 0f) },
             };
             go.GetComponent<InteractionProviderComponent>().TargetInteractions = interactions;

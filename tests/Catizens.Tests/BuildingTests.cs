@@ -38,37 +38,39 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Heard placed = Heard.Listen(GlobalEventType.kObjectPlaced);
+            int wood = Count(InventoryItemType.WOOD), stone = Count(InventoryItemType.STONE), gold = Count(InventoryItemType.GOLD);
+            float popularity = Services.Town.Popularity;
 
-            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 0 -5");
+            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 2 -3");
             Play.Output = new StringWriter();
-            Play.Lines("screen", "click BuildButton", "left -7 -5");                        // 8 wood left: not enough for a second
-            Play.Lines("click " + FlowerPotRow, "click BuildButton", "left 0 -5");         // on the house site: blocked
+            Play.Lines("screen", "click BuildButton", "left 2 -3");                        // not enough wood left for a second house
+            Play.Lines("click " + FlowerPotRow, "click BuildButton", "left 2 -3");         // on the house site: blocked
             Play.Lines("click BuildButton", "left 3 0");
-            Play.Lines("click " + RoadRow, "click BuildButton", "left -4 0 -4 -4");
-            Play.Lines("click " + BridgeRow, "click BuildButton", "left -8 2 -8 -6");
+            Play.Lines("click " + RoadRow, "click BuildButton", "left 0 4 4 4");
+            Play.Lines("click " + BridgeRow, "click BuildButton", "left 0 9 8 9");
 
-            BuildingComponent house = Assert.Single(Object.FindObjectsOfType<BuildingComponent>());
+            BuildingComponent house = Assert.Single(Placed(Content.House)).GetComponent<BuildingComponent>();
             Assert.True(house.CanBeConstructed && !house.IsConstructionComplete());
-            Assert.Equal(2, Services.InventoryManager.GetCount(InventoryItemType.WOOD));
-            Assert.Equal(95, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
-            Assert.Equal(new Vector3(3f, 0f, 0f), Assert.Single(Object.FindObjectsOfType<DecorationComponent>()).transform.position);
-            Assert.Equal(4f, Assert.Single(Object.FindObjectsOfType<RoadComponent>()).GetLength());
-            Assert.Equal(8, Services.InventoryManager.GetCount(InventoryItemType.STONE));
-            Assert.Equal(8f, Assert.Single(Object.FindObjectsOfType<BridgeComponent>()).GetLength());
+            Assert.Equal(wood - 12 - 6, Count(InventoryItemType.WOOD));
+            Assert.Equal(gold - 5, Count(InventoryItemType.GOLD));
+            Assert.Equal(new Vector3(3f, 0f, 0f), Assert.Single(Placed(Content.FlowerPot)).transform.position);
+            Assert.Equal(4f, Assert.Single(Placed(Content.DirtRoad)).GetComponent<RoadComponent>().GetLength());
+            Assert.Equal(stone - 2, Count(InventoryItemType.STONE));
+            Assert.Equal(8f, Assert.Single(Placed(Content.Bridge)).GetComponent<BridgeComponent>().GetLength());
             Assert.Contains("[button (disabled)] House", Play.Output.ToString());
             Assert.Equal(4, placed.Count);
-            Assert.Equal(4f, Services.Town.Popularity);
+            Assert.Equal(popularity + 3 + 1, Services.Town.Popularity);
         }
 
-        [Fact(Skip = "citizens work once they have a mood (Life)")]
+        [Fact]
         public void J25_CitizensBuildTheSiteUntilItIsComplete()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 0 -5", "click Close", "hours 5");
+            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 2 -3", "click Close", "hours 5");
             Play.Output = new StringWriter();
             Play.Lines("left House(Clone)", "screen");
 
-            BuildingComponent house = Object.FindObjectOfType<BuildingComponent>();
+            BuildingComponent house = Assert.Single(Placed(Content.House)).GetComponent<BuildingComponent>();
             Assert.True(house.IsConstructionComplete());
             Assert.Contains(house.GetObjectId(), Services.Town.GetPlacedObjects(Content.House.AssetPath));
             Assert.NotNull(house.GetComponentInChildren<Assets.Scripts.Components.Inventory.PopulationModifierComponent>());
@@ -79,48 +81,50 @@ namespace Catizens.Tests
         [Fact]
         public void J26_MovesSellsPaintsReplacesAndDemolishes()
         {
-            Game.Start(Level.SceneName, () => { BuiltHouse("House", -5f); BuiltHouse("Cottage", -12f); });
+            Game.Start(Level.SceneName, () => { BuiltHouse("House", 2f, -3f); BuiltHouse("Cottage", 2f, -14f); });
+            int gold = Count(InventoryItemType.GOLD), stone = Count(InventoryItemType.STONE);
             Play.Lines("click Build", "click " + FlowerPotRow, "click BuildButton", "left 3 0");
-            Play.Lines("click MoveDecoration", "left FlowerPot(Clone)", "left 5 1");
-            Assert.Equal(new Vector3(5f, 0f, 1f), Object.FindObjectOfType<DecorationComponent>().transform.position);
+            Play.Lines("click MoveDecoration", "left FlowerPot(Clone)", "left 0 1");
+            Assert.Equal(new Vector3(0f, 0f, 1f), Assert.Single(Placed(Content.FlowerPot)).transform.position);
             Play.Lines("click MoveDecoration", "right FlowerPot(Clone)", "click ACCEPT", "click Cancel", "click Close");
-            Assert.Null(Object.FindObjectOfType<DecorationComponent>());
-            Assert.Equal(97, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
+            Assert.Empty(Placed(Content.FlowerPot));
+            Assert.Equal(gold - 5 + 2, Count(InventoryItemType.GOLD));
 
             Play.Lines("left House", "click " + PaintRoof, "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT");
             Assert.Equal("Blue", GameObject.Find("House").GetComponent<PaintableComponent>().GetCurrentColor(PaintableComponent.PaintPartType.Roof));
             Play.Lines("click " + RebuildInStone);
             Assert.Null(GameObject.Find("House"));
-            Assert.NotNull(Object.FindObjectsOfType<CatalogReferenceComponent>().FirstOrDefault(c => c.CatalogInfo == Content.StoneHouse));
-            Assert.Equal(5, Services.InventoryManager.GetCount(InventoryItemType.STONE));
+            Assert.Single(Placed(Content.StoneHouse));
+            Assert.Equal(stone - 5, Count(InventoryItemType.STONE));
 
             Play.Output = new StringWriter();
             Play.Lines("left Cottage", "click " + Demolish, "screen", "click ACCEPT", "wait 1");
             Assert.Contains("Demolish this building?", Play.Output.ToString());
             Assert.Null(GameObject.Find("Cottage"));
-            Assert.Equal(4, Object.FindObjectsOfType<CatalogReferenceComponent>().Count(c => c.CatalogInfo == Content.Wood));
+            Assert.Equal(4, Placed(Content.Wood).Length);
         }
 
-        [Fact(Skip = "citizens work once they have a mood (Life)")]
+        [Fact]
         public void J27_CitizensWorkOnTheRequestedUpgradeUntilItIsDone()
         {
-            Game.Start(Level.SceneName, () => BuiltHouse("House", -5f));
+            Game.Start(Level.SceneName, () => BuiltHouse("House", 2f, -3f));
             Heard upgraded = Heard.Listen(GlobalEventType.kObjectUpgraded);
+            int wood = Count(InventoryItemType.WOOD);
             Play.Output = new StringWriter();
             Play.Lines("left House", "click " + AddPorch, "screen", "hours 4", "screen");
 
             UpgradeableComponent house = GameObject.Find("House").GetComponent<UpgradeableComponent>();
             Assert.True(house.HasUpgrade("Porch"));
             Assert.Equal(1, upgraded.Count);
-            Assert.Equal(15, Services.InventoryManager.GetCount(InventoryItemType.WOOD));
+            Assert.Equal(wood - 5, Count(InventoryItemType.WOOD));
             Assert.Contains("[image] health 67%", Play.Output.ToString());
             Assert.EndsWith("[image] health 100%", Play.Output.ToString().TrimEnd());
         }
 
-        [Fact(Skip = "citizens work once they have a mood (Life)")]
+        [Fact]
         public void J28_CitizensRepairADamagedBuilding()
         {
-            Game.Start(Level.SceneName, () => BuiltHouse("House", -5f));
+            Game.Start(Level.SceneName, () => BuiltHouse("House", 2f, -3f));
             BuildingComponent house = GameObject.Find("House").GetComponent<BuildingComponent>();
             Play.Lines("hours 0.2", "left Leandra(2)", "right House");     // her one choice there: scratch its walls
             int lowest = house.GetHealthValue();
@@ -137,7 +141,7 @@ namespace Catizens.Tests
         [Fact]
         public void J29_TheHousesResidentsAreChosenAndItHousesTheTown()
         {
-            Game.Start(Level.SceneName, () => BuiltHouse("House", -5f));
+            Game.Start(Level.SceneName, () => BuiltHouse("House", 2f, -3f));
             Play.Output = new StringWriter();
             Play.Lines("left House", "click " + ChooseResidents, "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT", "screen");
 
@@ -148,14 +152,26 @@ namespace Catizens.Tests
             Assert.Contains("Citizens 2 / 5", Play.Output.ToString());
         }
 
+        private static int Count(InventoryItemType item)
+        {
+            return Services.InventoryManager.GetCount(item);
+        }
+
+        // The objects of a catalog in the town (not the see-through copy that follows the mouse while placing).
+        private static GameObject[] Placed(CatalogInfo catalog)
+        {
+            return Object.FindObjectsOfType<CatalogReferenceComponent>().Where(c => c.CatalogInfo == catalog && c.GetComponent<NotPersistedComponent>() == null)
+                .Select(c => c.gameObject).ToArray();
+        }
+
         // A house the level designer placed in the Meadow: built when the level loads.
-        private static void BuiltHouse(string name, float z)
+        private static void BuiltHouse(string name, float x, float z)
         {
             Transform buildings = Object.FindObjectsOfType<PersistableObjectParent>().First(p => p.ParentType == PersistableParentType.BUILDINGS).transform;
-            GameObject house = Object.Instantiate(Content.House.CanonicalInstance, new Vector3(0f, 0f, z), Quaternion.identity, buildings);
+            GameObject house = Object.Instantiate(Content.House.CanonicalInstance, new Vector3(x, 0f, z), Quaternion.identity, buildings);
             house.name = name;
             house.AddComponent<CatalogReferenceComponent>().CatalogInfo = Content.House;
-            house.AddComponent<ObjectIdComponent>().ForceAssignNewStaticObjectId(z < -10f ? -1002 : -1001);
+            house.AddComponent<ObjectIdComponent>().ForceAssignNewStaticObjectId(name == "House" ? -1001 : -1002);
         }
 
         // Counts a global event as the game's listeners hear it.
