@@ -16,6 +16,7 @@ using Assets.Scripts.Components.Objectives.Definitions;
 using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Professions.Talents;
 using Assets.Scripts.Components.Stats;
+using Assets.Scripts.Components.Trait;
 using Assets.Scripts.HelperClasses;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
@@ -229,6 +230,17 @@ namespace Catizens.Host
             requests.ObjectiveCompleteMessage = L("{0.Name} is happy: {1.String}");
             requests.PermanentResidentMessage = L("{0.Name} wants to stay for good");
             tuning.RequestFulfilledBuff.IsHiddenInUI = false;
+            // A Socialite's requests earn the town a nap spot to build: locked until one of them is met.
+            TraitDefinition socialite = Resources.Load<TraitDefinition>("Tuning/Traits/Socialite");
+            socialite.AddedTownAbilities = Append(socialite.AddedTownAbilities, Add("Tuning/Abilities/BuildNapSpot", Named(Unity.Asset<UserlessPlaceObjectAbility>("BuildNapSpot"), a =>
+            {
+                a.Name = L("Nap Spot");
+                a.Description = L("A warm spot to nap");
+                a.Icon = Art("NapSpot");
+                a.PlacedItemCatalog = NapSpot;
+                a.Category = Assets.Scripts.UI.StateMachine.InBuildState.BuildCategory.Decoration;
+                a.TraitRequestReward = TraitType.Socialite;
+            })));
             tuning.DefaultCharacterObjectives = new ObjectiveAssetDefinition[]
             {
                 Add("Tuning/Objectives/ReadTheNotices", Named(Unity.Asset<PerformInteractionObjective>("ReadTheNotices"), o =>

@@ -52,7 +52,7 @@ namespace Catizens.Host
 
         private const string kCharacters = kCharactersHeader +
             "1,Leandra,F,VM,,,,,,,,,1,Villager,Domestic,3,3,2,3,3\n" +
-            "2,Tommath,M,V,,,,,,,,,1,Villager,Socialite,3,2,3,2,3\n" +
+            "2,Tommath,M,V,,,,,,,,,1,Villager,Socialite;Fisher,3,2,3,2,3\n" +
             "3,Pip,F,V,,,,,,,,,1,,,2,3,3,3,2\n" +
             "4,Mira,F,V,,,,,,,,,0,,,3,3,2,4,2\n" +
             "5,Rusty,M,V,,,,,,,,,0,,,2,3,3,3,3\n" +
@@ -256,6 +256,14 @@ namespace Catizens.Host
             sPaths.Add(path);
             Resources.Add(path, asset);
             return asset;
+        }
+
+        internal static T[] Append<T>(T[] array, params T[] items)
+        {
+            T[] result = new T[(array?.Length ?? 0) + items.Length];
+            array?.CopyTo(result, 0);
+            items.CopyTo(result, result.Length - items.Length);
+            return result;
         }
 
         private static T Named<T>(T asset, System.Action<T> set)

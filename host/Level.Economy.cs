@@ -28,7 +28,7 @@ namespace Catizens.Host
             Place(Content.CookingPot, new Vector3(2f, 0f, -7f));
             Place(Content.Kiln, new Vector3(6f, 0f, -9f));
             Place(Content.FarmPlot, new Vector3(-7f, 0f, 0f));
-            // The meadow's pond has a fishing spot, and Leandra knows how to fish.
+            // The meadow's pond has a fishing spot (Tommath knows how to fish).
             tuning.AvailableActivites = LevelSpecificTuning.LevelActivities.Fishing | LevelSpecificTuning.LevelActivities.ChoppingTrees;
             Place(Content.FishingSpot, new Vector3(6f, 0f, 2f));
             Place(Content.MarketStall, new Vector3(10f, 0f, -2f));
@@ -37,7 +37,6 @@ namespace Catizens.Host
             CharacterManager characters = services.GetComponent<CharacterManager>();
             Content.AddPremades(characters, FactionManager.FactionType.NEUTRAL, "962678B,Mac,M,,,,,,,,,,1,Merchant,,3,3,3,3,3\n");
             Content.AddPremades(characters, FactionManager.FactionType.LIVESTOCK, "3FD12473,Bessie,F,,,,,,,,,,1,GenericLivestock,,2,2,2,2,2\n");
-            GameObject.Find("Character1").GetComponent<CharacterSpawnPoint>().Traits = new[] { TraitType.Fisher };
         }
     }
 }

@@ -173,7 +173,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Stored stored = Stored.Watch(Content.Fish);
-            Play.Lines("hours 0.2", "left " + Citizen("Leandra").name);
+            Play.Lines("hours 0.2", "left " + Citizen("Tommath").name);
             for (int cast = 0; cast < 3 && stored.Added(Content.Fish) == 0; cast++)
             {
                 Play.Lines("right FishingSpot");
