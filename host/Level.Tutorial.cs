@@ -4,6 +4,8 @@
 // The three cats the manager spawns: the knight who fights the boar, the hero, and a villager who chops wood; a fourth comes at the end
 // when no applicant was taken in.
 using System;
+using Assets.Scripts.Components.CharacterDescription;
+using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.LevelInitialization;
@@ -28,7 +30,7 @@ namespace Catizens.Host
             tuning.LevelDescription = L("The valley where the journey begins");
             tuning.ForceAcceptTownApplicants = true;
             tuning.AvailableActivites = LevelSpecificTuning.LevelActivities.ChoppingTrees;
-            tuning.InitialInventoryItems = new[] { new CatalogDataIntPair(Gold, 50), new CatalogDataIntPair(Berries, 10), new CatalogDataIntPair(Wood, 2) };
+            tuning.InitialInventoryItems = new[] { new CatalogDataIntPair(Gold, 50), new CatalogDataIntPair(Berries, 10), new CatalogDataIntPair(Wood, 6) };
             tuning.ObjectiveDefinitions = TutorialObjectives;
             ObjectiveManager objectives = services.GetComponent<ObjectiveManager>();
             objectives.AllObjectivesCompletedDialogTitle = L("Tutorial complete!");
@@ -82,6 +84,7 @@ namespace Catizens.Host
                 "Your new citizen is on the way.", "Your new citizen is on the way.",
                 "Your citizens are listed on the left. Click a citizen to select them.", "Citizens look after their own needs: food, sleep and fun.");
             citizens.TownStatus = Object.FindObjectOfType<TownStatusPanel>();
+            citizens.NewCitizenRarity = SimpleCharacterDescription.Rarity.Common;
             citizens.AcceptNewCitizensTooltip = Ui.TutorialTip(canvas, "ApplicantsTip", "The applicants wait behind this button");
             citizens.CitizensPanelTooltip = Ui.TutorialTip(canvas, "CitizensTip", "Click a citizen's card or the citizen to select them");
 
