@@ -50,7 +50,7 @@ namespace Catizens.Host
             Place(Tree, new Vector3(-6f, 0f, -11f));
             Place(Tree, new Vector3(-11f, 0f, -11f));
             GameObject exit = new GameObject(ValleyExitZone);
-            exit.transform.position = new Vector3(30f, 0f, 30f);
+            exit.transform.position = new Vector3(16f, 0f, 12f);
             BoxCollider zone = exit.AddComponent<BoxCollider>();
             zone.isTrigger = true;
             zone.size = new Vector3(6f, 2f, 6f);

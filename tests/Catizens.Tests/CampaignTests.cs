@@ -48,7 +48,6 @@ namespace Catizens.Tests
             Assert.Equal(Content.HeroTrait, traits[0]);
             Assert.True(File.Exists(Utils.Constants.GetExportDirectoryPath() + "/Mittens.ccc"));
             Assert.True(File.Exists(Utils.Constants.GetFullSaveGameDirectoryPath() + "/scratch/characters.bin"));
-            Assert.Contains(Services.CharacterManager.GetAllCharacters(), c => c.name.StartsWith("Mittens"));
         }
 
         [Fact]

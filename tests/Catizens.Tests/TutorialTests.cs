@@ -1,0 +1,57 @@
+// The scripted tutorial (J04): its steps played through by the player, and the skip to the end once it was finished.
+using System.Linq;
+using Assets.Scripts.UI.Tutorial;
+using Catizens.Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Catizens.Tests
+{
+    public class TutorialTests
+    {
+        public TutorialTests()
+        {
+            Fresh.Player();
+        }
+
+        private static string[] Keys(string key, int count)
+        {
+            return Enumerable.Repeat("key " + key, count).ToArray();
+        }
+
+        [Fact]
+        public void J04_ThePlayerGoesThroughEveryStepAndTheGameReturnsToLevelSelect()
+        {
+            Game.Start(Level.TutorialSceneName);
+            // Camera: turn, zoom, pan; game speed: play; citizens: take in an applicant, select a citizen.
+            Play.Lines("wait 2");
+            Play.Lines(Keys("Q", 15).Append("wait 2").Concat(Keys("F", 10)).Append("wait 2").Concat(Keys("W", 15)).ToArray());
+            Play.Lines("wait 3", "click TimeWidget/Play", "wait 3", "click Applicants", "wait 2", "click AddCitizenDialog(Clone)/Accept",
+                "wait 3", "left Tommath(1)", "wait 20");
+            // The boar (the knight fights it), its loot to storage; the hero sent to the marked spot; the villager chops trees.
+            Play.Lines("left Tommath(1)", "right Berries", "wait 30", "left Leandra(2)", "wait 2", "right 8 6", "wait 18",
+                "left Pip(3)", "wait 3", "right -8 -8", "wait 3", "left Pip(3)", "right -11 -6", "hours 5");
+            // The house; then the last tips: look around and lead a cat out of the valley.
+            Play.Lines("click BuildButtons/Build", "wait 2", "click BuildingList/Rows/BuildItemRow(Clone)", "click BuildPanel(Clone)/BuildButton",
+                "wait 1", "left 8 8", "wait 3", "hours 2", "wait 10");
+            Assert.Equal(0, PlayerPrefs.GetInt(TutorialManager.kPlayerPrefFinishedTutorialKey, 0));
+            Play.Lines(Keys("Q", 12));
+            Play.Lines("click CitizensList/Cards/CitizenCard(Clone)", "right 16 12", "wait 5", "hours 1", "wait 5",
+                "click ConfirmDialog(Clone)/ACCEPT", "wait 3");
+
+            Assert.Equal(1, PlayerPrefs.GetInt(TutorialManager.kPlayerPrefFinishedTutorialKey, 0));
+            Assert.Equal(LevelSelectScene.Name, SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void AFinishedTutorialSkipsToTheEndAndReturnsToLevelSelect()
+        {
+            PlayerPrefs.SetInt(TutorialManager.kPlayerPrefFinishedTutorialKey, 1);
+            Game.Start(Level.TutorialSceneName);
+            Play.Lines("wait 3");
+
+            Assert.Equal(LevelSelectScene.Name, SceneManager.GetActiveScene().name);
+        }
+    }
+}
