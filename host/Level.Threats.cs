@@ -36,7 +36,8 @@ namespace Catizens.Host
             }
             Content.SetUpHostiles(services.GetComponent<CharacterManager>());
             Scheduler("Raiders", new Vector3(24f, 0f, -16f), Content.Raid);
-            Scheduler("WildAnimals", new Vector3(-22f, 0f, -18f), Content.BoarHunt);
+            // The boar's spot lies far enough out that what it guards (30 around it) stays clear of the town's farm, pen and shops.
+            Scheduler("WildAnimals", new Vector3(-34f, 0f, -32f), Content.BoarHunt);
             Place(Content.WitchHut, new Vector3(-12f, 0f, 12f));
         }
 

@@ -58,8 +58,14 @@ namespace Catizens.Tests
 
             Play.Lines("click Abilities/AbilityButton(Clone)");
             Assert.True(knight.GetComponent<InteractionQueueComponent>().HasInteractionWithDefinitionOfType(typeof(Combat_SpecialAttack)));
-            Play.Lines("hours 1");
-            Assert.Contains(Hostiles(), hostile => Need(hostile, Motive.HEALTH) <= 12f);
+            // Raiders hit while they run home with their loot leave the level: look at the hostiles as the hour goes.
+            float lowest = 15f;
+            for (int step = 0; step < 10; step++)
+            {
+                Play.Lines("hours 0.1");
+                lowest = Hostiles().Select(hostile => Need(hostile, Motive.HEALTH)).Append(lowest).Min();
+            }
+            Assert.True(lowest <= 12f);
         }
 
         // A cat at no health is knocked out and loses a life; out of lives it dies: the death message, and for the main character
@@ -182,8 +188,15 @@ namespace Catizens.Tests
 
             Play.Lines("left Leandra(2)", "right 27 25", "key F3", "hours 5");
             Assert.False(Services.FogOfWar.IsInCompleteFog(rock.transform.position));
-            Assert.Contains(new[] { Citizen("Leandra"), Citizen("Tommath") }, cat => cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition == sunbathe
-                || sunbathe.ComprehensiveTest(new InteractionData(cat, rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
+            // The market's merchant (no citizen, so not held back by the fog) may have the rock until he leaves at 17.
+            bool sunbathes = false;
+            while (!sunbathes && Services.DateTime.GetHourOfDay() < 19.5f)
+            {
+                Play.Lines("hours 0.5");
+                sunbathes = new[] { Citizen("Leandra"), Citizen("Tommath") }.Any(cat => cat.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition == sunbathe
+                    || sunbathe.ComprehensiveTest(new InteractionData(cat, rock, Interaction.InteractionPriority.AUTONOMY)).Passed);
+            }
+            Assert.True(sunbathes);
 
             // Just after the evening's autosave: what the cats have seen and are not near now was seen before the save.
             Play.Lines("hours " + (20.1f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
