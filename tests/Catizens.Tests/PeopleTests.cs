@@ -40,6 +40,32 @@ namespace Catizens.Tests
         }
 
         [Fact]
+        public void J40_AMasterTakesAnApprenticeWhoLearnsUntilTheManageDialogLetsHerGo()
+        {
+            Game.Start(Level.SceneName);
+            CharacterInstanceComponent bram = HireAnArchitect();
+            CharacterInstanceComponent leandra = Citizen("Leandra");
+
+            Play.Lines("left " + bram.name);
+            Order(leandra.name, "Introduce Yourself");
+            Play.Lines("hours 2");
+            Order(leandra.name, "Offer Apprenticeship");
+            Play.Lines("hours 1.5");
+
+            Assert.Same(Content.ApprenticeArchitect, leandra.Profession.CurrentProfessionTuning);
+            Assert.Equal(bram.Description.GuidId, leandra.Profession.MasterId);
+            Assert.Contains(leandra.Description.GuidId, bram.Profession.GetApprenticeGuids());
+            Play.Lines("hours 1");
+            Assert.True(leandra.Profession.CurrentExperience > 0);
+
+            string row = PathOf("[button] Leandra | INCLUDED_SELECTED", "click " + PathOf("[button] ManageApprentices"));
+            Play.Lines("click " + row, "click " + row, "click SelectCharacterDialog(Clone)/ACCEPT", "hours 0.5");
+
+            Assert.Same(Content.Villager, leandra.Profession.CurrentProfessionTuning);
+            Assert.Empty(bram.Profession.GetApprenticeGuids());
+        }
+
+        [Fact]
         public void J41_AnApplicantJoinsForGoldAndTheNextIsRefusedForWantOfHousing()
         {
             Game.Start(Level.SceneName);
@@ -62,11 +88,44 @@ namespace Catizens.Tests
             Assert.StartsWith("Not enough housing", refusal);
         }
 
+        [Fact]
+        public void J42_AnAcceptedRequestIsMetAndRewarded()
+        {
+            Game.Start(Level.SceneName);
+            CharacterInstanceComponent tommath = Citizen("Tommath");
+            CharacterObjectivesComponent requests = tommath.GetComponent<CharacterObjectivesComponent>();
+
+            Play.Lines("hours 3.2");
+            Assert.Equal("ReadTheNotices", requests.CurrentlyAvailableObjective.name);
+            string card = CardOf("Tommath");
+            Play.Lines("click " + card + "/Request/Balloon", "click " + card + "/RequestPanel/Accept");
+            Assert.True(requests.AcceptedCurrentObjective);
+
+            Play.Lines("left " + tommath.name, "right NoticeBoard", "hours 3");
+            Assert.Equal(1, requests.NumFullfilledObjectives);
+            Assert.Null(requests.CurrentlyAvailableObjective);
+            Assert.True(tommath.GetComponent<BuffComponent>().HasBuff(GlobalGameData.Tuning.RequestFulfilledBuff));
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Tommath is happy: Read the notices");
+        }
+
         // The path of a citizen's card in the citizens list, as `screen` shows it.
         private static string CardOf(string name)
         {
             string path = PathOf("/Name  [text] " + name);
             return path.Substring(0, path.LastIndexOf("/Name"));
+        }
+
+        // A right click on a citizen: a single order is given at once, several open the menu where the player clicks the one named.
+        private static void Order(string target, string entry)
+        {
+            Play.Output = new System.IO.StringWriter();
+            Play.Lines("right " + target, "screen");
+            string item = Play.Output.ToString().Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Contains("InteractionMenu") && l.EndsWith("[button] " + entry));
+            Play.Output = System.Console.Out;
+            if (item != null)
+            {
+                Play.Lines("click " + item.Substring(0, item.IndexOf("  [")));
+            }
         }
 
         // The path `screen` shows for the first object that ends with what is shown (after the given input lines).
