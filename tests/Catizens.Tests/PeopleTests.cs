@@ -106,6 +106,7 @@ namespace Catizens.Tests
             Assert.Null(requests.CurrentlyAvailableObjective);
             Assert.True(tommath.GetComponent<BuffComponent>().HasBuff(GlobalGameData.Tuning.RequestFulfilledBuff));
             Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Tommath is happy: Read the notices");
+            Assert.True(GlobalGameData.Instance.CharactersData.IsUnlocked("Tuning/Abilities/BuildNapSpot"));
         }
 
         // The path of a citizen's card in the citizens list, as `screen` shows it.
