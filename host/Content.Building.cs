@@ -138,7 +138,7 @@ namespace Catizens.Host
                 a.Cost = Cost(InventoryItemType.STONE, 5);
             }));
             House = Add("Tuning/Catalog/House", Catalog("House", PersistableParentType.BUILDINGS,
-                MakeHouse("House", health, roofColors, porch, new InteractionAssetDefinition[] { build, repair, scratch }, demolish, paint, residents, rebuild)));
+                MakeHouse("House", health, roofColors, porch, new InteractionAssetDefinition[] { build, repair, scratch }, demolish, paint, residents, rebuild, WallsUpDown)));
 
             // The build panel's tool that picks up a decoration to move it (click) or sell it (right-click).
             MoveOrSellDecoration = Add("Tuning/Abilities/MoveOrSellDecoration", Named(Unity.Asset<MoveOrSellTargetAbility>("MoveOrSellDecoration"), a =>

@@ -82,15 +82,6 @@ namespace Catizens.Host
             // Walls up/down, for a building's abilities.
             WallsUpDown = Add("Tuning/Abilities/WallsUpDown", Ability<ToggleBuildingViewAbility>("Walls Up/Down", "Show or hide the walls", 10));
 
-            // Pointing at a citizen while another is selected shows how they get on: the relationship types, unless social content gave them.
-            if (tuning.RelationshipData.Thresholds == null || tuning.RelationshipData.Thresholds.Length == 0)
-            {
-                tuning.RelationshipData.Thresholds = new[]
-                {
-                    new RelationshipTuning.RelationshipTypeData { RelType = RelationshipTuning.RelationshipType.Acquaintance, Name = L("Acquaintance"), Threshold = 100 },
-                };
-            }
-
             // What a citizen does when the player clicks it again soon after selecting it.
             BePet = Add("Tuning/Interactions/BePet", Interaction<PlayReaction>("Be Pet"));
             BePet.ReactionAnimState = OneShotAnimState.BePetByPlayer;
