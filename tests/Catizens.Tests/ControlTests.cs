@@ -69,6 +69,10 @@ namespace Catizens.Tests
                 closest = Mathf.Min(closest, Vector3.Distance(Cat("Leandra").transform.position, new Vector3(-7f, 0f, -2f)));
             }
             Assert.True(closest < 1f, "came within " + closest);
+
+            // The queued order's cancel button on the citizen's details takes it off the queue.
+            Play.Lines("right 10 10", "wait 0.2", "click Queue/QueuedInteraction(Clone)/Cancel", "wait 1");
+            Assert.NotEqual("Go Here", Cat("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.GetLocalizedName());
         }
 
         [Fact]
