@@ -59,6 +59,7 @@ namespace Catizens.Tests
             Play.Lines("hours 1", "key Escape", "click Save", "wait 1");
             List<string> saved = Services.CharacterManager.GetAllCharacters().Select(c => c.name + c.transform.position).OrderBy(n => n).ToList();
             float hour = Services.DateTime.GetHourOfDay();
+            int explored = Explored();
 
             Game.Start();
             Play.Lines("click LoadGame", "click ItemDialogRow(Clone)", "click ACCEPT");
@@ -67,6 +68,22 @@ namespace Catizens.Tests
             Assert.True(Services.Persistence.IsRestore);
             Assert.Equal(saved, Services.CharacterManager.GetAllCharacters().Select(c => c.name + c.transform.position).OrderBy(n => n).ToList());
             Assert.InRange(Services.DateTime.GetHourOfDay(), hour, hour + 0.1f);
+            // The fog of war comes back as it was saved, not filled again.
+            Assert.True(Explored() >= explored, Explored() + " points explored after loading, " + explored + " before");
+        }
+
+        // How many points of the meadow, 2 m apart, are out of complete fog.
+        private static int Explored()
+        {
+            int count = 0;
+            for (float x = -50f; x < 50f; x += 2f)
+            {
+                for (float z = -50f; z < 50f; z += 2f)
+                {
+                    count += Services.FogOfWar.IsInCompleteFog(new Vector3(x, 0f, z)) ? 0 : 1;
+                }
+            }
+            return count;
         }
 
         [Fact]
