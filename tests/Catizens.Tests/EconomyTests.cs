@@ -75,7 +75,8 @@ namespace Catizens.Tests
                 {
                     string name = Assets.Scripts.Service.Localization.LocalizeString(item.Key.Name);
                     Assert.Contains("/Count  [text] " + item.Value, Row(screen, "StoragePanel", name));
-                    Assert.Contains("SelectItemDialog(Clone)/Content/ItemDialogRow(Clone)" , PathOf(screen, "[button] " + name + " | " + name + " | " + item.Value));
+                    string description = Assets.Scripts.Service.Localization.LocalizeString(item.Key.Description);
+                    Assert.Contains("SelectItemDialog(Clone)/Content/ItemDialogRow(Clone)", PathOf(screen, "[button] " + name + " | " + description + " | " + item.Value));
                 }
             }
             Assert.Contains("/Count  [text] 100", Row(screen, "InventoryPanel", "Gold"));

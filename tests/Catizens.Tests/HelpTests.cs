@@ -83,10 +83,16 @@ namespace Catizens.Tests
             Play.Lines("click " + MenuItem("Spawn Character"), "click ItemDialogRow(Clone)", "click ACCEPT");
             Assert.Equal(3, Services.CharacterManager.GetAllCharacters().Count());
 
-            // Tommath naps in place at the nap spot he is sent to, so nothing walks him back.
-            Play.Lines("hours 2", "right NapSpot");
-            for (int i = 0; i < 60 && Vector3.Distance(Citizen("Tommath(3)").transform.position, new Vector3(-8f, 0f, 7.5f)) > 0.5f; i++)
+            // Tommath naps in place at the nap spot he is sent to, so nothing walks him back (the spot is offered once no one else naps there).
+            string nap = Content.NapSpot.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions[0].AssetPath;
+            InteractionQueueComponent queue = Citizen("Tommath(3)").GetComponent<InteractionQueueComponent>();
+            Play.Lines("hours 2");
+            for (int i = 0; i < 60 && (queue.RunningInteraction?.Definition.AssetPath != nap || queue.GetComponent<RoutingComponent>().IsRouting); i++)
             {
+                if (!queue.HasInteractionOfAssetPath(nap))
+                {
+                    Play.Lines("right NapSpot");
+                }
                 Play.Lines("hours 0.05");
             }
             Play.Lines("right Ctrl+20 20");

@@ -47,7 +47,8 @@ namespace Catizens.Tests
                 Services.EventsManager.AddListener(GlobalEventType.kInteractionSuccess, listener.gameObject, citizen.GetInstanceID());
             }
 
-            Play.Lines("hours 4");
+            // Tommath, a Socialite, first chats with Leandra for about two hours; the walks to the bowl, chest, post or nap spot take one or two.
+            Play.Lines("hours 6");
 
             Assert.Contains(listener.Succeeded, def => def is LoopingMotiveRestore);
         }
