@@ -10,6 +10,7 @@ using Assets.Scripts.UI.StateMachine;
 using Catizens.Host;
 using UnityEngine;
 using Xunit;
+using static Catizens.Tests.Seen;
 
 namespace Catizens.Tests
 {
@@ -48,7 +49,7 @@ namespace Catizens.Tests
             Assert.Contains("[text] Select a citizen first", Screen("hours 0.2", "right FoodBowl", "screen"));
 
             Play.Lines("left Leandra(2)", "right FoodBowl", "wait 1");
-            Interaction single = Cat("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
+            Interaction single = Citizen("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
             Assert.Equal("Eat From Bowl", single.GetLocalizedName());
             Assert.Equal(Interaction.InteractionPriority.USER_DIRECTED, single.Priority);
 
@@ -56,30 +57,30 @@ namespace Catizens.Tests
             Assert.Contains("InteractionMenu(Clone)/Item0  [button] Bat At Toy", menu);
             Assert.Contains("InteractionMenu(Clone)/Item1  [button] Nap", menu);
             Play.Lines("click Item0", "wait 1");
-            Interaction ordered = Cat("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
+            Interaction ordered = Citizen("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
             Assert.Equal("Bat At Toy", ordered.GetLocalizedName());
             Assert.Equal(Interaction.InteractionPriority.USER_DIRECTED, ordered.Priority);
 
             Play.Lines("right -7 -2", "wait 1");
-            Assert.Equal("Go Here", Cat("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction.GetLocalizedName());
+            Assert.Equal("Go Here", Citizen("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction.GetLocalizedName());
             float closest = float.MaxValue;
             for (int i = 0; i < 20; i++)
             {
                 Play.Lines("hours 0.05");
-                closest = Mathf.Min(closest, Vector3.Distance(Cat("Leandra").transform.position, new Vector3(-7f, 0f, -2f)));
+                closest = Mathf.Min(closest, Vector3.Distance(Citizen("Leandra").transform.position, new Vector3(-7f, 0f, -2f)));
             }
             Assert.True(closest < 1f, "came within " + closest);
 
             // The queued order's cancel button on the citizen's details takes it off the queue.
             Play.Lines("right 10 10", "wait 0.2", "click Queue/QueuedInteraction(Clone)/Cancel", "wait 1");
-            Assert.NotEqual("Go Here", Cat("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.GetLocalizedName());
+            Assert.NotEqual("Go Here", Citizen("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.GetLocalizedName());
         }
 
         [Fact]
         public void J22_UsesAbilitiesFromTheAbilityBar()
         {
             Game.Start(Level.SceneName);
-            GameObject leandra = Cat("Leandra");
+            GameObject leandra = Citizen("Leandra");
             string screen = Screen("hours 0.2", "left Leandra(2)", "click " + kLookAround, "wait 0.5", "screen");
             Assert.Contains("[button (disabled)] Look Around", screen);
             Assert.True(CooldownTrackerComponent.GetCooldownRemainingTicks(leandra, "Tuning/Abilities/LookAround") > 0);
@@ -113,20 +114,6 @@ namespace Catizens.Tests
             Assert.Contains("TownMessage(Clone)/Text  [text] Leandra is fired up!", Screen("left Leandra(2)", "click " + kFireUp, "wait 1", "screen"));
             Play.Lines("click TownMessage(Clone)/Dismiss");
             Assert.Equal(0, Services.Town.GetMessageCount());
-        }
-
-        private static string Screen(params string[] lines)
-        {
-            StringWriter output = new StringWriter();
-            Play.Output = output;
-            Play.Lines(lines);
-            Play.Output = System.Console.Out;
-            return output.ToString();
-        }
-
-        private static GameObject Cat(string name)
-        {
-            return Services.CharacterManager.GetAllCharacters().First(c => c.name.StartsWith(name));
         }
 
         private static string[] Selected()

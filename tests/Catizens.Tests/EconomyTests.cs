@@ -13,6 +13,7 @@ using Catizens.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Catizens.Tests.Seen;
 
 namespace Catizens.Tests
 {
@@ -240,20 +241,6 @@ namespace Catizens.Tests
         private static IEnumerable<GameObject> Placed(CatalogInfo catalog)
         {
             return Object.FindObjectsOfType<CatalogReferenceComponent>().Where(c => c.CatalogInfo == catalog).Select(c => c.gameObject);
-        }
-
-        private static GameObject Citizen(string name)
-        {
-            return Services.CharacterManager.GetAllCharacters().First(c => c.name.StartsWith(name));
-        }
-
-        private static string Screen(params string[] lines)
-        {
-            StringWriter screen = new StringWriter();
-            Play.Output = screen;
-            Play.Lines(lines);
-            Play.Output = System.Console.Out;
-            return screen.ToString();
         }
 
         // The path of the object whose line on the screen shows the text.

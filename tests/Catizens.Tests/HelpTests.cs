@@ -73,7 +73,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Play.Lines("hours 0.2", "key BackQuote", "type cheats on", "key BackQuote");
-            GameObject leandra = Citizen("Leandra(2)");
+            GameObject leandra = Seen.Citizen("Leandra(2)");
 
             Play.Lines("right Ctrl+Leandra(2)");
             Play.Lines("click " + MenuItem("Add Buff"));
@@ -85,7 +85,7 @@ namespace Catizens.Tests
 
             // Tommath naps in place at the nap spot he is sent to, so nothing walks him back (the spot is offered once no one else naps there).
             string nap = Content.NapSpot.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions[0].AssetPath;
-            InteractionQueueComponent queue = Citizen("Tommath(3)").GetComponent<InteractionQueueComponent>();
+            InteractionQueueComponent queue = Seen.Citizen("Tommath(3)").GetComponent<InteractionQueueComponent>();
             Play.Lines("hours 2");
             for (int i = 0; i < 60 && (queue.RunningInteraction?.Definition.AssetPath != nap || queue.GetComponent<RoutingComponent>().IsRouting); i++)
             {
@@ -97,7 +97,7 @@ namespace Catizens.Tests
             }
             Play.Lines("right Ctrl+20 20");
             Play.Lines("click " + MenuItem("Teleport Here"));
-            Assert.Equal(20f, Citizen("Tommath(3)").transform.position.x, 0);
+            Assert.Equal(20f, Seen.Citizen("Tommath(3)").transform.position.x, 0);
         }
 
         [Fact]
@@ -140,11 +140,6 @@ namespace Catizens.Tests
             Assert.Contains(report.Attachments, a => a.ContentType == "application/zip");
             Assert.Single(Directory.GetFiles(Utils.Constants.GetFullSaveGameDirectoryPath(), "UserReportSave*.zip"));
             Assert.Contains("NotSent/Message  [text] The report could not be sent", mScreen.ToString());
-        }
-
-        private static GameObject Citizen(string name)
-        {
-            return Services.CharacterManager.GetAllCharacters().First(c => c.name == name);
         }
 
         // The interaction menu's item showing the label.

@@ -14,6 +14,7 @@ using Assets.Scripts.Service;
 using Catizens.Host;
 using UnityEngine;
 using Xunit;
+using static Catizens.Tests.Seen;
 
 namespace Catizens.Tests
 {
@@ -22,18 +23,6 @@ namespace Catizens.Tests
         public LifeTests()
         {
             Fresh.Player();
-        }
-
-        private static GameObject Citizen(string name)
-        {
-            foreach (GameObject citizen in Services.CharacterManager.GetAllCharacters())
-            {
-                if (citizen.name.StartsWith(name))
-                {
-                    return citizen;
-                }
-            }
-            return null;
         }
 
         // A citizen's name as the town prints it and the mouse finds it (name and id).
@@ -54,20 +43,10 @@ namespace Catizens.Tests
             return false;
         }
 
-        // What the player reads on the screen, and a click on the button it shows with the given caption.
-        private static string Screen()
-        {
-            StringWriter screen = new StringWriter();
-            TextWriter output = Play.Output;
-            Play.Output = screen;
-            Play.Lines("screen");
-            Play.Output = output;
-            return screen.ToString();
-        }
-
+        // A click on the button the screen shows with the given caption.
         private static void Click(string caption)
         {
-            string screen = Screen();
+            string screen = Screen("screen");
             foreach (string line in screen.Split('\n'))
             {
                 int at = line.IndexOf("  [button] " + caption);
@@ -202,7 +181,7 @@ namespace Catizens.Tests
             Assert.True(Relationship(leandra, tommath) > met);
             Assert.Equal(Relationship(leandra, tommath), Relationship(tommath, leandra));
             string type = RelationshipComponent.GetRelationshipTuning(leandra, tommath).Name.GetLocalizedString();
-            Assert.Contains("Relationships/CharacterButton_0/Status  [text] " + type, Screen());
+            Assert.Contains("Relationships/CharacterButton_0/Status  [text] " + type, Screen("screen"));
         }
 
         [Fact]
@@ -210,7 +189,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Play.Lines("wait 0.1", "left " + Name("Leandra"), "right GiftShop");
-            Assert.Contains("[text] Leandra doesn't know anyone to give a gift to", Screen());
+            Assert.Contains("[text] Leandra doesn't know anyone to give a gift to", Screen("screen"));
 
             Play.Lines("right " + Name("Tommath"), "hours 1");
             GameObject leandra = Citizen("Leandra");

@@ -15,6 +15,7 @@ using Catizens.Host;
 using UnityEngine;
 using Xunit;
 using static Assets.Scripts.Service.FactionManager;
+using static Catizens.Tests.Seen;
 
 namespace Catizens.Tests
 {
@@ -24,11 +25,6 @@ namespace Catizens.Tests
         {
             Fresh.Player();
             Game.Start(Level.SceneName);
-        }
-
-        private static GameObject Citizen(string name)
-        {
-            return Services.CharacterManager.GetAllCharacters().First(c => c.name.StartsWith(name));
         }
 
         private static IEnumerable<GameObject> Hostiles()
