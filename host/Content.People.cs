@@ -258,6 +258,8 @@ namespace Catizens.Host
                     o.UpdateOnEvent = GlobalEventType.kProfessionInfoChanged;
                 })),
             };
+            // Reading the notices is also the Socialite's own request, the one that earns its reward.
+            socialite.AddedObjectives = Append(socialite.AddedObjectives, tuning.DefaultCharacterObjectives[0]);
         }
 
         // A social the player asks for: the other cat listens, then the apprentice changes profession.
