@@ -161,12 +161,13 @@ namespace Catizens.Host
                 Add("Tuning/Abilities/PlaceFlowerPot", Place(FlowerPot, "Place a flower pot", InBuildState.BuildCategory.Decoration, ObjectPlacer.PlacerType.Small_Decoration, Cost(InventoryItemType.GOLD, 5))));
         }
 
-        // Work a villager does on a building when in the mood for work.
+        // Work a villager does on a building when in the mood for work: worth as much as the town's best chore (cooking), so a
+        // building site or a damaged house is not left while there are kilns to stock and plots to tend.
         private static T Work<T>(string name) where T : InteractionAssetDefinition
         {
             T def = Interaction<T>(name);
             def.AllowAutonomousSetting = AutonomousAllowance.Always;
-            def.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.DO_WORK, AdvertisedValue = 40f, GrantedValue = 10f } };
+            def.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.DO_WORK, AdvertisedValue = 80f, GrantedValue = 10f } };
             return def;
         }
 

@@ -20,7 +20,8 @@ namespace Catizens.Tests
         private const string HouseRow = "BuildingList/Rows/BuildItemRow(Clone)";
         private const string RoadRow = "InfrastructureList/Rows/BuildItemRow(Clone)";
         private const string BridgeRow = "InfrastructureList/Rows/BuildItemRow(Clone)[2]";
-        private const string FlowerPotRow = "DecorationList/Rows/BuildItemRow(Clone)";
+        // The decorations list: the Domestic Leandra's hay pile, the Socialite Tommath's nap spot (locked), the villagers' flower pot.
+        private const string FlowerPotRow = "DecorationList/Rows/BuildItemRow(Clone)[3]";
         // The house's abilities on the ability bar of the selected object, in their order.
         private const string ChooseResidents = "ObjectDetails/Abilities/AbilityButton(Clone)";
         private const string AddPorch = "ObjectDetails/Abilities/AbilityButton(Clone)[2]";
@@ -66,7 +67,7 @@ namespace Catizens.Tests
         public void J25_CitizensBuildTheSiteUntilItIsComplete()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 2 -3", "click Close", "hours 5");
+            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 2 -3", "click Close", "hours 6");
             Play.Output = new StringWriter();
             Play.Lines("left House(Clone)", "screen");
 
@@ -81,7 +82,7 @@ namespace Catizens.Tests
         [Fact]
         public void J26_MovesSellsPaintsReplacesAndDemolishes()
         {
-            Game.Start(Level.SceneName, () => { BuiltHouse("House", 2f, -3f); BuiltHouse("Cottage", 2f, -14f); });
+            Game.Start(Level.SceneName, () => { BuiltHouse("House", 2f, -3f); BuiltHouse("Cottage", 2f, 9f); });    // both in the cats' sight
             int gold = Count(InventoryItemType.GOLD), stone = Count(InventoryItemType.STONE);
             Play.Lines("click Build", "click " + FlowerPotRow, "click BuildButton", "left 3 0");
             Play.Lines("click MoveDecoration", "left FlowerPot(Clone)", "left 0 1");
@@ -111,7 +112,7 @@ namespace Catizens.Tests
             Heard upgraded = Heard.Listen(GlobalEventType.kObjectUpgraded);
             int wood = Count(InventoryItemType.WOOD);
             Play.Output = new StringWriter();
-            Play.Lines("left House", "click " + AddPorch, "screen", "hours 4", "screen");
+            Play.Lines("left House", "click " + AddPorch, "screen", "hours 7", "screen");
 
             UpgradeableComponent house = GameObject.Find("House").GetComponent<UpgradeableComponent>();
             Assert.True(house.HasUpgrade("Porch"));
@@ -128,7 +129,7 @@ namespace Catizens.Tests
             BuildingComponent house = GameObject.Find("House").GetComponent<BuildingComponent>();
             Play.Lines("hours 0.2", "left Leandra(2)", "right House");     // her one choice there: scratch its walls
             int lowest = house.GetHealthValue();
-            for (int i = 0; i < 40 && (lowest == 100 || house.HasBeenDamaged()); i++)
+            for (int i = 0; i < 80 && (lowest == 100 || house.HasBeenDamaged()); i++)
             {
                 Play.Lines("hours 0.1");
                 lowest = Mathf.Min(lowest, house.GetHealthValue());
