@@ -28,6 +28,7 @@ namespace Catizens.Tests
         private const string PaintRoof = "ObjectDetails/Abilities/AbilityButton(Clone)[3]";
         private const string RebuildInStone = "ObjectDetails/Abilities/AbilityButton(Clone)[4]";
         private const string Demolish = "ObjectDetails/Abilities/AbilityButton(Clone)[5]";
+        private const string WallsUpDown = "ObjectDetails/Abilities/AbilityButton(Clone)[6]";
 
         public BuildingTests()
         {
@@ -77,6 +78,11 @@ namespace Catizens.Tests
             Assert.NotNull(house.GetComponentInChildren<Assets.Scripts.Components.Inventory.PopulationModifierComponent>());
             Assert.Contains("[image] health 100%", Play.Output.ToString());
             Assert.Contains("Citizens 2 / 5", Play.Output.ToString());
+
+            // The house's Walls Up/Down lowers or raises the town's walls.
+            bool wallsUp = Services.UI.IsWallsUp;
+            Play.Lines("click " + WallsUpDown);
+            Assert.NotEqual(wallsUp, Services.UI.IsWallsUp);
         }
 
         [Fact]
