@@ -59,6 +59,7 @@ namespace Catizens.Host
             town.MaxPopReached = Content.L("The town is full");
             town.NotEnoughGold = Content.L("Not enough gold");
             town.NotEnoughFood = Content.L("Not enough food");
+            services.GetComponent<InventoryManager>().FoodWarning = Content.L("The town is running out of food");
             GameObject enter = new GameObject("EnterPoint");
             enter.transform.position = new Vector3(0f, 0f, -10f);
             LevelSpecificTuning tuning = new GameObject("LevelSpecificTuning").AddComponent<LevelSpecificTuning>();
