@@ -1,5 +1,5 @@
 // Help and tools content: the tips (MiniTutorial assets named as the game triggers them), the cheat (debug) interactions the
-// tuning, the citizens and the terrain offer, and the quality script the graphics settings read; the tutorial's (Content.Tutorial.cs).
+// tuning, the citizens and the terrain offer, and the quality script the graphics settings read.
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.InteractionProvider;
@@ -67,7 +67,6 @@ namespace Catizens.Host
 
             GlobalGameData globalData = tuning.GetComponent<GlobalGameData>();
             globalData.AutoQualityScript = tuning.gameObject.With(typeof(AutoQuality), typeof(eageramoeba.DeviceRating.DeviceRating)).GetComponent<AutoQuality>();
-            RegisterTutorial(tuning);
         }
 
         private static void MiniTip(string name, string title, params string[] pages)

@@ -179,6 +179,7 @@ namespace Catizens.Host
             RegisterPeople(tuning);
             RegisterThreats(tuning);
             RegisterHelp(tuning);
+            RegisterTutorial(tuning);
             GlobalGameDataPrefab = globalData;
 
             Resources.Add("ResourceDB", new TextAsset(string.Join("\n", sPaths)));

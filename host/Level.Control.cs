@@ -1,6 +1,5 @@
-// The player's controls in the Meadow: the town sign (its ability names the town), a toy, and the town messages' type icons.
+// The player's controls in the Meadow: the town sign (its ability names the town) and a toy.
 using Assets.Scripts.Components.Tuning;
-using Assets.Scripts.Service;
 using UnityEngine;
 
 namespace Catizens.Host
@@ -11,8 +10,6 @@ namespace Catizens.Host
         {
             Place(Content.TownSign, new Vector3(-8f, 0f, -9f));
             Place(Content.Toy, new Vector3(-6f, 0f, -6f));
-            services.GetComponent<TownManager>().TownMessageTypeIcons = System.Array.ConvertAll(
-                System.Enum.GetNames(typeof(TownManager.TownMessage.MessageType)), Content.Art);
         }
     }
 }

@@ -13,7 +13,6 @@ namespace Catizens.Host
         {
             Place(Content.DraftingTable, new Vector3(-4f, 0f, 3f));
             Place(Content.NoticeBoard, new Vector3(-4f, 0f, -4f));
-            services.GetComponent<CharacterManager>().Set("m_DefaultCharacterSpawner", Content.CitizenSpawner);
 
             // Two applicants a day; the Architect can be hired before any citizen has been one.
             tuning.ApplicationsPerPopularityLevel = new[] { 2, 2, 3 };

@@ -37,11 +37,8 @@ namespace Catizens.Host
             objectives.AllObjectivesCompletedDialogDescription = L("You are ready to found a town. Choose where to go in level select.");
             objectives.GoToLevelSelectText = L("Level Select");
             objectives.StayAndPlayText = L("Keep Playing");
-            CharacterManager characters = services.GetComponent<CharacterManager>();
-            characters.Set("m_DefaultCharacterSpawner", CitizenSpawner);
-            SetUpHostiles(characters);
+            SetUpHostiles(services.GetComponent<CharacterManager>());
             SetUpCombat(services.GetComponent<CombatManager>());
-            services.GetComponent<TownManager>().TownMessageTypeIcons = Array.ConvertAll(Enum.GetNames(typeof(TownManager.TownMessage.MessageType)), Art);
 
             GameObject storage = Place(StorageChest, new Vector3(4f, 0f, -4f));
             storage.SetActive(false);

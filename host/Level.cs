@@ -41,7 +41,7 @@ namespace Catizens.Host
             }
         }
 
-        // What every level scene holds: the services with their world and UI, the citizens' data, the town's messages, the level's tuning.
+        // What every level scene holds: the services with their world and UI, the citizens' data and spawner, the town's messages, the level's tuning.
         internal static LevelSpecificTuning BuildServices(out GameObject services)
         {
             services = new GameObject("Services");
@@ -52,7 +52,9 @@ namespace Catizens.Host
             Ui.Build(services);
 
             Content.SetUpCharacters(services.GetComponent<CharacterManager>());
+            services.GetComponent<CharacterManager>().Set("m_DefaultCharacterSpawner", Content.CitizenSpawner);
             TownManager town = services.GetComponent<TownManager>();
+            town.TownMessageTypeIcons = System.Array.ConvertAll(System.Enum.GetNames(typeof(TownManager.TownMessage.MessageType)), Content.Art);
             town.CharacterJoinedTownMessage = Content.L("{0.NameCompName} joined the town");
             town.NewTownApplicantsMessage = Content.L("New cats want to join the town");
             town.NotEnoughHousing = Content.L("Not enough housing");
