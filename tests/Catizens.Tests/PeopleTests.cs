@@ -150,7 +150,7 @@ namespace Catizens.Tests
 
         private static CharacterInstanceComponent Citizen(string name)
         {
-            return Services.CharacterManager.GetAllCharacters().Select(c => c.GetComponent<CharacterInstanceComponent>()).First(c => c.name.StartsWith(name));
+            return Seen.Citizen(name).GetComponent<CharacterInstanceComponent>();
         }
 
         private static IEnumerable<AbilityAssetDefinition> LearnedTownAbilities()
