@@ -5,6 +5,7 @@ using Assets.Scripts.Service;
 using Assets.Scripts.UI.Helpers;
 using Assets.Scripts.UI.StateMachine;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Headless;
 
 namespace Catizens.Host
@@ -23,6 +24,7 @@ namespace Catizens.Host
             // A scene opened directly is played as the editor plays it; the build starts at the title screen.
             Application.isEditor = scene != TitleScene.Name;
             Player.ScriptExecutionOrder[typeof(ServiceInitScript)] = -100;
+            Player.ScriptExecutionOrder[typeof(EventSystem)] = -1000;
             if (Content.GlobalGameDataPrefab == null)
             {
                 Content.Register();

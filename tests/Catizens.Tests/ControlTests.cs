@@ -56,7 +56,8 @@ namespace Catizens.Tests
             string menu = Screen("right Toy", "screen");
             Assert.Contains("InteractionMenu(Clone)/Item0  [button] Bat At Toy", menu);
             Assert.Contains("InteractionMenu(Clone)/Item1  [button] Nap", menu);
-            Play.Lines("click Item0", "wait 1");
+            // A pick made a while after the menu opened is still taken.
+            Play.Lines("wait 1", "click Item0", "wait 1");
             Interaction ordered = Citizen("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction;
             Assert.Equal("Bat At Toy", ordered.GetLocalizedName());
             Assert.Equal(Interaction.InteractionPriority.USER_DIRECTED, ordered.Priority);
