@@ -105,7 +105,7 @@ namespace Catizens.Tests
         {
             Game.Start();
             Play.Lines("click Settings", "click Music", "key LeftArrow", "key LeftArrow", "click Tabs/Gameplay", "click AutoSave", "click Tabs/Graphics",
-                "click Windowed", "click Tabs/Keys", "click KeybindRow(Clone)/Key", "key K", "click KeybindRow(Clone)[14]/Key", "key P",
+                "click Windowed", "click Quality", "click Quality/List/Item[3]", "click Tabs/Keys", "click KeybindRow(Clone)/Key", "key K", "click KeybindRow(Clone)[14]/Key", "key P",
                 "click KeybindRow(Clone)[15]/Key", "key P", "screen", "click Accept");
 
             Assert.Contains("Tabs/Gameplay  [button] Gameplay*", mScreen.ToString());
@@ -113,6 +113,7 @@ namespace Catizens.Tests
             Assert.Equal(0, PlayerPrefs.GetInt("AutoSaveEnabled"));
             Assert.False(GlobalGameData.Tuning.ShouldAutoSave);
             Assert.False(Screen.fullScreen);
+            Assert.Equal(2, QualitySettings.GetQualityLevel());
             Assert.Equal((int)KeyCode.K, PlayerPrefs.GetInt("Hotkey_Keyboard_CameraRotateCW"));
             // A key already bound to another hotkey is taken as it is: both hotkeys answer to it.
             Assert.Equal(KeyCode.P, GlobalGameData.Options.GetKeyCode(HotKeyType.GameplaySpeedPause));
@@ -131,12 +132,13 @@ namespace Catizens.Tests
         public void J53_ABugReportTakesItsTextAndTheZippedScratchSaveAndIsKeptUnsent()
         {
             Game.Start(Level.SceneName);
-            Play.Lines("hours 12", "click ReportBug", "click Summary", "type A cat is stuck", "click ReportForm/Description",
+            Play.Lines("hours 12", "click ReportBug", "click Category", "click Category/List/Item[2]", "click Summary", "type A cat is stuck", "click ReportForm/Description",
                 "type Leandra will not leave the bowl.", "click Submit", "screen");
 
             UserReport report = UnityUserReporting.CurrentClient.UnsentReports.Last();
             Assert.Equal("A cat is stuck", report.Summary);
             Assert.Contains(report.Fields, f => f.Name == "Description" && f.Value == "Leandra will not leave the bowl.");
+            Assert.Contains(report.Fields, f => f.Name == "Category" && f.Value == "Suggestion");
             Assert.Contains(report.Attachments, a => a.ContentType == "application/zip");
             Assert.Single(Directory.GetFiles(Utils.Constants.GetFullSaveGameDirectoryPath(), "UserReportSave*.zip"));
             Assert.Contains("NotSent/Message  [text] The report could not be sent", mScreen.ToString());

@@ -146,7 +146,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable
+    // A click opens the list of options, an item per option (an "Item" with a Button and its Text); a click on an item picks it and
+    // closes the list, as Unity's dropdown does.
+    public class Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
@@ -200,6 +202,8 @@ namespace UnityEngine.UI
         private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField]
         private DropdownEvent m_OnValueChanged = new DropdownEvent();
+        [NonSerialized]
+        private GameObject mList;
 
         public List<OptionData> options
         {
@@ -263,6 +267,42 @@ namespace UnityEngine.UI
         {
             m_Options.Clear();
             m_Value = 0;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (mList != null)
+            {
+                Hide();
+            }
+            else if (IsActive() && IsInteractable())
+            {
+                Show();
+            }
+        }
+
+        private void Show()
+        {
+            mList = new GameObject("List", typeof(RectTransform));
+            mList.transform.SetParent(transform, false);
+            for (int i = 0; i < m_Options.Count; i++)
+            {
+                int index = i;
+                GameObject item = new GameObject("Item", typeof(RectTransform), typeof(Button), typeof(Text));
+                item.transform.SetParent(mList.transform, false);
+                item.GetComponent<Text>().text = m_Options[i].text;
+                item.GetComponent<Button>().onClick.AddListener(() =>
+                {
+                    value = index;
+                    Hide();
+                });
+            }
+        }
+
+        private void Hide()
+        {
+            Destroy(mList);
+            mList = null;
         }
     }
 
