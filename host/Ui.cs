@@ -332,7 +332,7 @@ namespace Catizens.Host
 
         private static CitizenCard CitizenCard()
         {
-            GameObject go = Unity.Prefab("CitizenCard", typeof(RectTransform), typeof(Image), typeof(CitizenCard));
+            GameObject go = Unity.Prefab("CitizenCard", typeof(RectTransform), typeof(Image), typeof(Button), typeof(CitizenCard));
             CitizenCard card = go.GetComponent<CitizenCard>();
             Card(card);
             card.Name = Text(go, "Name");
@@ -347,7 +347,7 @@ namespace Catizens.Host
 
         private static CitizenCardMini CitizenCardMini()
         {
-            GameObject go = Unity.Prefab("CitizenCardMini", typeof(RectTransform), typeof(Image), typeof(TooltipTrigger), typeof(CitizenCardMini));
+            GameObject go = Unity.Prefab("CitizenCardMini", typeof(RectTransform), typeof(Image), typeof(Button), typeof(TooltipTrigger), typeof(CitizenCardMini));
             CitizenCardMini card = go.GetComponent<CitizenCardMini>();
             Card(card);
             card.Tooltip = go.GetComponent<TooltipTrigger>();
