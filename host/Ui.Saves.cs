@@ -1,6 +1,7 @@
 // The escape menu's save buttons as its prefab holds them: save as a new file (wired by the menu itself), save over the current
-// save, restart the level and return to level select; and the HUD's objectives panel: the day, the level's objectives (struck
+// save, restart the level and return to level select, and Load Game opening the saves as on the title screen; and the HUD's objectives panel: the day, the level's objectives (struck
 // through when met) and the citizens' requests.
+using Assets.Scripts.HelperClasses;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Dialog;
 using Assets.Scripts.UI.Widgets.Objectives;
@@ -24,6 +25,16 @@ namespace Catizens.Host
             Caption(menu.RestartLevelButton, "Restart Level");
             menu.ReturnToLevelSelect = Button(menu.gameObject, "LevelSelect");
             Caption(menu.ReturnToLevelSelect, "Return to Level Select");
+            GameObject load = Node(menu.gameObject, "LoadGameDialog", typeof(ToggleableObject));
+            load.SetActive(false);
+            menu.SelectSaveDialog = SelectItem(load);
+            menu.SelectSaveDialog.OptionButtons = new[] { menu.SelectSaveDialog.OptionButtons[0], menu.SelectSaveDialog.OptionButtons[1], SelectOption(load, SelectItemDialog.Option.DELETE, "Delete") };
+            LoadSaveDialogOwner owner = load.AddComponent<LoadSaveDialogOwner>();
+            owner.LoadGameDialogTitle = L("Load Game");
+            owner.GameTitle = L("{0.String} ({1.String})");
+            owner.AutoSaveName = L("Autosave");
+            owner.LevelPlayTimeDescription = L("{0.Number} h played");
+            UnityEventTools.AddPersistentListener(menu.LoadSaveButton.onClick, load.GetComponent<ToggleableObject>().Expand);
 
             GameObject go = Node(root, "Objectives");
             GameObject day = Node(go, "Day");
