@@ -1,5 +1,5 @@
 // The level's part in saving and starting a town: the scene's hotkey listener that hands Escape to the UI service (the escape
-// stack, then the escape menu), the starting camp's focus point (a new game waits in build mode until the player places the
+// stack, then the escape menu) and the hide-UI key (U), the starting camp's focus point (a new game waits in build mode until the player places the
 // camp; the point's marker sees the fog around it meanwhile), the town's placer for it, the level's objectives with the old
 // oak's zone, and the dialog shown when they are all met.
 using Assets.Scripts.Components.Tuning;
@@ -17,7 +17,9 @@ namespace Catizens.Host
             HotkeyListener hotkeys = services.AddComponent<HotkeyListener>();
             HotkeyListener.HotKeyMapping escape = new HotkeyListener.HotKeyMapping { HotKey = HotKeyType.None, KeyCode = KeyCode.Escape, Event = new HotkeyListener.HotKeyEvent() };
             escape.Event.AddListener(services.GetComponent<UIService>().OnEscButtonPressed);
-            hotkeys.HotKeys = new[] { escape };
+            HotkeyListener.HotKeyMapping hideUi = new HotkeyListener.HotKeyMapping { HotKey = HotKeyType.GameplayToggleUI, Event = new HotkeyListener.HotKeyEvent() };
+            hideUi.Event.AddListener(services.GetComponent<UIService>().ToggleHideUI);
+            hotkeys.HotKeys = new[] { escape, hideUi };
 
             services.GetComponent<TownManager>().StartingCampPlacer = Content.PlaceStartingCamp;
             GameObject focus = new GameObject("StartingCampFocus");

@@ -1,5 +1,7 @@
 // Building's widgets on the level's UI canvas: the town's population and housing, the Build tab that opens build mode
-// (InBuildState), and the build panel's buttons: build the chosen row, move or sell a decoration, close.
+// (InBuildState, or B), the Walls Up/Down button (or V), and the build panel's buttons: build the chosen row, move or sell a decoration, close.
+using Assets.Scripts.Service;
+using Assets.Scripts.UI.Helpers;
 using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.UI.Widgets;
 using Assets.Scripts.UI.Widgets.Citizens;
@@ -16,6 +18,21 @@ namespace Catizens.Host
         {
             InBuildState build = root.GetComponentInChildren<InBuildState>(true);
             UnityEventTools.AddPersistentListener(Clickable(build.BuildButtonTabGroup.Tabs[1].gameObject, "Build").onClick, build.ToggleBuildStateFromButton);
+            build.BuildButtonTabGroup.gameObject.AddComponent<HotkeyListener>().HotKeys = new[] { Hotkey(HotKeyType.BuildToggleMenu, EventModifiers.None, build.ToggleBuildStateFromButton) };
+
+            // Walls Up/Down on the HUD: lowers or raises every house's walls (V), its caption and picture telling which.
+            GameObject walls = Node(root, "WallsUpDown", typeof(Image), typeof(Button), typeof(WallsUpDownButton), typeof(HotkeyListener));
+            WallsUpDownButton wallsButton = walls.GetComponent<WallsUpDownButton>();
+            wallsButton.OpenByDefault = true;
+            wallsButton.WallsToggleButton = walls.GetComponent<Button>();
+            wallsButton.WallsToggleButton.targetGraphic = walls.GetComponent<Image>();
+            wallsButton.WallsUp.disabledSprite = Content.Art("walls up");
+            wallsButton.WallsDown.disabledSprite = Content.Art("walls down");
+            wallsButton.ButtonText = Text(walls, "Text");
+            wallsButton.WallsUpText = Content.L("Walls Up");
+            wallsButton.WallsDownText = Content.L("Walls Down");
+            UnityEventTools.AddPersistentListener(wallsButton.WallsToggleButton.onClick, wallsButton.ToggleWallsUpDown);
+            walls.GetComponent<HotkeyListener>().HotKeys = new[] { Hotkey(HotKeyType.BuildToggleWalls, EventModifiers.None, wallsButton.ToggleWallsUpDown) };
 
             // How many citizens the town has and houses.
             PopulationDisplay population = Node(root, "Population", typeof(PopulationDisplay)).GetComponent<PopulationDisplay>();
