@@ -228,6 +228,8 @@ namespace Catizens.Host
             building.ConstructionRoutingSlots = new[] { SlotName.ROUTING_SLOT_0, SlotName.ROUTING_SLOT_1 };
             building.MainEntranceSlot = SlotName.ROUTING_SLOT_0;
             building.BuildOrder = new System.Collections.Generic.List<GameObject> { go.Child("Walls", typeof(MeshRenderer)), go.Child("Roof", typeof(MeshRenderer)) };
+            // Walls down, they and the roof hide and the pointer reaches what is inside (the bed).
+            building.BuildOrder.ForEach(part => part.tag = "WallsDownHidden");
             GameObject porchModel = go.Child("Porch", typeof(MeshRenderer));
             porchModel.SetActive(false);
             building.Renovations = new[]
