@@ -12,6 +12,7 @@ using Catizens.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Catizens.Tests.Seen;
 
 namespace Catizens.Tests
 {
@@ -157,6 +158,10 @@ namespace Catizens.Tests
             Assert.All(Services.CharacterManager.GetAllCharacters(), c => Assert.Equal(house.gameObject, c.GetComponent<CharacterInstanceComponent>().GetOwnedItem(OwnableObjectComponent.OwnershipType.House)));
             Assert.Equal(5, Services.Town.GetPopulationLimit());
             Assert.Contains("Citizens 2 / 5", Play.Output.ToString());
+
+            // Walls down (V), the pointer reaches the bed inside: a resident is sent to sleep in it.
+            Play.Lines("key V", "left Leandra(2)", "right Bed(Clone)");
+            Assert.Contains(Citizen("Leandra").GetComponent<InteractionQueueComponent>().GetInteractionsInQueue(), i => i.GetLocalizedName() == "Sleep In Bed");
         }
 
         private static int Count(InventoryItemType item)

@@ -40,6 +40,10 @@ namespace Catizens.Tests
             Assert.Equal(new[] { "Leandra", "Tommath" }, Selected().OrderBy(n => n));
             Assert.Contains("UICanvas/Groups/Group1  [button] 2", screen);
             Assert.Contains("GroupDetails/Abilities", screen);
+
+            // A click on a citizen's card selects that citizen alone.
+            Play.Lines("click CitizensList/Cards/CitizenCard(Clone)");
+            Assert.Equal(new[] { "Tommath" }, Selected());
         }
 
         [Fact]

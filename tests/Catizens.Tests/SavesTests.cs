@@ -70,6 +70,10 @@ namespace Catizens.Tests
             Assert.InRange(Services.DateTime.GetHourOfDay(), hour, hour + 0.1f);
             // The fog of war comes back as it was saved, not filled again.
             Assert.True(Explored() >= explored, Explored() + " points explored after loading, " + explored + " before");
+
+            // The escape menu's Load Game loads it again from inside the level.
+            Play.Lines("hours 1", "key Escape", "click EscapeMenu/Load", "click ItemDialogRow(Clone)", "click LoadGameDialog/ACCEPT");
+            Assert.InRange(Services.DateTime.GetHourOfDay(), hour, hour + 0.1f);
         }
 
         // How many points of the meadow, 2 m apart, are out of complete fog.
