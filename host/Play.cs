@@ -290,7 +290,7 @@ namespace Catizens.Host
             string state = selectable != null && !selectable.IsInteractable() ? " (disabled)" : "";
             if (selectable is Button)
             {
-                return "[button" + state + "] " + Captions(go);
+                return "[button" + state + "] " + (HoldsWidgets(go) ? go.GetComponent<Image>()?.sprite?.name : Captions(go));
             }
             if (selectable is Toggle toggle)
             {
@@ -312,7 +312,8 @@ namespace Catizens.Host
             {
                 return "[dropdown" + state + "] " + (dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : "");
             }
-            if (go.GetComponentInParent<Button>() != null || go.GetComponentInParent<Toggle>() != null)
+            Button holder = go.GetComponentInParent<Button>();
+            if ((holder != null && !HoldsWidgets(holder.gameObject)) || go.GetComponentInParent<Toggle>() != null)
             {
                 return null;
             }
@@ -329,6 +330,12 @@ namespace Catizens.Host
                 return ("[image] " + image.sprite.name + fill).TrimEnd();
             }
             return null;
+        }
+
+        // A button that holds other widgets (a citizen's card) shows its parts, not a caption.
+        private static bool HoldsWidgets(GameObject button)
+        {
+            return button.GetComponentsInChildren<Selectable>(true).Length > 1;
         }
 
         // The texts a button or toggle shows, joined; a button without text shows its pictures (their sprites' names).

@@ -43,11 +43,11 @@ namespace Catizens.Tests
             return false;
         }
 
-        // A click on the button the screen shows with the given caption (the last one: a dialog's, not the citizen's card).
+        // A click on the button the screen shows with the given caption.
         private static void Click(string caption)
         {
             string screen = Screen("screen");
-            foreach (string line in System.Linq.Enumerable.Reverse(screen.Split('\n')))
+            foreach (string line in screen.Split('\n'))
             {
                 int at = line.IndexOf("  [button] " + caption);
                 string rest = at > 0 ? line.Substring(at + 11 + caption.Length).TrimEnd() : null;

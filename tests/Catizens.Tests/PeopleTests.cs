@@ -112,8 +112,8 @@ namespace Catizens.Tests
         // The path of a citizen's card in the citizens list, as `screen` shows it.
         private static string CardOf(string name)
         {
-            string card = Seen.Screen("screen").Split('\n').Select(l => l.Trim()).First(l => l.Contains("Cards/CitizenCard") && l.Contains("[button] ") && l.Contains(name));
-            return card.Substring(0, card.IndexOf("  ["));
+            string path = PathOf("/Name  [text] " + name);
+            return path.Substring(0, path.LastIndexOf("/Name"));
         }
 
         // A right click on a citizen: a single order is given at once, several open the menu where the player clicks the one named.
