@@ -71,6 +71,14 @@ namespace Catizens.Host
                 d.Name = L("Easy");
                 d.Description = L("Easy");
             }));
+            Add("Tuning/Difficulty/Normal", Named(Unity.Asset<GameDifficultyDefinition>("Normal"), d =>
+            {
+                d.DifficultyType = GameDifficulty.Normal;
+                d.Name = L("Normal");
+                d.Description = L("Normal");
+                d.PopularityThresholdsMultiplier = 1.25f;
+                d.StatIncreaseMultiplier = 1.0f;
+            }));
             Level = Add("Tuning/Levels/Meadow", Named(Unity.Asset<LevelDefinition>("Meadow"), l =>
             {
                 l.SceneNameToLoad = Host.Level.SceneName;
