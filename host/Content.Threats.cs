@@ -262,7 +262,7 @@ namespace Catizens.Host
         // comes to guard a spot near the town and attacks cats who come close. At dawn whoever is left goes home.
         private static void RegisterRaids()
         {
-            NPCGoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<NPCGoHome>("Go Home"));
+            NPCGoHome goHome = Add("Tuning/Interactions/RaiderGoHome", Interaction<NPCGoHome>("Go Home"));
             goHome.AllowedPostures = Append(Fighting(), new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT });
             // The raiders' weapon: a club that hits harder than bare paws.
             GameObject club = Unity.Prefab("Club", typeof(EquipmentComponent), typeof(WeaponComponent));

@@ -172,7 +172,7 @@ namespace Catizens.Tests
         }
 
         // A house the level designer placed in the Meadow: built when the level loads.
-        private static void BuiltHouse(string name, float x, float z)
+        internal static void BuiltHouse(string name, float x, float z)
         {
             Transform buildings = Object.FindObjectsOfType<PersistableObjectParent>().First(p => p.ParentType == PersistableParentType.BUILDINGS).transform;
             GameObject house = Object.Instantiate(Content.House.CanonicalInstance, new Vector3(x, 0f, z), Quaternion.identity, buildings);

@@ -91,12 +91,32 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J14_ACitizenSleepsByTheCampfireAndFeelsIt()
+        public void J14_ACitizenGoesHomeAndSleepsByTheCampfireAndFeelsIt()
         {
-            Game.Start(Level.SceneName);
-            Play.Lines("hours 0.2", "left " + Name("Leandra"), "right Campfire");
+            Game.Start(Level.SceneName, () => BuildingTests.BuiltHouse("House", 4f, 18f));
             GameObject leandra = Citizen("Leandra");
             InteractionQueueComponent queue = leandra.GetComponent<InteractionQueueComponent>();
+            // Tommath, sent home by the player while his request listens to his interactions' success.
+            Play.Lines("hours 3.2", "left House", "click ObjectDetails/Abilities/AbilityButton(Clone)", "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT");
+            GameObject tommath = Citizen("Tommath");
+            Assert.NotNull(tommath.GetComponent<CharacterObjectivesComponent>().CurrentlyAvailableObjective);
+            string errors = "";
+            Application.LogCallback hear = (text, stack, type) => errors += type == LogType.Error || type == LogType.Exception ? text + "\n" : "";
+            Application.logMessageReceived += hear;
+            Play.Lines("left " + Name("Tommath"), "right " + Name("Tommath"), "hours 0.05");
+            InteractionQueueComponent his = tommath.GetComponent<InteractionQueueComponent>();
+            for (int i = 0; i < 40 && his.RunningInteraction?.Definition is GoHome; i++)
+            {
+                Play.Lines("hours 0.05");
+            }
+            Vector3 at = tommath.transform.position;
+            Play.Lines("hours 0.1");
+            Application.logMessageReceived -= hear;
+
+            Assert.Equal("", errors);
+            Assert.True(Vector3.Distance(GameObject.Find("House").GetComponent<SlotComponent>().GetSlotWorldPosition(SlotComponent.SlotName.ROUTING_SLOT_0), at) < 1f);
+
+            Play.Lines("left " + Name("Leandra"), "right Campfire");
             for (int i = 0; i < 20 && !(queue.RunningInteraction?.Definition is SleepNextToCampFire); i++)
             {
                 Play.Lines("hours 0.25");
