@@ -515,7 +515,7 @@ namespace Catizens.Host
         // An inventory item: a pile a citizen can pick up and carry, of up to three stacks.
         private static CatalogInfo Item(string name, InventoryItemType type, int price)
         {
-            GameObject go = Unity.Prefab(name, typeof(StackedGatherableComponent), typeof(BoxCollider));
+            GameObject go = Unity.Prefab(name, typeof(StackedGatherableComponent), typeof(BoxCollider), typeof(CatalogReferenceComponent));
             go.layer = Utils.Layers.GameObject;
             go.GetComponent<StackedGatherableComponent>().StackVisuals = new[] { go.Child("Stack1"), go.Child("Stack2"), go.Child("Stack3") };
             go.GetComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
@@ -527,6 +527,7 @@ namespace Catizens.Host
             catalog.IsGatherable = true;
             catalog.GatherIcon = catalog.Icon;
             catalog.SellPricePerUnit = price;
+            go.GetComponent<CatalogReferenceComponent>().CatalogInfo = catalog;
             return catalog;
         }
 

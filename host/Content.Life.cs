@@ -200,7 +200,6 @@ namespace Catizens.Host
             pickFood.DialogItemColumnTitleLabel = L("Food");
             pickFood.DialogCountColumnTitleLabel = L("In storage");
             pickFood.DialogAcceptButtonText = L("Eat");
-            Berries.CanonicalInstance.With(typeof(CatalogReferenceComponent)).GetComponent<CatalogReferenceComponent>().CatalogInfo = Berries;
             cat.GetComponent<HistoryTrackerComponent>().TrackedHistories = new[] { HistoryType.Food };
             cat.GetComponent<HistoryTrackerComponent>().MaxEntriesTracked = new[] { 5 };
 
