@@ -155,7 +155,7 @@ namespace Catizens.Host
 
             // What the town's villagers can build.
             Villager.AddedTownAbilities = Append(Villager.AddedTownAbilities,
-                Add("Tuning/Abilities/PlaceHouse", Place(House, "Build a house", InBuildState.BuildCategory.Building, ObjectPlacer.PlacerType.Building, Cost(InventoryItemType.WOOD, 12))),
+                Add("Tuning/Abilities/PlaceHouse", Place(House, "Build a house", InBuildState.BuildCategory.Building, ObjectPlacer.PlacerType.Building, Cost(InventoryItemType.WOOD, 10))),
                 Add("Tuning/Abilities/PlaceRoad", Place(DirtRoad, "Lay a dirt road", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Road, Cost(InventoryItemType.STONE, 2))),
                 Add("Tuning/Abilities/PlaceBridge", Place(Bridge, "Build a bridge", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Bridge, Cost(InventoryItemType.WOOD, 6))),
                 Add("Tuning/Abilities/PlaceFlowerPot", Place(FlowerPot, "Place a flower pot", InBuildState.BuildCategory.Decoration, ObjectPlacer.PlacerType.Small_Decoration, Cost(InventoryItemType.GOLD, 5))));

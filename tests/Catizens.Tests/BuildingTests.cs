@@ -44,16 +44,16 @@ namespace Catizens.Tests
             float popularity = Services.Town.Popularity;
 
             Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 2 -3");
+            Play.Lines("click " + BridgeRow, "click BuildButton", "left 0 9 8 9");
             Play.Output = new StringWriter();
-            Play.Lines("screen", "click BuildButton", "left 2 -3");                        // not enough wood left for a second house
+            Play.Lines("screen", "click " + HouseRow, "click BuildButton", "left 2 -3");  // not enough wood left for a second house
             Play.Lines("click " + FlowerPotRow, "click BuildButton", "left 2 -3");         // on the house site: blocked
             Play.Lines("click BuildButton", "left 3 0");
             Play.Lines("click " + RoadRow, "click BuildButton", "left 0 4 4 4");
-            Play.Lines("click " + BridgeRow, "click BuildButton", "left 0 9 8 9");
 
             BuildingComponent house = Assert.Single(Placed(Content.House)).GetComponent<BuildingComponent>();
             Assert.True(house.CanBeConstructed && !house.IsConstructionComplete());
-            Assert.Equal(wood - 12 - 6, Count(InventoryItemType.WOOD));
+            Assert.Equal(wood - 10 - 6, Count(InventoryItemType.WOOD));
             Assert.Equal(gold - 5, Count(InventoryItemType.GOLD));
             Assert.Equal(new Vector3(3f, 0f, 0f), Assert.Single(Placed(Content.FlowerPot)).transform.position);
             Assert.Equal(4f, Assert.Single(Placed(Content.DirtRoad)).GetComponent<RoadComponent>().GetLength());
