@@ -24,6 +24,10 @@ namespace Catizens.Host
             };
             Place(Content.StorageChest, new Vector3(7f, 0f, -4f));
             Place(Content.Tree, new Vector3(-1f, 0f, -9f));
+            // A grove behind it: wood enough for the witch's request.
+            Place(Content.Tree, new Vector3(-3f, 0f, -11f));
+            Place(Content.Tree, new Vector3(2f, 0f, -12f));
+            Place(Content.Tree, new Vector3(0f, 0f, -12f));
             Place(Content.Rock, new Vector3(10f, 0f, -7f));
             Place(Content.CookingPot, new Vector3(2f, 0f, -7f));
             Place(Content.Kiln, new Vector3(6f, 0f, -9f));

@@ -55,10 +55,11 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName);
             Stored stored = Stored.Watch(Content.Wood);
+            int trees = Placed(Content.Tree).Count();
             Play.Lines("hours 0.2", "left " + Citizen("Leandra").name, "right Tree");
             Until(() => stored.Added(Content.Wood) == 3 && !Placed(Content.Wood).Any(), 10f);
 
-            Assert.Empty(Placed(Content.Tree));
+            Assert.Equal(trees - 1, Placed(Content.Tree).Count());
             Assert.Equal(3, stored.Added(Content.Wood));
             Assert.Empty(Placed(Content.Wood));
             Assert.False(CarryPosture.IsCarryingAnything(Citizen("Leandra")));

@@ -120,6 +120,16 @@ namespace Catizens.Tests
             Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
             IObjectiveOwner quest = Assert.Single(Services.Objectives.GetQuestObjectives());
             Assert.Equal("Bring the witch 25 wood", quest.CurrentlyAvailableObjective.GetLocalizedName());
+
+            // Met by gathering: two cats fell trees of the grove; once the wood is in, she asks for it and pays.
+            int gold = Services.InventoryManager.GetCount(Content.Gold);
+            Play.Lines("left Leandra(2)", "right -3 -11", "left Tommath(3)", "right 2 -12");
+            for (int i = 0; i < 16 && !screen.ToString().Contains("You have the wood!"); i++)
+            {
+                Play.Lines("hours 0.5", "screen");
+            }
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
+            Assert.Equal(gold + 50, Services.InventoryManager.GetCount(Content.Gold));
         }
 
         // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
