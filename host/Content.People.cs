@@ -217,6 +217,14 @@ namespace Catizens.Host
             read.AllowAutonomousSetting = AutonomousAllowance.Never;
             GameObject board = Provider("NoticeBoard", read).With(typeof(AbilitiesComponent), typeof(FactionComponent));
             board.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { hire, invite };
+            // A cat of another faction whose best friend is a citizen can be asked to join; it spins and becomes a villager.
+            NPCBecomePlayable becomePlayable = Add("Tuning/Interactions/NPCBecomePlayable", Interaction<NPCBecomePlayable>("Join The Town"));
+            becomePlayable.DesiredProfession = Villager;
+            becomePlayable.JoinedTownMessage = L("{0.Name} joined the town");
+            tuning.BecomePlayableCharacterInteraction = becomePlayable;
+            Social_AskToJoinTown askToJoin = Add("Tuning/Interactions/AskToJoinTown", Social<Social_AskToJoinTown>("Ask To Join The Town", RelationshipTuning.RelChangeType.PositiveSmall));
+            askToJoin.AllowAutonomousSetting = AutonomousAllowance.Never;
+            socials.Socials = Append(socials.Socials, askToJoin);
             NoticeBoard = Add("Tuning/Catalog/NoticeBoard", Catalog("Notice Board", PersistableParentType.DECORATIONS, board));
 
             // What brings a new citizen of the town into the level.

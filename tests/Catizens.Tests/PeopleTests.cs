@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
+using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.StateMachine;
 using Catizens.Host;
@@ -66,7 +67,7 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J41_AnApplicantJoinsForGoldAndTheNextIsRefusedForWantOfHousing()
+        public void J41_AnApplicantJoinsForGoldTheNextIsRefusedForWantOfHousingAndABefriendedMerchantJoins()
         {
             Game.Start(Level.SceneName);
             int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
@@ -86,6 +87,21 @@ namespace Catizens.Tests
             Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
             Assert.False(Services.Town.CanTownAcceptApplicants(out string refusal));
             Assert.StartsWith("Not enough housing", refusal);
+
+            // An NPC recruit: the next day Tommath chats with the merchant Mac until he is his best friend, then asks him to join.
+            Play.Lines("hours 19");
+            CharacterInstanceComponent tommath = Citizen("Tommath"), mac = Citizen("Mac");
+            Play.Lines("left " + tommath.name);
+            for (int i = 0; i < 12 && RelationshipComponent.GetRelationshipType(tommath.gameObject, mac.gameObject) != RelationshipTuning.RelationshipType.Best_Friend; i++)
+            {
+                Order(mac.name, "Chat");
+                Play.Lines("hours 0.5");
+            }
+            Order(mac.name, "Ask To Join The Town");
+            Play.Lines("hours 1");
+
+            Assert.Equal(4, Services.CharacterManager.NumPlayerControlledCharacters);
+            Assert.Same(Content.Villager, mac.Profession.CurrentProfessionTuning);
         }
 
         [Fact]
