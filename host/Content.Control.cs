@@ -77,6 +77,7 @@ namespace Catizens.Host
             sign.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { nameTown };
             sign.GetComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
             sign.GetComponent<BoxCollider>().center = new Vector3(0f, 1f, 0f);
+            Obstacle(sign);
             TownSign = Add("Tuning/Catalog/TownSign", Catalog("Town Sign", PersistableParentType.DECORATIONS, sign));
 
             // Walls up/down, for a building's abilities.

@@ -294,6 +294,7 @@ namespace Catizens.Host
             GameObject go = Provider("FarmPlot", tendNow).With(typeof(FarmComponent), typeof(CropTuning), typeof(PlaceableObjectComponent), typeof(DecorationComponent));
             go.GetComponent<BoxCollider>().size = new Vector3(4f, 0.2f, 2f);
             go.GetComponent<BoxCollider>().center = Vector3.zero;
+            Obstacle(go);
             CropTuning crop = go.GetComponent<CropTuning>();
             crop.CropCatalog = Carrots;
             crop.DamagedPhase = new CropGrowthPhase { PhaseName = "Damaged", Model = Unity.Prefab("DamagedCarrots") };
@@ -328,6 +329,7 @@ namespace Catizens.Host
         {
             GameObject go = Provider("FishingSpot", fishing).With(typeof(StackedGatherableComponent), typeof(FishingSpawner));
             go.GetComponent<BoxCollider>().size = new Vector3(2f, 0.2f, 2f);
+            Obstacle(go);
             StackedGatherableComponent fish = go.GetComponent<StackedGatherableComponent>();
             fish.StackVisuals = new[] { go.Child("Fish1"), go.Child("Fish2"), go.Child("Fish3") };
             fish.MinStacks = 0;
@@ -372,6 +374,7 @@ namespace Catizens.Host
             go.layer = Utils.Layers.GameObject;
             go.GetComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 1f);
             go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.75f, 0f);
+            Obstacle(go);
             go.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { Trading };
             go.GetComponent<OwnableObjectComponent>().Ownership = OwnableObjectComponent.OwnershipType.Role_Scheduler;
             Transform counter = go.Child("Counter").transform;
@@ -477,6 +480,7 @@ namespace Catizens.Host
             go.layer = Utils.Layers.GameObject;
             go.GetComponent<BoxCollider>().size = new Vector3(0.5f, 1f, 0.5f);
             go.GetComponent<BoxCollider>().center = new Vector3(3f, 0.5f, -3f);
+            Obstacle(go);
             go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = SlotName.CONTAINMENT_SLOT_0, Position = new Vector3(0f, 0f, 1f) } };
             LivestockPenComponent pen = go.GetComponent<LivestockPenComponent>();
             pen.MaxLivestock = 2;
@@ -542,7 +546,7 @@ namespace Catizens.Host
             go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = SlotName.ROUTING_SLOT_0, Position = new Vector3(0f, 0f, 1.5f), Rotation = new Vector3(0f, 180f, 0f) } };
             go.GetComponent<BoxCollider>().size = new Vector3(1.5f, 1f, 1f);
             go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
-            return go;
+            return Obstacle(go);
         }
     }
 }

@@ -125,6 +125,7 @@ namespace Catizens.Host
             die.DeathPoofEffect = Unity.Prefab("DeathPoof", typeof(ParticleSystem));
             GameObject tombstone = Unity.Prefab("Tombstone", typeof(NameComponent), typeof(OwnableObjectComponent), typeof(BoxCollider));
             tombstone.layer = Utils.Layers.GameObject;
+            Obstacle(tombstone);
             die.TombstoneCatalog = Add("Tuning/Catalog/Tombstone", Catalog("Tombstone", PersistableParentType.DECORATIONS, tombstone));
 
             // Knocked out at no health: a cat lies there until revived, losing a life; out of lives (or not a player's cat) it dies.
@@ -230,6 +231,7 @@ namespace Catizens.Host
             go.GetComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { talk };
             go.GetComponent<BoxCollider>().size = new Vector3(3f, 3f, 3f);
             go.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);
+            Obstacle(go);
             WitchHutController hut = go.GetComponent<WitchHutController>();
             CharacterSpawnPoint spawner = Unity.Prefab("WitchSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
             spawner.DescriptionCatalog = witch;

@@ -329,6 +329,17 @@ namespace Catizens.Host
             go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = SlotName.ROUTING_SLOT_0, Position = new Vector3(0f, 0f, 1.5f), Rotation = new Vector3(0f, 180f, 0f) } };
             go.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
             go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
+            return Obstacle(go);
+        }
+
+        // An object that stands on the ground: a NavMeshObstacle on its collider's box keeps anything from being placed over it.
+        private static GameObject Obstacle(GameObject go)
+        {
+            BoxCollider box = go.GetComponent<BoxCollider>();
+            UnityEngine.AI.NavMeshObstacle obstacle = go.With(typeof(UnityEngine.AI.NavMeshObstacle)).GetComponent<UnityEngine.AI.NavMeshObstacle>();
+            obstacle.shape = UnityEngine.AI.NavMeshObstacleShape.Box;
+            obstacle.size = box.size;
+            obstacle.center = box.center;
             return go;
         }
 

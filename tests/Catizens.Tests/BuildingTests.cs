@@ -43,8 +43,8 @@ namespace Catizens.Tests
             int wood = Count(InventoryItemType.WOOD), stone = Count(InventoryItemType.STONE), gold = Count(InventoryItemType.GOLD);
             float popularity = Services.Town.Popularity;
 
-            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 2 -3");
-            Play.Lines("click " + BridgeRow, "click BuildButton", "left 0 9 8 9");
+            Play.Lines("click Build", "click " + HouseRow, "click BuildButton", "left 7 -4", "left 2 -3");  // over the chest: blocked
+            Play.Lines("click " + BridgeRow, "click BuildButton", "left 2 9 10 9");
             Play.Output = new StringWriter();
             Play.Lines("screen", "click " + HouseRow, "click BuildButton", "left 2 -3");  // not enough wood left for a second house
             Play.Lines("click " + FlowerPotRow, "click BuildButton", "left 2 -3");         // on the house site: blocked
