@@ -201,6 +201,7 @@ namespace Catizens.Host
                 t.Alignment = TraitAlignment.Positive;
                 t.Name = L("Fisher");
                 t.Description = L("Knows how to fish");
+                t.Icon = Art("Fisher");
             }));
             FishFromPool fishing = Add("Tuning/Interactions/Fish", Interaction<FishFromPool>("Fish"));
             fishing.FishCatalog = Fish;
