@@ -15,6 +15,9 @@ namespace Assets.Scripts.Animation
         WaterPlants = 10009,
         Cry = 10010,
         Hammer = 10011,
-        Running = 10012
+        Running = 10012,
+        TendGrowingPlantsFirstHalf = 10013,
+        TendGrowingPlantsSecondHalf = 10014,
+        TendGrownPlants = 10015
     }
 }

@@ -67,14 +67,14 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 					{
 						case GrowthPhaseType.GROWING:
 							farmDirtAnim = !isRaining && !farmDirt.IsDamaged
-								? LoopingAnimState.TendPlants
-								: LoopingAnimState.TendPlants;
+								? LoopingAnimState.TendGrowingPlantsFirstHalf
+								: LoopingAnimState.TendGrowingPlantsSecondHalf;
 							break;
 						case GrowthPhaseType.HARVESTABLE:
 						case GrowthPhaseType.WITHERED:
 							farmDirtAnim = !farmDirt.IsDamaged
-								? LoopingAnimState.TendPlants
-								: LoopingAnimState.TendPlants;
+								? LoopingAnimState.TendGrownPlants
+								: LoopingAnimState.TendGrowingPlantsSecondHalf;
 							break;
 					}
 
