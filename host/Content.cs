@@ -332,14 +332,15 @@ namespace Catizens.Host
             return Obstacle(go);
         }
 
-        // An object that stands on the ground: a NavMeshObstacle on its collider's box keeps anything from being placed over it.
+        // An object that stands on the ground: a NavMeshObstacle keeps anything from being placed over it. A capsule as wide as its
+        // collider's box, as the flower pot's: cats routing to it (RouteDestinationCacheComponent) stand in a ring around it.
         private static GameObject Obstacle(GameObject go)
         {
             BoxCollider box = go.GetComponent<BoxCollider>();
             UnityEngine.AI.NavMeshObstacle obstacle = go.With(typeof(UnityEngine.AI.NavMeshObstacle)).GetComponent<UnityEngine.AI.NavMeshObstacle>();
-            obstacle.shape = UnityEngine.AI.NavMeshObstacleShape.Box;
-            obstacle.size = box.size;
             obstacle.center = box.center;
+            obstacle.radius = Mathf.Max(box.size.x, box.size.z) / 2f;
+            obstacle.height = box.size.y;
             return go;
         }
 

@@ -91,22 +91,44 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J14_ACitizenGoesHomeAndSleepsByTheCampfireAndFeelsIt()
+        public void J14_ACitizenSleepsByTheCampfireAndFeelsItAndAnotherGoesHome()
         {
             Game.Start(Level.SceneName, () => BuildingTests.BuiltHouse("House", 4f, 18f));
+            Play.Lines("hours 0.2", "left " + Name("Leandra"), "right Campfire");
             GameObject leandra = Citizen("Leandra");
             InteractionQueueComponent queue = leandra.GetComponent<InteractionQueueComponent>();
+            for (int i = 0; i < 20 && !(queue.RunningInteraction?.Definition is SleepNextToCampFire); i++)
+            {
+                Play.Lines("hours 0.25");
+            }
+            float energy = leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value;
+
+            Play.Lines("hours 0.2");
+
+            Assert.Equal(PostureType.LYING_IN_BED, leandra.GetComponent<PostureComponent>().CurrentPostureType);
+            Assert.True(leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value > energy);
+
+            Play.Lines("hours 4");
+
+            Assert.True(HasBuff(leandra, "Slept On The Ground"));
+
             // Tommath, sent home by the player while his request listens to his interactions' success.
-            Play.Lines("hours 3.2", "left House", "click ObjectDetails/Abilities/AbilityButton(Clone)", "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT");
+            Play.Lines("left House", "click ObjectDetails/Abilities/AbilityButton(Clone)", "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT");
             GameObject tommath = Citizen("Tommath");
             Assert.NotNull(tommath.GetComponent<CharacterObjectivesComponent>().CurrentlyAvailableObjective);
             string errors = "";
             Application.LogCallback hear = (text, stack, type) => errors += type == LogType.Error || type == LogType.Exception ? text + "\n" : "";
             Application.logMessageReceived += hear;
-            Play.Lines("left " + Name("Tommath"), "right " + Name("Tommath"), "hours 0.05");
+            // The mouse finds him once nothing stands between him and the camera.
             InteractionQueueComponent his = tommath.GetComponent<InteractionQueueComponent>();
-            for (int i = 0; i < 40 && his.RunningInteraction?.Definition is GoHome; i++)
+            bool started = false;
+            for (int i = 0; i < 60 && !(started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome))); i++)
             {
+                if (!started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome)))
+                {
+                    Play.Lines("left " + Name("Tommath"), "right " + Name("Tommath"));
+                }
+                started |= his.HasInteractionWithDefinitionOfType(typeof(GoHome));
                 Play.Lines("hours 0.05");
             }
             Vector3 at = tommath.transform.position;
@@ -115,22 +137,6 @@ namespace Catizens.Tests
 
             Assert.Equal("", errors);
             Assert.True(Vector3.Distance(GameObject.Find("House").GetComponent<SlotComponent>().GetSlotWorldPosition(SlotComponent.SlotName.ROUTING_SLOT_0), at) < 1f);
-
-            Play.Lines("left " + Name("Leandra"), "right Campfire");
-            for (int i = 0; i < 20 && !(queue.RunningInteraction?.Definition is SleepNextToCampFire); i++)
-            {
-                Play.Lines("hours 0.25");
-            }
-            float energy = leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value;
-
-            Play.Lines("hours 0.5");
-
-            Assert.Equal(PostureType.LYING_IN_BED, leandra.GetComponent<PostureComponent>().CurrentPostureType);
-            Assert.True(leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value > energy);
-
-            Play.Lines("hours 4");
-
-            Assert.True(HasBuff(leandra, "Slept On The Ground"));
         }
 
         [Fact]

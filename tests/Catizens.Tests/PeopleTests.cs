@@ -67,16 +67,34 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J41_AnApplicantJoinsForGoldTheNextIsRefusedForWantOfHousingAndABefriendedMerchantJoins()
+        public void J41_AnApplicantJoinsForGoldABefriendedMerchantJoinsAndTheNextApplicantIsRefusedForWantOfHousing()
         {
             Game.Start(Level.SceneName);
             int gold = Services.InventoryManager.GetCount(InventoryItemType.GOLD);
+            // While the day's applicants are awaited, Tommath chats with the merchant Mac at his stall: Mac becomes his best friend.
+            Play.Lines("hours 2.7");
+            CharacterInstanceComponent tommath = Citizen("Tommath"), mac = Citizen("Mac");
+            Play.Lines("left " + tommath.name);
+            while (Services.DateTime.GetHourOfDay() < 16.2f)
+            {
+                Order(mac.name, "Chat");
+                Play.Lines("hours 0.25");
+            }
+            Assert.Equal(RelationshipTuning.RelationshipType.Best_Friend, RelationshipComponent.GetRelationshipType(tommath.gameObject, mac.gameObject));
 
-            Play.Lines("hours 8.2", "click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn");
+            Play.Lines("click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn");
 
             Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
             Assert.Equal(gold - Services.Town.ApplicantGoldCost, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
             Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText.EndsWith("joined the town"));
+
+            // An NPC recruit: asked by his best friend, Mac joins the town as a villager.
+            Play.Lines("left " + tommath.name);
+            Order(mac.name, "Ask To Join The Town");
+            Play.Lines("hours 0.5");
+
+            Assert.Equal(4, Services.CharacterManager.NumPlayerControlledCharacters);
+            Assert.Same(Content.Villager, mac.Profession.CurrentProfessionTuning);
 
             Play.Output = new System.IO.StringWriter();
             Play.Lines("click TownStatus/Applicants", "click Applicants/ApplicantCard(Clone)/TakeIn", "screen");
@@ -84,24 +102,9 @@ namespace Catizens.Tests
             Play.Output = System.Console.Out;
 
             Assert.Contains("ApplicantCard(Clone)/TakeIn  [button (disabled)]", screen);
-            Assert.Equal(3, Services.CharacterManager.NumPlayerControlledCharacters);
+            Assert.Equal(4, Services.CharacterManager.NumPlayerControlledCharacters);
             Assert.False(Services.Town.CanTownAcceptApplicants(out string refusal));
             Assert.StartsWith("Not enough housing", refusal);
-
-            // An NPC recruit: the next day Tommath chats with the merchant Mac until he is his best friend, then asks him to join.
-            Play.Lines("hours 19");
-            CharacterInstanceComponent tommath = Citizen("Tommath"), mac = Citizen("Mac");
-            Play.Lines("left " + tommath.name);
-            for (int i = 0; i < 12 && RelationshipComponent.GetRelationshipType(tommath.gameObject, mac.gameObject) != RelationshipTuning.RelationshipType.Best_Friend; i++)
-            {
-                Order(mac.name, "Chat");
-                Play.Lines("hours 0.5");
-            }
-            Order(mac.name, "Ask To Join The Town");
-            Play.Lines("hours 1");
-
-            Assert.Equal(4, Services.CharacterManager.NumPlayerControlledCharacters);
-            Assert.Same(Content.Villager, mac.Profession.CurrentProfessionTuning);
         }
 
         [Fact]
