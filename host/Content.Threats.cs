@@ -125,6 +125,7 @@ namespace Catizens.Host
             die.DeathPoofEffect = Unity.Prefab("DeathPoof", typeof(ParticleSystem));
             GameObject tombstone = Unity.Prefab("Tombstone", typeof(NameComponent), typeof(OwnableObjectComponent), typeof(BoxCollider));
             tombstone.layer = Utils.Layers.GameObject;
+            Obstacle(tombstone);
             die.TombstoneCatalog = Add("Tuning/Catalog/Tombstone", Catalog("Tombstone", PersistableParentType.DECORATIONS, tombstone));
 
             // Knocked out at no health: a cat lies there until revived, losing a life; out of lives (or not a player's cat) it dies.
@@ -230,6 +231,7 @@ namespace Catizens.Host
             go.GetComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { talk };
             go.GetComponent<BoxCollider>().size = new Vector3(3f, 3f, 3f);
             go.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);
+            Obstacle(go);
             WitchHutController hut = go.GetComponent<WitchHutController>();
             CharacterSpawnPoint spawner = Unity.Prefab("WitchSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
             spawner.DescriptionCatalog = witch;
@@ -262,7 +264,7 @@ namespace Catizens.Host
         // comes to guard a spot near the town and attacks cats who come close. At dawn whoever is left goes home.
         private static void RegisterRaids()
         {
-            NPCGoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<NPCGoHome>("Go Home"));
+            NPCGoHome goHome = Add("Tuning/Interactions/RaiderGoHome", Interaction<NPCGoHome>("Go Home"));
             goHome.AllowedPostures = Append(Fighting(), new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT });
             // The raiders' weapon: a club that hits harder than bare paws.
             GameObject club = Unity.Prefab("Club", typeof(EquipmentComponent), typeof(WeaponComponent));

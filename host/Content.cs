@@ -71,6 +71,14 @@ namespace Catizens.Host
                 d.Name = L("Easy");
                 d.Description = L("Easy");
             }));
+            Add("Tuning/Difficulty/Normal", Named(Unity.Asset<GameDifficultyDefinition>("Normal"), d =>
+            {
+                d.DifficultyType = GameDifficulty.Normal;
+                d.Name = L("Normal");
+                d.Description = L("Normal");
+                d.PopularityThresholdsMultiplier = 1.25f;
+                d.StatIncreaseMultiplier = 1.0f;
+            }));
             Level = Add("Tuning/Levels/Meadow", Named(Unity.Asset<LevelDefinition>("Meadow"), l =>
             {
                 l.SceneNameToLoad = Host.Level.SceneName;
@@ -321,6 +329,18 @@ namespace Catizens.Host
             go.GetComponent<SlotComponent>().Slots = new[] { new Slot { Name = SlotName.ROUTING_SLOT_0, Position = new Vector3(0f, 0f, 1.5f), Rotation = new Vector3(0f, 180f, 0f) } };
             go.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
             go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
+            return Obstacle(go);
+        }
+
+        // An object that stands on the ground: a NavMeshObstacle keeps anything from being placed over it. A capsule as wide as its
+        // collider's box, as the flower pot's: cats routing to it (RouteDestinationCacheComponent) stand in a ring around it.
+        private static GameObject Obstacle(GameObject go)
+        {
+            BoxCollider box = go.GetComponent<BoxCollider>();
+            UnityEngine.AI.NavMeshObstacle obstacle = go.With(typeof(UnityEngine.AI.NavMeshObstacle)).GetComponent<UnityEngine.AI.NavMeshObstacle>();
+            obstacle.center = box.center;
+            obstacle.radius = Mathf.Max(box.size.x, box.size.z) / 2f;
+            obstacle.height = box.size.y;
             return go;
         }
 

@@ -91,9 +91,9 @@ namespace Catizens.Tests
         }
 
         [Fact]
-        public void J14_ACitizenSleepsByTheCampfireAndFeelsIt()
+        public void J14_ACitizenSleepsByTheCampfireAndFeelsItAndAnotherGoesHome()
         {
-            Game.Start(Level.SceneName);
+            Game.Start(Level.SceneName, () => BuildingTests.BuiltHouse("House", 4f, 18f));
             Play.Lines("hours 0.2", "left " + Name("Leandra"), "right Campfire");
             GameObject leandra = Citizen("Leandra");
             InteractionQueueComponent queue = leandra.GetComponent<InteractionQueueComponent>();
@@ -103,7 +103,7 @@ namespace Catizens.Tests
             }
             float energy = leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value;
 
-            Play.Lines("hours 0.5");
+            Play.Lines("hours 0.2");
 
             Assert.Equal(PostureType.LYING_IN_BED, leandra.GetComponent<PostureComponent>().CurrentPostureType);
             Assert.True(leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).Value > energy);
@@ -111,6 +111,32 @@ namespace Catizens.Tests
             Play.Lines("hours 4");
 
             Assert.True(HasBuff(leandra, "Slept On The Ground"));
+
+            // Tommath, sent home by the player while his request listens to his interactions' success.
+            Play.Lines("left House", "click ObjectDetails/Abilities/AbilityButton(Clone)", "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT");
+            GameObject tommath = Citizen("Tommath");
+            Assert.NotNull(tommath.GetComponent<CharacterObjectivesComponent>().CurrentlyAvailableObjective);
+            string errors = "";
+            Application.LogCallback hear = (text, stack, type) => errors += type == LogType.Error || type == LogType.Exception ? text + "\n" : "";
+            Application.logMessageReceived += hear;
+            // The mouse finds him once nothing stands between him and the camera.
+            InteractionQueueComponent his = tommath.GetComponent<InteractionQueueComponent>();
+            bool started = false;
+            for (int i = 0; i < 60 && !(started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome))); i++)
+            {
+                if (!started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome)))
+                {
+                    Play.Lines("left " + Name("Tommath"), "right " + Name("Tommath"));
+                }
+                started |= his.HasInteractionWithDefinitionOfType(typeof(GoHome));
+                Play.Lines("hours 0.05");
+            }
+            Vector3 at = tommath.transform.position;
+            Play.Lines("hours 0.1");
+            Application.logMessageReceived -= hear;
+
+            Assert.Equal("", errors);
+            Assert.True(Vector3.Distance(GameObject.Find("House").GetComponent<SlotComponent>().GetSlotWorldPosition(SlotComponent.SlotName.ROUTING_SLOT_0), at) < 1f);
         }
 
         [Fact]
