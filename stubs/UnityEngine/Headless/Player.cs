@@ -494,6 +494,7 @@ namespace UnityEngine.Headless
             RunStarts();
             ProcessDestroyQueue();
             Devices.EndFrame();
+            sObjects.RemoveAll(go => go.mDestroyed);
             sUpdatable.RemoveAll(m => m.mDestroyed);
             sLateUpdatable.RemoveAll(m => m.mDestroyed);
             sGuiBehaviours.RemoveAll(m => m.mDestroyed);
@@ -618,7 +619,6 @@ namespace UnityEngine.Headless
             {
                 go.mTransform.mParent.mChildren.Remove(go.mTransform);
             }
-            sObjects.Remove(go);
         }
 
         private static void DestroyComponent(Component c, bool gone = true)
@@ -673,6 +673,8 @@ namespace UnityEngine.Headless
         // Puts the player back to its first frame (for tests that boot several levels in one process); assets stay loaded.
         public static void Reset()
         {
+            // The last run ends as play mode does (OnApplicationQuit, OnDisable, OnDestroy): scripts that keep static registries let go.
+            Quit();
             foreach (GameObject go in sObjects.ToArray())
             {
                 if (!go.IsAsset)
