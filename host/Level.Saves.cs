@@ -17,9 +17,7 @@ namespace Catizens.Host
             HotkeyListener hotkeys = services.AddComponent<HotkeyListener>();
             HotkeyListener.HotKeyMapping escape = new HotkeyListener.HotKeyMapping { HotKey = HotKeyType.None, KeyCode = KeyCode.Escape, Event = new HotkeyListener.HotKeyEvent() };
             escape.Event.AddListener(services.GetComponent<UIService>().OnEscButtonPressed);
-            HotkeyListener.HotKeyMapping hideUi = new HotkeyListener.HotKeyMapping { HotKey = HotKeyType.GameplayToggleUI, Event = new HotkeyListener.HotKeyEvent() };
-            hideUi.Event.AddListener(services.GetComponent<UIService>().ToggleHideUI);
-            hotkeys.HotKeys = new[] { escape, hideUi };
+            hotkeys.HotKeys = new[] { escape, Ui.Hotkey(HotKeyType.GameplayToggleUI, EventModifiers.None, services.GetComponent<UIService>().ToggleHideUI) };
 
             services.GetComponent<TownManager>().StartingCampPlacer = Content.PlaceStartingCamp;
             GameObject focus = new GameObject("StartingCampFocus");

@@ -103,14 +103,8 @@ namespace Catizens.Host
 
             GameObject load = Node(canvas, "LoadGameDialog");
             load.SetActive(false);
-            SelectItemDialog dialog = SelectItem(load);
-            dialog.OptionButtons = new[] { dialog.OptionButtons[0], dialog.OptionButtons[1], SelectOption(load, SelectItemDialog.Option.DELETE, "Delete") };
-            LoadSaveDialogOwner owner = load.AddComponent<LoadSaveDialogOwner>();
+            LoadSaveDialogOwner owner = LoadSaveDialog(load);
             owner.SceneLoader = loader;
-            owner.LoadGameDialogTitle = L("Load Game");
-            owner.GameTitle = L("{0.String} ({1.String})");
-            owner.AutoSaveName = L("Autosave");
-            owner.LevelPlayTimeDescription = L("{0.Number} h played");
             title.LoadSaveDialog = owner;
         }
 

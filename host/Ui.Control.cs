@@ -68,7 +68,7 @@ namespace Catizens.Host
             go.GetComponent<HotkeyListener>().HotKeys = keys;
         }
 
-        private static HotkeyListener.HotKeyMapping Hotkey(HotKeyType key, EventModifiers modifiers, UnityEngine.Events.UnityAction call)
+        internal static HotkeyListener.HotKeyMapping Hotkey(HotKeyType key, EventModifiers modifiers, UnityEngine.Events.UnityAction call)
         {
             HotkeyListener.HotKeyMapping mapping = new HotkeyListener.HotKeyMapping { HotKey = key, Modifiers = modifiers, Event = new HotkeyListener.HotKeyEvent() };
             UnityEventTools.AddPersistentListener(mapping.Event, call);

@@ -27,13 +27,7 @@ namespace Catizens.Host
             Caption(menu.ReturnToLevelSelect, "Return to Level Select");
             GameObject load = Node(menu.gameObject, "LoadGameDialog", typeof(ToggleableObject));
             load.SetActive(false);
-            menu.SelectSaveDialog = SelectItem(load);
-            menu.SelectSaveDialog.OptionButtons = new[] { menu.SelectSaveDialog.OptionButtons[0], menu.SelectSaveDialog.OptionButtons[1], SelectOption(load, SelectItemDialog.Option.DELETE, "Delete") };
-            LoadSaveDialogOwner owner = load.AddComponent<LoadSaveDialogOwner>();
-            owner.LoadGameDialogTitle = L("Load Game");
-            owner.GameTitle = L("{0.String} ({1.String})");
-            owner.AutoSaveName = L("Autosave");
-            owner.LevelPlayTimeDescription = L("{0.Number} h played");
+            menu.SelectSaveDialog = LoadSaveDialog(load).GetComponent<SelectItemDialog>();
             UnityEventTools.AddPersistentListener(menu.LoadSaveButton.onClick, load.GetComponent<ToggleableObject>().Expand);
 
             GameObject go = Node(root, "Objectives");

@@ -258,6 +258,19 @@ namespace Catizens.Host
             return dialog;
         }
 
+        // The saves to load, with Delete, as the title screen and the escape menu show them.
+        internal static LoadSaveDialogOwner LoadSaveDialog(GameObject go)
+        {
+            SelectItemDialog dialog = SelectItem(go);
+            dialog.OptionButtons = new[] { dialog.OptionButtons[0], dialog.OptionButtons[1], SelectOption(go, SelectItemDialog.Option.DELETE, "Delete") };
+            LoadSaveDialogOwner owner = go.AddComponent<LoadSaveDialogOwner>();
+            owner.LoadGameDialogTitle = L("Load Game");
+            owner.GameTitle = L("{0.String} ({1.String})");
+            owner.AutoSaveName = L("Autosave");
+            owner.LevelPlayTimeDescription = L("{0.Number} h played");
+            return owner;
+        }
+
         private static BuySellDialog BuySell()
         {
             GameObject go = Unity.Prefab("BuySellDialog", typeof(RectTransform), typeof(BuySellDialog));
