@@ -116,24 +116,24 @@ namespace Catizens.Tests
             Play.Lines("left House", "click ObjectDetails/Abilities/AbilityButton(Clone)", "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT");
             GameObject tommath = Citizen("Tommath");
             Assert.NotNull(tommath.GetComponent<CharacterObjectivesComponent>().CurrentlyAvailableObjective);
-            string errors = "";
-            Application.LogCallback hear = (text, stack, type) => errors += type == LogType.Error || type == LogType.Exception ? text + "\n" : "";
-            Application.logMessageReceived += hear;
-            // The mouse finds him once nothing stands between him and the camera.
-            InteractionQueueComponent his = tommath.GetComponent<InteractionQueueComponent>();
-            bool started = false;
-            for (int i = 0; i < 60 && !(started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome))); i++)
+            Vector3 at = Vector3.zero;
+            string errors = Errors(() =>
             {
-                if (!started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome)))
+                // The mouse finds him once nothing stands between him and the camera.
+                InteractionQueueComponent his = tommath.GetComponent<InteractionQueueComponent>();
+                bool started = false;
+                for (int i = 0; i < 60 && !(started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome))); i++)
                 {
-                    Play.Lines("left " + Name("Tommath"), "right " + Name("Tommath"));
+                    if (!started && !his.HasInteractionWithDefinitionOfType(typeof(GoHome)))
+                    {
+                        Play.Lines("left " + Name("Tommath"), "right " + Name("Tommath"));
+                    }
+                    started |= his.HasInteractionWithDefinitionOfType(typeof(GoHome));
+                    Play.Lines("hours 0.05");
                 }
-                started |= his.HasInteractionWithDefinitionOfType(typeof(GoHome));
-                Play.Lines("hours 0.05");
-            }
-            Vector3 at = tommath.transform.position;
-            Play.Lines("hours 0.1");
-            Application.logMessageReceived -= hear;
+                at = tommath.transform.position;
+                Play.Lines("hours 0.1");
+            });
 
             Assert.Equal("", errors);
             Assert.True(Vector3.Distance(GameObject.Find("House").GetComponent<SlotComponent>().GetSlotWorldPosition(SlotComponent.SlotName.ROUTING_SLOT_0), at) < 1f);

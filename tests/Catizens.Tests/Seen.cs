@@ -14,6 +14,17 @@ namespace Catizens.Tests
             return Services.CharacterManager.GetAllCharacters().FirstOrDefault(c => c.name.StartsWith(name));
         }
 
+        // The errors and exceptions the game logs while the player plays.
+        public static string Errors(System.Action play)
+        {
+            string errors = "";
+            Application.LogCallback hear = (text, stack, type) => errors += type == LogType.Error || type == LogType.Exception ? text + "\n" : "";
+            Application.logMessageReceived += hear;
+            play();
+            Application.logMessageReceived -= hear;
+            return errors;
+        }
+
         public static string Screen(params string[] lines)
         {
             StringWriter output = new StringWriter();

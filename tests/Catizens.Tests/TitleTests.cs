@@ -22,10 +22,7 @@ namespace Catizens.Tests
             StringWriter screen = new StringWriter();
             Play.Output = screen;
             Game.Start();
-            string errors = "";
-            UnityEngine.Application.LogCallback hear = (text, stack, type) => errors += type == UnityEngine.LogType.Error || type == UnityEngine.LogType.Exception ? text + "\n" : "";
-            UnityEngine.Application.logMessageReceived += hear;
-            Play.Lines("screen", "click NewGame", "click Campaign", "click Normal", "wait 3");
+            string errors = Seen.Errors(() => Play.Lines("screen", "click NewGame", "click Campaign", "click Normal", "wait 3"));
 
             Assert.Contains("TitleCanvas/Menu/NewGame  [button] New Game", screen.ToString());
             Assert.DoesNotContain("Continue", screen.ToString());
@@ -33,8 +30,7 @@ namespace Catizens.Tests
             Assert.Equal(GameDifficulty.Normal, GlobalGameData.Instance.CurrentSaveMetaData.Difficulty);
             Assert.Equal(Assets.Scripts.UI.Widgets.TitleScreen.kCustomizeCharacterLevelName, SceneManager.GetActiveScene().name);
 
-            Play.Lines("click Done", "wait 3", "click SkipTutorial", "wait 3");
-            UnityEngine.Application.logMessageReceived -= hear;
+            errors += Seen.Errors(() => Play.Lines("click Done", "wait 3", "click SkipTutorial", "wait 3"));
             Assert.Equal(LevelSelectScene.Name, SceneManager.GetActiveScene().name);
             Assert.Equal("", errors);
 
