@@ -400,14 +400,16 @@ namespace Catizens.Host
             return go;
         }
 
-        // The citizen in the world: needs, autonomy, the interaction queue, routing, postures, buffs, animation.
+        // The citizen in the world: needs, autonomy, the interaction queue, routing, postures, buffs, animation; a kinematic body, as
+        // a character's, so that it sets off trigger zones.
         private static GameObject MakeCatInstance()
         {
             GameObject go = Unity.Prefab("Cat", typeof(CharacterInstanceComponent), typeof(AutonomyComponent), typeof(InteractionQueueComponent),
                 typeof(RoutingComponent), typeof(UnityEngine.AI.NavMeshAgent), typeof(BuffComponent), typeof(PostureComponent), typeof(MotiveComponent),
                 typeof(CharacterObjectivesComponent), typeof(MoodTrackerComponent), typeof(HistoryTrackerComponent), typeof(CooldownTrackerComponent),
-                typeof(Animator), typeof(AnimatorHandler), typeof(FactionComponent), typeof(ObjectIdComponent), typeof(BoxCollider), typeof(FoW.FogOfWarUnit));
+                typeof(Animator), typeof(AnimatorHandler), typeof(FactionComponent), typeof(ObjectIdComponent), typeof(BoxCollider), typeof(Rigidbody), typeof(FoW.FogOfWarUnit));
             go.layer = Utils.Layers.Character;
+            go.GetComponent<Rigidbody>().isKinematic = true;
             go.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled = false;
             go.GetComponent<CharacterInstanceComponent>().AgeSpecies = AgeSpeciesFlags.Adult_Cat;
             go.GetComponent<PostureComponent>().SupportedPostures = new[] { Standing };

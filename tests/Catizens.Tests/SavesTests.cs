@@ -125,6 +125,19 @@ namespace Catizens.Tests
             Assert.True(Content.SecondLevel.ArePrereqsMet(GlobalGameData.Instance.CurrentSaveMetaData));
         }
 
+        // The mouse rests at the screen's corner after a click on the build panel, which lands by the old oak: the house's placement
+        // preview under it is no visitor.
+        [Fact]
+        public void J09_APlacementPreviewOverTheOakLeavesItsVisitToDo()
+        {
+            Game.Start(Level.SceneName);
+            string screen = Seen.Screen("hours 0.1", "click BuildButtons/Build", "click BuildingList/Rows/BuildItemRow(Clone)", "click BuildPanel(Clone)/BuildButton",
+                "wait 0.5", "screen");
+
+            Assert.Contains("InstructionDialog(Clone)/Title  [text] Place House", screen);
+            Assert.Contains("Objectives/List/ObjectiveListItem(Clone)[2]/Label  [text] Visit the old oak", screen);
+        }
+
         [Fact]
         public void J10_TheStartingCampIsPlacedWhereThePlayerClicksAndTheFogFilled()
         {

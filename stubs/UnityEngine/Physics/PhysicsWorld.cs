@@ -106,12 +106,13 @@ namespace UnityEngine.Headless
         }
 
         // Run at the start of each frame: trigger colliders that overlap another collider now and didn't last frame get OnTriggerEnter,
-        // sent with the other collider to the scripts on both objects.
+        // sent with the other collider to the scripts on both objects. As in Unity, only when one of the two has a Rigidbody.
         private static void Step()
         {
             sColliders.RemoveAll(IsDead);
             List<Collider> live = new List<Collider>();
             List<Box> boxes = new List<Box>();
+            List<bool> bodies = new List<bool>();
             bool anyTrigger = false;
             foreach (Collider c in sColliders)
             {
@@ -119,6 +120,7 @@ namespace UnityEngine.Headless
                 {
                     live.Add(c);
                     boxes.Add(box);
+                    bodies.Add(c.GetComponentInParent<Rigidbody>() != null);
                     anyTrigger |= c.mIsTrigger;
                 }
             }
@@ -136,7 +138,7 @@ namespace UnityEngine.Headless
                 }
                 for (int j = 0; j < live.Count; j++)
                 {
-                    if (i == j || ReferenceEquals(live[i].mGameObject, live[j].mGameObject) || !boxes[i].Intersects(boxes[j]))
+                    if (i == j || ReferenceEquals(live[i].mGameObject, live[j].mGameObject) || !(bodies[i] || bodies[j]) || !boxes[i].Intersects(boxes[j]))
                     {
                         continue;
                     }
