@@ -104,6 +104,11 @@ namespace Catizens.Host
             store.AllowedPostures = Holding(PostureStipulation.IS_TARGET);
             GatherItem gather = (GatherItem)tuning.GatherItemInteraction2;
             gather.PutInStorageInteraction = store;
+            // The player has a cat carrying an item put it in the chest from the chest's menu.
+            PutDownInThisStorage putInChest = Add("Tuning/Interactions/PutInStorage", Interaction<PutDownInThisStorage>("Put In Storage"));
+            putInChest.AllowedPostures = Holding(PostureStipulation.NONE);
+            InteractionProviderComponent chestMenu = StorageChest.CanonicalInstance.With(typeof(InteractionProviderComponent)).GetComponent<InteractionProviderComponent>();
+            chestMenu.TargetInteractions = Append(chestMenu.TargetInteractions, putInChest);
             gather.AllowAutonomousSetting = AutonomousAllowance.Always;
             gather.AdvertisedMotives = Work(60f);
             gather.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.STANDING }, new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT } };

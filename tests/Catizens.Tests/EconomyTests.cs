@@ -66,6 +66,34 @@ namespace Catizens.Tests
         }
 
         [Fact]
+        public void J31_ACarriedItemIsPutInTheChestFromItsMenu()
+        {
+            Game.Start(Level.SceneName, () =>
+            {
+                Transform parent = Object.FindObjectsOfType<Assets.Scripts.Service.Persistence.PersistableObjectParent>()
+                    .First(p => p.ParentType == Assets.Scripts.Service.Persistence.PersistableParentType.GATHERABLES).transform;
+                GameObject berries = Object.Instantiate(Content.Berries.CanonicalInstance, new Vector3(4f, 0f, -2f), Quaternion.identity, parent);
+                berries.name = Content.Berries.CanonicalInstance.name;
+                berries.AddComponent<ObjectIdComponent>().Set("m_Id", -100L);
+            });
+            Stored stored = Stored.Watch(Content.Berries);
+            string chest = Screen("hours 0.1", "left " + Citizen("Leandra").name, "right StorageChest", "screen");
+            Assert.DoesNotContain("] Put In Storage", chest);
+
+            string pile = Screen("right Berries", "screen");
+            // As soon as the cat holds the pile (its needs come first once it is idle), the player has it put in the chest.
+            Play.Lines("click " + PathOf(pile, "] Pick Up"));
+            Frames(() => CarryPosture.IsCarryingAnything(Citizen("Leandra")));
+            chest = Screen("right StorageChest", "screen");
+            Play.Lines("click " + PathOf(chest, "] Put In Storage"));
+            Frames(() => stored.Added(Content.Berries) > 0);
+
+            Assert.Equal(1, stored.Added(Content.Berries));
+            Assert.Empty(Placed(Content.Berries));
+            Assert.False(CarryPosture.IsCarryingAnything(Citizen("Leandra")));
+        }
+
+        [Fact]
         public void J32_ThePanelsAndTheChestListTheTownsItemsAndAnItemsActionIsQueued()
         {
             Game.Start(Level.SceneName);
@@ -228,6 +256,15 @@ namespace Catizens.Tests
             Play.Lines("hours 6");
             Assert.Equal(GrowthPhaseType.WITHERED, farm.GetCurrentGrowthPhaseType());
             Assert.All(farm.DirtPlots, bed => Assert.True(bed.CanBeTended));
+        }
+
+        // Runs frames until the town is done, ten seconds at most.
+        private static void Frames(System.Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++)
+            {
+                UnityEngine.Headless.Player.Frame(Game.FrameTime);
+            }
         }
 
         // Lets game time pass, half an hour at a time, until the town is done or the hours are up.
