@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.Screen, Resolution and QualitySettings: a 1920x1080 full-screen display and the quality levels, as plain state.
+// A player keeps the resolution, the full-screen mode and the quality level from one launch to the next in its prefs, under Unity's keys.
 using System;
 
 namespace UnityEngine
@@ -35,9 +36,23 @@ namespace UnityEngine
 
     public sealed class Screen
     {
-        private static int sWidth = 1920;
-        private static int sHeight = 1080;
+        private const string kWidth = "Screenmanager Resolution Width";
+        private const string kHeight = "Screenmanager Resolution Height";
+        private const string kMode = "Screenmanager Fullscreen mode";
+        private const int kWindowed = 3;
         private static int sRefreshRate = 60;
+
+        private static int sWidth
+        {
+            get { return PlayerPrefs.GetInt(kWidth, 1920); }
+            set { PlayerPrefs.SetInt(kWidth, value); }
+        }
+
+        private static int sHeight
+        {
+            get { return PlayerPrefs.GetInt(kHeight, 1080); }
+            set { PlayerPrefs.SetInt(kHeight, value); }
+        }
 
         public static int width
         {
@@ -54,7 +69,11 @@ namespace UnityEngine
             get { return 96f; }
         }
 
-        public static bool fullScreen { get; set; } = true;
+        public static bool fullScreen
+        {
+            get { return PlayerPrefs.GetInt(kMode, 1) != kWindowed; }
+            set { PlayerPrefs.SetInt(kMode, value ? 1 : kWindowed); }
+        }
 
         public static Resolution currentResolution
         {
@@ -103,8 +122,8 @@ namespace UnityEngine
 
     public sealed class QualitySettings
     {
+        private const string kLevel = "UnityGraphicsQuality";
         private static readonly string[] sNames = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        private static int sLevel;
 
         public static string[] names
         {
@@ -113,7 +132,7 @@ namespace UnityEngine
 
         public static int GetQualityLevel()
         {
-            return sLevel;
+            return PlayerPrefs.GetInt(kLevel, 0);
         }
 
         public static void SetQualityLevel(int index)
@@ -125,7 +144,7 @@ namespace UnityEngine
         {
             if (index >= 0 && index < sNames.Length)
             {
-                sLevel = index;
+                PlayerPrefs.SetInt(kLevel, index);
             }
         }
 
