@@ -159,6 +159,22 @@ namespace Catizens.Host
                 Add("Tuning/Abilities/PlaceRoad", Place(DirtRoad, "Lay a dirt road", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Road, Cost(InventoryItemType.STONE, 2))),
                 Add("Tuning/Abilities/PlaceBridge", Place(Bridge, "Build a bridge", InBuildState.BuildCategory.Infrastructure, ObjectPlacer.PlacerType.Bridge, Cost(InventoryItemType.WOOD, 6))),
                 Add("Tuning/Abilities/PlaceFlowerPot", Place(FlowerPot, "Place a flower pot", InBuildState.BuildCategory.Decoration, ObjectPlacer.PlacerType.Small_Decoration, Cost(InventoryItemType.GOLD, 5))));
+
+            // Take Shelter: a want the directive alone raises, which going into a house answers.
+            DirectiveModifiedMotiveDefinition shelter = Add("Tuning/Motives/SeekShelter", Unity.Asset<DirectiveModifiedMotiveDefinition>("SEEK_SHELTER"));
+            shelter.DesireType = Motive.SEEK_SHELTER;
+            shelter.BaseIntensity = 10;
+            shelter.IntensityMultiplierTakeShelter = 1f;
+            MotiveComponent motives = CatInstance.CanonicalInstance.GetComponent<MotiveComponent>();
+            motives.InitialMotives = Append(motives.InitialMotives, shelter);
+            GoInside goInside = Add("Tuning/Interactions/GoInside", Interaction<GoInside>("Go Inside"));
+            goInside.AllowAutonomousSetting = AutonomousAllowance.Always;
+            goInside.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.SEEK_SHELTER, AdvertisedValue = 100f, GrantedValue = 0f } };
+            foreach (CatalogInfo house in new[] { House, StoneHouse })
+            {
+                InteractionProviderComponent provider = house.CanonicalInstance.GetComponent<InteractionProviderComponent>();
+                provider.TargetInteractions = Append(provider.TargetInteractions, goInside);
+            }
         }
 
         // Work a villager does on a building when in the mood for work: worth as much as the town's best chore (cooking), so a

@@ -3,6 +3,7 @@
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Components.InteractionProvider;
+using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.DebugDefinitions;
 using Assets.Scripts.LevelInitialization;
@@ -40,6 +41,8 @@ namespace Catizens.Host
                 Add("Tuning/Interactions/Debug/DamageFarmPlot", Interaction<Debug_DamageFarmPlot>("Damage Farm Plot")),
                 Add("Tuning/Interactions/Debug/CompleteObjective", Interaction<Debug_CompleteObjective>("Complete Objective")),
                 Add("Tuning/Interactions/Debug/Destroy", Interaction<Debug_Destroy>("Destroy")),
+                Add("Tuning/Interactions/Debug/MoveAnywhere", Interaction<Debug_MoveAnywhere>("Move Anywhere")),
+                Named(Add("Tuning/Interactions/Debug/SetRelationship", Interaction<Debug_SetRelationship>("Make Best Friends")), d => d.NewRelType = RelationshipTuning.RelationshipType.Best_Friend),
             };
 
             GameObject spawner = Unity.Prefab("CitizenSpawner", typeof(CharacterSpawnPoint));

@@ -14,6 +14,7 @@ using Assets.Scripts.Components.Interactions;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Relationships;
+using Assets.Scripts.Components.Socialization;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Interactions;
@@ -277,6 +278,52 @@ namespace Catizens.Host
             BuffAssetDefinition outgoing = Add("Tuning/Buffs/Outgoing", MoodBuff("Outgoing", 1, 0f));
             Add("Tuning/Traits/Domestic", MakeTrait(TraitType.Domestic, "Domestic", "Loves a proper bed and cooked food", t => t.AddedTownAbilities = new[] { placeHayPile }));
             Add("Tuning/Traits/Socialite", MakeTrait(TraitType.Socialite, "Socialite", "Can't get enough of other cats", t => t.AlwaysOnBuffs = new[] { outgoing }));
+
+            // Collapsing from exhaustion: a cat whose ENERGY runs out falls asleep on the spot.
+            CollapseFromExhaustion collapse = Add("Tuning/Interactions/Collapse", Interaction<CollapseFromExhaustion>("Collapse From Exhaustion"));
+            collapse.AllowUserDirected = false;
+            collapse.AllowAutonomousSetting = AutonomousAllowance.Never;
+            ((DecayWithBuffsMotiveDefinition)System.Array.Find(CatMotives, m => m.DesireType == Motive.ENERGY)).DistressInteractionDef = collapse;
+
+            // The other socials: a fight and the instigator's apology after it, a Shallow cat's bragging, getting to know a cat, handing
+            // over what one carries, advice to one's apprentice, and the topics a cat's traits give it to talk about.
+            BuffAssetDefinition fought = Add("Tuning/Buffs/RecentlyFought", MoodBuff("Recently Fought", -3, 12f));
+            fought.CustomBuffClass = typeof(RecentlyFoughtBuffInstance).FullName;
+            Social_Fight fight = Add("Tuning/Interactions/Fight", Social<Social_Fight>("Fight", RelChange.NegativeLarge));
+            fight.AdvertisedMotives = tease.AdvertisedMotives;
+            fight.RecentlyFoughtBuff = fought;
+            fight.FightStartedMessage = L("{0.Name} started a fight with {1.Name}");
+            fight.FightDustParticles = Unity.Prefab("FightDust", typeof(ParticleSystem));
+            Social_Apologize apologize = Add("Tuning/Interactions/Apologize", Social<Social_Apologize>("Apologize", RelChange.PositiveLarge));
+            apologize.RecentlyFoughtBuff = fought;
+            Social_Brag brag = Add("Tuning/Interactions/Brag", Social<Social_Brag>("Brag", RelChange.NegativeSmall));
+            brag.Topic = Social_Brag.BragTopic.Intelligence;
+            brag.MinDiff = 1;
+            brag.BragBuff = Add("Tuning/Buffs/Bragged", MoodBuff("Bragged", 2, 4f));
+            Add("Tuning/Traits/Shallow", MakeTrait(TraitType.Shallow, "Shallow", "Loves to show off", t => { }));
+            Social_GetToKnow getToKnow = Add("Tuning/Interactions/GetToKnow", Social<Social_GetToKnow>("Get To Know", RelChange.PositiveSmall));
+            Social_GiveItem giveItem = Add("Tuning/Interactions/GiveItem", Social<Social_GiveItem>("Give What You Carry", RelChange.PositiveSmall));
+            giveItem.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.CARRYING_OBJECT } };
+            giveItem.ForceEnterSocialPosture = false;
+            Social_OfferAdvice advice = Add("Tuning/Interactions/OfferAdvice", Social<Social_OfferAdvice>("Offer Advice", RelChange.PositiveSmall));
+            advice.GotAdviceBuff = Add("Tuning/Buffs/GotAdvice", MoodBuff("Got Advice", 1, 8f));
+            Social_Topic topic = Add("Tuning/Interactions/Topic", Social<Social_Topic>("Talk", RelChange.PositiveSmall));
+            topic.OutcomeSameLinkedTrait = Add("Tuning/SocialOutcomes/KindredSpirits", Named(Unity.Asset<SocialOutcome>("KindredSpirits"), o =>
+            {
+                o.RelChange = RelChange.PositiveLarge;
+                o.IsSuccess = true;
+            }));
+            cat.With(typeof(SocializationComponent));
+            Resources.Load<TraitDefinition>("Tuning/Traits/Domestic").AddedSocialTopics = new[]
+            {
+                Add("Tuning/SocialTopics/HomeCooking", Named(Unity.Asset<SocialTopicDefinition>("HomeCooking"), t =>
+                {
+                    t.Name = L("Talk About Home Cooking");
+                    t.TargetName = L("Listen to {0.Name} about home cooking");
+                    t.LinkedTrait = TraitType.Domestic;
+                })),
+            };
+            socials.Socials = Append(socials.Socials, fight, apologize, brag, getToKnow, giveItem, advice, topic);
         }
 
         // The cat's animator: lying down while in that posture, back to the main state on standing, and the spin that equips or changes.

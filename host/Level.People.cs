@@ -13,6 +13,7 @@ namespace Catizens.Host
         {
             Place(Content.DraftingTable, new Vector3(-4f, 0f, 3f));
             Place(Content.NoticeBoard, new Vector3(-4f, 0f, -4f));
+            Place(Content.TrainingDummy, new Vector3(-8f, 0f, -4f));
 
             // Two applicants a day; the Architect can be hired before any citizen has been one.
             tuning.ApplicationsPerPopularityLevel = new[] { 2, 2, 3 };
