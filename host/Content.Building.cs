@@ -220,6 +220,7 @@ namespace Catizens.Host
             {
                 new Slot { Name = SlotName.ROUTING_SLOT_0, Position = new Vector3(-3f, 0f, 0f), Rotation = new Vector3(0f, 90f, 0f) },
                 new Slot { Name = SlotName.ROUTING_SLOT_1, Position = new Vector3(3f, 0f, 0f), Rotation = new Vector3(0f, 270f, 0f) },
+                new Slot { Name = SlotName.ROUTING_SLOT_2, Position = new Vector3(-1f, 0f, -1f), Rotation = new Vector3(0f, 90f, 0f) },
             };
             go.GetComponent<InteractionProviderComponent>().TargetInteractions = interactions;
             StatisticComponent stats = go.GetComponent<StatisticComponent>();
@@ -242,7 +243,8 @@ namespace Catizens.Host
             building.MinutesToComplete = 60;
             building.PopularityContribution = 10;
             building.ConstructionRoutingSlots = new[] { SlotName.ROUTING_SLOT_0, SlotName.ROUTING_SLOT_1 };
-            building.MainEntranceSlot = SlotName.ROUTING_SLOT_0;
+            // The way in: a spot just inside the door (on the indoor floor), where going inside and going home lead.
+            building.MainEntranceSlot = SlotName.ROUTING_SLOT_2;
             building.BuildOrder = new System.Collections.Generic.List<GameObject> { go.Child("Walls", typeof(MeshRenderer)), go.Child("Roof", typeof(MeshRenderer)) };
             // Walls down, they and the roof hide and the pointer reaches what is inside (the bed).
             building.BuildOrder.ForEach(part => part.tag = "WallsDownHidden");

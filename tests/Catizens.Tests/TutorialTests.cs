@@ -20,6 +20,15 @@ namespace Catizens.Tests
             return Enumerable.Repeat("key " + key, count).ToArray();
         }
 
+        // Plays the lines again and again until the tutorial shows the given step.
+        private static void Until(string step, params string[] lines)
+        {
+            for (int i = 0; i < 12 && !Seen.Screen("screen").Contains("TutorialDialog/Title  [text] " + step); i++)
+            {
+                Play.Lines(lines);
+            }
+        }
+
         [Fact]
         public void J04_ThePlayerGoesThroughEveryStepAndTheGameReturnsToLevelSelect()
         {
@@ -30,8 +39,11 @@ namespace Catizens.Tests
             Play.Lines("wait 3", "click TimeWidget/Play", "wait 3", "click Applicants", "wait 2", "click AddCitizenDialog(Clone)/Accept",
                 "wait 3", "left Tommath(1)", "wait 20");
             // The boar (the knight fights it), its loot to storage; the hero sent to the marked spot; the villager chops trees.
-            Play.Lines("left Tommath(1)", "right Berries", "wait 30", "left Leandra(2)", "wait 2", "right 8 6", "wait 18",
-                "left Pip(3)", "wait 3", "right -8 -8", "wait 3", "left Pip(3)", "right -11 -6", "hours 5");
+            // A step starts once the one before is done, which now and then takes longer (a cat naps or collapses from exhaustion
+            // first): the player does it again until the next step shows.
+            Play.Lines("left Tommath(1)", "right Berries", "wait 30");
+            Until("Harvesting Resources", "left Leandra(2)", "wait 2", "right 8 6", "wait 2");
+            Until("Building a House", "left Pip(3)", "wait 3", "right -8 -8", "wait 3", "left Pip(3)", "right -11 -6", "hours 1");
             // The house; then the last tips: look around and lead a cat out of the valley.
             Play.Lines("click BuildButtons/Build", "wait 2", "click BuildingList/Rows/BuildItemRow(Clone)", "click BuildPanel(Clone)/BuildButton",
                 "wait 1", "left 8 8", "wait 3", "hours 2", "wait 10");
