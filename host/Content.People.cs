@@ -270,24 +270,27 @@ namespace Catizens.Host
             // Reading the notices is also the Socialite's own request, the one that earns its reward.
             socialite.AddedObjectives = Append(socialite.AddedObjectives, tuning.DefaultCharacterObjectives[0]);
 
-            // The training dummy: swinging at it teaches a villager or a knight up to level 2, wearing it down; a workout at it
+            // The training dummy: swinging at it teaches an Architect or a Farmer up to level 2, wearing it down; a workout at it
             // raises strength once a day.
             TrainAtObject train = Add("Tuning/Interactions/TrainAtDummy", Interaction<TrainAtObject>("Train"));
             train.AllowAutonomousSetting = AutonomousAllowance.Never;
             train.ExperienceGains = new[]
             {
-                new ProfessionFloatPair { Profession = ProfessionType.Villager, Value = 20f },
-                new ProfessionFloatPair { Profession = ProfessionType.Knight, Value = 20f },
+                new ProfessionFloatPair { Profession = ProfessionType.Architect, Value = 100f },
+                new ProfessionFloatPair { Profession = ProfessionType.Farmer, Value = 100f },
             };
             GainStats workout = Add("Tuning/Interactions/WorkOut", Interaction<GainStats>("Work Out"));
             workout.AllowAutonomousSetting = AutonomousAllowance.Never;
-            workout.AnimToPlay = OneShotAnimState.Spin;
+            workout.AnimToPlay = OneShotAnimState.LookAround;
             workout.CooldownInHours = 24f;
             workout.GainableStats = new[] { StatType.STRENGTH };
             workout.MessageOnStatGain = L("{0.Name} worked out: {1.String} +1");
             GameObject dummy = Decoration(Provider("TrainingDummy", train));
             dummy.GetComponent<InteractionProviderComponent>().TargetInteractions = new InteractionAssetDefinition[] { train, workout };
             dummy.AddComponent<DurabilityComponent>().DurabilityPoints = 50;
+            StatisticComponent dummyStats = dummy.AddComponent<StatisticComponent>();
+            dummyStats.InitialStats = new StatisticComponent.StatValuePair[0];
+            dummyStats.AutoInit = true;
             TrainingDummy = Add("Tuning/Catalog/TrainingDummy", Catalog("Training Dummy", PersistableParentType.DECORATIONS, dummy));
         }
 

@@ -1,10 +1,12 @@
 // The player's controls (J20-J23) through the host's Meadow: selecting and grouping citizens, ordering them, their abilities, the town's
 // directive, name and messages.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
 using Assets.Scripts.Interactions;
+using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.StateMachine;
 using Catizens.Host;
@@ -119,6 +121,32 @@ namespace Catizens.Tests
             Assert.Contains("TownMessage(Clone)/Text  [text] Leandra is fired up!", Screen("left Leandra(2)", "click " + kFireUp, "wait 1", "screen"));
             Play.Lines("click TownMessage(Clone)/Dismiss");
             Assert.Equal(0, Services.Town.GetMessageCount());
+        }
+
+        [Fact]
+        public void J23_UnderTakeShelterTheCitizensGoIntoAHouse()
+        {
+            Game.Start(Level.SceneName, () => BuildingTests.BuiltHouse("House", 2f, -3f));
+            Play.Lines("hours 0.2", "click TownDirectives/Current", "click Choices/TakeShelter");
+
+            HashSet<string> wentInside = new HashSet<string>();
+            HashSet<string> inside = new HashSet<string>();
+            for (int i = 0; i < 40 && inside.Count < 2; i++)
+            {
+                Play.Lines("hours 0.1");
+                foreach (GameObject citizen in Services.CharacterManager.GetAllCharacters())
+                {
+                    if (citizen.GetComponent<InteractionQueueComponent>().RunningInteraction?.Definition is GoInside)
+                    {
+                        wentInside.Add(citizen.name);
+                    }
+                    if (wentInside.Contains(citizen.name) && TerrainService.GetNavMeshAreaTypeAtPos(citizen.transform.position) == Utils.NavMeshAreas.Indoor)
+                    {
+                        inside.Add(citizen.name);
+                    }
+                }
+            }
+            Assert.Equal(2, inside.Count);
         }
 
         private static string[] Selected()

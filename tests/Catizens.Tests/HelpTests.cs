@@ -2,6 +2,7 @@
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Widgets;
 using Catizens.Host;
@@ -145,6 +146,25 @@ namespace Catizens.Tests
         }
 
         // The interaction menu's item showing the label.
+        [Fact]
+        public void J51_TheMoveAnywhereAndMakeBestFriendsCheatsActAtOnce()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.2", "key BackQuote", "type cheats on", "key BackQuote");
+            GameObject bowl = GameObject.Find("FoodBowl");
+
+            Play.Lines("left Leandra(2)", "right Ctrl+FoodBowl");
+            Play.Lines("click " + MenuItem("Move Anywhere"), "left -20 20");
+            Assert.Equal(-20f, bowl.transform.position.x, 0);
+            Assert.Equal(20f, bowl.transform.position.z, 0);
+
+            GameObject leandra = Seen.Citizen("Leandra(2)");
+            GameObject tommath = Seen.Citizen("Tommath(3)");
+            Play.Lines("right Ctrl+Tommath(3)", "click InteractionMenu(Clone)/More");
+            Play.Lines("click " + MenuItem("Make Best Friends"));
+            Assert.Equal(RelationshipTuning.RelationshipType.Best_Friend, RelationshipComponent.GetRelationshipType(leandra, tommath));
+        }
+
         private static string MenuItem(string label)
         {
             return Object.FindObjectsOfType<InteractionMenuItem>().First(i => i.Label.text == label).name;

@@ -2,7 +2,9 @@
 using System.Collections.Generic;
 using Assets.Scripts.AutoTest;
 using Assets.Scripts.AutoTest.Tests;
+using Assets.Scripts.Components;
 using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Trait;
 using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
@@ -84,6 +86,33 @@ namespace Catizens.Tests
 
             Assert.NotNull(verdict);
             Assert.True(verdict.Contains("completed successfully"), verdict);
+        }
+
+        [Fact]
+        public void J12_ACitizenWhoseEnergyRunsOutCollapsesAndMindsSleepingOnTheGround()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 0.2");
+            GameObject leandra = Seen.Citizen("Leandra");
+            InteractionQueueComponent queue = leandra.GetComponent<InteractionQueueComponent>();
+            MotiveIntensityPair energy = leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY);
+
+            // Kept up until her last bit of energy runs out on its own.
+            energy.SetValue(0.5f);
+            bool collapsed = false;
+            for (int i = 0; i < 20 && !collapsed; i++)
+            {
+                Play.Lines("hours 0.05");
+                collapsed = queue.RunningInteraction?.Definition is CollapseFromExhaustion;
+            }
+            Assert.True(collapsed);
+            Assert.False(queue.RunningInteraction.IsCancellable);
+
+            // She sleeps where she fell for an hour, and the Domestic cat minds not having slept in a bed.
+            Play.Lines("hours 1.1");
+            Assert.False(queue.RunningInteraction?.Definition is CollapseFromExhaustion);
+            Assert.True(energy.Value > 0f);
+            Assert.True(leandra.GetComponent<BuffComponent>().HasBuff(GlobalTraitTuning.sInstance.Buff_Domestic_SleptNotInBed));
         }
 
         private class SuccessListener : MonoBehaviour, IGlobalEventHandler

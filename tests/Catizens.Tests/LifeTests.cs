@@ -136,7 +136,8 @@ namespace Catizens.Tests
             });
 
             Assert.Equal("", errors);
-            Assert.True(Vector3.Distance(GameObject.Find("House").GetComponent<SlotComponent>().GetSlotWorldPosition(SlotComponent.SlotName.ROUTING_SLOT_0), at) < 1f);
+            GameObject house = GameObject.Find("House");
+            Assert.True(Vector3.Distance(house.GetComponent<SlotComponent>().GetSlotWorldPosition(house.GetComponent<BuildingComponent>().MainEntranceSlot), at) < 1f);
         }
 
         [Fact]
@@ -208,6 +209,65 @@ namespace Catizens.Tests
             Assert.Equal(Relationship(leandra, tommath), Relationship(tommath, leandra));
             string type = RelationshipComponent.GetRelationshipTuning(leandra, tommath).Name.GetLocalizedString();
             Assert.Contains("Relationships/CharacterButton_0/Status  [text] " + type, Screen("screen"));
+        }
+
+        [Fact]
+        public void J17_TheOtherSocialsAreOfferedWhenTheirTestsPassAndDoWhatTheyDo()
+        {
+            Game.Start(Level.SceneName);
+            Play.Lines("hours 1");
+            GameObject leandra = Citizen("Leandra");
+            GameObject tommath = Citizen("Tommath");
+
+            // Her trait's topic; once talked about, it waits for its cooldown.
+            Play.Lines("left " + Name("Leandra"));
+            Ask("Tommath", "Talk About Home Cooking");
+            Play.Lines("hours 1");
+            string menu = MenuOn("Tommath");
+            Assert.DoesNotContain("[button] Talk About Home Cooking", menu);
+            Assert.Contains("[button] Fight", menu);
+            Assert.Contains("[button] Get To Know", menu);
+            Assert.Contains("[button] Give What You Carry", menu);
+            Assert.DoesNotContain("[button] Apologize", menu);
+            Assert.DoesNotContain("[button] Brag", menu);
+            Assert.DoesNotContain("[button] Offer Advice", menu);
+
+            // A fight: both remember it and it hurts; the one who started it can apologize, and the memory goes.
+            int liked = Relationship(tommath, leandra);
+            Ask("Tommath", "Fight");
+            Play.Lines("hours 1");
+            Assert.True(HasBuff(leandra, "Recently Fought") && HasBuff(tommath, "Recently Fought"));
+            Assert.True(Relationship(tommath, leandra) < liked);
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Leandra started a fight with Tommath");
+            Ask("Tommath", "Apologize");
+            Play.Lines("hours 1");
+            Assert.False(HasBuff(leandra, "Recently Fought") || HasBuff(tommath, "Recently Fought"));
+
+            // A Shallow cat brags of being cleverer.
+            leandra.GetComponent<CharacterInstanceComponent>().Traits.AddTrait(TraitType.Shallow);
+            Ask("Tommath", "Brag");
+            for (int i = 0; i < 12 && !HasBuff(leandra, "Bragged"); i++)
+            {
+                Play.Lines("hours 0.25");
+            }
+            Assert.True(HasBuff(leandra, "Bragged"));
+        }
+
+        // What the menu on a citizen offers, page after page (it shows five at a time).
+        private static string MenuOn(string citizen)
+        {
+            string menu = Screen("right " + Name(citizen), "screen");
+            return menu.Contains("InteractionMenu(Clone)/More  [button]") ? menu + Screen("click InteractionMenu(Clone)/More", "screen") : menu;
+        }
+
+        // The selected citizen asks another for the social of the given caption, from whichever page of the menu shows it.
+        private static void Ask(string citizen, string caption)
+        {
+            if (!Screen("right " + Name(citizen), "screen").Contains("[button] " + caption))
+            {
+                Play.Lines("click InteractionMenu(Clone)/More");
+            }
+            Click(caption);
         }
 
         [Fact]

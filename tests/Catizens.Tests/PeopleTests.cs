@@ -5,6 +5,7 @@ using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Relationships;
+using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.StateMachine;
 using Catizens.Host;
@@ -38,6 +39,38 @@ namespace Catizens.Tests
             Assert.Equal(1, bram.Profession.GetTalentRank(Content.SturdyPaws));
             Assert.False(buffs.HasBuff(GlobalGameData.Tuning.LevelUpAvailableBuff));
             Assert.Contains(LearnedTownAbilities(), a => a.name == "BuildScratchingPost");
+        }
+
+        [Fact]
+        public void J39_AnArchitectTrainsAtTheDummyUpToLevelTwoAndWorksOutThereOnceADay()
+        {
+            Game.Start(Level.SceneName);
+            CharacterInstanceComponent bram = HireAnArchitect();
+            StatisticComponent stats = bram.Description.GetComponent<StatisticComponent>();
+            float strength = stats.GetStatValue(StatType.STRENGTH);
+
+            Play.Lines("left " + bram.name);
+            Order("TrainingDummy", "Work Out");
+            Play.Lines("hours 2");
+            Assert.Equal(strength + 1, stats.GetStatValue(StatType.STRENGTH));
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Bram worked out: STRENGTH +1");
+
+            for (int i = 0; i < 8 && bram.Profession.AspiredLevel < 2; i++)
+            {
+                Order("TrainingDummy", "Train");
+                Play.Lines("hours 1");
+            }
+            Assert.Equal(2, bram.Profession.AspiredLevel);
+
+            // Past level 2 and after his workout, the dummy has nothing more for him.
+            float experience = bram.Profession.CurrentExperience;
+            Play.Output = new System.IO.StringWriter();
+            Play.Lines("right TrainingDummy", "screen", "hours 1");
+            string shown = Play.Output.ToString();
+            Play.Output = System.Console.Out;
+            Assert.DoesNotContain("[button] Train", shown);
+            Assert.DoesNotContain("[button] Work Out", shown);
+            Assert.Equal(experience, bram.Profession.CurrentExperience);
         }
 
         [Fact]
