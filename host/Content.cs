@@ -188,6 +188,7 @@ namespace Catizens.Host
             RegisterThreats(tuning);
             RegisterHelp(tuning);
             RegisterTutorial(tuning);
+            RegisterScenarios(tuning);
             GlobalGameDataPrefab = globalData;
 
             Resources.Add("ResourceDB", new TextAsset(string.Join("\n", sPaths)));
@@ -430,5 +431,6 @@ namespace Catizens.Host
         static partial void RegisterPeople(TuningService tuning);
         static partial void RegisterThreats(TuningService tuning);
         static partial void RegisterHelp(TuningService tuning);
+        static partial void RegisterScenarios(TuningService tuning);
     }
 }

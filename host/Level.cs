@@ -101,6 +101,7 @@ namespace Catizens.Host
             BuildPeople(services, tuning);
             BuildThreats(services, tuning);
             BuildHelp(services, tuning);
+            BuildScenarios(services, tuning);
             AddToScene?.Invoke();
         }
 
@@ -146,5 +147,6 @@ namespace Catizens.Host
         static partial void BuildPeople(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildThreats(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildHelp(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildScenarios(GameObject services, LevelSpecificTuning tuning);
     }
 }

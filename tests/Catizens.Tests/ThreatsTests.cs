@@ -132,6 +132,33 @@ namespace Catizens.Tests
             Assert.Equal(gold + 50, Services.InventoryManager.GetCount(Content.Gold));
         }
 
+        // Cats ordered to lay siege to the witch's hut batter it down (a cat not ordered leaves it be); it drops its wood, and the
+        // witch rises undead in a forced rain: her last speech.
+        [Fact]
+        public void J45_TheWitchsHutFallsToASiege()
+        {
+            GameObject hut = Object.FindObjectsOfType<CatalogReferenceComponent>().First(c => c.CatalogInfo == Content.WitchHut).gameObject;
+            MotiveIntensityPair health = hut.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH);
+            float start = health.Value;
+            string screen = Screen("hours 0.3");
+            bool leandraAttacked = false, battered = false;
+            for (int i = 0; i < 20 && hut != null; i++)
+            {
+                screen += Screen("left Tommath(3)", "right WitchHut", "click InteractionMenu(Clone)/Item1", "hours 0.2", "screen");
+                leandraAttacked |= Citizen("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition.name == "Lay Siege";
+                battered |= hut != null && health.Value < start;
+            }
+
+            Assert.True(battered);
+            Assert.True(hut == null);
+            Assert.False(leandraAttacked);
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] You will regret this!", screen);
+            Assert.Equal(WeatherDefinition.WeatherTypes.Rain, Services.Weather.CurrentWeatherType);
+            Assert.Equal(FactionType.UNDEAD, Services.CharacterManager.GetAllCharacters().Select(c => c.GetComponent<CharacterInstanceComponent>().Description)
+                .First(d => d.FullName == "Morwen").Faction);
+            Assert.Contains(Object.FindObjectsOfType<CatalogReferenceComponent>(), c => c.CatalogInfo == Content.Wood);
+        }
+
         // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
         [Fact]
         public void J46_WeatherChangesAndCatsTakeShelter()
