@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
+using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
@@ -157,6 +159,36 @@ namespace Catizens.Tests
             Assert.Equal(FactionType.UNDEAD, Services.CharacterManager.GetAllCharacters().Select(c => c.GetComponent<CharacterInstanceComponent>().Description)
                 .First(d => d.FullName == "Morwen").Faction);
             Assert.Contains(Object.FindObjectsOfType<CatalogReferenceComponent>(), c => c.CatalogInfo == Content.Wood);
+        }
+
+        // On the riverbank the raiders may send an envoy instead of a raid (started here from the debug console): the player right-clicks
+        // him and picks a cat to negotiate; agreed, he asks for wood, and once it is in the raids end and the raiders are friends.
+        [Fact]
+        public void J45_TheRaidersEnvoyMakesPeace()
+        {
+            Game.Start(Level.SecondLevelName);
+            Play.Lines("key BackQuote", "type startScenario PeaceEnvoy", "key BackQuote", "hours 3");
+            GameObject envoy = Citizen("Parley");
+            Assert.Equal(FactionType.NEUTRAL, Services.Factions.GetFaction(envoy));
+            string screen = Screen("right " + envoy.name, "wait 1", "screen");
+            Assert.Contains("ConfirmDialog(Clone)/Description  [text] An envoy of the raiders has come to talk peace. Send a cat to negotiate?", screen);
+
+            Play.Lines("click ConfirmDialog(Clone)/ACCEPT", "wait 1", "click BlockingDialogContainer/CitizensList/Cards/CitizenCard(Clone)");
+            for (int i = 0; i < 12 && !screen.Contains("Our chief agrees to a truce."); i++)
+            {
+                screen = Screen("hours 0.25", "screen");
+            }
+            screen = Screen("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "screen");
+            Assert.Contains("Requests/CharacterObjectiveListItem(Clone)  [button] Parley: Bring the envoy 25 wood (20/25)", screen);
+
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "left Leandra(2)", "right -1 -9", "left Tommath(3)", "right 2 -12");
+            for (int i = 0; i < 24 && !screen.Contains("No more raids."); i++)
+            {
+                screen = Screen("hours 0.5", "screen");
+            }
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] The wood is ours, the peace is yours. No more raids.", screen);
+            Assert.Equal(LevelEventScheduler.Status.Ended, GameObject.Find("Raiders").GetComponent<LevelAttackScheduler>().CurrentStatus);
+            Assert.Equal(FactionReaction.FRIENDLY, Services.Factions.GetFactionReaction(FactionType.PLAYER, FactionType.GOBLINS));
         }
 
         // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
