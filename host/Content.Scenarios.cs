@@ -1,6 +1,18 @@
 // The story scenarios' assets (J45): a siege on the witch's hut (her end), the raiders' peace envoy and Catmas with its reveler.
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
+using Assets.Scripts.Components.Abilities.Definitions;
+using Assets.Scripts.Components.Building;
+using Assets.Scripts.Components.Catalog;
+using Assets.Scripts.Components.Headlines;
+using Assets.Scripts.Components.Objectives.Definitions;
+using Assets.Scripts.Components.PlaceableObject;
+using Assets.Scripts.Components.Professions;
+using Assets.Scripts.Components.Stats;
+using Assets.Scripts.Service.Persistence;
+using Assets.Scripts.HelperClasses;
+using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.LevelInitialization;
@@ -8,7 +20,6 @@ using Assets.Scripts.Service.Events;
 using Assets.Scripts.Service.Objectives;
 using Assets.Scripts.Service.Objectives.Definitions;
 using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
@@ -26,6 +37,7 @@ namespace Catizens.Host
         {
             RegisterSiege();
             RegisterPeace(tuning);
+            RegisterCatmas(tuning);
         }
 
         // Cats ordered to lay siege to the witch's hut batter it (its health) until it falls and drops its wood; then the witch
@@ -37,7 +49,8 @@ namespace Catizens.Host
             DecayWithBuffsMotiveDefinition health = (DecayWithBuffsMotiveDefinition)MakeMotive(Motive.HEALTH, 0f);
             health.name = "HutHealth";
             health.MaxValue = 20;
-            health.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
+            // Full to start with (a set value draws no random number, so the level's other draws stay as they were).
+            health.StartingValue = 20f;
             GameObject hut = WitchHut.CanonicalInstance;
             hut.With(typeof(MotiveComponent), typeof(LootComponent));
             hut.GetComponent<MotiveComponent>().InitialMotives = new MotiveDefinition[] { Add("Tuning/Motives/HutHealth", health) };
@@ -46,11 +59,12 @@ namespace Catizens.Host
             provider.TargetInteractions = Append(provider.TargetInteractions, siege);
         }
 
-        // The witch risen undead is looked for among the undead's premades; the raiders' envoy is a premade of the neutral side.
+        // The witch risen undead is looked for among the undead's premades; the raiders' envoy and the Catmas
+        // reveler are premades of the neutral side.
         public static void SetUpScenarios(CharacterManager characters)
         {
             AddPremades(characters, FactionType.UNDEAD, "C1,Morwen,F,,,,,,,,,,1,,,2,2,3,5,2\n");
-            AddPremades(characters, FactionType.NEUTRAL, "6B0805B6,Parley,M,,,,,,,,,,1,,,2,3,2,3,2\n");
+            AddPremades(characters, FactionType.NEUTRAL, "6B0805B6,Parley,M,,,,,,,,,,1,,,2,3,2,3,2\n576CA27,Claws,M,,,,,,,,,,1,,,3,3,3,3,3\n");
         }
 
         public static PeaceNegotiatorScenario PeaceEnvoy { get; private set; }
@@ -141,6 +155,143 @@ namespace Catizens.Host
             peace.SuccessFactionA = FactionType.PLAYER;
             peace.SuccessFactionB = FactionType.GOBLINS;
             peace.SuccessFactionReaction = FactionReaction.FRIENDLY;
+        }
+    
+        public static CatmasScenarioController Catmas { get; private set; }
+        public static CatalogInfo FestiveTree { get; private set; }
+
+        // Catmas: from the second day, at nine, once the town has a house, a reveler comes to the house's door. Talked to, he
+        // gives the town the festive tree to build; built, the cats decorate it; then snow falls.
+        private static void RegisterCatmas(TuningService tuning)
+        {
+            UpgradeBuildingAbility decorate = Add("Tuning/Abilities/DecorateTree", Named(Unity.Asset<UpgradeBuildingAbility>("DecorateTree"), a =>
+            {
+                a.Name = L("Decorate the tree");
+                a.Ordinal = 40;
+                a.Description = L("Villagers hang ornaments on the festive tree");
+                a.Icon = Art("ornaments");
+                a.SaveKey = "Ornaments";
+                a.UpgradeMinutes = 30;
+                a.StamIncrease = 5;
+                a.Cost = Cost(InventoryItemType.GOLD, 10);
+                a.ConstructionRoutingSlots = new[] { SlotComponent.SlotName.ROUTING_SLOT_0, SlotComponent.SlotName.ROUTING_SLOT_1 };
+            }));
+            FestiveTree = Add("Tuning/Catalog/FestiveTree", Catalog("Festive Tree", PersistableParentType.BUILDINGS, MakeFestiveTree(decorate)));
+            UserlessPlaceObjectAbility placeTree = Add("Tuning/Abilities/PlaceFestiveTree", Place(FestiveTree, "Put up a festive tree",
+                InBuildState.BuildCategory.Building, ObjectPlacer.PlacerType.Building, Cost(InventoryItemType.WOOD, 5)));
+            ProfessionAssetDefinition reveler = Add("Tuning/Professions/Reveler", Profession(ProfessionType.CatmasRep, "Reveler", ProfessionActivity.None));
+            reveler.AddedTownAbilities = new UserlessAbility[] { placeTree };
+
+            // The reveler is a cat of the neutral side; cats (he among them) can be talked to about Catmas when they have come for it.
+            TalkToCatmasReveler talk = Add("Tuning/Interactions/TalkToReveler", Unity.Asset<TalkToCatmasReveler>("Talk to the Reveler"));
+            talk.Name = L("Talk to the Reveler");
+            InteractionProviderComponent provider = CatInstance.CanonicalInstance.GetComponent<InteractionProviderComponent>();
+            provider.TargetInteractions = Append(provider.TargetInteractions, talk);
+            GameObject go = Unity.Prefab("Catmas", typeof(CatmasScenarioController), typeof(OwnableObjectComponent), typeof(CatalogReferenceComponent));
+            go.GetComponent<OwnableObjectComponent>().Ownership = OwnableObjectComponent.OwnershipType.Role_Scheduler;
+            Transform road = go.Child("Road").transform;
+            road.localPosition = new Vector3(0f, 0f, -12f);
+            CharacterSpawnPoint spawner = go.Child("RevelerSpawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
+            spawner.DescriptionCatalog = CatDescription;
+            spawner.PremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.Claws;
+            spawner.OverrideFaction = FactionType.NEUTRAL;
+            spawner.ProfOverride = reveler;
+            spawner.MasterPremadeId = CharacterSpawnPoint.KnownCharacterPremadeId.None;
+
+            HaveBuildingObjective build = Add("Tuning/Objectives/BuildFestiveTree", Unity.Asset<HaveBuildingObjective>("Build a Festive Tree"));
+            build.Name = L("Put up a {0.String}");
+            build.Description = L("{0.String}");
+            build.Building = FestiveTree;
+            build.Count = 1;
+            build.UpdateOnEvent = GlobalEventType.kBuildingAdded;
+            UpgradeNewBuildingObjective ornaments = Add("Tuning/Objectives/DecorateFestiveTree", Unity.Asset<UpgradeNewBuildingObjective>("Decorate the Festive Tree"));
+            ornaments.Name = L("Decorate the festive tree");
+            ornaments.Description = L("Hang ornaments on the festive tree");
+            ornaments.BuildingCatalog = FestiveTree;
+            ornaments.SpecificUpgradeKey = decorate.SaveKey;
+            ornaments.Count = 1;
+            ornaments.UpdateOnEvent = GlobalEventType.kObjectUpgraded;
+            ornaments.ListenToEventOnCharacterOnly = false;
+
+            Catmas = go.GetComponent<CatmasScenarioController>();
+            Catmas.StartHour = 14f;
+            Catmas.MinDaysBeforeTrigger = 0f;
+            Catmas.MainScenario = new Assets.Scripts.Components.Combat.Scenario
+            {
+                Name = "Catmas",
+                PossibleSpawners = new[] { spawner },
+                SpawnPoints = new[] { road },
+                MinNumToSpawn = 1,
+                MaxNumToSpawn = 1,
+                RequireSpawnPointsRoutable = false,
+                Weight = 1f,
+                PushedInteraction = tuning.GoHere2,
+                FindClosestStorageLocation = false,
+                Message = L("{0.Name} has come to celebrate Catmas"),
+                TownMessageType = TownManager.TownMessage.MessageType.Positive,
+            };
+            Catmas.SetupBuildings = new[] { House };
+            Catmas.SetupSlotNames = new[] { SlotComponent.SlotName.ROUTING_SLOT_0 };
+            Catmas.IntroductionDialog = Speech("Merry Catmas! Every town should have a festive tree.", "Tell us more", "Not now");
+            Catmas.QuestStartDialogs = new[]
+            {
+                Speech("Put up a festive tree in the town. You can build one now.", "We will", null),
+                Speech("A fine tree! Now hang ornaments on it.", "We will", null),
+            };
+            Catmas.BuildTreeObjective = build;
+            Catmas.DecorateTreeObjective = ornaments;
+            Catmas.CompleteDialog = Speech("What a festive town! Let it snow.", "Merry Catmas", null);
+            Catmas.SnowWeight = 30;
+            go.GetComponent<CatalogReferenceComponent>().CatalogInfo = Add("Tuning/Catalog/Catmas", Catalog("Catmas", PersistableParentType.DECORATIONS, go));
+        }
+
+        // The festive tree: a site the villagers build up, with the ornaments they hang on it as its upgrade.
+        private static GameObject MakeFestiveTree(UpgradeBuildingAbility decorate)
+        {
+            GameObject house = House.CanonicalInstance;
+            GameObject go = Unity.Prefab("FestiveTree", typeof(PlaceableObjectComponent), typeof(BuildingComponent), typeof(SlotComponent), typeof(InteractionProviderComponent),
+                typeof(StatisticComponent), typeof(MotiveComponent), typeof(BoxCollider), typeof(AbilitiesComponent), typeof(UpgradeableComponent));
+            go.layer = Utils.Layers.Building;
+            Box(go, new Vector3(2f, 4f, 2f));
+            go.GetComponent<PlaceableObjectComponent>().PlacementBlockers = new[] { new PlaceableObjectComponent.PlacementBox { Center = new Vector3(0f, 2f, 0f), Size = new Vector3(2f, 4f, 2f) } };
+            go.GetComponent<SlotComponent>().Slots = new[]
+            {
+                new SlotComponent.Slot { Name = SlotComponent.SlotName.ROUTING_SLOT_0, Position = new Vector3(-2f, 0f, 0f), Rotation = new Vector3(0f, 90f, 0f) },
+                new SlotComponent.Slot { Name = SlotComponent.SlotName.ROUTING_SLOT_1, Position = new Vector3(2f, 0f, 0f), Rotation = new Vector3(0f, 270f, 0f) },
+            };
+            // Built and repaired as a house is; hanging the ornaments is worked as a repair.
+            go.GetComponent<InteractionProviderComponent>().TargetInteractions = new[] { house.GetComponent<InteractionProviderComponent>().TargetInteractions[0], house.GetComponent<InteractionProviderComponent>().TargetInteractions[1] };
+            go.GetComponent<StatisticComponent>().InitialStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.STAMINA, BaseValue = 10 } };
+            go.GetComponent<StatisticComponent>().AutoInit = true;
+            go.GetComponent<MotiveComponent>().InitialMotives = house.GetComponent<MotiveComponent>().InitialMotives;
+            go.AddComponent<HeadlineManagerComponent>().HeadlinePrefab = Headline();
+            BuildingComponent building = go.GetComponent<BuildingComponent>();
+            building.MinutesToComplete = 30;
+            building.PopularityContribution = 5;
+            building.ConstructionRoutingSlots = new[] { SlotComponent.SlotName.ROUTING_SLOT_0, SlotComponent.SlotName.ROUTING_SLOT_1 };
+            building.MainEntranceSlot = SlotComponent.SlotName.ROUTING_SLOT_0;
+            building.BuildOrder = new System.Collections.Generic.List<GameObject> { go.Child("Tree", typeof(MeshRenderer)) };
+            GameObject ornaments = go.Child("Ornaments", typeof(MeshRenderer));
+            ornaments.SetActive(false);
+            building.Renovations = new[]
+            {
+                new BuildingComponent.Renovation
+                {
+                    Name = decorate.SaveKey,
+                    MinutesToComplete = decorate.UpgradeMinutes,
+                    ConstructionChanges = new[] { new GameObjectReplacement { Replacement = ornaments } },
+                    FurnitureChanges = new CatalogReplacement[0],
+                },
+            };
+            go.GetComponent<AbilitiesComponent>().Abilities = new AbilityAssetDefinition[] { decorate };
+            go.GetComponent<UpgradeableComponent>().UpgradeAbilities = new UpgradeObjectAbility[] { decorate };
+            return go;
+        }
+
+        // The riverbank's season: Catmas.
+        public static void SetUpSeason(SeasonalEventManager seasons)
+        {
+            seasons.CurrentEventPrefab = Catmas;
         }
     }
 }

@@ -1,5 +1,5 @@
 // The story scenarios' part of a level scene (J45): the premade the witch becomes when she rises undead; on the riverbank, the
-// raiders' peace envoy.
+// raiders' peace envoy and Catmas.
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Tuning;
@@ -16,6 +16,7 @@ namespace Catizens.Host
             if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == SecondLevelName)
             {
                 BuildPeace();
+                Content.SetUpSeason(services.GetComponent<SeasonalEventManager>());
             }
         }
 

@@ -48,6 +48,7 @@ namespace Catizens.Host
             services.AddComponent<ServiceInitScript>().Set("m_GlobalGameDataPrefab", Content.GlobalGameDataPrefab);
             services.AddComponent<WeatherService>();
             services.AddComponent<TutorialService>();
+            services.AddComponent<SeasonalEventManager>();
             World.Build(services);
             Ui.Build(services);
 

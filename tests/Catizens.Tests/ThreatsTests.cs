@@ -191,6 +191,35 @@ namespace Catizens.Tests
             Assert.Equal(FactionReaction.FRIENDLY, Services.Factions.GetFactionReaction(FactionType.PLAYER, FactionType.GOBLINS));
         }
 
+        // Catmas on the riverbank: from the second day, at nine, a reveler comes to the town's house. Talked to, he gives the town the
+        // festive tree to build; the cats build it and decorate it, he thanks them and snow falls.
+        [Fact]
+        public void J45_CatmasComesWithItsTreeAndSnow()
+        {
+            Game.Start(Level.SecondLevelName);
+            Play.Lines("click Build", "click BuildingList/Rows/BuildItemRow(Clone)", "click BuildButton", "left 2 -3", "click Close", "key F3", "hours 7.5");
+            GameObject reveler = Citizen("Claws");
+            string screen = Screen("right " + reveler.name, "wait 1", "screen");
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] Merry Catmas! Every town should have a festive tree.", screen);
+
+            screen = Screen("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 3", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click Build", "screen");
+            Assert.Contains("BuildingList/Rows/BuildItemRow(Clone)[2]  [button] Festive Tree | Put up a festive tree", screen);
+            Play.Lines("click BuildingList/Rows/BuildItemRow(Clone)[2]", "click BuildButton", "left -1 6", "click Close", "key F3");
+            for (int i = 0; i < 30 && !screen.Contains("Now hang ornaments on it."); i++)
+            {
+                screen = Screen("hours 0.5", "screen");
+            }
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "left FestiveTree(Clone)", "click ObjectDetails/Abilities/AbilityButton(Clone)",
+                "left Leandra(2)", "right FestiveTree(Clone)", "left Tommath(3)", "right FestiveTree(Clone)");
+            for (int i = 0; i < 30 && !screen.Contains("Let it snow."); i++)
+            {
+                screen = Screen("hours 0.5", "screen");
+            }
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] What a festive town! Let it snow.", screen);
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "hours 0.5");
+            Assert.Equal(WeatherDefinition.WeatherTypes.Snow, Services.Weather.CurrentWeatherType);
+        }
+
         // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
         [Fact]
         public void J46_WeatherChangesAndCatsTakeShelter()

@@ -166,6 +166,7 @@ namespace Assets.Scripts.Service
             mObjectives = RegisterService<ObjectiveManager>(serviceObject);
             mTips = RegisterService<TutorialService>(serviceObject);
             mScenarioManager = RegisterService<ScenarioManager>(serviceObject);
+            RegisterService<SeasonalEventManager>(serviceObject);
 
 
             foreach (IService service in sServices)
