@@ -2,32 +2,29 @@
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Abilities;
 using Assets.Scripts.Components.Abilities.AssetDefinitions;
-using Assets.Scripts.Components.Abilities.Definitions;
-using Assets.Scripts.Components.Building;
 using Assets.Scripts.Components.Catalog;
 using Assets.Scripts.Components.Headlines;
+using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Objectives.Definitions;
 using Assets.Scripts.Components.PlaceableObject;
-using Assets.Scripts.Components.Professions;
-using Assets.Scripts.Components.Stats;
-using Assets.Scripts.Service.Persistence;
-using Assets.Scripts.HelperClasses;
-using Assets.Scripts.UI.StateMachine;
 using Assets.Scripts.Components.Postures;
+using Assets.Scripts.Components.Professions;
 using Assets.Scripts.Components.Scenarios;
-using Assets.Scripts.LevelInitialization;
-using Assets.Scripts.Service.Events;
-using Assets.Scripts.Service.Objectives;
-using Assets.Scripts.Service.Objectives.Definitions;
-using Assets.Scripts.UI.Widgets.Dialog;
-using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
 using Assets.Scripts.Interactions.AssetDefinitions;
+using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
+using Assets.Scripts.Service.Events;
+using Assets.Scripts.Service.Objectives;
+using Assets.Scripts.Service.Objectives.Definitions;
+using Assets.Scripts.Service.Persistence;
+using Assets.Scripts.UI.StateMachine;
+using Assets.Scripts.UI.Widgets.Dialog;
 using UnityEngine;
-using RelChange = Assets.Scripts.Components.Relationships.RelationshipTuning.RelChangeType;
 using static Assets.Scripts.Service.FactionManager;
+using RelChange = Assets.Scripts.Components.Relationships.RelationshipTuning.RelChangeType;
 
 namespace Catizens.Host
 {
@@ -82,7 +79,7 @@ namespace Catizens.Host
             TalkToPeaceNegotiator talk = Add("Tuning/Interactions/TalkToEnvoy", Unity.Asset<TalkToPeaceNegotiator>("Talk to the Envoy"));
             talk.Name = L("Talk to the Envoy");
             // The envoy is a raider who is not hostile: the raiders' body, which also talks as the cats do.
-            GameObject raider = ((CharacterDescriptionComponent)RaiderDescription.CanonicalInstance.GetComponent<CharacterDescriptionComponent>()).InstanceCatalog.CanonicalInstance;
+            GameObject raider = RaiderDescription.CanonicalInstance.GetComponent<CharacterDescriptionComponent>().InstanceCatalog.CanonicalInstance;
             InteractionProviderComponent provider = raider.GetComponent<InteractionProviderComponent>();
             provider.TargetInteractions = Append(provider.TargetInteractions, talk);
             PostureComponent postures = raider.GetComponent<PostureComponent>();
@@ -151,17 +148,16 @@ namespace Catizens.Host
             peace.CompleteDialog = sPeaceSpeeches[3];
             peace.FailDialog = sPeaceSpeeches[4];
             peace.KilledDialog = sPeaceSpeeches[5];
-            peace.AddedTownAbilities = new UserlessAbility[0];
             peace.SuccessFactionA = FactionType.PLAYER;
             peace.SuccessFactionB = FactionType.GOBLINS;
             peace.SuccessFactionReaction = FactionReaction.FRIENDLY;
         }
-    
+
         public static CatmasScenarioController Catmas { get; private set; }
         public static CatalogInfo FestiveTree { get; private set; }
 
-        // Catmas: from the second day, at nine, once the town has a house, a reveler comes to the house's door. Talked to, he
-        // gives the town the festive tree to build; built, the cats decorate it; then snow falls.
+        // Catmas: at two in the afternoon, once the town has a house, a reveler comes to the house's door. Talked to, he gives the
+        // town the festive tree to build; built, the cats decorate it; then snow falls.
         private static void RegisterCatmas(TuningService tuning)
         {
             UpgradeBuildingAbility decorate = Add("Tuning/Abilities/DecorateTree", Named(Unity.Asset<UpgradeBuildingAbility>("DecorateTree"), a =>
@@ -182,7 +178,7 @@ namespace Catizens.Host
             ProfessionAssetDefinition reveler = Add("Tuning/Professions/Reveler", Profession(ProfessionType.CatmasRep, "Reveler", ProfessionActivity.None));
             reveler.AddedTownAbilities = new UserlessAbility[] { placeTree };
 
-            // The reveler is a cat of the neutral side; cats (he among them) can be talked to about Catmas when they have come for it.
+            // The reveler is a cat of the neutral side: Talk to the Reveler is on every cat's body, offered on the one Catmas has come with.
             TalkToCatmasReveler talk = Add("Tuning/Interactions/TalkToReveler", Unity.Asset<TalkToCatmasReveler>("Talk to the Reveler"));
             talk.Name = L("Talk to the Reveler");
             InteractionProviderComponent provider = CatInstance.CanonicalInstance.GetComponent<InteractionProviderComponent>();
