@@ -48,6 +48,7 @@ namespace Catizens.Host
             services.AddComponent<ServiceInitScript>().Set("m_GlobalGameDataPrefab", Content.GlobalGameDataPrefab);
             services.AddComponent<WeatherService>();
             services.AddComponent<TutorialService>();
+            services.AddComponent<SeasonalEventManager>();
             World.Build(services);
             Ui.Build(services);
 
@@ -101,6 +102,7 @@ namespace Catizens.Host
             BuildPeople(services, tuning);
             BuildThreats(services, tuning);
             BuildHelp(services, tuning);
+            BuildScenarios(services, tuning);
             AddToScene?.Invoke();
         }
 
@@ -146,5 +148,6 @@ namespace Catizens.Host
         static partial void BuildPeople(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildThreats(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildHelp(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildScenarios(GameObject services, LevelSpecificTuning tuning);
     }
 }

@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
+using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.Interactions;
@@ -130,6 +132,92 @@ namespace Catizens.Tests
             }
             Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
             Assert.Equal(gold + 50, Services.InventoryManager.GetCount(Content.Gold));
+        }
+
+        // Cats ordered to lay siege to the witch's hut batter it down (a cat not ordered leaves it be); it drops its wood, and the
+        // witch rises undead in a forced rain: her last speech.
+        [Fact]
+        public void J45_TheWitchsHutFallsToASiege()
+        {
+            GameObject hut = Object.FindObjectsOfType<CatalogReferenceComponent>().First(c => c.CatalogInfo == Content.WitchHut).gameObject;
+            MotiveIntensityPair health = hut.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH);
+            float start = health.Value;
+            string screen = Screen("hours 0.3");
+            bool leandraAttacked = false, battered = false;
+            for (int i = 0; i < 20 && hut != null; i++)
+            {
+                screen += Screen("left Tommath(3)", "right WitchHut", "click InteractionMenu(Clone)/Item1", "hours 0.2", "screen");
+                leandraAttacked |= Citizen("Leandra").GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition.name == "Lay Siege";
+                battered |= hut != null && health.Value < start;
+            }
+
+            Assert.True(battered);
+            Assert.True(hut == null);
+            Assert.False(leandraAttacked);
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] You will regret this!", screen);
+            Assert.Equal(WeatherDefinition.WeatherTypes.Rain, Services.Weather.CurrentWeatherType);
+            Assert.Equal(FactionType.UNDEAD, Services.CharacterManager.GetAllCharacters().Select(c => c.GetComponent<CharacterInstanceComponent>().Description)
+                .First(d => d.FullName == "Morwen").Faction);
+            Assert.Contains(Object.FindObjectsOfType<CatalogReferenceComponent>(), c => c.CatalogInfo == Content.Wood);
+        }
+
+        // On the riverbank the raiders may send an envoy instead of a raid (started here from the debug console): the player right-clicks
+        // him and picks a cat to negotiate; agreed, he asks for wood, and once it is in the raids end and the raiders are friends.
+        [Fact]
+        public void J45_TheRaidersEnvoyMakesPeace()
+        {
+            Game.Start(Level.SecondLevelName);
+            Play.Lines("key BackQuote", "type startScenario PeaceEnvoy", "key BackQuote", "hours 3");
+            GameObject envoy = Citizen("Parley");
+            Assert.Equal(FactionType.NEUTRAL, Services.Factions.GetFaction(envoy));
+            string screen = Screen("right " + envoy.name, "wait 1", "screen");
+            Assert.Contains("ConfirmDialog(Clone)/Description  [text] An envoy of the raiders has come to talk peace. Send a cat to negotiate?", screen);
+
+            Play.Lines("click ConfirmDialog(Clone)/ACCEPT", "wait 1", "click BlockingDialogContainer/CitizensList/Cards/CitizenCard(Clone)");
+            for (int i = 0; i < 12 && !screen.Contains("Our chief agrees to a truce."); i++)
+            {
+                screen = Screen("hours 0.25", "screen");
+            }
+            screen = Screen("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "screen");
+            Assert.Contains("Requests/CharacterObjectiveListItem(Clone)  [button] Parley: Bring the envoy 25 wood (20/25)", screen);
+
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "left Leandra(2)", "right -1 -9", "left Tommath(3)", "right 2 -12");
+            for (int i = 0; i < 24 && !screen.Contains("No more raids."); i++)
+            {
+                screen = Screen("hours 0.5", "screen");
+            }
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] The wood is ours, the peace is yours. No more raids.", screen);
+            Assert.Equal(LevelEventScheduler.Status.Ended, GameObject.Find("Raiders").GetComponent<LevelAttackScheduler>().CurrentStatus);
+            Assert.Equal(FactionReaction.FRIENDLY, Services.Factions.GetFactionReaction(FactionType.PLAYER, FactionType.GOBLINS));
+        }
+
+        // Catmas on the riverbank: from the second day, at nine, a reveler comes to the town's house. Talked to, he gives the town the
+        // festive tree to build; the cats build it and decorate it, he thanks them and snow falls.
+        [Fact]
+        public void J45_CatmasComesWithItsTreeAndSnow()
+        {
+            Game.Start(Level.SecondLevelName);
+            Play.Lines("click Build", "click BuildingList/Rows/BuildItemRow(Clone)", "click BuildButton", "left 2 -3", "click Close", "key F3", "hours 7.5");
+            GameObject reveler = Citizen("Claws");
+            string screen = Screen("right " + reveler.name, "wait 1", "screen");
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] Merry Catmas! Every town should have a festive tree.", screen);
+
+            screen = Screen("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 3", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click Build", "screen");
+            Assert.Contains("BuildingList/Rows/BuildItemRow(Clone)[2]  [button] Festive Tree | Put up a festive tree", screen);
+            Play.Lines("click BuildingList/Rows/BuildItemRow(Clone)[2]", "click BuildButton", "left -1 6", "click Close", "key F3");
+            for (int i = 0; i < 30 && !screen.Contains("Now hang ornaments on it."); i++)
+            {
+                screen = Screen("hours 0.5", "screen");
+            }
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "left FestiveTree(Clone)", "click ObjectDetails/Abilities/AbilityButton(Clone)",
+                "left Leandra(2)", "right FestiveTree(Clone)", "left Tommath(3)", "right FestiveTree(Clone)");
+            for (int i = 0; i < 30 && !screen.Contains("Let it snow."); i++)
+            {
+                screen = Screen("hours 0.5", "screen");
+            }
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] What a festive town! Let it snow.", screen);
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "hours 0.5");
+            Assert.Equal(WeatherDefinition.WeatherTypes.Snow, Services.Weather.CurrentWeatherType);
         }
 
         // The weather changes on its alarm; rain or snow soaks or chills the cats, who go to the shelter.
