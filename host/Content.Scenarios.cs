@@ -9,6 +9,7 @@ using Assets.Scripts.Components.Objectives.Definitions;
 using Assets.Scripts.Components.PlaceableObject;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Professions;
+using Assets.Scripts.Components.Relationships;
 using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
@@ -75,6 +76,12 @@ namespace Catizens.Host
         {
             Social_NegotiatePeace negotiate = Add("Tuning/Interactions/NegotiatePeace", Social<Social_NegotiatePeace>("Negotiate Peace", RelChange.PositiveSmall));
             negotiate.AllowAutonomousSetting = AutonomousAllowance.Never;
+            // Most talks end in a truce; one in four the envoy refuses and the raids go on.
+            negotiate.Outcomes = new[]
+            {
+                new SocialA.SocialOutcomeWeightPair { Outcome = Add("Tuning/SocialOutcomes/Truce", Named(Unity.Asset<SocialOutcome>("Truce"), o => o.IsSuccess = true)), Weight = 3 },
+                new SocialA.SocialOutcomeWeightPair { Outcome = Add("Tuning/SocialOutcomes/NoTruce", Unity.Asset<SocialOutcome>("NoTruce")), Weight = 1 },
+            };
             sNegotiate = negotiate;
             TalkToPeaceNegotiator talk = Add("Tuning/Interactions/TalkToEnvoy", Unity.Asset<TalkToPeaceNegotiator>("Talk to the Envoy"));
             talk.Name = L("Talk to the Envoy");
