@@ -191,7 +191,7 @@ namespace Catizens.Tests
             Assert.Equal(FactionReaction.FRIENDLY, Services.Factions.GetFactionReaction(FactionType.PLAYER, FactionType.GOBLINS));
         }
 
-        // Catmas on the riverbank: from the second day, at nine, a reveler comes to the town's house. Talked to, he gives the town the
+        // Catmas on the riverbank: at two in the afternoon, once the town has a house, a reveler comes to the town's house. Talked to, he gives the town the
         // festive tree to build; the cats build it and decorate it, he thanks them and snow falls.
         [Fact]
         public void J45_CatmasComesWithItsTreeAndSnow()
