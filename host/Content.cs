@@ -186,6 +186,7 @@ namespace Catizens.Host
             RegisterLife(tuning);
             RegisterPeople(tuning);
             RegisterThreats(tuning);
+            RegisterVisitors(tuning);
             RegisterHelp(tuning);
             RegisterTutorial(tuning);
             GlobalGameDataPrefab = globalData;
@@ -429,6 +430,7 @@ namespace Catizens.Host
         static partial void RegisterEconomy(TuningService tuning);
         static partial void RegisterPeople(TuningService tuning);
         static partial void RegisterThreats(TuningService tuning);
+        static partial void RegisterVisitors(TuningService tuning);
         static partial void RegisterHelp(TuningService tuning);
     }
 }

@@ -100,6 +100,7 @@ namespace Catizens.Host
             BuildLife(services, tuning);
             BuildPeople(services, tuning);
             BuildThreats(services, tuning);
+            BuildVisitors(services, tuning);
             BuildHelp(services, tuning);
             AddToScene?.Invoke();
         }
@@ -145,6 +146,7 @@ namespace Catizens.Host
         static partial void BuildEconomy(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildPeople(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildThreats(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildVisitors(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildHelp(GameObject services, LevelSpecificTuning tuning);
     }
 }
