@@ -214,7 +214,7 @@ namespace Catizens.Host
             tracking.InteractionPushed = abduct;
             tracking.InteractionPushPriority = Assets.Scripts.Interactions.Interaction.InteractionPriority.COMBAT_CRITICAL;
 
-            GameObject cage = Unity.Prefab("Cage", typeof(OwnableObjectComponent), typeof(SlotComponent), typeof(BoxCollider), typeof(ObjectIdComponent));
+            GameObject cage = Unity.Prefab("Cage", typeof(OwnableObjectComponent), typeof(SlotComponent), typeof(BoxCollider));
             cage.layer = Utils.Layers.GameObject;
             cage.GetComponent<OwnableObjectComponent>().Ownership = OwnableObjectComponent.OwnershipType.Object;
             cage.GetComponent<SlotComponent>().Slots = new[]
