@@ -52,9 +52,10 @@ namespace Catizens.Host
         // The visitors' premade characters (the second level's).
         public static void SetUpVisitors(CharacterManager characters)
         {
-            AddPremades(characters, FactionType.FOREST_HOSTILE, "D1,Crow,M,V,,,,,,,,,1,,,1,3,1,1,1\n");
+            AddPremades(characters, FactionType.FOREST_HOSTILE, "D1,Crow,M,V,,,,,,,,,1,GenericCritter,,1,3,1,1,1\nD2,Crow,F,V,,,,,,,,,1,GenericCritter,,1,3,1,1,1\n" +
+                "D3,Crow,M,V,,,,,,,,,1,GenericCritter,,1,3,1,1,1\n");
             AddPremades(characters, FactionType.UNDEAD, "E1,Old Bones,M,V,,,,,,,,,1,,,3,2,2,1,3\nE2,Restless,F,V,,,,,,,,,1,,,3,2,2,1,3\n");
-            AddPremades(characters, FactionType.GOBLINS, "F1,Grabber,M,V,,,,,,,,,1,,,3,3,2,1,3\n");
+            AddPremades(characters, FactionType.UNDEAD, "F1,Grabber,M,V,,,,,,,,,1,,,3,3,2,1,3\n");
         }
 
         // Crows: a flock comes by day to a town with a farm plot, lands by the plots and eats the crop; a cat coming near scares them
@@ -122,7 +123,9 @@ namespace Catizens.Host
             CatalogInfo crowInstanceCatalog = Add("Tuning/Catalog/CrowInstance", Catalog("Crow", PersistableParentType.NPC_CHARACTERS, crow));
             GameObject description = MakeCatDescription();
             description.name = "CrowDescription";
-            description.GetComponent<ProfessionComponent>().DefaultProfession = Marauder;
+            // Crows are critters (no fight in them); their premades are the critters' of the forest, apart from its boars'.
+            ProfessionAssetDefinition critter = Add("Tuning/Professions/Critter", Profession(ProfessionType.GenericCritter, "Critter", ProfessionActivity.None));
+            description.GetComponent<ProfessionComponent>().DefaultProfession = critter;
             description.GetComponent<CharacterDescriptionComponent>().Set("m_Faction", FactionType.FOREST_HOSTILE).InstanceCatalog = crowInstanceCatalog;
             description.GetComponent<StatisticComponent>().InitialStats = new[] { new StatisticComponent.StatValuePair { Type = StatType.LIVES, BaseValue = 1 } };
             CatalogInfo crowDescription = Add("Tuning/Catalog/CrowDescription", Catalog("Crow Description", PersistableParentType.NEVER_IN_WORLD, description));
@@ -135,7 +138,7 @@ namespace Catizens.Host
             Crows.Message = L("Crows are after the crop!");
             CharacterSpawnPoint crowSpawner = (CharacterSpawnPoint)Crows.PossibleSpawners[0];
             crowSpawner.Buffs = new[] { crowBuff };
-            crowSpawner.HexPreMadeIdOverride = "D1";
+            crowSpawner.ProfOverride = critter;
 
             // The scarecrow: a decoration the villagers can place.
             GameObject scarecrow = Unity.Prefab("Scarecrow", typeof(PlaceableObjectComponent), typeof(DecorationComponent), typeof(BoxCollider), typeof(UnityEngine.AI.NavMeshObstacle));
@@ -147,7 +150,7 @@ namespace Catizens.Host
             Obstacle(scarecrow);
             Scarecrow = Add("Tuning/Catalog/Scarecrow", Catalog("Scarecrow", PersistableParentType.DECORATIONS, scarecrow));
             Villager.AddedTownAbilities = Append(Villager.AddedTownAbilities,
-                Add("Tuning/Abilities/PlaceScarecrow", Place(Scarecrow, "Place a scarecrow to keep crows away", InBuildState.BuildCategory.Decoration, Assets.Scripts.Components.PlaceableObject.ObjectPlacer.PlacerType.Small_Decoration, Cost(InventoryItemType.WOOD, 2))));
+                Add("Tuning/Abilities/PlaceScarecrow", Place(Scarecrow, "Place a scarecrow to keep crows away", InBuildState.BuildCategory.Decoration, Assets.Scripts.Components.PlaceableObject.ObjectPlacer.PlacerType.Small_Decoration, Cost(InventoryItemType.GOLD, 5))));
         }
 
         // The undead: one lies by day in its coffin (it cannot be attacked there) and rises at night to raid the town's storage; others
@@ -168,7 +171,7 @@ namespace Catizens.Host
             LifeAnimations(undeadInstance.GetComponent<Animator>().runtimeAnimatorController);
             // The undead steal and fight back, but do not go looking for a fight: by day they stay in the coffin.
             undead.CanonicalInstance.GetComponent<ProfessionComponent>().DefaultProfession = Add("Tuning/Professions/Undead",
-                Profession(ProfessionType.GenericEnemy, "Undead", ProfessionActivity.Steal));
+                Profession(ProfessionType.EnemyThief, "Undead", ProfessionActivity.Steal));
 
             InteractionAssetDefinition steal = Raid.PushedInteraction;
             RisenUndead = Add("Tuning/Scenarios/RisenUndead", Scenario("RisenUndead", undead, getIn, steal, 1));
@@ -180,7 +183,7 @@ namespace Catizens.Host
             ((CharacterSpawnPoint)RisenUndead.PossibleSpawners[0]).HexPreMadeIdOverride = "E1";
             ((CharacterSpawnPoint)RisenUndead.PossibleSpawners[0]).Buffs = new BuffAssetDefinition[0];
 
-            GraveyardUndead = Add("Tuning/Scenarios/GraveyardUndead", Scenario("GraveyardUndead", undead, steal, Raid.EndInteraction, 2));
+            GraveyardUndead = Add("Tuning/Scenarios/GraveyardUndead", Scenario("GraveyardUndead", undead, steal, Raid.EndInteraction, 1));
             GraveyardUndead.BlocksOtherScenarios = false;
             GraveyardUndead.Message = L("The dead walk toward the town!");
             GraveyardUndead.ShowMessageOnSpawn = true;
@@ -226,7 +229,7 @@ namespace Catizens.Host
             cage.GetComponent<BoxCollider>().center = new Vector3(0f, 0.75f, 0f);
             CatalogInfo cageCatalog = Add("Tuning/Catalog/Cage", Catalog("Cage", PersistableParentType.DECORATIONS, cage));
 
-            CatalogInfo abductor = Add("Tuning/Catalog/AbductorDescription", Hostile("Abductor", FactionType.GOBLINS, AgeSpeciesFlags.Adult_Goblin,
+            CatalogInfo abductor = Add("Tuning/Catalog/AbductorDescription", Hostile("Abductor", FactionType.UNDEAD, AgeSpeciesFlags.Adult_Cat,
                 CatInstance.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions));
             // The abductor's scenario spawns the cage beside it, owned by it.
             SpawnItemScenario scenario = Unity.Asset<SpawnItemScenario>("Abduction");

@@ -36,7 +36,7 @@ namespace Catizens.Host
 
             // The coffin: its undead lies in it by day and rises at night.
             GameObject coffin = new GameObject("Coffin", typeof(OwnableObjectComponent), typeof(SlotComponent), typeof(BoxCollider));
-            coffin.transform.position = new Vector3(-20f, 0f, -20f);
+            coffin.transform.position = new Vector3(-40f, 0f, -8f);
             coffin.layer = Utils.Layers.GameObject;
             coffin.GetComponent<SlotComponent>().Slots = new[]
             {
@@ -45,13 +45,13 @@ namespace Catizens.Host
             };
             coffin.GetComponent<BoxCollider>().size = new Vector3(1f, 0.6f, 2f);
             UndeadCoffinScheduler coffinScheduler = coffin.AddComponent<UndeadCoffinScheduler>();
-            Visitors(coffinScheduler, new Vector3(-20f, 0f, -17f), Content.RisenUndead);
+            Visitors(coffinScheduler, new Vector3(-40f, 0f, -5f), Content.RisenUndead);
             coffinScheduler.SpawnAtDawn = true;
             coffinScheduler.SpawnAtNight = false;
 
             // The graveyard: from the third night, the dead walk toward the town.
             UndeadGraveyardScheduler graveyard = new GameObject("Graveyard").AddComponent<UndeadGraveyardScheduler>();
-            graveyard.transform.position = new Vector3(-36f, 0f, 20f);
+            graveyard.transform.position = new Vector3(-38f, 0f, 28f);
             graveyard.DaysBeforeFirstScenario = 2;
             graveyard.WeightDoNothing = 0f;
             graveyard.RouteCheckStartPoint = graveyard.transform;

@@ -99,8 +99,8 @@ namespace Catizens.Host
             BuildEconomy(services, tuning);
             BuildLife(services, tuning);
             BuildPeople(services, tuning);
-            BuildThreats(services, tuning);
             BuildVisitors(services, tuning);
+            BuildThreats(services, tuning);
             BuildHelp(services, tuning);
             AddToScene?.Invoke();
         }

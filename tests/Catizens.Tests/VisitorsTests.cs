@@ -6,6 +6,7 @@ using Assets.Scripts.Components.Farm;
 using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Interactions;
+using Assets.Scripts.Interactions.AssetDefinitions;
 using Assets.Scripts.Service;
 using Catizens.Host;
 using UnityEngine;
@@ -17,6 +18,9 @@ namespace Catizens.Tests
 {
     public class VisitorsTests
     {
+        // The decorations list: the Domestic Leandra's hay pile, the Socialite Tommath's nap spot (locked), the flower pot, the scarecrow.
+        private const string ScarecrowRow = "DecorationList/Rows/BuildItemRow(Clone)[4]";
+
         public VisitorsTests()
         {
             Fresh.Player();
@@ -28,12 +32,14 @@ namespace Catizens.Tests
             return Services.CharacterManager.GetAllCharacters().Where(c => c.name.StartsWith(name)).ToList();
         }
 
-        // By day a flock comes to the town's farm plot, lands and eats the crop.
+        // By day a flock comes to the town's farm plot, lands and eats the crop; a cat coming near scares them up; at nightfall they
+        // fly off to the exit and are gone. Two scarecrows placed in the town keep the next flock away.
         [Fact]
-        public void J44_CrowsEatTheCrop()
+        public void J44_CrowsEatTheCropUntilScaredAndScarecrowsKeepThemAway()
         {
             Play.Lines("key F3", "hours 23");
             Assert.Equal(3, Named("Crow").Count);
+            Assert.All(Named("Crow"), crow => Assert.Equal(FactionType.FOREST_HOSTILE, Services.Factions.GetFaction(crow)));
             bool damaged = false;
             for (int step = 0; step < 40 && !damaged; step++)
             {
@@ -42,6 +48,29 @@ namespace Catizens.Tests
             }
             Assert.True(damaged);
 
+            Play.Lines("left Leandra(2)", "right -5 2");
+            bool scared = false;
+            for (int step = 0; step < 20 && !scared; step++)
+            {
+                Play.Lines("hours 0.1");
+                scared = Named("Crow").Any(crow => crow.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition is CrowFlyAway);
+            }
+            Assert.True(scared);
+
+            Play.Lines("hours " + (22f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            bool flyingOff = false;
+            for (int step = 0; step < 40 && Named("Crow").Count > 0; step++)
+            {
+                Play.Lines("hours 0.5");
+                flyingOff |= Named("Crow").Any(crow => crow.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition is FlyToTownExit);
+            }
+            Assert.True(flyingOff);
+            Assert.Empty(Named("Crow"));
+
+            Play.Lines("key Escape", "click Build", "click " + ScarecrowRow, "click BuildButton", "left -14 -12", "click BuildButton", "left 14 -12", "key Escape");
+            Assert.Equal(2, Object.FindObjectsOfType<CatalogReferenceComponent>().Count(c => c.CatalogInfo == Content.Scarecrow));
+            Play.Lines("hours " + (33f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Empty(Named("Crow"));
         }
 
         // After the first night an undead comes to its coffin and lies in it (a posture in which it cannot be attacked).
