@@ -34,9 +34,10 @@ namespace Catizens.Host
             crowScheduler.SpawnAtDawn = true;
             crowScheduler.SpawnAtNight = false;
 
-            // The coffin: its undead lies in it by day and rises at night.
+            // The coffin, in the far corner (out of the Knight's reach when he looks for enemies): its undead lies in it by day and
+            // rises at night.
             GameObject coffin = new GameObject("Coffin", typeof(OwnableObjectComponent), typeof(SlotComponent), typeof(BoxCollider));
-            coffin.transform.position = new Vector3(-40f, 0f, -8f);
+            coffin.transform.position = new Vector3(-44f, 0f, 44f);
             coffin.layer = Utils.Layers.GameObject;
             coffin.GetComponent<SlotComponent>().Slots = new[]
             {
@@ -45,7 +46,7 @@ namespace Catizens.Host
             };
             coffin.GetComponent<BoxCollider>().size = new Vector3(1f, 0.6f, 2f);
             UndeadCoffinScheduler coffinScheduler = coffin.AddComponent<UndeadCoffinScheduler>();
-            Visitors(coffinScheduler, new Vector3(-40f, 0f, -5f), Content.RisenUndead);
+            Visitors(coffinScheduler, new Vector3(-44f, 0f, 41f), Content.RisenUndead);
             coffinScheduler.SpawnAtDawn = true;
             coffinScheduler.SpawnAtNight = false;
 

@@ -50,7 +50,7 @@ namespace Catizens.Tests
 
             Play.Lines("left Leandra(2)", "right -5 2");
             bool scared = false;
-            for (int step = 0; step < 20 && !scared; step++)
+            for (int step = 0; step < 60 && !scared; step++)
             {
                 Play.Lines("hours 0.1");
                 scared = Named("Crow").Any(crow => crow.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition is CrowFlyAway);
@@ -67,21 +67,31 @@ namespace Catizens.Tests
             Assert.True(flyingOff);
             Assert.Empty(Named("Crow"));
 
-            Play.Lines("key Escape", "click Build", "click " + ScarecrowRow, "click BuildButton", "left -14 -12", "click BuildButton", "left 14 -12", "key Escape");
+            Play.Lines("click Build", "click " + ScarecrowRow, "click BuildButton", "left -11 0", "click BuildButton", "left -3 -1", "key Escape");
             Assert.Equal(2, Object.FindObjectsOfType<CatalogReferenceComponent>().Count(c => c.CatalogInfo == Content.Scarecrow));
             Play.Lines("hours " + (33f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
             Assert.Empty(Named("Crow"));
         }
 
-        // After the first night an undead comes to its coffin and lies in it (a posture in which it cannot be attacked).
+        // After the first night an undead comes to its coffin and lies in it (a posture in which it cannot be attacked); at night it
+        // rises and heads for the town's storage.
         [Fact]
-        public void J44_TheUndeadLiesInItsCoffinByDay()
+        public void J44_TheUndeadLiesInItsCoffinByDayAndRisesAtNight()
         {
             Play.Lines("key F3", "hours 24");
             GameObject undead = Assert.Single(Named("Old Bones"));
             Assert.Equal(FactionType.UNDEAD, Services.Factions.GetFaction(undead));
             Assert.IsType<LyingInCoffinPosture>(undead.GetComponent<PostureComponent>().CurrentPosture);
 
+            Play.Lines("hours " + (22f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Assert.IsType<LyingInCoffinPosture>(undead.GetComponent<PostureComponent>().CurrentPosture);
+            Vector3 storage = new Vector3(7f, 0f, -4f);
+            float fromCoffin = Vector3.Distance(GameObject.Find("Coffin").transform.position, storage);
+            for (int step = 0; step < 20 && Vector3.Distance(undead.transform.position, storage) > fromCoffin - 5f; step++)
+            {
+                Play.Lines("hours 0.25");
+            }
+            Assert.True(Vector3.Distance(undead.transform.position, storage) <= fromCoffin - 5f);
         }
     }
 }
