@@ -1,4 +1,4 @@
-// The second level's visitors (J43-J44) through the host: crows at the farm plot, the undead's coffin.
+// The second level's visitors (J43-J44) through the host: crows at the farm plot, the undead's coffin, the abductor's cage.
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Components;
@@ -92,6 +92,28 @@ namespace Catizens.Tests
                 Play.Lines("hours 0.25");
             }
             Assert.True(Vector3.Distance(undead.transform.position, storage) <= fromCoffin - 5f);
+        }
+
+        // At night the abductor comes with its cage; a cat knocked out near it is carried off to the cage.
+        [Fact]
+        public void J43_TheAbductorCagesAKnockedOutCat()
+        {
+            Play.Lines("key F3", "hours 14");
+            GameObject abductor = null;
+            for (int step = 0; step < 40 && (abductor == null || Vector3.Distance(abductor.transform.position, Vector3.zero) > 30f); step++)
+            {
+                Play.Lines("hours 0.2");
+                abductor = Named("Grabber").FirstOrDefault();
+            }
+            Assert.NotNull(abductor);
+            GameObject leandra = Citizen("Leandra");
+            leandra.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH).SetValue(0f);
+            for (int step = 0; step < 40 && !(leandra.GetComponent<PostureComponent>().CurrentPosture is SittingInCagePosture); step++)
+            {
+                Play.Lines("hours 0.2");
+            }
+            Assert.IsType<SittingInCagePosture>(leandra.GetComponent<PostureComponent>().CurrentPosture);
+            Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Leandra has been carried off to a cage!");
         }
     }
 }
