@@ -54,7 +54,9 @@ namespace Catizens.Host
         {
             AddPremades(characters, FactionType.FOREST_HOSTILE, "D1,Crow,M,V,,,,,,,,,1,GenericCritter,,1,3,1,1,1\nD2,Crow,F,V,,,,,,,,,1,GenericCritter,,1,3,1,1,1\n" +
                 "D3,Crow,M,V,,,,,,,,,1,GenericCritter,,1,3,1,1,1\n");
-            AddPremades(characters, FactionType.UNDEAD, "E1,Old Bones,M,V,,,,,,,,,1,,,3,2,2,1,3\nE2,Restless,F,V,,,,,,,,,1,,,3,2,2,1,3\n");
+            // The risen undead are thieves (each rising one of them, picked by its profession); the abductor is one of its own.
+            AddPremades(characters, FactionType.UNDEAD, "E1,Old Bones,M,V,,,,,,,,,1,EnemyThief,,3,2,2,1,3\nE2,Restless,F,V,,,,,,,,,1,EnemyThief,,3,2,2,1,3\n" +
+                "E3,Hollow,M,V,,,,,,,,,1,EnemyThief,,3,2,2,1,3\nE4,Mossbone,F,V,,,,,,,,,1,EnemyThief,,3,2,2,1,3\nE5,Grim,M,V,,,,,,,,,1,EnemyThief,,3,2,2,1,3\n");
             AddPremades(characters, FactionType.UNDEAD, "F1,Grabber,M,V,,,,,,,,,1,,,3,3,2,1,3\n");
         }
 
@@ -170,8 +172,8 @@ namespace Catizens.Host
             postures.SupportedPostures = Append(postures.SupportedPostures, LyingInBed);
             LifeAnimations(undeadInstance.GetComponent<Animator>().runtimeAnimatorController);
             // The undead steal and fight back, but do not go looking for a fight: by day they stay in the coffin.
-            undead.CanonicalInstance.GetComponent<ProfessionComponent>().DefaultProfession = Add("Tuning/Professions/Undead",
-                Profession(ProfessionType.EnemyThief, "Undead", ProfessionActivity.Steal));
+            ProfessionAssetDefinition thief = Add("Tuning/Professions/Undead", Profession(ProfessionType.EnemyThief, "Undead", ProfessionActivity.Steal));
+            undead.CanonicalInstance.GetComponent<ProfessionComponent>().DefaultProfession = thief;
 
             InteractionAssetDefinition steal = Raid.PushedInteraction;
             RisenUndead = Add("Tuning/Scenarios/RisenUndead", Scenario("RisenUndead", undead, getIn, steal, 1));
@@ -180,14 +182,14 @@ namespace Catizens.Host
             RisenUndead.RequireSpawnPointsInFog = false;
             RisenUndead.RequireRouteToPlayerTown = false;
             RisenUndead.BlocksOtherScenarios = false;
-            ((CharacterSpawnPoint)RisenUndead.PossibleSpawners[0]).HexPreMadeIdOverride = "E1";
+            ((CharacterSpawnPoint)RisenUndead.PossibleSpawners[0]).ProfOverride = thief;
             ((CharacterSpawnPoint)RisenUndead.PossibleSpawners[0]).Buffs = new BuffAssetDefinition[0];
 
             GraveyardUndead = Add("Tuning/Scenarios/GraveyardUndead", Scenario("GraveyardUndead", undead, steal, Raid.EndInteraction, 1));
             GraveyardUndead.BlocksOtherScenarios = false;
             GraveyardUndead.Message = L("The dead walk toward the town!");
             GraveyardUndead.ShowMessageOnSpawn = true;
-            ((CharacterSpawnPoint)GraveyardUndead.PossibleSpawners[0]).HexPreMadeIdOverride = "E2";
+            ((CharacterSpawnPoint)GraveyardUndead.PossibleSpawners[0]).ProfOverride = thief;
         }
 
         // The abductor: a hostile cat who comes at night with its cage; when a cat is knocked out near it, it carries the cat off to

@@ -79,7 +79,7 @@ namespace Catizens.Tests
         public void J44_TheUndeadLiesInItsCoffinByDayAndRisesAtNight()
         {
             Play.Lines("key F3", "hours 24");
-            GameObject undead = Assert.Single(Named("Old Bones"));
+            GameObject undead = Assert.Single(Services.CharacterManager.GetAllCharacters(), c => c.GetComponent<PostureComponent>().CurrentPosture is LyingInCoffinPosture);
             Assert.Equal(FactionType.UNDEAD, Services.Factions.GetFaction(undead));
             Assert.IsType<LyingInCoffinPosture>(undead.GetComponent<PostureComponent>().CurrentPosture);
 
