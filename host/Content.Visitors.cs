@@ -1,6 +1,5 @@
 // The second level's night and day visitors (J43-J44): crows that come to the farm plots (a scarecrow keeps them away), the undead
-// (one rises from its coffin, others from the graveyard), an abductor who carries knocked-out cats to its cage; and the raiders' way
-// back to an interrupted theft (ResumePreviousAction).
+// (one rises from its coffin, others from the graveyard), an abductor who carries knocked-out cats to its cage.
 using Assets.Scripts.Animation;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.Buff;
@@ -38,12 +37,6 @@ namespace Catizens.Host
 
         static partial void RegisterVisitors(TuningService tuning)
         {
-            // A raider (or the boar) whose theft or guard a fight broke off takes it up again when the fight is over.
-            ResumePreviousAction resume = Add("Tuning/Interactions/ResumePreviousAction", Interaction<ResumePreviousAction>("Resume"));
-            resume.AllowedPostures = Fighting();
-            resume.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.FIGHT, AdvertisedValue = 40f } };
-            Marauder.AddedSoloInteractions = Append(Marauder.AddedSoloInteractions, resume);
-
             RegisterCrows(tuning);
             RegisterUndead();
             RegisterAbductor();
@@ -65,12 +58,13 @@ namespace Catizens.Host
         private static void RegisterCrows(TuningService tuning)
         {
             CrowFlyAway flyAway = Add("Tuning/Interactions/CrowFlyAway", Interaction<CrowFlyAway>("Fly Away"));
-            flyAway.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.STANDING }, new AllowedPosture { PostureType = PostureType.FLYING } };
+            flyAway.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.STANDING }, new AllowedPosture { PostureType = PostureType.FLYING },
+                new AllowedPosture { PostureType = PostureType.SITTING_IN_CHAIR } };
             flyAway.AllowAutonomousSetting = AutonomousAllowance.Never;
             tuning.CrowBeScaredInteraction = flyAway;
             flyAway.AllowedAgeSpecies = AgeSpeciesFlags.Critter_Crow;
             ExitFlyingPosture land = Add("Tuning/Interactions/Land", Interaction<ExitFlyingPosture>("Land"));
-            land.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.FLYING } };
+            land.AllowedPostures = new[] { new AllowedPosture { PostureType = PostureType.FLYING }, new AllowedPosture { PostureType = PostureType.SITTING_IN_CHAIR } };
             land.LandOnGroundTuning = new LandingSlotComponent.LandingTuning();
             land.AllowedAgeSpecies = AgeSpeciesFlags.Critter_Crow;
             PostureAssetDefinition flying = Add("Tuning/Postures/Flying", Named(Unity.Asset<PostureAssetDefinition>("Flying"), p =>
@@ -80,8 +74,20 @@ namespace Catizens.Host
                 p.AllowRouting = true;
                 p.TransitionToStandingInteraction = land;
             }));
+            // Scared-up crows settle in the trees' crowns (the trees are their landing spots) until hunger brings them down again.
+            ObjectLinkedPostureAssetDefinition perched = Add("Tuning/Postures/Perched", Named(Unity.Asset<ObjectLinkedPostureAssetDefinition>("Perched"), p =>
+            {
+                p.PostureType = PostureType.SITTING_IN_CHAIR;
+                p.Name = L("Perched");
+                p.TransitionToStandingInteraction = land;
+            }));
+            GameObject tree = Tree.CanonicalInstance;
+            SlotComponent treeSlots = tree.GetComponent<SlotComponent>();
+            treeSlots.Slots = Append(treeSlots.Slots, new Slot { Name = SlotName.CONTAINMENT_SLOT_0, Position = new Vector3(0f, 3f, 0f) });
+            tree.AddComponent<LandingSlotComponent>().LandingSlots = new[] { SlotName.CONTAINMENT_SLOT_0 };
+            tree.GetComponent<LandingSlotComponent>().Tuning = new LandingSlotComponent.LandingTuning();
             FlyToTownExit leave = Add("Tuning/Interactions/FlyToTownExit", Interaction<FlyToTownExit>("Fly Off"));
-            leave.AllowedPostures = flyAway.AllowedPostures;
+            leave.AllowedPostures = land.AllowedPostures;
             leave.LandingTuning = new LandingSlotComponent.LandingTuning();
             leave.AllowedAgeSpecies = AgeSpeciesFlags.Critter_Crow;
 
@@ -115,7 +121,7 @@ namespace Catizens.Host
             crowInstance.AgeSpecies = AgeSpeciesFlags.Critter_Crow;
             crowInstance.PeriodicUpdateNearbyCharactersRadius = 4;
             crow.GetComponent<FactionComponent>().IsHumanoidMember = false;
-            crow.GetComponent<PostureComponent>().SupportedPostures = new[] { Standing, flying };
+            crow.GetComponent<PostureComponent>().SupportedPostures = new[] { Standing, flying, perched };
             MotiveDefinition hunger = Add("Tuning/Motives/CrowFood", MakeMotive(Motive.FOOD, 10f));
             ((DecayWithBuffsMotiveDefinition)hunger).StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 0.3f);
             crow.GetComponent<MotiveComponent>().InitialMotives = new[] { hunger, sHostileHealth };
@@ -156,7 +162,7 @@ namespace Catizens.Host
         }
 
         // The undead: one lies by day in its coffin (it cannot be attacked there) and rises at night to raid the town's storage; others
-        // come out of the graveyard at night, from the third day on.
+        // come out of the graveyard at night once the first two days are over.
         private static void RegisterUndead()
         {
             GetInCoffin getIn = Add("Tuning/Interactions/GetInCoffin", Interaction<GetInCoffin>("Get In Coffin"));
@@ -166,7 +172,7 @@ namespace Catizens.Host
             getIn.RoutingSlots = new[] { SlotName.ROUTING_SLOT_0 };
             getIn.ProvidedPosture = new AllowedPosture { PostureType = PostureType.LYING_IN_BED, Stipulation = PostureStipulation.IS_TARGET };
             CatalogInfo undead = Add("Tuning/Catalog/UndeadDescription", Hostile("Undead", FactionType.UNDEAD, AgeSpeciesFlags.Adult_Undead,
-                CatInstance.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions));
+                OnHostiles()));
             GameObject undeadInstance = undead.CanonicalInstance.GetComponent<CharacterDescriptionComponent>().InstanceCatalog.CanonicalInstance;
             PostureComponent postures = undeadInstance.GetComponent<PostureComponent>();
             postures.SupportedPostures = Append(postures.SupportedPostures, LyingInBed);
@@ -192,7 +198,13 @@ namespace Catizens.Host
             ((CharacterSpawnPoint)GraveyardUndead.PossibleSpawners[0]).ProfOverride = thief;
         }
 
-        // The abductor: a hostile cat who comes at night with its cage; when a cat is knocked out near it, it carries the cat off to
+        // What others can do to a hostile (attack it, revive it): as to the raiders.
+        private static InteractionAssetDefinition[] OnHostiles()
+        {
+            return RaiderDescription.CanonicalInstance.GetComponent<CharacterDescriptionComponent>().InstanceCatalog.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions;
+        }
+
+        // The abductor: a hostile cat (one of the undead) who comes at night with its cage; when a cat is knocked out near it, it carries the cat off to
         // the cage.
         private static void RegisterAbductor()
         {
@@ -232,7 +244,7 @@ namespace Catizens.Host
             CatalogInfo cageCatalog = Add("Tuning/Catalog/Cage", Catalog("Cage", PersistableParentType.DECORATIONS, cage));
 
             CatalogInfo abductor = Add("Tuning/Catalog/AbductorDescription", Hostile("Abductor", FactionType.UNDEAD, AgeSpeciesFlags.Adult_Cat,
-                CatInstance.CanonicalInstance.GetComponent<InteractionProviderComponent>().TargetInteractions));
+                OnHostiles()));
             // The abductor's scenario spawns the cage beside it, owned by it.
             SpawnItemScenario scenario = Unity.Asset<SpawnItemScenario>("Abduction");
             ScenarioDefinition basic = Scenario("Abduction", abductor, Raid.PushedInteraction, Raid.EndInteraction, 1);

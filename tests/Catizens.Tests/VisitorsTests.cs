@@ -32,8 +32,8 @@ namespace Catizens.Tests
             return Services.CharacterManager.GetAllCharacters().Where(c => c.name.StartsWith(name)).ToList();
         }
 
-        // By day a flock comes to the town's farm plot, lands and eats the crop; a cat coming near scares them up; at nightfall they
-        // fly off to the exit and are gone. Two scarecrows placed in the town keep the next flock away.
+        // By day a flock comes to the town's farm plot, lands and eats the crop; a cat coming near scares them up into the trees; at
+        // nightfall they fly off to the exit and are gone. Two scarecrows placed in the town keep the next flock away.
         [Fact]
         public void J44_CrowsEatTheCropUntilScaredAndScarecrowsKeepThemAway()
         {
@@ -56,6 +56,13 @@ namespace Catizens.Tests
                 scared = Named("Crow").Any(crow => crow.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.Definition is CrowFlyAway);
             }
             Assert.True(scared);
+            bool perched = false;
+            for (int step = 0; step < 30 && !perched; step++)
+            {
+                Play.Lines("hours 0.1");
+                perched = Named("Crow").Any(crow => crow.GetComponent<PostureComponent>().CurrentPosture is PerchedPosture);
+            }
+            Assert.True(perched);
 
             Play.Lines("hours " + (22f - Services.DateTime.GetHourOfDay()).ToString(System.Globalization.CultureInfo.InvariantCulture));
             bool flyingOff = false;
