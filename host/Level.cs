@@ -100,6 +100,7 @@ namespace Catizens.Host
             BuildEconomy(services, tuning);
             BuildLife(services, tuning);
             BuildPeople(services, tuning);
+            BuildVisitors(services, tuning);
             BuildThreats(services, tuning);
             BuildHelp(services, tuning);
             BuildScenarios(services, tuning);
@@ -147,6 +148,7 @@ namespace Catizens.Host
         static partial void BuildEconomy(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildPeople(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildThreats(GameObject services, LevelSpecificTuning tuning);
+        static partial void BuildVisitors(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildHelp(GameObject services, LevelSpecificTuning tuning);
         static partial void BuildScenarios(GameObject services, LevelSpecificTuning tuning);
     }
