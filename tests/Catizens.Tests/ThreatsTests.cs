@@ -199,7 +199,7 @@ namespace Catizens.Tests
             Game.Start(Level.SecondLevelName);
             Play.Lines("click Build", "click BuildingList/Rows/BuildItemRow(Clone)", "click BuildButton", "left 2 -3", "click Close", "key F3", "hours 7.5");
             GameObject reveler = Citizen("Claws");
-            string screen = Screen("right " + reveler.name, "wait 1", "screen");
+            string screen = Screen("key F1", "right " + reveler.name, "wait 1", "screen");
             Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] Merry Catmas! Every town should have a festive tree.", screen);
 
             screen = Screen("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 3", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click Build", "screen");
