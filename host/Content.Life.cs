@@ -171,7 +171,11 @@ namespace Catizens.Host
             GoHome goHome = Add("Tuning/Interactions/GoHome", Interaction<GoHome>("Go Home"));
             goHome.AllowAutonomousSetting = AutonomousAllowance.Always;
             goHome.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.ENERGY, AdvertisedValue = 20f, GrantedValue = 0f } };
-            socials.SoloInteractions = Append(socials.SoloInteractions, goHome);
+            // A fighter takes up the player's last order (the Knight's Guard) again once a fight has broken it off, before its own needs.
+            ResumePreviousAction resume = Add("Tuning/Interactions/ResumePreviousAction", Interaction<ResumePreviousAction>("Resume"));
+            resume.OnlyCheckUserDirectedAction = true;
+            resume.AdvertisedMotives = new[] { new MotiveAdvertisement { Motive = Motive.FIGHT, AdvertisedValue = 150f } };
+            socials.SoloInteractions = Append(socials.SoloInteractions, goHome, resume);
 
             PostureComponent postures = cat.GetComponent<PostureComponent>();
             postures.SupportedPostures = Append(postures.SupportedPostures, talking, LyingInBed);

@@ -289,6 +289,12 @@ namespace Catizens.Host
             DefendLocation guard = Add("Tuning/Interactions/GuardSpot", Interaction<DefendLocation>("Guard"));
             guard.LineOfSight = 30;
             guard.DefendLoopAnims = new[] { OneShotAnimState.Idle_Breathe };
+            // The Knight's Guard order: the player picks a spot on the ground, he stands there and fights what comes near.
+            DefendLocation guardHere = Add("Tuning/Interactions/GuardHere", Interaction<DefendLocation>("Guard"));
+            guardHere.DefendLoopAnims = guard.DefendLoopAnims;
+            QueueInteractionWithTargetSelectionAbility guardAbility = Add("Tuning/Abilities/Guard", Ability<QueueInteractionWithTargetSelectionAbility>("Guard", "Guard a spot", 4));
+            guardAbility.InteractionToQueue = guardHere;
+            Knight.DefaultAbilities = Append(Knight.DefaultAbilities, guardAbility);
             BoarHunt = Add("Tuning/Scenarios/Boar", Scenario("Boar", BoarDescription, guard, goHome, 1));
             BoarHunt.FindClosestStorageLocation = false;
             BoarHunt.Message = L("A wild boar has come near the town!");

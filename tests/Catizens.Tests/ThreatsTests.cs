@@ -66,6 +66,27 @@ namespace Catizens.Tests
             Assert.True(lowest <= 12f);
         }
 
+        // The player has the Knight guard a spot by the storage (his Guard ability, then the ground); the night's raiders break his
+        // guard off for a fight, and once it is over he takes his Guard up again.
+        [Fact]
+        public void KnightTakesUpHisGuardAgainAfterTheFight()
+        {
+            GameObject knight = Citizen("Tommath");
+            InteractionQueueComponent queue = knight.GetComponent<InteractionQueueComponent>();
+            Play.Lines("key F3", "hours 12.5", "left Tommath(3)", "click Abilities/AbilityButton(Clone)[2]", "left 8 -6", "hours 0.5");
+            Assert.Equal("Guard", queue.CurrentVisibleInteraction.GetLocalizedName());
+            for (int step = 0; step < 60 && !Services.Combat.IsInCombat(knight); step++)
+            {
+                Play.Lines("hours 0.1");
+            }
+            Assert.True(Services.Combat.IsInCombat(knight));
+            for (int step = 0; step < 120 && (Services.Combat.IsInCombat(knight) || queue.CurrentVisibleInteraction?.GetLocalizedName() != "Guard"); step++)
+            {
+                Play.Lines("hours 0.1");
+            }
+            Assert.Equal("Guard", queue.CurrentVisibleInteraction.GetLocalizedName());
+        }
+
         // A cat at no health is knocked out and loses a life; out of lives it dies: the death message, and for the main character
         // the game is over (its dialog shows and the game pauses).
         [Fact]
