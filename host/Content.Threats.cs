@@ -312,7 +312,12 @@ namespace Catizens.Host
 
         private static ScenarioDefinition Scenario(string name, CatalogInfo who, InteractionAssetDefinition pushed, InteractionAssetDefinition leave, int count)
         {
-            ScenarioDefinition scenario = Unity.Asset<ScenarioDefinition>(name);
+            return Scenario<ScenarioDefinition>(name, who, pushed, leave, count);
+        }
+
+        private static T Scenario<T>(string name, CatalogInfo who, InteractionAssetDefinition pushed, InteractionAssetDefinition leave, int count) where T : ScenarioDefinition
+        {
+            T scenario = Unity.Asset<T>(name);
             scenario.TrackerName = name;
             CharacterSpawnPoint spawner = Unity.Prefab(name + "Spawner", typeof(CharacterSpawnPoint)).GetComponent<CharacterSpawnPoint>();
             spawner.DescriptionCatalog = who;

@@ -149,7 +149,7 @@ namespace Catizens.Host
             crowSpawner.ProfOverride = critter;
 
             // The scarecrow: a decoration the villagers can place.
-            GameObject scarecrow = Unity.Prefab("Scarecrow", typeof(PlaceableObjectComponent), typeof(DecorationComponent), typeof(BoxCollider), typeof(UnityEngine.AI.NavMeshObstacle));
+            GameObject scarecrow = Unity.Prefab("Scarecrow", typeof(PlaceableObjectComponent), typeof(DecorationComponent), typeof(BoxCollider));
             scarecrow.layer = Utils.Layers.GameObject;
             scarecrow.GetComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
             scarecrow.GetComponent<BoxCollider>().center = new Vector3(0f, 1f, 0f);
@@ -246,13 +246,8 @@ namespace Catizens.Host
             CatalogInfo abductor = Add("Tuning/Catalog/AbductorDescription", Hostile("Abductor", FactionType.UNDEAD, AgeSpeciesFlags.Adult_Cat,
                 OnHostiles()));
             // The abductor's scenario spawns the cage beside it, owned by it.
-            SpawnItemScenario scenario = Unity.Asset<SpawnItemScenario>("Abduction");
-            ScenarioDefinition basic = Scenario("Abduction", abductor, Raid.PushedInteraction, Raid.EndInteraction, 1);
-            foreach (System.Reflection.FieldInfo field in typeof(ScenarioDefinition).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
-            {
-                field.SetValue(scenario, field.GetValue(basic));
-            }
-            Abduction = Add("Tuning/Scenarios/Abduction", scenario);
+            SpawnItemScenario scenario = Add("Tuning/Scenarios/Abduction", Scenario<SpawnItemScenario>("Abduction", abductor, Raid.PushedInteraction, Raid.EndInteraction, 1));
+            Abduction = scenario;
             scenario.ItemToSpawn = cageCatalog;
             scenario.LeashSpawnedCharToItem = false;
             scenario.BlocksOtherScenarios = false;

@@ -44,21 +44,15 @@ namespace Catizens.Host
         // Night visitors out of a corner of the meadow (in the fog), toward the town around the origin.
         private static void Scheduler(string name, Vector3 from, params ScenarioDefinition[] scenarios)
         {
-            Transform spawn = new GameObject(name + "Spawn").transform;
-            spawn.position = from;
             Transform town = new GameObject(name + "Target").transform;
             town.position = new Vector3(0f, 0f, 5f);
             GameObject go = new GameObject(name);
             go.transform.position = town.position;
             LevelAttackScheduler scheduler = go.AddComponent<LevelAttackScheduler>();
-            scheduler.ScenarioWeights = System.Array.ConvertAll(scenarios, s => new LevelEventScheduler.ScenarioWeightPair(s, 1f));
+            scheduler.FirstSpawnLocations = new[] { Visitors(scheduler, from, scenarios) };
             scheduler.ChooseOption = LevelAttackScheduler.ScenarioChooseOption.IncrementalThenRandom;
-            scheduler.ScenarioSpawnTestType = LevelEventScheduler.TestPositionListType.UseListOfTransforms;
-            scheduler.ScenarioSpawnPoints = new[] { spawn };
-            scheduler.FirstSpawnLocations = new[] { spawn };
             scheduler.TownRoutableTestType = LevelEventScheduler.TestPositionListType.UseListOfTransforms;
             scheduler.TestPathPoints = new[] { town };
-            go.AddComponent<ObjectIdComponent>().Set("m_Id", sNextStaticId--);
         }
 
         // The directional sun and moon lights, the stars and the sky the day/night controller turns through the day.

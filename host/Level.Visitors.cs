@@ -64,14 +64,16 @@ namespace Catizens.Host
             Scheduler("Abductors", new Vector3(30f, 0f, 12f), Content.Abduction);
         }
 
-        private static void Visitors(LevelEventScheduler scheduler, Vector3 from, ScenarioDefinition scenario)
+        // A scheduler's scenarios, each as likely, spawned at one point; it returns that point.
+        private static Transform Visitors(LevelEventScheduler scheduler, Vector3 from, params ScenarioDefinition[] scenarios)
         {
             Transform spawn = new GameObject(scheduler.name + "Spawn").transform;
             spawn.position = from;
-            scheduler.ScenarioWeights = new[] { new LevelEventScheduler.ScenarioWeightPair(scenario, 1f) };
+            scheduler.ScenarioWeights = System.Array.ConvertAll(scenarios, s => new LevelEventScheduler.ScenarioWeightPair(s, 1f));
             scheduler.ScenarioSpawnTestType = LevelEventScheduler.TestPositionListType.UseListOfTransforms;
             scheduler.ScenarioSpawnPoints = new[] { spawn };
             scheduler.gameObject.AddComponent<ObjectIdComponent>().Set("m_Id", sNextStaticId--);
+            return spawn;
         }
     }
 }

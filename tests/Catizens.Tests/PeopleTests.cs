@@ -64,10 +64,7 @@ namespace Catizens.Tests
 
             // Past level 2 and after his workout, the dummy has nothing more for him.
             float experience = bram.Profession.CurrentExperience;
-            Play.Output = new System.IO.StringWriter();
-            Play.Lines("right TrainingDummy", "screen", "hours 1");
-            string shown = Play.Output.ToString();
-            Play.Output = System.Console.Out;
+            string shown = Seen.Screen("right TrainingDummy", "screen", "hours 1");
             Assert.DoesNotContain("[button] Train", shown);
             Assert.DoesNotContain("[button] Work Out", shown);
             Assert.Equal(experience, bram.Profession.CurrentExperience);

@@ -69,7 +69,7 @@ namespace Catizens.Tests
         // The player has the Knight guard a spot by the storage (his Guard ability, then the ground); the night's raiders break his
         // guard off for a fight, and once it is over he takes his Guard up again.
         [Fact]
-        public void KnightTakesUpHisGuardAgainAfterTheFight()
+        public void J43_TheKnightTakesUpHisGuardAgainAfterTheFight()
         {
             GameObject knight = Citizen("Tommath");
             InteractionQueueComponent queue = knight.GetComponent<InteractionQueueComponent>();
