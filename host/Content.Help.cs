@@ -42,7 +42,6 @@ namespace Catizens.Host
                 Add("Tuning/Interactions/Debug/CompleteObjective", Interaction<Debug_CompleteObjective>("Complete Objective")),
                 Add("Tuning/Interactions/Debug/Destroy", Interaction<Debug_Destroy>("Destroy")),
                 Add("Tuning/Interactions/Debug/MoveAnywhere", Interaction<Debug_MoveAnywhere>("Move Anywhere")),
-                Named(Add("Tuning/Interactions/Debug/SetRelationship", Interaction<Debug_SetRelationship>("Make Best Friends")), d => d.NewRelType = RelationshipTuning.RelationshipType.Best_Friend),
             };
 
             GameObject spawner = Unity.Prefab("CitizenSpawner", typeof(CharacterSpawnPoint));
@@ -67,6 +66,10 @@ namespace Catizens.Host
             {
                 cat.AddComponent<CharacterInteractionProviderComponent>();
             }
+            cat.GetComponent<InteractionProviderComponent>().DebugInteractions = new ImmediateInteractionDefinition[]
+            {
+                Named(Add("Tuning/Interactions/Debug/SetRelationship", Interaction<Debug_SetRelationship>("Make Best Friends")), d => d.NewRelType = RelationshipTuning.RelationshipType.Best_Friend),
+            };
 
             GlobalGameData globalData = tuning.GetComponent<GlobalGameData>();
             globalData.AutoQualityScript = tuning.gameObject.With(typeof(AutoQuality), typeof(eageramoeba.DeviceRating.DeviceRating)).GetComponent<AutoQuality>();

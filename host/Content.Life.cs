@@ -323,7 +323,7 @@ namespace Catizens.Host
                 Add("Tuning/SocialTopics/HomeCooking", Named(Unity.Asset<SocialTopicDefinition>("HomeCooking"), t =>
                 {
                     t.Name = L("Talk About Home Cooking");
-                    t.TargetName = L("Listen to {0.Name} about home cooking");
+                    t.TargetName = L("Listen to {1.Name} about home cooking");
                     t.LinkedTrait = TraitType.Domestic;
                 })),
             };

@@ -299,6 +299,7 @@ namespace Catizens.Host
             BoarHunt.FindClosestStorageLocation = false;
             BoarHunt.Message = L("A wild boar has come near the town!");
             BoarHunt.ShowMessageOnSpawn = true;
+            BoarHunt.BlocksOtherScenarios = false;
         }
 
         // The other factions' premade characters: the witch, raiders and wild boars.

@@ -87,7 +87,7 @@ namespace Catizens.Host
             tree.AddComponent<LandingSlotComponent>().LandingSlots = new[] { SlotName.CONTAINMENT_SLOT_0 };
             tree.GetComponent<LandingSlotComponent>().Tuning = new LandingSlotComponent.LandingTuning();
             FlyToTownExit leave = Add("Tuning/Interactions/FlyToTownExit", Interaction<FlyToTownExit>("Fly Off"));
-            leave.AllowedPostures = land.AllowedPostures;
+            leave.AllowedPostures = flyAway.AllowedPostures;
             leave.LandingTuning = new LandingSlotComponent.LandingTuning();
             leave.AllowedAgeSpecies = AgeSpeciesFlags.Critter_Crow;
 

@@ -46,8 +46,11 @@ namespace Catizens.Host
             Place(Tree, new Vector3(-11f, 0f, -6f));
             Place(Tree, new Vector3(-6f, 0f, -11f));
             Place(Tree, new Vector3(-11f, 0f, -11f));
-            // A spot to nap at before the house is built: the cats would collapse from exhaustion otherwise.
-            Place(NapSpot, new Vector3(-2f, 0f, 6f));
+            // A spot to nap at for each of the valley's four cats before the house is built: they would collapse from exhaustion otherwise.
+            for (int i = 0; i < 4; i++)
+            {
+                Place(NapSpot, new Vector3(-2f + 2f * i, 0f, 6f));
+            }
             GameObject exit = new GameObject(ValleyExitZone);
             exit.transform.position = new Vector3(16f, 0f, 12f);
             BoxCollider zone = exit.AddComponent<BoxCollider>();

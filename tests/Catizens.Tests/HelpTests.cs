@@ -160,7 +160,7 @@ namespace Catizens.Tests
 
             GameObject leandra = Seen.Citizen("Leandra(2)");
             GameObject tommath = Seen.Citizen("Tommath(3)");
-            Play.Lines("right Ctrl+Tommath(3)", "click InteractionMenu(Clone)/More");
+            Play.Lines("right Ctrl+Tommath(3)");
             Play.Lines("click " + MenuItem("Make Best Friends"));
             Assert.Equal(RelationshipTuning.RelationshipType.Best_Friend, RelationshipComponent.GetRelationshipType(leandra, tommath));
         }

@@ -212,6 +212,35 @@ namespace Catizens.Tests
             Assert.Equal(FactionReaction.FRIENDLY, Services.Factions.GetFactionReaction(FactionType.PLAYER, FactionType.GOBLINS));
         }
 
+        // Left without the wood he asked for, the envoy goes: there is no peace, and the raiders come again in the next nights.
+        [Fact]
+        public void J45_TheRaidsComeAgainWhenTheEnvoyGetsNoWood()
+        {
+            Game.Start(Level.SecondLevelName);
+            Play.Lines("key BackQuote", "type startScenario PeaceEnvoy", "key BackQuote", "hours 3");
+            Play.Lines("right " + Citizen("Parley").name, "wait 1", "click ConfirmDialog(Clone)/ACCEPT", "wait 1", "click BlockingDialogContainer/CitizensList/Cards/CitizenCard(Clone)");
+            string screen = "";
+            for (int i = 0; i < 12 && !screen.Contains("Our chief agrees to a truce."); i++)
+            {
+                screen = Screen("hours 0.25", "screen");
+            }
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
+            for (int i = 0; i < 30 && !screen.Contains("Then there is no peace."); i++)
+            {
+                screen = Screen("hours 1", "screen");
+            }
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] Then there is no peace.", screen);
+
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT");
+            bool raided = false;
+            for (int i = 0; i < 72 && !raided; i++)
+            {
+                Play.Lines("hours 1");
+                raided = Hostiles().Any(c => Services.Factions.GetFaction(c) == FactionType.GOBLINS);
+            }
+            Assert.True(raided);
+        }
+
         // Catmas on the riverbank: at two in the afternoon, once the town has a house, a reveler comes to the town's house. Talked to, he gives the town the
         // festive tree to build; the cats build it and decorate it, he thanks them and snow falls.
         [Fact]
