@@ -80,17 +80,16 @@ namespace Catizens.Tests
             Assert.Empty(Named("Crow"));
         }
 
-        // Crows left standing on the ground (not scared up) take off at nightfall too; the flock is gone by the next morning.
+        // A crow left standing on the ground (not scared up) takes off at nightfall too and is gone within a few hours.
         [Fact]
         public void J44_CrowsStillOnTheGroundAtNightfallFlyOff()
         {
             Play.Lines("key F3", "hours 37");
-            Assert.Contains(Named("Crow"), crow => crow.GetComponent<PostureComponent>().CurrentPostureType == PostureType.STANDING);
-            for (int step = 0; step < 30 && Named("Crow").Count > 0; step++)
-            {
-                Play.Lines("hours 0.5");
-            }
-            Assert.Empty(Named("Crow"));
+            List<GameObject> standing = Named("Crow").Where(crow => crow.GetComponent<PostureComponent>().CurrentPostureType == PostureType.STANDING).ToList();
+            Assert.NotEmpty(standing);
+
+            Play.Lines("hours 4");
+            Assert.Empty(Named("Crow").Intersect(standing));
         }
 
         // After the first night an undead comes to its coffin and lies in it (a posture in which it cannot be attacked); at night it
