@@ -182,23 +182,36 @@ namespace Catizens.Tests
             Assert.Contains(Object.FindObjectsOfType<CatalogReferenceComponent>(), c => c.CatalogInfo == Content.Wood);
         }
 
+        // On the riverbank the raiders' envoy, started from the debug console, has come to the town.
+        private static GameObject Envoy()
+        {
+            Game.Start(Level.SecondLevelName);
+            Play.Lines("key BackQuote", "type startScenario PeaceEnvoy", "key BackQuote", "hours 3");
+            return Citizen("Parley");
+        }
+
+        // The envoy's offer accepted, the first cat negotiates until the envoy agrees to a truce.
+        private static void NegotiateUntilTruce()
+        {
+            Play.Lines("click ConfirmDialog(Clone)/ACCEPT", "wait 1", "click BlockingDialogContainer/CitizensList/Cards/CitizenCard(Clone)");
+            string screen = "";
+            for (int i = 0; i < 12 && !screen.Contains("Our chief agrees to a truce."); i++)
+            {
+                screen = Screen("hours 0.25", "screen");
+            }
+        }
+
         // On the riverbank the raiders may send an envoy instead of a raid (started here from the debug console): the player right-clicks
         // him and picks a cat to negotiate; agreed, he asks for wood, and once it is in the raids end and the raiders are friends.
         [Fact]
         public void J45_TheRaidersEnvoyMakesPeace()
         {
-            Game.Start(Level.SecondLevelName);
-            Play.Lines("key BackQuote", "type startScenario PeaceEnvoy", "key BackQuote", "hours 3");
-            GameObject envoy = Citizen("Parley");
+            GameObject envoy = Envoy();
             Assert.Equal(FactionType.NEUTRAL, Services.Factions.GetFaction(envoy));
             string screen = Screen("right " + envoy.name, "wait 1", "screen");
             Assert.Contains("ConfirmDialog(Clone)/Description  [text] An envoy of the raiders has come to talk peace. Send a cat to negotiate?", screen);
 
-            Play.Lines("click ConfirmDialog(Clone)/ACCEPT", "wait 1", "click BlockingDialogContainer/CitizensList/Cards/CitizenCard(Clone)");
-            for (int i = 0; i < 12 && !screen.Contains("Our chief agrees to a truce."); i++)
-            {
-                screen = Screen("hours 0.25", "screen");
-            }
+            NegotiateUntilTruce();
             screen = Screen("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "screen");
             Assert.Contains("Requests/CharacterObjectiveListItem(Clone)  [button] Parley: Bring the envoy 25 wood (20/25)", screen);
 
@@ -216,14 +229,9 @@ namespace Catizens.Tests
         [Fact]
         public void J45_TheRaidsComeAgainWhenTheEnvoyGetsNoWood()
         {
-            Game.Start(Level.SecondLevelName);
-            Play.Lines("key BackQuote", "type startScenario PeaceEnvoy", "key BackQuote", "hours 3");
-            Play.Lines("right " + Citizen("Parley").name, "wait 1", "click ConfirmDialog(Clone)/ACCEPT", "wait 1", "click BlockingDialogContainer/CitizensList/Cards/CitizenCard(Clone)");
+            Play.Lines("right " + Envoy().name, "wait 1");
+            NegotiateUntilTruce();
             string screen = "";
-            for (int i = 0; i < 12 && !screen.Contains("Our chief agrees to a truce."); i++)
-            {
-                screen = Screen("hours 0.25", "screen");
-            }
             Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
             for (int i = 0; i < 30 && !screen.Contains("Then there is no peace."); i++)
             {
