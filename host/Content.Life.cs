@@ -330,12 +330,12 @@ namespace Catizens.Host
             socials.Socials = Append(socials.Socials, fight, apologize, brag, getToKnow, giveItem, advice, topic);
         }
 
-        // The cat's animator: lying down while in that posture, back to the main state on standing, and the spin that equips or changes.
+        // The cat's animator: lying down while in that posture, back from it to the main state on standing, and the spin that equips or changes.
         private static void LifeAnimations(RuntimeAnimatorController controller)
         {
             AnimatorStates.AddState(controller, "LyingDown", 1f, true);
             AnimatorStates.AddTransition(controller, null, "LyingDown", false, new AnimatorCondition("Posture", AnimatorConditionMode.Equals, (int)PostureType.LYING_IN_BED));
-            AnimatorStates.AddTransition(controller, null, Animation.Idle, false, new AnimatorCondition("Posture", AnimatorConditionMode.Equals, (int)PostureType.STANDING));
+            AnimatorStates.AddTransition(controller, "LyingDown", Animation.Idle, false, new AnimatorCondition("Posture", AnimatorConditionMode.Equals, (int)PostureType.STANDING));
             AnimatorStates.AddState(controller, OneShotAnimState.Spin.ToString(), 1f, false);
             AnimEventTrigger midSpin = ScriptableObject.CreateInstance<AnimEventTrigger>();
             midSpin.EnumEventId = AnimationEventId.MID_SPIN;

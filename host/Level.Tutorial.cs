@@ -38,6 +38,8 @@ namespace Catizens.Host
             objectives.GoToLevelSelectText = L("Level Select");
             objectives.StayAndPlayText = L("Keep Playing");
             SetUpHostiles(services.GetComponent<CharacterManager>());
+            // The tutorial's own boar, weaker than the wild ones: the knight beats it alone, as the tutorial's text has it.
+            AddPremades(services.GetComponent<CharacterManager>(), FactionManager.FactionType.FOREST_HOSTILE, "B3,Wild Boar,M,,,,,,,,,,1,,,2,3,1,1,2\n");
             SetUpCombat(services.GetComponent<CombatManager>());
 
             GameObject storage = Place(StorageChest, new Vector3(4f, 0f, -4f));
@@ -97,7 +99,7 @@ namespace Catizens.Host
                 "Everything in storage belongs to the town.");
             boar.EnemySpawner = SpawnPoint(root, "EnemySpawner", CharacterSpawnPoint.KnownCharacterPremadeId.None, new Vector3(-25f, 0f, 14f));
             boar.EnemySpawner.DescriptionCatalog = BoarDescription;
-            boar.EnemySpawner.HexPreMadeIdOverride = "B1";
+            boar.EnemySpawner.HexPreMadeIdOverride = "B3";
             boar.EnemySpawner.Buffs = new[] { CombatUnit };
             boar.EnemyGoHere = Point(root, "EnemyGoHere", new Vector3(-7f, 0f, 7f));
             boar.EnemySpawnLookAt = boar.EnemyGoHere;

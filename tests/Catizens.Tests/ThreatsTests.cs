@@ -6,6 +6,7 @@ using Assets.Scripts.Components;
 using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Combat;
 using Assets.Scripts.Components.Motives;
+using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Components.Scenarios;
 using Assets.Scripts.Components.Stats;
 using Assets.Scripts.Components.Tuning;
@@ -104,6 +105,25 @@ namespace Catizens.Tests
             Assert.Contains(Services.Town.GetMessages(), m => m.LocalizedText == "Leandra has died");
             Assert.Contains("ConfirmDialog(Clone)/Description  [text] Leandra has died. The town cannot go on without them.", screen.ToString());
             Assert.Equal(DateTimeService.GameSpeed.Paused, Services.DateTime.CurrentGameSpeed);
+        }
+
+        // A cat at no health is knocked out; another cat revives it (the player's right-click), and it gets up and walks where the
+        // player sends it.
+        [Fact]
+        public void J43_ARevivedCatGetsUpAndWalks()
+        {
+            GameObject tommath = Citizen("Tommath");
+            tommath.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH).SetValue(0f);
+            Play.Lines("hours 0.2");
+            Assert.Equal(PostureType.DYING_ON_GROUND, tommath.GetComponent<PostureComponent>().CurrentPostureType);
+
+            Play.Lines("left Leandra(2)", "right Tommath(3)", "hours 3", "left Tommath(3)", "right -6 10");
+            Vector3 spot = new Vector3(-6f, tommath.transform.position.y, 10f);
+            for (int step = 0; step < 30 && Vector3.Distance(tommath.transform.position, spot) > 1.5f; step++)
+            {
+                Play.Lines("hours 0.1");
+            }
+            Assert.True(Vector3.Distance(tommath.transform.position, spot) <= 1.5f);
         }
 
         // At night raiders come out of the fog, steal from the storage (the town's message says so) and leave with it.

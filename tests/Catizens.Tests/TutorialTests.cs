@@ -1,6 +1,7 @@
 // The scripted tutorial (J04): its steps played through by the player, and the skip to the end once it was finished.
 using System.Linq;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Tutorial;
 using Catizens.Host;
@@ -31,13 +32,18 @@ namespace Catizens.Tests
             }
         }
 
-        // Camera: turn, zoom, pan; game speed: play; citizens: take in an applicant, select a citizen; the boar (the knight fights it),
-        // its loot to storage. The player may take his time before the hero goes to the marked spot.
-        private static void FirstSteps(params string[] takingTime)
+        private static void TurnZoomAndPan()
         {
             Game.Start(Level.TutorialSceneName);
             Play.Lines("wait 2");
             Play.Lines(Keys("Q", 15).Append("wait 2").Concat(Keys("F", 10)).Append("wait 2").Concat(Keys("W", 15)).ToArray());
+        }
+
+        // Camera: turn, zoom, pan; game speed: play; citizens: take in an applicant, select a citizen; the boar (the knight fights it),
+        // its loot to storage. The player may take his time before the hero goes to the marked spot.
+        private static void FirstSteps(params string[] takingTime)
+        {
+            TurnZoomAndPan();
             Play.Lines("wait 3", "click TimeWidget/Play", "wait 3", "click Applicants", "wait 2", "click AddCitizenDialog(Clone)/Accept",
                 "wait 3", "left Tommath(1)", "wait 20");
             // A step starts once the one before is done, which now and then takes longer (a cat naps or collapses from exhaustion
@@ -86,6 +92,24 @@ namespace Catizens.Tests
 
             Assert.Equal(3, cats.Length);
             Assert.All(cats, c => Assert.Equal("Tuning/Interactions/Nap", c.GetComponent<InteractionQueueComponent>().RunningInteraction?.Definition.AssetPath));
+        }
+
+        // The boar step at Normal speed, the player having looked the applicants over and taken in the second: he sends the knight
+        // alone at the boar, and the knight beats it and is still on his feet when its food drops.
+        [Fact]
+        public void J04_TheKnightBeatsTheBoarAlone()
+        {
+            TurnZoomAndPan();
+            Play.Lines("wait 3", "key F1", "wait 3", "click Applicants", "wait 2", "screen", "click ApplicantCard(Clone)[2]/Choose",
+                "click AddCitizenDialog(Clone)/Accept", "wait 10", "click CitizensList/Cards/CitizenCard(Clone)[4]", "wait 10");
+            GameObject knight = Seen.Citizen("Tommath");
+            Play.Lines("left " + knight.name, "right " + Seen.Citizen("Wild Boar").name);
+            for (int i = 0; i < 30 && !Seen.Screen("wait 3", "screen").Contains("The boar dropped food."); i++)
+            {
+            }
+
+            Assert.Contains("The boar dropped food.", Seen.Screen("screen"));
+            Assert.Equal(PostureType.STANDING, knight.GetComponent<PostureComponent>().CurrentPostureType);
         }
 
         [Fact]
