@@ -144,7 +144,7 @@ namespace Catizens.Host
             tips.ObjectivesFocusTransform = Object.FindObjectOfType<ObjectivesPanel>().transform;
             tips.SkipLevelButton = canvas.transform.Find("SkipTutorial").gameObject;
             tips.ExitLevelZoneIndicator = exitMarker;
-            tips.TransitionCamera = Vcam(root, "ExitCamera", new Vector3(24f, 12f, 18f), exit.transform);
+            tips.TransitionCamera = Vcam(root, "ExitCamera", new Vector3(16f, 12f, 0f), exit.transform);
 
             manager.Steps = new TutorialStep[] { camera, speed, citizens, boar, controls, harvest, house, tips };
         }
