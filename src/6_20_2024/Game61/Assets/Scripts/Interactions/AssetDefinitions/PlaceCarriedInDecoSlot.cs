@@ -31,6 +31,11 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 return false;
             }
 
+            if (!CarryPosture.IsCarryingTarget(actor, target))
+            {
+                return false;
+            }
+
             DecorationComponent deco = target.GetComponent<DecorationComponent>();
             if ((deco != null) && deco.IsParentedToDecoSlot())
             {
