@@ -28,7 +28,7 @@ namespace Assets.Scripts.LevelInitialization
             foreach (var catalogWeight in CatalogWeights)
             {
                 // random roll
-                if (UnityEngine.Random.Range(1, 101) <= catalogWeight.Value)
+                if (children.Count > 0 && UnityEngine.Random.Range(1, 101) <= catalogWeight.Value)
                 {
                     // pick a random transform and use its position, rotation,
                     int indexToSpawn = UnityEngine.Random.Range(0, children.Count);
