@@ -43,6 +43,8 @@ namespace Assets.Scripts.Components
 
         public void RemoveAbilitiesList(IEnumerable<AbilityAssetDefinition> abilities)
         {
+            InitializeIfNull();
+
             if (abilities == null)
             {
                 return;
