@@ -304,7 +304,7 @@ namespace Assets.Scripts.Components
             mHasHadAtLeastOnePing = true;
 
             Interaction interactionInstance = RunAutonomyForDesires(
-                new AutonomyRequestParameters(mMotiveComponent.GetMotiveTypes(), AutonomyPingRadius), Interaction.InteractionPriority.AUTONOMY);
+                new AutonomyRequestParameters(mMotiveComponent.GetMotiveTypes(), GetDynamicPingRadius()), Interaction.InteractionPriority.AUTONOMY);
 
             if (interactionInstance != null)
             {
