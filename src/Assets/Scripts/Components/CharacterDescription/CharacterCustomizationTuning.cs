@@ -129,6 +129,10 @@ namespace Assets.Scripts.Components.CharacterDescription
         {
             // Start with all mins.
             StatisticComponent.StatValuePair[] stats = (StatisticComponent.StatValuePair[])MinStats.Clone();
+            for (int i = 0; i < stats.Length; ++i)
+            {
+                stats[i] = new StatisticComponent.StatValuePair { Type = MinStats[i].Type, BaseValue = MinStats[i].BaseValue };
+            }
             int currentTotalStartingPoints = 0;
             foreach (StatisticComponent.StatValuePair stat in stats)
             {
