@@ -61,7 +61,7 @@ namespace Assets.Scripts.Components.Combat
             if ( RequireSpawnPointsInFog || RequireSpawnPointsRoutable ) {
                 bool anyAreInFog = false;
                 foreach ( Transform point in SpawnPoints ) {
-                    if ( RequireSpawnPointsInFog && Services.FogOfWar.IsInCompleteFog( point.position ) ) {
+                    if ( ( !RequireSpawnPointsInFog || Services.FogOfWar.IsInCompleteFog( point.position ) ) && ( !RequireSpawnPointsRoutable || TerrainService.GetClosestRoutablePosition( point.position, RoutableSearchDistance, out _ ) ) ) {
                         anyAreInFog = true;
                         break;
                     }
