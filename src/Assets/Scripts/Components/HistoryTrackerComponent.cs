@@ -26,7 +26,7 @@ namespace Assets.Scripts.Components
 				List<HistoryTracker.HistoryEntry> value = item.Value;
 				int historyMaxEntries = GetHistoryMaxEntries(key);
 				int num = value.Count - historyMaxEntries;
-				if (num > 0)
+				if (historyMaxEntries >= 0 && num > 0)
 				{
 					value.RemoveRange(0, num);
 				}
