@@ -88,6 +88,11 @@ namespace Catizens.Tests
             Assert.Contains(leandra.Description.GuidId, bram.Profession.GetApprenticeGuids());
             Play.Lines("hours 1");
             Assert.True(leandra.Profession.CurrentExperience > 0);
+            // Away from her master, the apprentice's "Help Master" (a right click on herself) has her follow him.
+            Play.Lines("left " + leandra.name);
+            Order(leandra.name, "Help Master");
+            Play.Lines("hours 0.7", "left " + bram.name);
+            Assert.Equal("Follow", leandra.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.GetLocalizedName());
 
             string row = PathOf("[button] Leandra | INCLUDED_SELECTED", "click " + PathOf("[button] ManageApprentices"));
             Play.Lines("click " + row, "click " + row, "click SelectCharacterDialog(Clone)/ACCEPT", "hours 0.5");

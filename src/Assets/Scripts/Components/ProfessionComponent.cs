@@ -341,7 +341,7 @@ namespace Assets.Scripts.Components
         {
             ProfessionComponent profCTity = actor.GetComponent<CharacterInstanceComponent>().Profession;
             if (profCTity != null &&
-                !profCTity.mCurrentProfession.Tuning.IsApprenticeProfession)
+                profCTity.mCurrentProfession.Tuning.IsApprenticeProfession)
             {
                 return Services.CharacterManager.GetCharacter(profCTity.mCurrentProfession.MasterId);
             }
