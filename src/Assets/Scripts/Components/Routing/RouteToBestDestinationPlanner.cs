@@ -104,6 +104,7 @@ namespace Assets.Scripts.Components.Routing
 						}
 
 						mCurrentDestinationIndex = 0;
+						mNumTriesThisObject = 0;
 						mCurrentRouteDestination = null;
 					}
 
