@@ -566,7 +566,20 @@ namespace Assets.Scripts.Components
 
 				Debug.LogWarning(name + " is attempting to RouteToLocation when another route has been requested or we are already routing! mRouting:" +
 				                 mRouting + " mRoutingStartRequested:" + mRoutingStartRequested + " stack: " + stackTrace + "\n\n Previous call was from: " + mDebugCallStack);
+				IRouteCallback previousCallback = mCallback;
+				mCallback = null;
 				RequestRouteStop(RouteStopReason.CouldNotReachDestination);
+				if (mRouteStopRequested)
+				{
+					OnRouteFinished(false);
+					mRouteStopRequestReason = RouteStopReason.NotSet;
+					mRouteStopRequested = false;
+				}
+				mNeedToCallCallbackReason = RouteStopReason.NotSet;
+				if (previousCallback != null)
+				{
+					previousCallback.OnRouteStopped(RouteStopReason.Cancelled);
+				}
 			}
 
 			mDebugCallStack = StackTraceUtility.ExtractStackTrace();
@@ -598,15 +611,16 @@ namespace Assets.Scripts.Components
 			else
 			{
 				DebugLog("SetDestination returned false for dest: " + mRequestedDestination);
+				mCallback = null;
 
 				if (Vector3.Distance(mRequestedDestination, transform.position) <= stoppingDistance)
 				{
-					callback.OnRouteStopped(RouteStopReason.Success);
+					callback?.OnRouteStopped(RouteStopReason.Success);
 				}
 				else
 				{
 					Debug.LogWarning(gameObject + " Could not even set destination " + location + " stop distance " + stoppingDistance, gameObject);
-					callback.OnRouteStopped(RouteStopReason.CouldNotReachDestination);
+					callback?.OnRouteStopped(RouteStopReason.CouldNotReachDestination);
 				}
 			}
 
@@ -663,7 +677,7 @@ namespace Assets.Scripts.Components
 		public bool IsUnreachable(long objId)
 		{
 			HistoryEntry entry = GetHistoryEntry(objId);
-			return entry != null && Services.DateTime.GameTicksElapsed > entry.TimeStamp;
+			return entry != null && Services.DateTime.GameTicksElapsed < entry.TimeStamp;
 		}
 
 		public HistoryEntry GetHistoryEntry(long objId)
