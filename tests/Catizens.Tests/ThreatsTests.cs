@@ -269,6 +269,24 @@ namespace Catizens.Tests
             Assert.True(raided);
         }
 
+        // The envoy killed while the town gathers his wood: the talks are over, he says so in his last dialog, and the raids go on.
+        [Fact]
+        public void J45_AKilledEnvoyEndsThePeaceTalks()
+        {
+            GameObject envoy = Envoy();
+            Play.Lines("right " + envoy.name, "wait 1");
+            NegotiateUntilTruce();
+            Play.Lines("click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1", "click CharacterSpeechDialog(Clone)/ACCEPT", "wait 1");
+            envoy.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH).SetValue(0f);
+            string screen = "";
+            for (int i = 0; i < 12 && !screen.Contains("You attacked an envoy!"); i++)
+            {
+                screen = Screen("hours 0.5", "screen");
+            }
+            Assert.Contains("CharacterSpeechDialog(Clone)/Speech  [text] You attacked an envoy! There will be no peace.", screen);
+            Assert.Equal(LevelEventScheduler.Status.Active, GameObject.Find("Raiders").GetComponent<LevelAttackScheduler>().CurrentStatus);
+        }
+
         // Catmas on the riverbank: at two in the afternoon, once the town has a house, a reveler comes to the town's house. Talked to, he gives the town the
         // festive tree to build; the cats build it and decorate it, he thanks them and snow falls.
         [Fact]

@@ -65,7 +65,7 @@ namespace Assets.Scripts.Components.Scenarios {
       mEnvoyRef = new GameObjectRef(envoy);
       mEnvoyGuid = envoy.GetComponent<CharacterInstanceComponent>().Description.GuidId;
       mScenarioQuestIndex = QuestStep.SentToTown;
-      Services.EventsManager.AddListener(GlobalEventType.kObjectReferenceDestroyed, gameObject,
+      Services.EventsManager.AddListener(GlobalEventType.kCharacterDied, gameObject,
                                          envoy.GetInstanceID());
     }
 
