@@ -131,7 +131,7 @@ namespace Assets.Scripts.Components.Scenarios {
         TestRouteToPlayerTown();
       }
 
-      if (mClosestRoutableToPlayerTown == Vector3.negativeInfinity) {
+      if (mClosestRoutableToPlayerTown.Equals(Vector3.negativeInfinity)) {
         return false;
       }
 
