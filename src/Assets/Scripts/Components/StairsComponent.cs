@@ -238,7 +238,7 @@ namespace Assets.Scripts.Components
             // We start with destroyed/dilapidated versions of the mesh and as construction continues
             // we "revert" them to their healthy version
             float meshPerBuilderMinute = MinutesToBuildPerLength - 0.01f; // just to make sure the tallest of the mesh gets reverted
-            for (int i = 0; i < m_Length; i++)
+            for (int i = 0; i < mSegments.Count; i++)
             {
                 if (mBuildProgress >= ((i + 1) * meshPerBuilderMinute))
                 {
