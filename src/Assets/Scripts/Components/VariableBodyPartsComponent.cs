@@ -85,7 +85,9 @@ namespace Assets.Scripts.Components
         
         public void SelectMeshVariation(string partName, string meshName)
         {
-            int foundIndex = GetMeshVariationByName(partName).Tuning.GetIndex(meshName);
+            SkinnedMeshVariation _variation = GetMeshVariationByName(partName);
+            if (_variation == null) return;
+            int foundIndex = _variation.Tuning.GetIndex(meshName);
             SelectMeshVariation(partName, foundIndex);
         }
 
