@@ -333,8 +333,11 @@ namespace Assets.Scripts.Components.Stats {
 
 			if (!mIsSleeping)
 			{
-				mPartsComponent.ApplyAnimatedTileIndex("Eyes", (int) eyesIndex);
-				mPartsComponent.ApplyAnimatedTileIndex("Mouth", (int) mouthIndex);
+				if (mPartsComponent != null)
+				{
+					mPartsComponent.ApplyAnimatedTileIndex("Eyes", (int) eyesIndex);
+					mPartsComponent.ApplyAnimatedTileIndex("Mouth", (int) mouthIndex);
+				}
 
 				if (mMoodThumbnailCache != null)
 				{
@@ -345,7 +348,7 @@ namespace Assets.Scripts.Components.Stats {
 						//merge the textures. The cached textures are a SUPERSET of the present thumbnails
 						ThumbnailService.SavedThumbnail[] curThumbnails = charComp.Description.GetAllThumbnails();
 						ThumbnailService.SavedThumbnail[] cachedThumbnails = mMoodThumbnailCache[moodName];
-						for (int i = 0; i < cachedThumbnails.Length; i++)
+						for (int i = 0; i < curThumbnails.Length; i++)
 						{
 							Graphics.CopyTexture(cachedThumbnails[i].ThumbnailTexture, curThumbnails[i].ThumbnailTexture);
 						}
