@@ -181,8 +181,8 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
                 do
                 {
-                    mMultipliers = GetTraitCraftMinutesMultiplier() *
-                                   GetTalentCraftMinutesMultiplier();
+                    mMultipliers = 1f / (GetTraitCraftMinutesMultiplier() *
+                                         GetTalentCraftMinutesMultiplier());
                     yield return DoLoop(minutesToCraft, ExitReason.DEFAULT, OnCraftLoop, def.CraftingAnim);
 
                     GameObject craftedObject = null;
@@ -248,6 +248,12 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     else
                     {
                         shouldKeepCrafting = ShouldKeepCrafting(mCraftAbility);
+                        if (shouldKeepCrafting && !mIncrementedCrafting)
+                        {
+                            Services.Crafting.IncWorkingOnCraft(mCraftAbility);
+                            mIncrementedCrafting = true;
+                            mCraftComp.StartCrafting(mCraftAbility);
+                        }
                     }
                 }
                 while (shouldKeepCrafting && !HasAnyExitReason);
