@@ -291,6 +291,13 @@ namespace Catizens.Tests
             Assert.Equal(gold - 20, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
             Assert.NotNull(tommath.GetComponent<EquipmentRendererComponent>().GetEquippedInSlot(EquipmentSlot.ACCESSORY));
             Assert.True(Relationship(tommath, leandra) >= liked + 20);
+
+            // A second gift for Tommath, who already wears the only gift there is: no gift can be chosen, and no gold is taken.
+            Play.Lines("left " + Name("Leandra"), "right GiftShop");
+            Click("Tommath");
+            Click("Buy for 20 gold");
+            Play.Lines("hours 2");
+            Assert.Equal(gold - 20, Services.InventoryManager.GetCount(InventoryItemType.GOLD));
         }
 
         [Fact]

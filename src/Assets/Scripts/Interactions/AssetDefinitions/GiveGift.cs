@@ -59,11 +59,6 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     yield break;
 
                 GiveGift def = Definition as GiveGift;
-                if(!Services.InventoryManager.RemoveItemType(InventoryItemType.GOLD, def.GoldCost))
-                {
-                    AddExitReason(ExitReason.GENERIC_FAILURE);
-                    yield break;
-                }
 
                 System.Guid actorGuid = mActorCharacterInstance.Description.GuidId;
                 if(GiftReceiver == System.Guid.Empty)
@@ -111,6 +106,12 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 GameObject giftObject = def.GiftCatalogInfo.CreateNewObject(true);
                 if(giftObject == null)
                 {
+                    AddExitReason(ExitReason.GENERIC_FAILURE);
+                    yield break;
+                }
+                if(!Services.InventoryManager.RemoveItemType(InventoryItemType.GOLD, def.GoldCost))
+                {
+                    UnityEngine.Object.Destroy(giftObject);
                     AddExitReason(ExitReason.GENERIC_FAILURE);
                     yield break;
                 }
