@@ -21,6 +21,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 			BuildingComponent mBuilding;
 			float mRepairSpeedMultiplier = 1;
 			bool mStartedInStressExit;
+			float mRepairRemainder;
 
 			public override IEnumerator Run()
 			{
@@ -80,7 +81,9 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 					}
 					else
 					{
-						int newHealthValue = Mathf.CeilToInt(mBuilding.GetHealthValue() + repairAmount);
+						float totalHealth = mBuilding.GetHealthValue() + mRepairRemainder + repairAmount;
+						int newHealthValue = Mathf.FloorToInt(totalHealth);
+						mRepairRemainder = totalHealth - newHealthValue;
 						mBuilding.SetHealthValue(newHealthValue);
 					}
 					if(!mBuilding.HasBeenDamaged())
