@@ -161,7 +161,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 CalculateMotiveGains();
 
                 Sleep sleepDefinition = Definition as Sleep;
-                int hoursToSleep = sleepDefinition.MaxSleepHours;
+                int hoursToSleep = sleepDefinition.IsNap(Actor) ? sleepDefinition.MaxNapHours : sleepDefinition.MaxSleepHours;
                 if (mActorTraitComponent != null && mActorTraitComponent.HasTrait(TraitType.Neurotic))
                 {
                     hoursToSleep = Mathf.RoundToInt(hoursToSleep * sleepDefinition.NeuroticSleepTimeMultiplier);
@@ -453,7 +453,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
                 CalculateMotiveGains();
 
-                int minutesToSleep = def.MaxSleepHours * 60;
+                int minutesToSleep = (def.IsNap(Actor) ? def.MaxNapHours : def.MaxSleepHours) * 60;
 
                 // Cats sit when sleeping on the ground, but not before
                 PostureComponent postureComponent = Actor.GetComponent<PostureComponent>();
