@@ -82,7 +82,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
                 var requiredTraitDef = TraitDefinition.GetTraitDefinition(mAbility.TraitRequestReward);
                 RequiredProfImages[i].sprite = requiredTraitDef != null ? requiredTraitDef.Icon : null;
                 string message = Localization.LocalizeString(TraitUnlockRequirementMessage,
-                    Localization.LocalizeString(requiredTraitDef.Name));
+                    requiredTraitDef != null ? Localization.LocalizeString(requiredTraitDef.Name) : string.Empty);
                 RequiredProfTexts[i].text = Localization.WrapErrorString(message);
                 ++i;
             }
