@@ -182,6 +182,7 @@ namespace Assets.Scripts.Service
                 else
                 {
                     mAllSituations[member1SituationId].Merge(mAllSituations[member2SituationId]);
+                    resultingId = member1SituationId;
                 }
             }
             else
