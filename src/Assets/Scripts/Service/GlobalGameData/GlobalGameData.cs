@@ -329,7 +329,7 @@ namespace Assets.Scripts.Service
                 //enable the appropriate characters
                 mCharactersData.OnLoadedFromSave();
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 Debug.LogError("Error while trying to load game" + mCurrentSaveFileName + ": " + e);
                 mCurrentSaveFileName = null;
