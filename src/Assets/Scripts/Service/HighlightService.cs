@@ -75,6 +75,10 @@ namespace Assets.Scripts.Service
 
             // set hb which we're caching
             HighlightedObject = newHighlighted;
+            if (HighlightedObject == null)
+            {
+                return;
+            }
 
             FactionManager.FactionType factionType = Services.Factions.GetFaction(HighlightedObject);
             Color outlineColor = Services.Factions.GetFactionReactionColor(factionType, Services.Factions.PlayerFactionType);
