@@ -189,7 +189,7 @@ namespace Assets.Scripts.Service
 
             if (key.IsEmpty) {
                 Debug.LogWarning("Could not Loc Key: " + key);
-                lockey = key.TableEntryReference.Key;
+                lockey = key.TableEntryReference.Key ?? string.Empty;
             } else {
                 lockey = key.GetLocalizedString();
             }
