@@ -33,7 +33,7 @@ namespace Assets.Scripts.Service.Objectives
 				|| (RequiredFaction != FactionManager.FactionType.UNKNOWN && RequiredFaction == faction))
 			{
 				HasBeenTriggered = true;
-				Services.EventsManager.TriggerDelayedEvent(GlobalEventType.kZoneTriggered);
+				Services.EventsManager.TriggerDelayedEvent(EventToTrigger);
 			}
 		}
 	}
