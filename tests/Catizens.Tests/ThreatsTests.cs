@@ -363,6 +363,12 @@ namespace Catizens.Tests
             Assert.Contains("TimeWidget/SunMoon  [image] Moon", screen.ToString());
             Play.Lines("hours 2");
             Assert.Equal(1, Services.DateTime.Days);
+
+            // The escape menu pauses while open and gives back the speed the player chose, paused included.
+            Play.Lines("key Escape", "click EscapeMenu/Resume");
+            Assert.Equal(DateTimeService.GameSpeed.Fastest, Services.DateTime.CurrentGameSpeed);
+            Play.Lines("click TimeWidget/Pause", "key Escape", "key Escape");
+            Assert.Equal(DateTimeService.GameSpeed.Paused, Services.DateTime.CurrentGameSpeed);
         }
 
         // A cat sent out reveals the fog where it goes; what was in complete fog becomes something the cats do on their own; the fog is

@@ -42,6 +42,7 @@ namespace Assets.Scripts.Service
         public GameSpeed PreviousSpeed { get; private set; } = GameSpeed.Normal;
 
         private int mGameplayPauseRequests = 0;
+        private GameSpeed mSpeedAfterGameplayPause = GameSpeed.Normal;
 	
 	
 	    public void ServiceInit()
@@ -58,6 +59,10 @@ namespace Assets.Scripts.Service
 
         public void IncGameplayPauseRequest()
         {
+            if(mGameplayPauseRequests <= 0)
+            {
+                mSpeedAfterGameplayPause = CurrentGameSpeed;
+            }
             if(mGameplayPauseRequests <= 0 && CurrentGameSpeed != GameSpeed.Paused)
             {
                 RequestGameSpeed(GameSpeed.Paused);
@@ -70,7 +75,7 @@ namespace Assets.Scripts.Service
             mGameplayPauseRequests--;
             if(mGameplayPauseRequests <= 0)
             {
-                RequestGameSpeed(PreviousSpeed);
+                RequestGameSpeed(mSpeedAfterGameplayPause);
             }
         }
 
@@ -78,6 +83,7 @@ namespace Assets.Scripts.Service
         {
             if(mGameplayPauseRequests > 0)
             {
+                mSpeedAfterGameplayPause = requestedSpeed;
                 return;
             }
             PreviousSpeed = CurrentGameSpeed;
