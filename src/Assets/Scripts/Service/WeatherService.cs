@@ -344,7 +344,7 @@ namespace Assets.Scripts.Service
                 ? mCurrentWeatherTuning.Def.SnowChangePerSecDay
                 : mCurrentWeatherTuning.Def.SnowChangePerSecNight);
 
-            if (mSnowAccumulation < MaxSnowAccumulation)
+            if (mSnowAccumulation < MaxSnowAccumulation || deltaSnow < 0)
             {
                 mSnowAccumulation += deltaSnow;
             }
