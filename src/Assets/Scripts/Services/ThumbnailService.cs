@@ -43,14 +43,14 @@ namespace Assets.Scripts.Service
 
             ~SavedThumbnail()
             {
-                if(ThumbnailTexture != null)
+                if((object)ThumbnailTexture != null)
                 {
-                    UnityEngine.Object.Destroy(ThumbnailTexture);
+                    QueueDestroy(ThumbnailTexture);
                     ThumbnailTexture = null;
                 }
-                if(ThumbnailSprite != null)
+                if((object)ThumbnailSprite != null)
                 {
-                    UnityEngine.Object.Destroy(ThumbnailSprite);
+                    QueueDestroy(ThumbnailSprite);
                     ThumbnailSprite = null;
                 }
             }
@@ -75,6 +75,28 @@ namespace Assets.Scripts.Service
         
 
         private Dictionary<string, ShaderReplacement> mShaderReplacements = new Dictionary<string, ShaderReplacement>();
+
+        private static readonly List<UnityEngine.Object> sPendingDestroy = new List<UnityEngine.Object>();
+
+        private static void QueueDestroy(UnityEngine.Object obj)
+        {
+            lock (sPendingDestroy)
+            {
+                sPendingDestroy.Add(obj);
+            }
+        }
+
+        private static void DestroyPendingObjects()
+        {
+            lock (sPendingDestroy)
+            {
+                foreach (UnityEngine.Object obj in sPendingDestroy)
+                {
+                    UnityEngine.Object.Destroy(obj);
+                }
+                sPendingDestroy.Clear();
+            }
+        }
 
         
 
@@ -125,6 +147,7 @@ namespace Assets.Scripts.Service
 
         void Update()
         {
+            DestroyPendingObjects();
             if (mModelNeedsSetup)
             {
                 SetupThumbnailObj(mCurrentlyRendering);
