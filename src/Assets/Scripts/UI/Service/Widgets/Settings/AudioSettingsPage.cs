@@ -25,6 +25,7 @@ namespace Assets.Scripts.UI.Widgets.Settings
         
     public override void OnOptionsScreenOpen()
     {
+      mHasChanges = false;
       // ============ VOLUME ==============
       mInitialMusicVol = PlayerPrefs.GetFloat("MusicVolume", 0);
       mInitialAmbienceVol = PlayerPrefs.GetFloat("AmbientSoundVolume", 0);
