@@ -175,11 +175,12 @@ namespace Assets.Scripts.UI.Tutorial
         private IEnumerator SaveAndReturnToLevelSelect()
         {
             yield return new WaitForSecondsRealtime(1f);
-            if (!GlobalGameData.Instance.SaveInProgress)
+            while (GlobalGameData.Instance.SaveInProgress)
             {
-                mReturnToLevelSelect = null;
-                Services.UI.EscMenu.OnReturnToLevelSelect();
+                yield return null;
             }
+            mReturnToLevelSelect = null;
+            Services.UI.EscMenu.OnReturnToLevelSelect();
         }
 
         public void SkipToLastPart()
