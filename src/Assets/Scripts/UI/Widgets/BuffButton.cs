@@ -40,7 +40,7 @@ namespace  Assets.Scripts.UI.Widgets
 
         void OnEnable()
         {
-            if (TimeRemainingBG.enabled && mTimerTextUpdate == null)
+            if (mDisplayedBuff != null && TimeRemainingBG.enabled && mTimerTextUpdate == null)
             {
                 mTimerTextUpdate = StartCoroutine(UpdateTimeText());
             }
@@ -95,6 +95,10 @@ namespace  Assets.Scripts.UI.Widgets
                 {
                     TimeRemainingText.text = Services.AlarmService.GetFormattedRemainingTime(remainingTimeMs);
                     TimeRemainingBG.enabled = true;
+                    if (mTimerTextUpdate == null && isActiveAndEnabled)
+                    {
+                        mTimerTextUpdate = StartCoroutine(UpdateTimeText());
+                    }
                     mTooltip.TurnSectionOn("TimeOutSection");
                     mTooltip.SetText("TimeOut", remainingTimeMs.ToString());
                 }
@@ -102,6 +106,11 @@ namespace  Assets.Scripts.UI.Widgets
                 {
                     TimeRemainingText.text = " ";
                     TimeRemainingBG.enabled = false;
+                    if (mTimerTextUpdate != null)
+                    {
+                        StopCoroutine(mTimerTextUpdate);
+                        mTimerTextUpdate = null;
+                    }
                     mTooltip.TurnSectionOff("TimeOutSection");
                     mTooltip.SetText("TimeOut", string.Empty);
                 }
