@@ -179,7 +179,7 @@ namespace Assets.Scripts.UI.Widgets.Citizens
                 ProfessionLevel.text = (tuning.AllowLevelUps) ? profession.Level.ToString() : string.Empty;
                 ProfessionLevel.transform.parent.gameObject.SetActive(tuning.AllowLevelUps);
 
-                tuning.FormatTooltip(ProfessionTooltip, instanceComponent.gameObject);
+                tuning.FormatTooltip(ProfessionTooltip, (instanceComponent != null) ? instanceComponent.gameObject : null);
 
                 bool hasLevelUp = profession.IsUpgradeAvailable;
                 LevelUpButton.gameObject.SetActive(hasLevelUp);
