@@ -59,7 +59,7 @@ namespace Catizens.Tests
             StringWriter screen = new StringWriter();
             Play.Output = screen;
             Game.Start();
-            Play.Lines("click Continue", "wait 1", "click Meadow", "screen", "click CitizenRow(Clone)", "click CitizenRow(Clone)[5]", "click Start", "left 12 14", "hours 2");
+            Play.Lines("click Continue", "wait 1", "click Meadow", "screen", "click CitizenRow(Clone)", "click CitizenRow(Clone)[2]", "click Start", "left 12 14", "hours 2");
 
             Assert.Contains("LevelSelectCanvas/Map/Riverbank  [button (disabled)] The Riverbank", screen.ToString());
             Assert.Equal(Level.SceneName, SceneManager.GetActiveScene().name);

@@ -70,6 +70,20 @@ namespace Catizens.Tests
             Assert.Equal(experience, bram.Profession.CurrentExperience);
         }
 
+        // The hire dialog closed and opened again reuses its rows: no new ones pile up behind the hidden ones.
+        [Fact]
+        public void J39_TheHireDialogOpenedAgainHoldsTheSameRows()
+        {
+            Game.Start(Level.SceneName);
+            string hire = PathOf("[button] Hire", "hours 0.2", "left NoticeBoard");
+            Play.Lines("click " + hire);
+            Transform rows = Object.FindObjectOfType<Assets.Scripts.UI.Widgets.Dialog.SelectItemDialog>().ScrollViewContentPanel.transform;
+            int count = rows.childCount;
+
+            Play.Lines("click SelectItemDialog(Clone)/CLOSE", "left NoticeBoard", "click " + hire);
+            Assert.Equal(count, rows.childCount);
+        }
+
         [Fact]
         public void J40_AMasterTakesAnApprenticeWhoLearnsUntilTheManageDialogLetsHerGo()
         {

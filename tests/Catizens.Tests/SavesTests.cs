@@ -36,7 +36,7 @@ namespace Catizens.Tests
             Game.Start();
             Play.Lines("click NewGame", "click Campaign", "click Easy", "click Done");
             Game.Start();
-            Play.Lines("click Continue", "click Meadow", "click CitizenRow(Clone)", "click CitizenRow(Clone)[5]", "click Start");
+            Play.Lines("click Continue", "click Meadow", "click CitizenRow(Clone)", "click CitizenRow(Clone)[2]", "click Start");
         }
 
         [Fact]

@@ -293,6 +293,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
             }
             SetMaxSelectableAtOnce(1);
             mNumSelected = 0;
+            mItemCount = 0;
         }
         
         public void AddIconlessItem(string name, string description, object tag, bool interactable = true)
