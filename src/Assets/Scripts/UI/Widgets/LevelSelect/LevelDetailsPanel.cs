@@ -95,6 +95,7 @@ namespace Assets.Scripts.UI.Widgets.LevelSelect
                 }
             }
             CharacterPanel.UpdateButtons(startingGuids);
+            if (mDisplayedButton == null) return;
             SelectCitizensDialog.SetController(new SelectCitizensForLevelController(
                 (mDisplayedButton.IsComplete ? null : mDisplayedButton.LevelDef.CharacterSlots),
                 mChosenCharacters,
@@ -288,7 +289,7 @@ namespace Assets.Scripts.UI.Widgets.LevelSelect
             {
                 int charToAdd = 0;
                 List<Guid> selectedGuids = new List<Guid>(chosen);
-                for (int i = 0; i < mDisplayedButton.LevelDef.CharacterSlots.Length; ++i)
+                for (int i = 0; mDisplayedButton.LevelDef.CharacterSlots != null && i < mDisplayedButton.LevelDef.CharacterSlots.Length; ++i)
                 {
                     int premadeId = (int)mDisplayedButton.LevelDef.CharacterSlots[i];
 
