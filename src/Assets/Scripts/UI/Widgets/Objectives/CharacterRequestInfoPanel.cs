@@ -54,6 +54,7 @@ namespace Assets.Scripts.UI.Widgets.Objectives
                     Services.EventsManager.RemoveListener(GlobalEventType.kCharacterObjectivesChanged, gameObject.GetInstanceID(), 0);
                 }
 
+                mObjectivesComp = null;
                 mDisplayedCharacter = newCharacter;
                 UpdateDisplay();
 
