@@ -47,6 +47,7 @@ namespace Assets.Scripts.UI.Widgets
                 Services.EventsManager.AddListener(GlobalEventType.kProfessionInfoChanged, gameObject);
 
                 UpdateButtons(Services.CharacterManager.GetSelectedCharacterGuids());
+                mReady = true;
             }
         }
 
