@@ -83,7 +83,7 @@ namespace Assets.Scripts.UI.Helpers
 
         AsyncOperation asyncUnload = SceneManager.UnloadSceneAsync(previousScene);
         yield return null;
-        while (!asyncUnload.isDone)
+        while (asyncUnload != null && !asyncUnload.isDone)
         {
           yield return null;
         }
