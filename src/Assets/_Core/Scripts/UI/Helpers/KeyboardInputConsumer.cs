@@ -5,7 +5,7 @@ using TMPro;
 
 namespace Assets.Scripts.UI.Helpers
 {
-  public class KeyboardInputConsumer : MonoBehaviour, ISelectHandler
+  public class KeyboardInputConsumer : MonoBehaviour, ISelectHandler, IDeselectHandler
   {
     public bool ShouldConsumeInput = true;
 
@@ -38,6 +38,16 @@ namespace Assets.Scripts.UI.Helpers
         sKeyboardConsumeRequests--;
         mConsumingInput = false;
       }
+    }
+
+    private void OnDisable()
+    {
+      ReleaseKeyboardConsume(null);
+    }
+
+    public void OnDeselect(BaseEventData eventData)
+    {
+      ReleaseKeyboardConsume(null);
     }
 
     public void OnSelect(BaseEventData eventData)
