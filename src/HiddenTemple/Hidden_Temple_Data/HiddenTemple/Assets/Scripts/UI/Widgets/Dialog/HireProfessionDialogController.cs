@@ -78,7 +78,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
       foreach (HireProfessionDialogController.HireCostDef trade in this.mTrades)
       {
         ProfessionAssetDefinition profession = trade.Profession;
-        bool canHire = this.IsHirePossible(trade);
+        bool canHire = !isPopulationFull && this.IsHirePossible(trade);
         string description = isPopulationFull ? Assets.Scripts.Service.Localization.LocalizeError(Assets.Scripts.Service.GlobalGameData.Tuning.MaxPopReached) : Assets.Scripts.Service.Localization.LocalizeString(profession.Description);
         string count = trade.Cost.Value.ToString() + " <sprite name=\"resource_gold\">";
         dialog.AddItem(profession.Icon, Color.white, Assets.Scripts.Service.Localization.LocalizeString(profession.Name), description, count, (object) trade, canHire ? ItemDialogRow.InteractionType.Interactable : ItemDialogRow.InteractionType.Disabled);
