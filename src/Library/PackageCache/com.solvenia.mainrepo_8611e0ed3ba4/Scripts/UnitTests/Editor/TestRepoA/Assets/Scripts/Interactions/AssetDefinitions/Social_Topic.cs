@@ -89,6 +89,8 @@ namespace Assets.Scripts.Interactions.AssetDefinitions {
           } else {
             mChosenOutcome = topicDef.OverrideDefaultOutcome;
           }
+        } else {
+          base.ChooseOutcome();
         }
       }
 
