@@ -51,6 +51,10 @@ namespace Assets.Scripts.Components.Objectives.Definitions
             if (upgradedObj == null)
                 return false;
 
+            var ownable = owner.GetComponent<CharacterInstanceComponent>().GetOwnedItem(DesiredOwnership);
+            if (ownable == null || ownable.gameObject != upgradedObj.gameObject)
+                return false;
+
             var upgradeComp = upgradedObj.GetComponent<UpgradeableComponent>();
 
             if (upgradeComp == null)
