@@ -170,18 +170,18 @@ namespace Assets.Scripts.Components
             var stride = detailData.size.x / detailData.detailHeight;
             var dstride = detailData.size.z / detailData.detailWidth;
 
-            var startY = Mathf.FloorToInt(Mathf.Min(b0.x, b1.x)) + 1;
-            var startX = Mathf.FloorToInt(Mathf.Min(b0.z, b1.z)) + 1;
-            var sizeY = Mathf.CeilToInt(bounds.size.x / stride) - 1;
-            var sizeX = Mathf.CeilToInt(bounds.size.z / dstride) - 1;
+            var startY = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(b0.x, b1.x)) + 1);
+            var startX = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(b0.z, b1.z)) + 1);
+            var sizeY = Mathf.CeilToInt(Mathf.Abs(b1.x - b0.x)) - 1;
+            var sizeX = Mathf.CeilToInt(Mathf.Abs(b1.z - b0.z)) - 1;
 
             if(sizeX+startY  > detailData.detailHeight)
                 Debug.Log("Y too large");
             if(sizeY+startX > detailData.detailWidth)
                 Debug.Log("X too large");
 
-            int endY = Mathf.Min(sizeX + startY, detailData.detailHeight);
-            int endX = Mathf.Min(sizeY + startX, detailData.detailWidth);
+            int endY = Mathf.Min(sizeY + startY, detailData.detailHeight);
+            int endX = Mathf.Min(sizeX + startX, detailData.detailWidth);
 
             var terrainXZ = terrainPos.y;
             for (int i = startY; i < endY; i++)
@@ -276,7 +276,7 @@ namespace Assets.Scripts.Components
 
             var terrainCor = WorldToTerrainCoord(worldPos);
 
-            return mOriginalAlphaMap[(int)terrainCor.x, (int)terrainCor.z, textureLayer];
+            return mOriginalAlphaMap[(int)terrainCor.z, (int)terrainCor.x, textureLayer];
         }
 
         public float GetTerrainHeight(Vector3 worldPos)
