@@ -12,6 +12,13 @@ namespace Assets.Scripts.Components.Routing
 
     public void SetLock( bool isLocked )
     {
+      IsLocked = isLocked;
+
+      foreach (GameObject hidden in HiddenWhenUnlocked)
+      {
+        hidden.SetActive(isLocked);
+      }
+
       foreach (Behaviour behaviour in DisabledWhenLocked)
       {
         behaviour.enabled = !isLocked;
