@@ -443,13 +443,15 @@ namespace Assets.Scripts.Components
                             hasContinuations = true;
                         }
 
-                        if (mRunningInteraction.TransferContinuations(out mRunningInteractionContinuations))
+                        List<Interaction> transferredContinuations;
+                        if (mRunningInteraction.TransferContinuations(out transferredContinuations))
                         {
                             if (hasContinuations)
                             {
                                 Debug.Log("We're dropping continuations from a previous interaction! Not supported!");
                             }
 
+                            mRunningInteractionContinuations = transferredContinuations;
                             mInteractionIdForContinuationProcessing = mRunningInteraction.Id;
                         }
                     }
