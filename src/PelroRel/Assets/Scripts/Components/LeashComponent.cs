@@ -72,7 +72,7 @@ namespace Assets.Scripts.Components {
                 return distance < Radius;
             }
             else {
-                Vector3 fromLeashToPoint = mLeashCenter - point;
+                Vector3 fromLeashToPoint = Quaternion.Inverse(Quaternion.Euler(0f, mLeashFacing.y, 0f)) * (mLeashCenter - point);
                 float xDiff = Mathf.Abs(fromLeashToPoint.x);
                 float yDiff = Mathf.Abs(fromLeashToPoint.z);
                 return (xDiff < HalfWidth && yDiff < HalfLength);
@@ -89,6 +89,8 @@ namespace Assets.Scripts.Components {
             else {
                 randomPoint.x *= HalfWidth;
                 randomPoint.y *= HalfLength;
+                Vector3 rotatedOffset = Quaternion.Euler(0f, mLeashFacing.y, 0f) * new Vector3(randomPoint.x, 0f, randomPoint.y);
+                randomPoint = new Vector2(rotatedOffset.x, rotatedOffset.z);
             }
 
             point.x += randomPoint.x;
