@@ -96,8 +96,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 {
                     while (Vector3.Distance(Actor.transform.position, landPos) > 0.5f)
                     {
-                        Vector3 targetDir = (landPos - Actor.transform.position).normalized;
-                        Actor.transform.position += targetDir * Time.deltaTime * def.FallToGroundSpeed;
+                        Actor.transform.position = Vector3.MoveTowards(Actor.transform.position, landPos, Time.deltaTime * def.FallToGroundSpeed);
 
                         yield return null;
                     }
