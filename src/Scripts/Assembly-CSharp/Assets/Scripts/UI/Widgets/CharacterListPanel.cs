@@ -66,7 +66,7 @@ namespace Assets.Scripts.UI.Widgets
 			if (ButtonScrollLeft != null)
 			{
 				int numAdjacentOffscreenButtons = Mathf.FloorToInt(mNumButtonsNotVisible * Scrollbar.value);
-				UpdateScrollbarValue(numAdjacentOffscreenButtons > 0 ? 1.0f / numAdjacentOffscreenButtons : 0.0f);
+				UpdateScrollbarValue(numAdjacentOffscreenButtons > 0 ? (float)numAdjacentOffscreenButtons / mNumButtonsNotVisible : 0.0f);
 				ButtonScrollLeft.gameObject.SetActive(mNumButtonsNotVisible > 0);
 				ButtonScrollRight.gameObject.SetActive(mNumButtonsNotVisible > 0);
 			}
