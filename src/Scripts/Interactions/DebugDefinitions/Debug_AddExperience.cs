@@ -62,7 +62,7 @@ namespace Assets.Scripts.Interactions.DebugDefinitions
 
         public override void RunImmediate(GameObject actor, GameObject target)
         {
-            Services.UI.DialogManager.ShowInputDialog(new AddExperienceInputController(actor));
+            Services.UI.DialogManager.ShowInputDialog(new AddExperienceInputController(target));
         }
 
         public override bool Test(GameObject actor, GameObject target)
