@@ -1,6 +1,7 @@
 // The scripted tutorial (J04): its steps played through by the player, and the skip to the end once it was finished.
 using System.Linq;
 using Assets.Scripts.Components;
+using Assets.Scripts.Components.Motives;
 using Assets.Scripts.Components.Postures;
 using Assets.Scripts.Service;
 using Assets.Scripts.UI.Tutorial;
@@ -86,6 +87,7 @@ namespace Catizens.Tests
             GameObject[] cats = Services.CharacterManager.GetAllCharacters().Where(c => Services.CharacterManager.IsPlayerControllableCharacter(c) && !c.name.StartsWith("Pip")).ToArray();
             for (int i = 0; i < cats.Length; i++)
             {
+                cats[i].GetComponent<MotiveComponent>().GetMotiveData(Motive.ENERGY).SetValue(20f);
                 Play.Lines("left " + cats[i].name, "right " + (-2 + 2 * i) + " 6");
             }
             Play.Lines("hours 0.5");

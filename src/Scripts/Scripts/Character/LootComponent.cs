@@ -197,7 +197,7 @@ namespace Assets.Scripts.Components
                     // If we've found the proper entry, add it and return.
                     if (randomValue <= current)
                     {
-                        int count = UnityEngine.Random.Range(entry.MinCount, entry.MaxCount);
+                        int count = UnityEngine.Random.Range(entry.MinCount, entry.MaxCount + 1);
                         int existing = 0;
                         output.TryGetValue(entry.DroppedCatalog, out existing);
                         output[entry.DroppedCatalog] = existing + count;
