@@ -193,6 +193,11 @@ namespace Assets.Scripts.Components
 		{
 			foreach( MotiveDefinition toRemove in motives )
 			{
+				MotiveIntensityPair existing;
+				if (mMotiveData.TryGetValue(toRemove.DesireType, out existing))
+				{
+					existing.OnDestroy();
+				}
 				mMotiveData.Remove(toRemove.DesireType);
 			}
 		}
