@@ -140,7 +140,6 @@ namespace Assets.Scripts.Service
                 Debug.LogError("Error while calling periodic update on " + e); 
               }
 
-              startUpdateRealTime = Time.realtimeSinceStartup; // probably doesnt matter because the update just took a while to do, but set it anyway
               ++mLastDesireUpdateIndex;
             }
 
