@@ -343,6 +343,10 @@ namespace Assets.Scripts.Service {
       {
         ForceAutoSave();
       }
+      else
+      {
+        TrySetAutoSaveAlarm();
+      }
     }
 
     private void ForceAutoSave()
