@@ -137,7 +137,7 @@ namespace  Assets.Scripts.Service
         bool allowSpawning = (mCurrentTestingIndex == mChosenSchedulerIndex);
         Services.UI.SetDebugText(UIService.DebuggerMessageType.LEVEL_EVENT_SCHEDULER, "(" + mCurrentTestingIndex + "): Calling " + (mIsDayTesting ? "Day" : "Night") + " on " + scheduler.name + " with allow spawn = " + allowSpawning, true);
         ScenarioResult result = mIsDayTesting ? scheduler.OnDay(allowSpawning) : scheduler.OnNight(allowSpawning);
-        if (result != ScenarioResult.SpawnedAndBlockOthers)
+        if (allowSpawning && result != ScenarioResult.SpawnedAndBlockOthers)
         {
           ++mChosenSchedulerIndex;
         }
