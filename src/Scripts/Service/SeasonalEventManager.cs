@@ -31,6 +31,7 @@ namespace Assets.Scripts.Service
         {
           currentEvent.GetComponent<ScenarioController>().EndScenarioImmediately();
         }
+        mCurrentSeasonalEventRef = null;
       }
 
       if (CurrentEventPrefab != null && mCurrentSeasonalEventRef == null)
