@@ -134,6 +134,7 @@ namespace Assets.Scripts.Components {
         var traitDef = TraitDefinition.GetTraitDefinition(trait);
         if (traitDef != null && charInstance != null) {
           traitDef.RemoveFromCharacter(charInstance.gameObject);
+          RebuildInteractionsOnOthers();
           Services.EventsManager.TriggerDelayedEvent(GlobalEventType.kTraitsChanged, gameObject.GetInstanceID());
         }
         return true;
