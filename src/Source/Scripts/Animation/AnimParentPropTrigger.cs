@@ -32,7 +32,7 @@ namespace Assets.Scripts.Animation
     public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
       float num = stateInfo.normalizedTime % 1f;
-      if ((double) num > (double) this.ParentTime && (Object) this.mPropInstance == (Object) null)
+      if ((double) num > (double) this.ParentTime && (double) num <= (double) this.DestroyTime && (Object) this.mPropInstance == (Object) null)
       {
         EquipmentRendererComponent component = this.GetAnimatorOwner(animator).GetComponent<EquipmentRendererComponent>();
         if (!((Object) component != (Object) null))
