@@ -41,7 +41,7 @@ namespace Assets.Scripts.Components.Abilities.AssetDefinitions
         {
             OnUseBeforeConsumeCost(user);
             // Consume cost
-            return Cost.ConsumeCost();
+            return Cost == null || Cost.ConsumeCost();
         }
         private class ReplaceObjectController : ConfirmDialog.IController
         {
@@ -120,10 +120,6 @@ namespace Assets.Scripts.Components.Abilities.AssetDefinitions
         protected override void OnUseBeforeConsumeCost(GameObject user)
         {
             List<GameObject> overlaps = GetObjectsInWay(user);
-            if (overlaps.Count > 0)
-            {
-                Services.UI.ShowConfirmDialog(new ReplaceObjectController(this, user));
-            }
             foreach (GameObject overlap in overlaps)
             {
                 // Push stuff out of the way
