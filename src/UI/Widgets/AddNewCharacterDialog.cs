@@ -87,6 +87,7 @@ namespace Assets.Scripts.UI.Widgets
             // There are potentially four applicants to choose from
             if (numValidEntries > 0)
             {
+                int panelIndex = 0;
                 for (int i = 0; i < numValidEntries; ++i)
                 {
                     SimpleCharacterDescription desc =
@@ -94,13 +95,13 @@ namespace Assets.Scripts.UI.Widgets
                     if (desc != null)
                     {
                         // If we need to create a new panel...do so
-                        if (i >= mApplicantPanels.Count)
+                        if (panelIndex >= mApplicantPanels.Count)
                         {
                             mApplicantPanels.Add(Instantiate(ApplicantCardPrefab, CharacterInfoParent));
                         }
 
                         // Show the character's info in the panel
-                        SimpleCharacterDefinitionPanel panel = mApplicantPanels[i];
+                        SimpleCharacterDefinitionPanel panel = mApplicantPanels[panelIndex++];
                         panel.DisplayCharacter(this, desc, false);
 
                         // Enable the panel now
