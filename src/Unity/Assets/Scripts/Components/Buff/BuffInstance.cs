@@ -328,9 +328,9 @@ namespace Assets.Scripts.Components.Buff
                 mStatModifications = null;
 
                 CharacterInstanceComponent charComp = Actor.GetComponent<CharacterInstanceComponent>();
-                if (charComp != null && charComp.Description != null)
+                if (charComp == null || charComp.Description != null)
                 {
-                    StatisticComponent statComp = charComp.Stats;
+                    StatisticComponent statComp = charComp != null ? charComp.Stats : Actor.GetComponent<StatisticComponent>();
                     if (statComp != null)
                     {
                         statComp.ApplyModifiers();
@@ -501,6 +501,7 @@ namespace Assets.Scripts.Components.Buff
                         {
                             UpdateExpireTimer(mExpireTime + GetExpireTimeInMilliseconds());
                             ++mStacks;
+                            UpdateStatModifiers();
                         }
                         break;
 
