@@ -128,7 +128,7 @@ namespace Assets.Scripts.Components.Abilities.AssetDefinitions
         {
             this.OnUseBeforeConsumeCost(user);
 
-            return this.Cost.ConsumeCost();
+            return this.Cost == null || this.Cost.ConsumeCost();
         }
     }
 }
