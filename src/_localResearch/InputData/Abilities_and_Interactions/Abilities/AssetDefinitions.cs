@@ -237,7 +237,7 @@ namespace Assets.Scripts.Components.Abilities.AssetDefinitions
                     {
                         if (selected != user && this.ShouldAlsoQueueOnSelected(selected))
                         {
-                            list.Add(new InteractionData(selected, Services.Terrain.TerrainObject, Interaction.InteractionPriority.USER_DIRECTED, location));
+                            list.Add(new InteractionData(selected, target, Interaction.InteractionPriority.USER_DIRECTED, location));
                         }
                     }
                 }
