@@ -42,6 +42,10 @@ namespace Assets.Scripts.Components.Spawner
           }
           AddAlarm(HoursBeforeFirstSpawn, maxHours);
         }
+        else if (!mIsFirstSpawn && mSpawnAlarmHandle == 0 && mAlarmTriggerTime < 0)
+        {
+          AddAlarm(MinHoursBetweenSpawnAttempts, MinHoursBetweenSpawnAttempts + MaxHourDifferenceFromMin);
+        }
       }
     }
 
