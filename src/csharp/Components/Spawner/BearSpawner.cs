@@ -65,6 +65,10 @@ namespace Assets.Scripts.Components.Spawner
           AutonomyComponent autonomy = bear.GetComponent<AutonomyComponent>();
           autonomy.TrySolveForMotive(Motive.FOOD, Interaction.InteractionPriority.FULFILL_NEEDS);
         }
+        else
+        {
+          mBearId = 0;
+        }
       }
     }
 
