@@ -80,6 +80,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
                 {
                     return true;
                 }
+                return mProfession.CurrentProfessionType == Components.Professions.ProfessionType.Villager;
             }
             return false;
         }
