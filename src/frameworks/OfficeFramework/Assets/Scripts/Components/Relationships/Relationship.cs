@@ -108,7 +108,7 @@ namespace Assets.Scripts.Components.Relationships
             if (Services.CharacterManager != null)
             {
                 //NOTE: mCharacterB  -- The character that's getting the flag set is the OTHER character
-                Services.CharacterManager.GetCharacterDescription(mCharacterB).GetComponent<RelationshipComponent>().GetRelationship(mCharacterA, true).SetFlags(mFlags);
+                SetOtherFlags();
             }
             else
             {
@@ -123,7 +123,7 @@ namespace Assets.Scripts.Components.Relationships
             if (Services.CharacterManager != null)
             {
                 //NOTE: mCharacterB  -- The character that's getting the flag set is the OTHER character
-                Services.CharacterManager.GetCharacterDescription(mCharacterB).GetComponent<RelationshipComponent>().GetRelationship(mCharacterA, true).SetFlags(mFlags);
+                SetOtherFlags();
             }
             else
             {
@@ -211,6 +211,27 @@ namespace Assets.Scripts.Components.Relationships
             mRelType = data.RelType;
 
             mTimeOfLastUpdate = Services.DateTime.GameTicksElapsed;
+        }
+
+        private void SetOtherFlags()
+        {
+            CharacterDescriptionComponent otherGuy = Services.CharacterManager.GetCharacterDescription(mCharacterB);
+            if (otherGuy == null)
+            {
+                otherGuy = GlobalGameData.Instance.CharactersData.GetCharacterDescription(mCharacterB);
+            }
+            if (otherGuy == null)
+            {
+                Debug.Log("Attempting to set flags when the other character's description doesn't exist anymore?! Not supported");
+                return;
+            }
+            RelationshipComponent otherRelationshipComp = otherGuy.GetComponent<RelationshipComponent>();
+            if (otherRelationshipComp == null)
+            {
+                Debug.Log("Attempting to access a relationship when the other character " + otherGuy + " doesn't have a relationship component. Not Supported.");
+                return;
+            }
+            otherRelationshipComp.GetRelationship(mCharacterA, true).SetFlags(mFlags);
         }
 
         protected void SetFlags(RelationshipFlags flagSet)
