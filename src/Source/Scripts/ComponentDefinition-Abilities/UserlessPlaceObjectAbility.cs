@@ -42,7 +42,7 @@ namespace Assets.Scripts.Components.Abilities.AssetDefinitions
 
     public void OnPlacementFinalize(GameObject user, GameObject placedObject) => this.FinalizeUse(user);
 
-    public override bool FinalizeUse(GameObject user) => this.Cost.ConsumeCost();
+    public override bool FinalizeUse(GameObject user) => this.Cost == null || this.Cost.ConsumeCost();
 
     public AbilityCostTuning GetCost() => this.Cost;
 
