@@ -51,6 +51,7 @@ namespace Assets.Scripts.UI.Widgets.Objectives
                         gameObject.GetInstanceID(), 0);
                 }
 
+                mObjectivesComp = null;
                 mDisplayedCharacter = newCharacter;
                 UpdateDisplay();
 
