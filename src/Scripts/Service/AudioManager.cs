@@ -264,8 +264,8 @@ namespace Assets.Scripts.Service
 
     private bool CheckTimeTransition( float currentRealTime, float currentHour, float transitionStart )
     {
-      float roomForwelOvershootInHours = (BGMusicTransitionTime + 1) * Services.DateTime.RealTimeToGameTimeMultiplier / 3600f;
-      float earlyTransitionHour = transitionStart - roomForwelOvershootInHours;
+      float overshootAllowanceInHours = (BGMusicTransitionTime + 1) * Services.DateTime.RealTimeToGameTimeMultiplier / 3600f;
+      float earlyTransitionHour = transitionStart - overshootAllowanceInHours;
 
       if ((currentHour < transitionStart) && (currentHour + 1f >= transitionStart))
       {

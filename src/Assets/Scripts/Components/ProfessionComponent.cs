@@ -339,11 +339,11 @@ namespace Assets.Scripts.Components
 
         public static GameObject GetMaster(GameObject actor)
         {
-            ProfessionComponent profCTity = actor.GetComponent<CharacterInstanceComponent>().Profession;
-            if (profCTity != null &&
-                profCTity.mCurrentProfession.Tuning.IsApprenticeProfession)
+            ProfessionComponent professionComp = actor.GetComponent<CharacterInstanceComponent>().Profession;
+            if (professionComp != null &&
+                professionComp.mCurrentProfession.Tuning.IsApprenticeProfession)
             {
-                return Services.CharacterManager.GetCharacter(profCTity.mCurrentProfession.MasterId);
+                return Services.CharacterManager.GetCharacter(professionComp.mCurrentProfession.MasterId);
             }
 
             return null;

@@ -25,10 +25,10 @@ namespace Assets.Scripts.Service
 
         public void ServiceInit()
         {
-            ObjectIdComponent[] poj = UnityEngine.Object.FindObjectsOfType<ObjectIdComponent>();
-            foreach (ObjectIdComponent pois in poj)
+            ObjectIdComponent[] idComponents = UnityEngine.Object.FindObjectsOfType<ObjectIdComponent>();
+            foreach (ObjectIdComponent idComponent in idComponents)
             {
-                pois.OnRestoreFromPersistence();
+                idComponent.OnRestoreFromPersistence();
             }
         }
 

@@ -96,9 +96,9 @@ namespace Assets.Scripts.Components
         // This is a temporary way of dealing with the fact that some objects want to have a persisted motive AND spawning overrides.
         public void AddMotiveOverride(MotiveDefinition newDef)
         {
-            MotiveIntensityPair existinceMotiveDef = null;
+            MotiveIntensityPair existingMotiveData = null;
             // if our existing def is the same one, we don't need to do anything.
-            if (mMotiveData.TryGetValue(newDef.DesireType, out existinceMotiveDef) && newDef.Equals(existinceMotiveDef.Tuning))
+            if (mMotiveData.TryGetValue(newDef.DesireType, out existingMotiveData) && newDef.Equals(existingMotiveData.Tuning))
             {
                 return;
             }
@@ -106,10 +106,10 @@ namespace Assets.Scripts.Components
             MotiveIntensityPair newMotiveData = newDef.CreateMotiveIntensityTracker(gameObject);
             // If there's already a motive, we don't want to lose the value of it.
             // Copy current state of the motive we're replacing
-            if (existinceMotiveDef != null)
+            if (existingMotiveData != null)
             {
-                newMotiveData.Copy(existinceMotiveDef);
-                existinceMotiveDef.OnDestroy();
+                newMotiveData.Copy(existingMotiveData);
+                existingMotiveData.OnDestroy();
             }
             mMotiveData[newDef.DesireType] = newMotiveData;
 

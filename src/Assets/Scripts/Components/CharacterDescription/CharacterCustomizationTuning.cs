@@ -50,34 +50,34 @@ namespace Assets.Scripts.Components.CharacterDescription
 
         public void RandomizeCharacter(SimpleCharacterDescription desc)
         {
-            SimpleCharacterDescription genedUpDesc = new SimpleCharacterDescription(0);
+            SimpleCharacterDescription randomDesc = new SimpleCharacterDescription(0);
 
             // Randomizes variable parts first.
             Dictionary<SimpleCharacterDescription.VariablePartType, string> randomParts = GetRandomizeVariableParts();
             foreach (KeyValuePair<SimpleCharacterDescription.VariablePartType, string> kvp in randomParts)
             {
-                genedUpDesc.AddVariablePartData(kvp.Key, kvp.Value);
+                randomDesc.AddVariablePartData(kvp.Key, kvp.Value);
             }
 
             EnsureRaritySelector();
             RarityTuning chosenRarity = mRaritySelector.ChooseWeightedRandom() as RarityTuning;
-            genedUpDesc.CharRarity = chosenRarity.RarityType;
+            randomDesc.CharRarity = chosenRarity.RarityType;
 
             // Next randomizes rarity and stats.
             StatisticComponent.StatValuePair[] rndStats = GetRandomizeStats(chosenRarity.StatPoints);
-            genedUpDesc.Stats = new int[rndStats.Length];
+            randomDesc.Stats = new int[rndStats.Length];
             for (int i = 0; i < rndStats.Length; ++i)
             {
-                genedUpDesc.Stats[i] = rndStats[i].BaseValue;
+                randomDesc.Stats[i] = rndStats[i].BaseValue;
             }
 
             // Then randomizes traits.
             List<TraitType> pickedTraits = new List<TraitType>();
             RandomizeTraits(pickedTraits, 0);
-            genedUpDesc.Traits = pickedTraits.ToArray();
+            randomDesc.Traits = pickedTraits.ToArray();
 
             // Finally, overrides values like parts, stats, and traits.
-            desc.OverrideFromCustomizer(genedUpDesc);
+            desc.OverrideFromCustomizer(randomDesc);
         }
 
         public Dictionary<SimpleCharacterDescription.VariablePartType, string> GetRandomizeVariableParts()

@@ -62,19 +62,19 @@ namespace Assets.Scripts.Components.CharacterDescription
         public void LoadFromFile(string characterFile, FactionManager.FactionType defaultFaction)
         {
             string[] characterFileLines = characterFile.Split(kLineSeparators, StringSplitOptions.RemoveEmptyEntries);
-            string[] fileand = characterFileLines[0].Split(kCommaSeparator);
+            string[] headerFields = characterFileLines[0].Split(kCommaSeparator);
 
             List<Stats.StatType> stats = new List<Stats.StatType>();
-            for (int ii = 0; ii < fileand.Length; ++ii)
+            for (int ii = 0; ii < headerFields.Length; ++ii)
             {
-                if (fileand[ii].StartsWith(kStatFieldNamePrefix))
+                if (headerFields[ii].StartsWith(kStatFieldNamePrefix))
                 {
                     if (mStatsStartIndex < 0)
                     {
                         mStatsStartIndex = ii;
                     }
                     // Resolve the identifying stat names to stat types, for the future.
-                    string statName = fileand[ii].ToUpper().Substring(1);
+                    string statName = headerFields[ii].ToUpper().Substring(1);
                     try
                     {
                         stats.Add((Stats.StatType)Enum.Parse(typeof(Stats.StatType), statName));
@@ -95,7 +95,7 @@ namespace Assets.Scripts.Components.CharacterDescription
 
             for (int ii = 1; ii < characterFileLines.Length; ++ii)
             {
-                SimpleCharacterDescription simpleDefinition = SimpleCharacterDescription.CreateFromString(characterFileLines[ii], fileand, mStatsStartIndex, PredefinedStats.Length);
+                SimpleCharacterDescription simpleDefinition = SimpleCharacterDescription.CreateFromString(characterFileLines[ii], headerFields, mStatsStartIndex, PredefinedStats.Length);
                 if (simpleDefinition != null)
                 {
                     simpleDefinition.DefaultFaction = defaultFaction;

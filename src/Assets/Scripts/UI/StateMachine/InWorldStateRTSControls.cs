@@ -841,8 +841,8 @@ namespace Assets.Scripts.UI.StateMachine
         private void OnReSelectCharacter(GameObject character)
         {
             float timeBetween = Time.time - mLeftDownHitTime;
-            bool woohoo = timeBetween < MaxTimeBetweenLeftClickForPet && Random.value < ChanceBePet01;
-            if (woohoo)
+            bool shouldBePet = timeBetween < MaxTimeBetweenLeftClickForPet && Random.value < ChanceBePet01;
+            if (shouldBePet)
             {
                 var queueComp = character.GetComponent<InteractionQueueComponent>();
                 if (queueComp != null && queueComp.RunningInteraction == null && queueComp.QueueCount() <= 0)

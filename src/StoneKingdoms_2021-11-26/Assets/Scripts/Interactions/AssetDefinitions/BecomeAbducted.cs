@@ -49,9 +49,9 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     }
                     SlotComponent slotComponent = Target.GetComponent<SlotComponent>();
                     mActorRoutingComponent.Teleport(slotComponent.GetSlotWorldPosition(defn.TeleportSlot));
-                    ObjectLinkedPostureAssetDefinition weirdDef = postureComp.GetDefForPosture(defn.ProvidedPosture.PostureType) as ObjectLinkedPostureAssetDefinition;
+                    ObjectLinkedPostureAssetDefinition cagePostureDef = postureComp.GetDefForPosture(defn.ProvidedPosture.PostureType) as ObjectLinkedPostureAssetDefinition;
                     SlotComponent.SlotName slotName = defn.ContainmentSlot;
-                    SittingInCagePosture newPosture = new SittingInCagePosture(weirdDef, Actor, Target, slotName, defn, Priority);
+                    SittingInCagePosture newPosture = new SittingInCagePosture(cagePostureDef, Actor, Target, slotName, defn, Priority);
                     postureComp.SetPosture(newPosture);
                 }
 

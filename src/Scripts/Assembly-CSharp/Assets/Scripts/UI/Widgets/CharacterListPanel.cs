@@ -30,9 +30,9 @@ namespace Assets.Scripts.UI.Widgets
 		{
 			for (int i = 0; i < MaxButtons; i++)
 			{
-				GameObject purveyorsUI = Instantiate(ButtonPrefab, ButtonParent);
-				purveyorsUI.name = "CharacterButton_" + i;
-				purveyorsUI.transform.SetSiblingIndex(i);
+				GameObject characterButton = Instantiate(ButtonPrefab, ButtonParent);
+				characterButton.name = "CharacterButton_" + i;
+				characterButton.transform.SetSiblingIndex(i);
 			}
 			
 			NumVisibleButtons = 0;
