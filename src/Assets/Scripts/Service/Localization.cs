@@ -36,10 +36,10 @@ namespace Assets.Scripts.Service
                 return nameComp.GetName(useFullNameCompName);
             }
 
-            CharacterInstanceComponent charactorInstanceComp = obj.GetComponent<CharacterInstanceComponent>();
-            if (charactorInstanceComp != null)
+            CharacterInstanceComponent characterInstanceComp = obj.GetComponent<CharacterInstanceComponent>();
+            if (characterInstanceComp != null)
             {
-                return charactorInstanceComp.Description.FullName;
+                return characterInstanceComp.Description.FullName;
             }
 
             CharacterDescriptionComponent characterDescriptionComponent = obj.GetComponent<CharacterDescriptionComponent>();
@@ -61,10 +61,10 @@ namespace Assets.Scripts.Service
         {
             ProfessionComponent profession = obj.GetComponent<ProfessionComponent>();
 
-            CharacterInstanceComponent charactorInstanceComp = obj.GetComponent<CharacterInstanceComponent>();
-            if (charactorInstanceComp != null)
+            CharacterInstanceComponent characterInstanceComp = obj.GetComponent<CharacterInstanceComponent>();
+            if (characterInstanceComp != null)
             {
-                profession = charactorInstanceComp.Profession;
+                profession = characterInstanceComp.Profession;
             }
 
             if (profession != null)
@@ -154,10 +154,10 @@ namespace Assets.Scripts.Service
                         ProfessionComponent profession = gameObject != null ? gameObject.GetComponent<ProfessionComponent>() : null;
                         if (profession == null && gameObject != null)
                         {
-                            CharacterInstanceComponent charactorInstanceComp = gameObject.GetComponent<CharacterInstanceComponent>();
-                            if (charactorInstanceComp != null)
+                            CharacterInstanceComponent characterInstanceComp = gameObject.GetComponent<CharacterInstanceComponent>();
+                            if (characterInstanceComp != null)
                             {
-                                profession = charactorInstanceComp.Profession;
+                                profession = characterInstanceComp.Profession;
                             }
                         }
 

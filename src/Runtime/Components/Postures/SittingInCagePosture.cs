@@ -42,13 +42,13 @@ namespace Assets.Scripts.Components.Postures
 
             if (mContinuouslyPushedInteractionDef != null && actor != null && cage != null)
             {
-                InteractionAssetDefinition interactonDef = mContinuouslyPushedInteractionDef.GetTuning<InteractionAssetDefinition>();
+                InteractionAssetDefinition interactionDef = mContinuouslyPushedInteractionDef.GetTuning<InteractionAssetDefinition>();
 
                 InteractionQueueComponent queueComp = actor.GetComponent<InteractionQueueComponent>();
 
-                if (queueComp.CurrentVisibleInteraction == null || !interactonDef.Equals(queueComp.CurrentVisibleInteraction.Definition))
+                if (queueComp.CurrentVisibleInteraction == null || !interactionDef.Equals(queueComp.CurrentVisibleInteraction.Definition))
                 {
-                    interactonDef.Queue(new InteractionData(actor, cage, mContinuouslyPushedPrority), true);
+                    interactionDef.Queue(new InteractionData(actor, cage, mContinuouslyPushedPrority), true);
 
                 }
             }

@@ -166,8 +166,8 @@ namespace Assets.Scripts.Components.PlaceableObject
                 advancedPosition.x = Mathf.RoundToInt(advancedPosition.x + hit.point.x);
                 advancedPosition.z = Mathf.RoundToInt(advancedPosition.z + hit.point.z);
 
-                bool foundRouable = TerrainService.GetClosestRoutablePosition(hit.point, 0.25f, out Vector3 routablePoint);
-                if (foundRouable)
+                bool foundRoutable = TerrainService.GetClosestRoutablePosition(hit.point, 0.25f, out Vector3 routablePoint);
+                if (foundRoutable)
                 {
                     advancedPosition.y = routablePoint.y;
                     return i;

@@ -64,8 +64,8 @@ namespace Assets.Scripts.Components.Postures
 
             GameObject actor = mActorRef.Get();
 
-            bool isspotValid = TerrainService.GetClosestRoutablePosition(mEnterPosition == Vector3.zero ? actor.transform.position : mEnterPosition, kMaxDistanceFromSlotNavTest, out Vector3 spot, 0);
-            if (!isspotValid)
+            bool isSpotValid = TerrainService.GetClosestRoutablePosition(mEnterPosition == Vector3.zero ? actor.transform.position : mEnterPosition, kMaxDistanceFromSlotNavTest, out Vector3 spot, 0);
+            if (!isSpotValid)
             {
                 if(!Services.IsShuttingDown)
                 {

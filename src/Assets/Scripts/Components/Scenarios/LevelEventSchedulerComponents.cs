@@ -655,13 +655,13 @@ namespace Assets.Scripts.Components.Scenarios
                 var spawnPoint = chosenScenario.PossibleSpawners[UnityEngine.Random.Range(0, chosenScenario.PossibleSpawners.Length)];
                 if (prevSpawnId != Guid.Empty)
                 {
-                    var previouspawn = GlobalGameData.Instance.CharactersData.GetCharacterDescription(prevSpawnId);
-                    if (previouspawn != null && !previouspawn.SimpleDescription.HasFlag(SimpleCharacterDescription.CharacterFlags.DEAD) 
-                        && previouspawn.Faction != Services.Factions.PlayerFactionType)
+                    var previousSpawn = GlobalGameData.Instance.CharactersData.GetCharacterDescription(prevSpawnId);
+                    if (previousSpawn != null && !previousSpawn.SimpleDescription.HasFlag(SimpleCharacterDescription.CharacterFlags.DEAD) 
+                        && previousSpawn.Faction != Services.Factions.PlayerFactionType)
                     {
-                        previouspawn.SimpleDescription.Flags &= ~SimpleCharacterDescription.CharacterFlags.UNINSTANTIATED;
+                        previousSpawn.SimpleDescription.Flags &= ~SimpleCharacterDescription.CharacterFlags.UNINSTANTIATED;
 
-                        var spawnedObj = spawnPoint.Spawn(previouspawn.PremadeId, spawnLocation.position, spawnLocation.rotation);
+                        var spawnedObj = spawnPoint.Spawn(previousSpawn.PremadeId, spawnLocation.position, spawnLocation.rotation);
                         Services.UI.SetDebugText(UIService.DebuggerMessageType.MERCHANT_SCHEDULER, "Spawn successful: Respawning existing character " + spawnedObj, true);
                         mCurrentlySpawned.Add(spawnedObj.GetObjectId());
                         ownableComp.ClearAllOwners();

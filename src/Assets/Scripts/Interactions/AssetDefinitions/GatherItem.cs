@@ -254,8 +254,8 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 StackedGatherableComponent stackedGatherable = carriedObject.GetComponent<StackedGatherableComponent>();
                 if (stackedGatherable != null)
                 {
-                    StackedGatherableComponent targertStack = target.GetComponent<StackedGatherableComponent>();
-                    stackedGatherable.ChangeStacks(targertStack.CurrentStacks);
+                    StackedGatherableComponent targetStack = target.GetComponent<StackedGatherableComponent>();
+                    stackedGatherable.ChangeStacks(targetStack.CurrentStacks);
                 }
                 UnlinkTarget();
                 Utils.DestroyObjectSafe(target);

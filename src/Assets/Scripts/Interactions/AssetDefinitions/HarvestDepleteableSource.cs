@@ -198,7 +198,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
 
                 int strength = (int)mActorStatComponent.GetStatValue(StatType.STRENGTH);
                 int numSpawned = 0;
-                DurabilityComponent durablity = Target.GetComponent<DurabilityComponent>();
+                DurabilityComponent durability = Target.GetComponent<DurabilityComponent>();
                 do
                 {
                     if (mTargetAnimator != null)
@@ -212,9 +212,9 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     ApplyMotiveChanges();
 
                     GameObject instantiatedLoot = null;
-                    if (durablity.Durability > 0.0f)
+                    if (durability.Durability > 0.0f)
                     {
-                        durablity.ChangeDurability(-1.0f);
+                        durability.ChangeDurability(-1.0f);
                         instantiatedLoot = gatherable.RollAndInstantiateLoot(lootDropPosition, lootDropRadius);
                     }
                     else

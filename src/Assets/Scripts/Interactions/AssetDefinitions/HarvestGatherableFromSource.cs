@@ -178,7 +178,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     }
                 }
 
-                DurabilityComponent durablity = Target.GetComponent<DurabilityComponent>();
+                DurabilityComponent durability = Target.GetComponent<DurabilityComponent>();
                 do
                 {
                     if (mTargetAnimator != null)
@@ -190,11 +190,11 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     SetAnimFloat(Constants.AnimationSpeed, mood);
                     yield return PlayAnimation(harvestDef.AnimState);
 
-                    durablity.ChangeDurability(-1.0f);
+                    durability.ChangeDurability(-1.0f);
 
                     ApplyMotiveChanges();
 
-                    if (gatherable.RollLootPerAnimationLoop && durablity.Durability > 0.0f)
+                    if (gatherable.RollLootPerAnimationLoop && durability.Durability > 0.0f)
                     {
                         Dictionary<CatalogInfo, int> loot = gatherable.LootTable.RollLoot();
                         harvestDef.ModifyLootRoll(loot);
@@ -211,11 +211,11 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                     {
                         AddExitReason(Interaction.ExitReason.MOTIVE_STRESS_EXIT);
                     }
-                } while (durablity.Durability > 0.0f && HasAnyExitReason == false);
+                } while (durability.Durability > 0.0f && HasAnyExitReason == false);
 
                 mActorBuffComponent.RollForBuffs(harvestDef.OnGatherBuffs);
 
-                if (durablity.Durability <= 0.0f)
+                if (durability.Durability <= 0.0f)
                 {
                     GrantExperience(mActorProfessionComponent, gatherable.ExperienceGains, 1.0f);
 

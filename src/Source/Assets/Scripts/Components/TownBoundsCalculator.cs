@@ -64,13 +64,13 @@ namespace Assets.Scripts.Components {
 
     [ContextMenu("Calc Town Bounds")]
     public void RecalcTownBounds() {
-      var towCenter = Services.Town != null ? Services.Town.StartingCampLocation : DefaultTownCenter.position;
+      var townCenter = Services.Town != null ? Services.Town.StartingCampLocation : DefaultTownCenter.position;
 
       var initialBoundryPoints = new List<Vector3>(mBoundaryPoints);
       mBoundaryPoints.Clear();
 
       foreach (Vector3 endPoint in initialBoundryPoints) {
-        var originToSlotDist = endPoint - towCenter;
+        var originToSlotDist = endPoint - townCenter;
         originToSlotDist.y = 0;
         originToSlotDist = originToSlotDist.normalized; // now this is our growth direction
 
@@ -82,7 +82,7 @@ namespace Assets.Scripts.Components {
             var lengthBetweenPoints = validEndpoint - lastPoint;
             if (lengthBetweenPoints.magnitude > TooFarSplitDistance) {
               var midPointPos = (lengthBetweenPoints * 0.5f) + lastPoint;
-              var midPointDir = (midPointPos - towCenter).normalized;
+              var midPointDir = (midPointPos - townCenter).normalized;
 
               Vector3 endPoint2;
               if (GetValidEndpointInFog(midPointPos, midPointDir, out endPoint2)) {

@@ -693,7 +693,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
 
     public class SelectOwnersDialogController : SelectCharacterDialogController
     {
-        private GameObjectRef mOwnablObject;
+        private GameObjectRef mOwnableObject;
         private OwnableObjectComponent mOwnableComp;
         private HashSet<Guid> mOriginalOwners = new HashSet<Guid>();
         private int mNumSelectable;
@@ -706,7 +706,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
 
         public SelectOwnersDialogController(OwnableObjectComponent ownableComp, string localizedTitle)
         {
-            mOwnablObject = new GameObjectRef(ownableComp.gameObject);
+            mOwnableObject = new GameObjectRef(ownableComp.gameObject);
             mOwnableComp = ownableComp;
             mNumSelectable = mOwnableComp.MaxOwners;
             mOriginalOwners = new HashSet<Guid>(mOwnableComp.Owners);

@@ -11,7 +11,7 @@ namespace Assets.Scripts.UI.Widgets.Settings
     public class GraphicsSettingsPage : SettingsPage
     {
         public static int sAutoQualitySetting = 0;
-        public static string sDevicenfo = string.Empty;
+        public static string sDeviceInfo = string.Empty;
         public LocalizedString[] LocalizedQualityLevels;
         public Dropdown QualityDropdown;
         public Dropdown ScreenResDropDown;
@@ -28,7 +28,7 @@ namespace Assets.Scripts.UI.Widgets.Settings
         public static void SetAutoQualityVariables(AutoQuality autoQuality)
         {
             sAutoQualitySetting = autoQuality.getSetting();
-            sDevicenfo = autoQuality.GetComponent<eageramoeba.DeviceRating.DeviceRating>().GetDebugInfo();
+            sDeviceInfo = autoQuality.GetComponent<eageramoeba.DeviceRating.DeviceRating>().GetDebugInfo();
         }
         
         public override void OnOptionsScreenOpen()
@@ -92,7 +92,7 @@ namespace Assets.Scripts.UI.Widgets.Settings
             WindowedModeToggle.isOn = !Screen.fullScreen;
 
             // Display Device info
-            DeviceInfoText.text = sDevicenfo + "\n" + width.ToString() + "x" + height.ToString();
+            DeviceInfoText.text = sDeviceInfo + "\n" + width.ToString() + "x" + height.ToString();
         }
 
         public override bool HasEdits()

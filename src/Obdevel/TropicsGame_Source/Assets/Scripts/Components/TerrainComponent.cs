@@ -128,14 +128,14 @@ namespace Assets.Scripts.Components
             MainTerrain.terrainData.SetDetailLayer(0, 0, GrassDetailLayer, mRuntimeGrassDetailLayer);
         }
 
-        private Vector3 WorldToTerrainCoord(Vector3 wordCor)
+        private Vector3 WorldToTerrainCoord(Vector3 worldCoord)
         {
             Vector3 terCor = new Vector3();
             Terrain ter = MainTerrain;
             Vector3 terPosition = ter.transform.position;
 
-            terCor.x = ((wordCor.x - terPosition.x) / ter.terrainData.size.x) * mAlphaMapWidth;
-            terCor.z = ((wordCor.z - terPosition.z) / ter.terrainData.size.z) * mAlphaMapHeight;
+            terCor.x = ((worldCoord.x - terPosition.x) / ter.terrainData.size.x) * mAlphaMapWidth;
+            terCor.z = ((worldCoord.z - terPosition.z) / ter.terrainData.size.z) * mAlphaMapHeight;
             terCor.y = ter.terrainData.GetHeight((int)terCor.x, (int)terCor.z);
 
             return terCor;

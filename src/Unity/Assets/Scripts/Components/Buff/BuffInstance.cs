@@ -447,8 +447,8 @@ namespace Assets.Scripts.Components.Buff
                     default:
                         break;
                 }
-                string mgs = Assets.Scripts.Service.Localization.LocalizeString(def.TownMessageOnApply, new object[] { actor });
-                mTownMessageId = Services.Town.AddMessage(new TownMessage(mgs, charRef, messageType), def.HasMessageTimeOut);
+                string msg = Assets.Scripts.Service.Localization.LocalizeString(def.TownMessageOnApply, new object[] { actor });
+                mTownMessageId = Services.Town.AddMessage(new TownMessage(msg, charRef, messageType), def.HasMessageTimeOut);
             }
         }
 
