@@ -272,7 +272,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 // Then look at the ones nearby the ground they clicked
                 if (harvestMultipleRadius > 0)
                 {
-                    // Get all objects around the original spot to pick up in case there's more than we need to do this right away to improve user experience [#2143].
+                    // Get all objects around the original spot to pick up in case there's more than we need to do this right away to improve user experience.
                     Collider[] colliders = Physics.OverlapSphere(Data.ClickedPoint, harvestMultipleRadius, LayersMasks.GameObject);
                     float closestDistance = harvestMultipleRadius * 3; // Just want a number higher than the overlapsphere, don't care about accuracy because we're catching everything in the range anyway.
                     for (int i = 0; i < colliders.Length; ++i)
