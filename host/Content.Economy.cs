@@ -130,8 +130,8 @@ namespace Catizens.Host
             history.MaxEntriesTracked = (history.MaxEntriesTracked ?? new int[0]).Concat(new[] { 1, 1 }).ToArray();
 
             // Villagers work: a need for it (met when a level starts), and the simple jobs the town's sources and stations ask for.
-            MotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 8f));
-            ((DecayWithBuffsMotiveDefinition)work).StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
+            DecayWithBuffsMotiveDefinition work = Add("Tuning/Motives/Work", MakeMotive(Motive.DO_WORK, 8f));
+            work.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
             Villager.AddedMotives = (Villager.AddedMotives ?? new MotiveDefinition[0]).Append(work).ToArray();
             Villager.KnownActivities |= ProfessionActivity.ChopTrees | ProfessionActivity.Mine | ProfessionActivity.SimpleHarvesting
                 | ProfessionActivity.StockGatherables | ProfessionActivity.TendFarm | ProfessionActivity.TendLivestock | ProfessionActivity.Cook;
@@ -422,7 +422,7 @@ namespace Catizens.Host
         {
             BuffAssetDefinition ready = Add("Tuning/Buffs/ReadyToMilk", Buff("Ready To Milk"));
             ready.IsHiddenInUI = false;
-            DecayWithBuffsMotiveDefinition udder = (DecayWithBuffsMotiveDefinition)Add("Tuning/Motives/Milk", MakeMotive(Motive.PRODUCE_ITEM, 15f));
+            DecayWithBuffsMotiveDefinition udder = Add("Tuning/Motives/Milk", MakeMotive(Motive.PRODUCE_ITEM, 15f));
             udder.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 0.5f);
             udder.BuffTimes = new[] { new BuffIntPair { Buff = null, Value = 40 }, new BuffIntPair { Buff = ready, Value = 0 } };
             ProfessionAssetDefinition livestock = Add("Tuning/Professions/Livestock", Named(Unity.Asset<ProfessionAssetDefinition>("Livestock"), p =>
@@ -463,7 +463,7 @@ namespace Catizens.Host
             body.With(typeof(LivestockComponent), typeof(LeashComponent), typeof(InteractionProviderComponent));
             body.GetComponent<CharacterInstanceComponent>().AgeSpecies = AgeSpeciesFlags.Adult_Cow;
             body.GetComponent<FactionComponent>().IsHumanoidMember = false;
-            body.GetComponent<MotiveComponent>().InitialMotives = new[]
+            body.GetComponent<MotiveComponent>().InitialMotives = new MotiveDefinition[]
             {
                 Add("Tuning/Motives/CowFood", MakeMotive(Motive.FOOD, 10f)),
                 Add("Tuning/Motives/StayInPen", MakeMotive(Motive.BE_LIVESTOCK, 2f)),

@@ -44,7 +44,7 @@ namespace Catizens.Host
         {
             SeigeObject siege = Add("Tuning/Interactions/LaySiege", Interaction<SeigeObject>("Lay Siege"));
             siege.AllowedPostures = Fighting();
-            DecayWithBuffsMotiveDefinition health = (DecayWithBuffsMotiveDefinition)MakeMotive(Motive.HEALTH, 0f);
+            DecayWithBuffsMotiveDefinition health = MakeMotive(Motive.HEALTH, 0f);
             health.name = "HutHealth";
             health.MaxValue = 20;
             // Full to start with (a set value draws no random number, so the level's other draws stay as they were).

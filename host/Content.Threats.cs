@@ -140,7 +140,7 @@ namespace Catizens.Host
             revive.HealthAddedAfterRevive = 10f;
             revive.AutonomousReviveTraits = new TraitType[0];
 
-            DecayWithBuffsMotiveDefinition health = (DecayWithBuffsMotiveDefinition)MakeMotive(Motive.HEALTH, 0f);
+            DecayWithBuffsMotiveDefinition health = MakeMotive(Motive.HEALTH, 0f);
             health.MaxValue = 30;
             health.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 1f);
             health.DistressInteractionDef = knockedOut;
@@ -149,7 +149,7 @@ namespace Catizens.Host
             hostileHealth.name = "HostileHealth";
             hostileHealth.MaxValue = 15;
             sHostileHealth = Add("Tuning/Motives/HostileHealth", hostileHealth);
-            DecayWithBuffsMotiveDefinition fight = (DecayWithBuffsMotiveDefinition)MakeMotive(Motive.FIGHT, 0f);
+            DecayWithBuffsMotiveDefinition fight = MakeMotive(Motive.FIGHT, 0f);
             fight.IntensityCurve = AnimationCurve.Constant(0f, 1f, 1f);
             MotiveDefinition fightMotive = Add("Tuning/Motives/Fight", fight);
 

@@ -122,8 +122,8 @@ namespace Catizens.Host
             crowInstance.PeriodicUpdateNearbyCharactersRadius = 4;
             crow.GetComponent<FactionComponent>().IsHumanoidMember = false;
             crow.GetComponent<PostureComponent>().SupportedPostures = new[] { Standing, flying, perched };
-            MotiveDefinition hunger = Add("Tuning/Motives/CrowFood", MakeMotive(Motive.FOOD, 10f));
-            ((DecayWithBuffsMotiveDefinition)hunger).StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 0.3f);
+            DecayWithBuffsMotiveDefinition hunger = Add("Tuning/Motives/CrowFood", MakeMotive(Motive.FOOD, 10f));
+            hunger.StartValueBasedOnTime = AnimationCurve.Constant(0f, 24f, 0.3f);
             crow.GetComponent<MotiveComponent>().InitialMotives = new[] { hunger, sHostileHealth };
             RuntimeAnimatorController controller = crow.GetComponent<Animator>().runtimeAnimatorController;
             AnimatorStates.AddState(controller, OneShotAnimState.CowerInFear.ToString(), 0.5f);

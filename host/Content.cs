@@ -346,7 +346,7 @@ namespace Catizens.Host
             return go;
         }
 
-        private static MotiveDefinition MakeMotive(Motive motive, float decayPerHour)
+        private static DecayWithBuffsMotiveDefinition MakeMotive(Motive motive, float decayPerHour)
         {
             DecayWithBuffsMotiveDefinition def = Unity.Asset<DecayWithBuffsMotiveDefinition>(motive.ToString());
             def.DesireType = motive;
