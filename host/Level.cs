@@ -6,6 +6,7 @@ using Assets.Scripts.Components.CharacterDescription;
 using Assets.Scripts.Components.Tuning;
 using Assets.Scripts.LevelInitialization;
 using Assets.Scripts.Service;
+using Assets.Scripts.Service.DateTime;
 using Assets.Scripts.Service.Persistence;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Helpers;
@@ -26,7 +27,7 @@ namespace Catizens.Host
 
         public static void RunGameHours(float hours)
         {
-            long end = Services.DateTime.GameTicksElapsed + (long)(hours * 3600000);
+            long end = Services.DateTime.GameTicksElapsed + (long)(hours * TimeConstants.kMillisecondsPerHour);
             // Game time stands still while the game is paused (the pause key, a dialog that pauses): a wait of ten seconds ends there.
             for (int still = 0; Services.DateTime.GameTicksElapsed < end && !Player.QuitRequested; )
             {
