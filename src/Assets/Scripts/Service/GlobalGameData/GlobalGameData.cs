@@ -305,6 +305,7 @@ namespace Assets.Scripts.Service
                 
                 lFormatter = new BinaryFormatter(new PersistenceSurrogateSelector(new StreamingContext(StreamingContextStates.Persistence)),
                   new StreamingContext(StreamingContextStates.Persistence));
+                lFormatter.Binder = new PersistenceSerializationBinder();
 
                 //load the meta data first
                 lOutStream = File.Open(scratchSavePath + "/" + kMetaDataFileName, FileMode.Open);
@@ -773,6 +774,7 @@ namespace Assets.Scripts.Service
 
                     BinaryFormatter lFormatter = new BinaryFormatter(new PersistenceSurrogateSelector(new StreamingContext(StreamingContextStates.Persistence)),
                     new StreamingContext(StreamingContextStates.Persistence));
+                    lFormatter.Binder = new PersistenceSerializationBinder();
                     lOutStream = File.Open(levelPath, FileMode.Open);
                     retval = (LevelSaveData)lFormatter.Deserialize(lOutStream);
                     lOutStream.Close();
@@ -868,6 +870,7 @@ namespace Assets.Scripts.Service
                                 
                                 BinaryFormatter lFormatter = new BinaryFormatter(new PersistenceSurrogateSelector(new StreamingContext(StreamingContextStates.Persistence)),
                                     new StreamingContext(StreamingContextStates.Persistence));
+                                lFormatter.Binder = new PersistenceSerializationBinder();
 
                                 //open the location the file is saved to
                                 lOutStream = File.Open(metaDataPath, FileMode.Open);
