@@ -638,7 +638,7 @@ namespace Assets.Scripts.UI.Widgets.Dialog
                                 System.IO.FileStream fileStream = System.IO.File.Open(file, System.IO.FileMode.Open);
                                 var ccContext = new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.File);
                                 var ccSelector = new PersistenceSurrogateSelector(ccContext);
-                                serializedLibChar = (SerializedLibraryCharacter)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(ccSelector, ccContext).Deserialize(fileStream);
+                                serializedLibChar = (SerializedLibraryCharacter)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(ccSelector, ccContext) { Binder = new PersistenceSerializationBinder() }.Deserialize(fileStream);
                                 serializedLibChar.FilePath = file;
                                 if (serializedLibChar != null)
                                 {
