@@ -141,6 +141,27 @@ namespace Catizens.Tests
             Assert.DoesNotContain(Hostiles(), hostile => Services.Factions.GetFaction(hostile) == FactionType.GOBLINS);
         }
 
+        // The raiders struck down while the first picks up what he took from the storage: it stays in the storage.
+        [Fact]
+        public void J44_RaidersStruckDownAtTheStorageLeaveTheLootThere()
+        {
+            Play.Lines("key F3", "hours 15");
+            int stock = Stock();
+            for (int i = 0; i < 2000 && (Stock() == stock || !Hostiles().Any(h => h.GetComponent<InteractionQueueComponent>().RunningInteraction?.GetLocalizedName() == "Steal")); i++)
+            {
+                stock = Stock();
+                Play.Lines("wait 0.05");
+            }
+            Assert.DoesNotContain(Hostiles(), CarryPosture.IsCarryingAnything);
+
+            foreach (GameObject raider in Hostiles().Where(h => Services.Factions.GetFaction(h) == FactionType.GOBLINS))
+            {
+                raider.GetComponent<MotiveComponent>().GetMotiveData(Motive.HEALTH).SetValue(0f);
+            }
+            Play.Lines("wait 3");
+            Assert.Equal(stock, Stock());
+        }
+
         private static int Stock()
         {
             return Services.InventoryManager.GetCount(InventoryItemType.FOOD) + Services.InventoryManager.GetCount(InventoryItemType.WOOD)

@@ -83,6 +83,7 @@ namespace Assets.Scripts.Interactions.AssetDefinitions {
         
         yield return PlayAnimation(OneShotAnimState.PickUp);
         if (HasAnyExitReason) {
+          Services.InventoryManager.AddItem(toSteal, stealCount);
           yield break;
         }
 

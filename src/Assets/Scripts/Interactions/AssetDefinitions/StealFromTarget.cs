@@ -105,6 +105,8 @@ namespace Assets.Scripts.Interactions.AssetDefinitions
                 this.TryPushAsContinuation(def.Continuation, gameObject, Interaction.InteractionPriority.AUTONOMOUS_CONTINUATION);
               }
             }
+            else
+              Services.InventoryManager.AddItem(toSteal, stealCount);
           }
         }
       }
