@@ -90,7 +90,7 @@ namespace Catizens.Host
         }
 
         // A citizen in the dialog: name, profession level, stats, and a check mark when chosen (a lock when the level brings the citizen).
-        private static CharacterItemDialogRow CitizenRow()
+        internal static CharacterItemDialogRow CitizenRow()
         {
             GameObject go = Unity.Prefab("CitizenRow", typeof(RectTransform), typeof(Image), typeof(Button), typeof(TooltipTrigger), typeof(CharacterItemDialogRow));
             CharacterItemDialogRow row = go.GetComponent<CharacterItemDialogRow>();

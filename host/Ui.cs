@@ -111,6 +111,7 @@ namespace Catizens.Host
             manager.SelectItemPrefab = SelectItem(Unity.Prefab("SelectItemDialog", typeof(RectTransform)));
             manager.SelectIconlessItemPrefab = SelectItem(Unity.Prefab("SelectIconlessItemDialog", typeof(RectTransform)));
             manager.SelectCharacterPrefab = SelectItem(Unity.Prefab("SelectCharacterDialog", typeof(RectTransform)));
+            manager.SelectCharacterPrefab.ItemRowPrefab = LevelSelectScene.CitizenRow();
             manager.BuySellPrefab = BuySell();
             manager.ConfirmPrefab = Confirm();
             manager.LevelUpPrefab = LevelUp();

@@ -151,7 +151,7 @@ namespace Catizens.Tests
         {
             Game.Start(Level.SceneName, () => BuiltHouse("House", 2f, -3f));
             Play.Output = new StringWriter();
-            Play.Lines("left House", "click " + ChooseResidents, "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT", "screen");
+            Play.Lines("left House", "click " + ChooseResidents, "click Content/CitizenRow(Clone)", "click Content/CitizenRow(Clone)[2]", "click ACCEPT", "screen");
 
             OwnableObjectComponent house = GameObject.Find("House").GetComponent<OwnableObjectComponent>();
             Assert.Equal(2, house.Owners.Count());

@@ -113,7 +113,7 @@ namespace Catizens.Tests
             Assert.True(HasBuff(leandra, "Slept On The Ground"));
 
             // Tommath, sent home by the player while his request listens to his interactions' success.
-            Play.Lines("left House", "click ObjectDetails/Abilities/AbilityButton(Clone)", "click Content/ItemDialogRow(Clone)", "click Content/ItemDialogRow(Clone)[2]", "click ACCEPT");
+            Play.Lines("left House", "click ObjectDetails/Abilities/AbilityButton(Clone)", "click Content/CitizenRow(Clone)", "click Content/CitizenRow(Clone)[2]", "click ACCEPT");
             GameObject tommath = Citizen("Tommath");
             Assert.NotNull(tommath.GetComponent<CharacterObjectivesComponent>().CurrentlyAvailableObjective);
             Vector3 at = Vector3.zero;

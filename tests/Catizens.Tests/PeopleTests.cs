@@ -108,8 +108,7 @@ namespace Catizens.Tests
             Play.Lines("hours 0.7", "left " + bram.name);
             Assert.Equal("Follow", leandra.GetComponent<InteractionQueueComponent>().CurrentVisibleInteraction?.GetLocalizedName());
 
-            string row = PathOf("[button] Leandra | INCLUDED_SELECTED", "click " + PathOf("[button] ManageApprentices"));
-            Play.Lines("click " + row, "click " + row, "click SelectCharacterDialog(Clone)/ACCEPT", "hours 0.5");
+            Play.Lines("click " + PathOf("[button] ManageApprentices"), "click SelectCharacterDialog(Clone)/Content/CitizenRow(Clone)", "click SelectCharacterDialog(Clone)/ACCEPT", "hours 0.5");
 
             Assert.Same(Content.Villager, leandra.Profession.CurrentProfessionTuning);
             Assert.Empty(bram.Profession.GetApprenticeGuids());
