@@ -164,6 +164,28 @@ namespace Catizens.Tests
             Assert.Contains(Citizen("Leandra").GetComponent<InteractionQueueComponent>().GetInteractionsInQueue(), i => i.GetLocalizedName() == "Sleep In Bed");
         }
 
+        // Pip, the meadow house's resident, goes on to the Riverbank; back on the meadow the player adds Leandra, and Pip's locked row
+        // keeps her home.
+        [Fact]
+        public void J29_AResidentAwayOnAnotherLevelKeepsHerHome()
+        {
+            Game.Start();
+            Play.Lines("click NewGame", "click Campaign", "click Easy", "click Done");
+            Game.Start();
+            Play.Lines("click Continue", "click Meadow", "click CitizenRow(Clone)", "click CitizenRow(Clone)[2]", "click Start", "left 12 14",
+                "click Build", "click " + HouseRow, "click BuildButton", "left 2 -3", "click Close", "key F3", "hours 7.5",
+                "left 2 -3", "click " + ChooseResidents, "click Content/CitizenRow(Clone)[3]", "click ACCEPT",
+                "click CitizenCard(Clone)[2]", "right -12 -14", "hours 1.5", "wait 10", "click ConfirmDialog(Clone)/ACCEPT", "wait 2");
+            Play.Lines("click Riverbank", "click CitizenRow(Clone)", "click CitizenRow(Clone)[2]", "click Start", "wait 2", "left 4 4", "wait 1",
+                "click CitizenCard(Clone)", "right -12 -14", "hours 1.5", "wait 10", "click ConfirmDialog(Clone)/ACCEPT", "wait 2",
+                "click Meadow", "click CitizenRow(Clone)[3]", "click Start", "wait 3");
+
+            Play.Lines("left 2 -3", "click " + ChooseResidents, "click SelectCharacterDialog(Clone)/Content/CitizenRow(Clone)[2]", "click SelectCharacterDialog(Clone)/ACCEPT");
+            OwnableObjectComponent house = Object.FindObjectsOfType<OwnableObjectComponent>().Single(o => o.Ownership == OwnableObjectComponent.OwnershipType.House);
+            string[] residents = house.Owners.Select(id => GlobalGameData.Instance.CharactersData.GetCharacterDescription(id).FullName).OrderBy(n => n).ToArray();
+            Assert.Equal(new[] { "Leandra", "Pip" }, residents);
+        }
+
         private static int Count(InventoryItemType item)
         {
             return Services.InventoryManager.GetCount(item);

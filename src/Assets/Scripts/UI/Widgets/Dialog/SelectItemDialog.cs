@@ -764,7 +764,16 @@ namespace Assets.Scripts.UI.Widgets.Dialog
                 mOwnableComp.ClearAllOwners();
                 foreach (Guid id in mChosen)
                 {
-                    mOwnableComp.AddOwner(Services.CharacterManager.GetCharacter(id));
+                    GameObject owner = Services.CharacterManager.GetCharacter(id);
+                    if (owner != null)
+                    {
+                        mOwnableComp.AddOwner(owner);
+                    }
+                    else
+                    {
+                        // an owner away from this level keeps the ownership without an instance to tell
+                        mOwnableComp.ForceSetOwnerNoSideEffects(id);
+                    }
                 }
             }
 
