@@ -169,10 +169,8 @@ namespace Catizens.Tests
         [Fact]
         public void J29_AResidentAwayOnAnotherLevelKeepsHerHome()
         {
-            Game.Start();
-            Play.Lines("click NewGame", "click Campaign", "click Easy", "click Done");
-            Game.Start();
-            Play.Lines("click Continue", "click Meadow", "click CitizenRow(Clone)", "click CitizenRow(Clone)[2]", "click Start", "left 12 14",
+            SavesTests.StartCampaignMeadow();
+            Play.Lines("left 12 14",
                 "click Build", "click " + HouseRow, "click BuildButton", "left 2 -3", "click Close", "key F3", "hours 7.5",
                 "left 2 -3", "click " + ChooseResidents, "click Content/CitizenRow(Clone)[3]", "click ACCEPT",
                 "click CitizenCard(Clone)[2]", "right -12 -14", "hours 1.5", "wait 10", "click ConfirmDialog(Clone)/ACCEPT", "wait 2");

@@ -31,7 +31,7 @@ namespace Catizens.Tests
 
         // A new campaign (its hero made), then on another start Continue to level select and the meadow with two citizens; the
         // level waits for the starting camp.
-        private static void StartCampaignMeadow()
+        internal static void StartCampaignMeadow()
         {
             Game.Start();
             Play.Lines("click NewGame", "click Campaign", "click Easy", "click Done");
